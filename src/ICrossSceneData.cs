@@ -1,0 +1,7 @@
+/// <summary>
+/// Data kept across scene loads under a key.
+/// </summary>
+public interface ICrossSceneData
+{
+    string GetKey();
+}

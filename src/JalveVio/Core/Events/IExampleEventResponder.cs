@@ -1,0 +1,10 @@
+namespace JalveVio.Core.Events
+{
+    /// <summary>
+    /// Example event responder.
+    /// </summary>
+    public interface IExampleEventResponder
+    {
+        void HandleExampleEvent(ExampleEventArguments arguments);
+    }
+}

@@ -1,0 +1,39 @@
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using JalveVio.Core.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows the collapse panel only in model solo mode; ignoreLayout keeps the hidden panel from
+/// taking layout space.
+/// </summary>
+public class ModelSoloCollapseCreationSpawner : BaseMenuSpawner
+{
+    [SerializeField] private LayoutElement layoutElement;
+    protected override void Awake()
+    {
+        base.Awake();
+        // Starts excluded from layout until the solo mode event arrives.
+        layoutElement.ignoreLayout = true;
+    }
+
+    public override void HandleEvent(BaseEvent baseEvent)
+    {
+        base.HandleEvent(baseEvent); 
+        
+        if(baseEvent is UIEvent_SetModeModelSolo)
+        {
+            layoutElement.ignoreLayout = false;
+            Show(true);
+        }
+        else if (baseEvent is UIEvent_SetModeMedia ||
+            baseEvent is UIEvent_SetModeConfigure ||
+            baseEvent is UIEvent_SetModeAnimate ||
+            baseEvent is UIEvent_SetModeHardware)
+        {
+            layoutElement.ignoreLayout = true;
+            Hide(true);
+        }
+    }
+}

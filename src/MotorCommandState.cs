@@ -1,0 +1,12 @@
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.Core;
+using UnityEngine;
+
+/// <summary>
+/// Base for motor records; subclasses assign motor themselves where they use it.
+/// </summary>
+public class MotorCommandState : PartCommandState
+{
+    protected Motor motor;
+}
