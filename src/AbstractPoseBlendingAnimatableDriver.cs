@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Bottango;
 using CalveVan;
 using System.Linq;
 

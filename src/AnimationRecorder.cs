@@ -4,7 +4,6 @@ using JalveVio.Core.Events;
 using UnityEngine;
 using JalveVio.Bottango.Articulation;
 using UnityEngine.Rendering;
-using UnityEngine.TextCore;
 using UnityEngine.Video;
 
 public class AnimationRecorder

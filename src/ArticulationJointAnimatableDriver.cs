@@ -1,5 +1,3 @@
-using ArticulationData;
-using BotTangoCommunication;
 using CalveVan;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,7 @@ using UnityEngine.InputSystem;
 /// current movement target (or a followed simulation body), and owns the offset gizmos that edit
 /// limits, keyframes or pose targets.
 /// </summary>
-public class ArticulationJointView : ArticulationView.PartView
+public class ArticulationJointView : PartView
 {
     private const float ROTATION_SCALE_FACTOR = 0.0325f;
     ArticulationJoint articulationJoint;

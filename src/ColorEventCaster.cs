@@ -1,7 +1,6 @@
 using CalveVan;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Export;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using CalveVan;
-using Misc;
 
 /// <summary>
 /// Sends binary data as a start command, hex chunks of at most 64 bytes each waiting on an OK, and

@@ -1,3 +1,4 @@
+using CalveVan;
 using UnityEngine;
 
 /// <summary>

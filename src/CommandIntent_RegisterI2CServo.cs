@@ -1,3 +1,4 @@
+using CalveVan;
 /// <summary>
 /// Registers a servo behind an I2C address, with its pin, PWM range, maximum speed and starting
 /// PWM.

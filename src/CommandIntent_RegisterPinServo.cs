@@ -1,3 +1,4 @@
+using CalveVan;
 /// <summary>
 /// Registers a servo driven directly from a pin, with its PWM range, maximum speed and starting
 /// PWM.

@@ -1,3 +1,4 @@
+using CalveVan;
 /// <summary>
 /// Registers a four-pin stepper with its step limits in each direction, maximum speed and starting
 /// offset.

@@ -1,3 +1,4 @@
+using CalveVan;
 /// <summary>
 /// Registers a step/direction stepper with its pins, direction polarity, step limits, maximum speed
 /// and starting offset.

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using CalveVan;
-using UnityEngine.SocialPlatforms;
 
 public class CommandIntent_UpdateSignalBounds : AbstractBaseCommandIntent
 {

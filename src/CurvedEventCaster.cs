@@ -1,6 +1,5 @@
 using CalveVan;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Export;
 using UnityEngine;
 
 /// <summary>

@@ -22,7 +22,7 @@ public class CustomModelMedia
     {
         public override JalveVio.Bottango.Articulation.Part GetNewPart()
         {
-            var joint = new JalveVio.Bottango.Articulation.ArticulationJoint();
+            var joint = new ArticulationJoint();
             joint.ModelInternalPath = path;   
             return joint;  
         }

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.HardwarePlugin;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using JalveVio.Bottango;
-using BottangoCore.Commands;
 using CalveVan;
 using JalveVio.Bottango.Articulation;
 

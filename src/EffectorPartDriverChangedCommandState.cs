@@ -1,6 +1,4 @@
 using CalveVan;
-using JalveVio.Bottango.Core;
-using JalveVio.Bottango.Serialization;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using CalveVan;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Export;
 using UnityEngine;
 
 /// <summary>

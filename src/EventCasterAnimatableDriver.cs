@@ -1,5 +1,3 @@
-using ArticulationData;
-using BotTangoCommunication;
 using CalveVan;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;

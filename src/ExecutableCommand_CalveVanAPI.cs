@@ -1,6 +1,5 @@
 using System;
 using CalveVan;
-using UnityEngine;
 
 /// <summary>
 /// Serial API command whose wire form is its tokens joined by commas, optionally prefixed with a

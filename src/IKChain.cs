@@ -1,4 +1,3 @@
-using ArticulationData;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

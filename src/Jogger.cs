@@ -4,7 +4,6 @@ using UnityEngine;
 using DG.Tweening;
 using JalveVio.Bottango;
 using CalveVan;
-using BottangoCore.Commands;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

@@ -47,7 +47,7 @@ public class JointHomeConflictPanelSpawner : BaseMenuSpawner
         }
         // A hidden panel is shown and attached to the hierarchy panel. A shown one is refreshed,
         // or marked for reshow if it is mid-hide.
-        if (selectedItem != null && selectedItem is JalveVio.Bottango.Articulation.ArticulationJoint && (selectedItem as JalveVio.Bottango.Articulation.ArticulationJoint).motorLink != null && (selectedItem as JalveVio.Bottango.Articulation.ArticulationJoint).motorLink.HasHomeConflict())
+        if (selectedItem != null && selectedItem is ArticulationJoint && (selectedItem as ArticulationJoint).motorLink != null && (selectedItem as ArticulationJoint).motorLink.HasHomeConflict())
         {
             if (!IsShown)
             {
@@ -84,7 +84,7 @@ public class JointHomeConflictPanelSpawner : BaseMenuSpawner
         if(reshowOnEndOfHide)
         {
             // Only the joint type is rechecked here, not the conflict itself.
-            if(StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected() is JalveVio.Bottango.Articulation.ArticulationJoint)
+            if(StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected() is ArticulationJoint)
             {
                 Show(true);
                 (clone as JointHomeConflictPanel).SetHierarchyPanel((hierarchySpawner.GetClone().transform as RectTransform));

@@ -7,7 +7,7 @@ using JalveVio.Bottango.CalveVan;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
-using static JalveVio.Bottango.Articulation.ArticulationJoint;
+using static ArticulationJoint;
 
 /// <summary>
 /// Gizmo for a single ArticulationJoint. In Animate mode, or while a target pose is being set,

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Logging;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using CalveVan;
-using JalveVio.Bottango.Core;
 using UnityEngine;
 
 public class MediaControllerChangedCommandState : MediaCommandState

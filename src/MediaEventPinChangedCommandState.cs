@@ -1,5 +1,3 @@
-using JalveVio.Bottango.Core;
-using JalveVio.Bottango.Serialization;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

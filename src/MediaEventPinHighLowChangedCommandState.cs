@@ -1,4 +1,3 @@
-using JalveVio.Bottango.Core;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using CalveVan;
-using HardwareArduinoLoader;
+using static HardwareArduinoLoader;
 using TMPro;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;

@@ -1,6 +1,5 @@
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
 using UnityEngine;
 
 /// <summary>

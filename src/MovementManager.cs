@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DG.Tweening;
-using JalveVio.Core.Bottango;
 using System;
 using CalveVan;
 using System.Runtime;

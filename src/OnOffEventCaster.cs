@@ -2,7 +2,6 @@ using CalveVan;
 using Newtonsoft.Json;
 using System;
 using JalveVio.Bottango.Articulation;
-using ArticulationData;
 using UnityEngine;
 using Newtonsoft.Json.Converters;
 

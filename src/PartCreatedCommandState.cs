@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
-using JalveVio.Bottango.Serialization;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
 using UnityEngine;
 
 public class PartHomeRotationCommandState : PartCommandState

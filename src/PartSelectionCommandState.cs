@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
 using UnityEngine;
 
 /// <summary>

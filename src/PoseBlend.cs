@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Bottango;
 using CalveVan;
 using Newtonsoft.Json;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Hardware.Config;
-using JalveVio.Bottango.Project;
 
 /// <summary>
 /// A part with no geometry of its own that blends stored poses. Each pose sits at a point in a unit

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Bottango.ApplicationFramework;
-using Bottango;
 using CalveVan;
 using JalveVio.Bottango.Articulation;
 

@@ -1,4 +1,3 @@
-using JalveVio.Bottango.Core;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using JalveVio.Bottango.Articulation;
 using Random = System.Random;
-using MyMath;
 using CalveVan;
 using Newtonsoft.Json;
 

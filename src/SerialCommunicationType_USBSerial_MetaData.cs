@@ -1,8 +1,6 @@
-using MyMath;
 using Newtonsoft.Json;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
-using Util;
 
 /// <summary>
 /// Plain USB serial settings, holding the shared API settings and the port search settings.

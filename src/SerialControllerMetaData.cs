@@ -1,5 +1,4 @@
 using CalveVan;
-using MyMath;
 using System.Collections.Generic;
 using System;
 using JalveVio.Bottango.Articulation;

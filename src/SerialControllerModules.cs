@@ -1,7 +1,5 @@
 using CalveVan;
-using MyMath;
 using UnityEngine;
-using Util;
 
 /// <summary>
 /// Capabilities a board reports on connect. The defaults cover values a board may not send.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CalveVan;
-using CalveVan.Protocol;
 using UnityEngine;
 
 

@@ -1,4 +1,3 @@
-using MyMath;
 using Newtonsoft.Json;
 
 /// <summary>

@@ -2,7 +2,6 @@ using RTG;
 using System.Collections;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.StudioUI;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Utility;

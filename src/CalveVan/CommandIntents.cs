@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CalveVan;
-using CalveVan.CommandIntent;
 using UnityEngine;
 
 namespace CalveVan

@@ -1,5 +1,4 @@
 using System;
-using Bottango;
 using UnityEngine;
 
 namespace CalveVan

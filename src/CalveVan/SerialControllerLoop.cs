@@ -220,7 +220,7 @@ namespace CalveVan
             _openingPortName = _loopConfig.portDisplayName;
 
             // LogOnly mode ignores the configured communication type entirely.
-            if (Config.SerialMode == SerialMode.LogOnly)
+            if (Config.SerialMode == SerialMode.JUST_LOG)
             {
                 _bridge = new JustLogSerialBridge();
             }

@@ -4,7 +4,7 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
 
-namespace JalveVio.Bottango
+namespace JalveVio.Bottango.Articulation
 {
 
     /// <summary>

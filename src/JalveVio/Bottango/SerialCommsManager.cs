@@ -1,12 +1,10 @@
 namespace JalveVio.Bottango
 {
-    using BotTangoHTTP;
     using CalveVan;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using JalveVio.Bottango.Articulation;
-    using JalveVio.Bottango.Config;
     using JalveVio.Bottango.UI;
     using JalveVio.Core;
     using JalveVio.Core.Events;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Logging;
 using System;
 using static JalveVio.Bottango.UI.EventsDispatcherManager;
 

@@ -576,7 +576,7 @@ namespace JalveVio.Bottango.Articulation
             // returned and no event is sent.
             if (GetMarkerForFrame(frame) == null) 
             {
-                AnimationMarker marker = new AnimationMarker(frame);
+                AnimationMarker marker = new AnimationMarker(frame, null);
 
                 markers.Add(marker);
                 EventsManager.Instance.SendEvent(new UIEvent_AnimationMarkersAdded(new() { marker}));

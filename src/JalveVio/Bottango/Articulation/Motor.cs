@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.Serial;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
@@ -382,7 +381,7 @@ namespace JalveVio.Bottango.Articulation
 
             // The report goes to the root animatable's driver so a leader drives the whole chain.
             bool isOurLeader = true;
-            Animatable rootAnimatable = PartDepot.Instance.GetRootParentAnimatable(this, isOurLeader);
+            IAnimatable rootAnimatable = PartDepot.Instance.GetRootParentAnimatable(this, isOurLeader);
             rootAnimatable.GetAnimatableDriver().HandleHarwareTargetReported(this, hardwareTarget);
 
             if(ControlSchemeManager.Instance.activeControlScheme is null)

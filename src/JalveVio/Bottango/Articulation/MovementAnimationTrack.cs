@@ -314,7 +314,7 @@ namespace JalveVio.Bottango.Articulation
         public override BotAnimationTrack CreateClone(BotAnimationClip parentClip)
         {
             MovementAnimationTrack clonedTrack = new MovementAnimationTrack(animatable, parentClip, unbound);
-            clonedTrack.RebuildKeyframeLookup();
+            clonedTrack.RebuildKeyframeLookup(false);
             List<BotKeyframe> clonedKeyframes = new List<BotKeyframe>() { };
             foreach (BotKeyframe keyframe in GetAllKeyframes())
             {

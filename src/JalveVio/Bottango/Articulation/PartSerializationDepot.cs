@@ -1,6 +1,5 @@
 using HighlightPlus;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.EffectorView;
 using UnityEngine;
 using UnityEngine.Serialization;
 

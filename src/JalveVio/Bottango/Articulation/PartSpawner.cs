@@ -2,8 +2,6 @@ using CalveVan;
 using HighlightPlus;
 using System.Collections.Generic;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.IO;
-using JalveVio.Bottango.ProjectModel;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.Serial;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation

@@ -1,6 +1,5 @@
 using PrimitivesPro.GameObjects;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.ProjectModel;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation {

@@ -5,7 +5,6 @@ using PrimitivesPro.Primitives;
 using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.ProjectModel;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 

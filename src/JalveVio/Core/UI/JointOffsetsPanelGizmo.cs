@@ -7,7 +7,7 @@ using JalveVio.Core.Transitionable;
 using static JalveVio.Bottango.UI.UIEvent_JointMotorLinkChanged;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
-using static JalveVio.Bottango.Articulation.ArticulationJoint;
+using static ArticulationJoint;
 using UnityEngine.EventSystems;
 using DG.Tweening;
 using JalveVio.Core.CoreAnimation;

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker for anything a SelectionSet can hold: parts, keyframes, tracks, markers, poses.
+/// </summary>
+public interface ISelectable
+{
+}

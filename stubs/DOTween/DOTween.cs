@@ -1,0 +1,84 @@
+// Stand-in for DOTween: the static entry points (generic To tweens, sequences, kill and manual update).
+using UnityEngine;
+
+namespace DG.Tweening
+{
+    public static class DOTween
+    {
+        public static TweenerCore<float> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        {
+            return new TweenerCore<float>(getter, setter, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b, (a, b) => a - b);
+        }
+
+        public static TweenerCore<int> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
+        {
+            return new TweenerCore<int>(getter, setter, endValue, duration, (a, b, t) => (int)System.Math.Round(a + (b - a) * t), (a, b) => a + b, (a, b) => a - b);
+        }
+
+        public static TweenerCore<Vector2> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
+        {
+            return new TweenerCore<Vector2>(getter, setter, endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b, (a, b) => a - b);
+        }
+
+        public static TweenerCore<Vector3> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
+        {
+            return new TweenerCore<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b, (a, b) => a - b);
+        }
+
+        public static TweenerCore<Color> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
+        {
+            return new TweenerCore<Color>(getter, setter, endValue, duration, Color.LerpUnclamped, (a, b) => a + b, (a, b) => a - b);
+        }
+
+        internal static TweenerCore<Quaternion> ToRotation(DOGetter<Quaternion> getter, DOSetter<Quaternion> setter, Quaternion endValue, float duration)
+        {
+            return new TweenerCore<Quaternion>(getter, setter, endValue, duration, Quaternion.SlerpUnclamped, (a, b) => b * a, (a, b) => b * Quaternion.Inverse(a));
+        }
+
+        public static Sequence Sequence() => new Sequence();
+
+        /// <summary>Kills every tween whose target or id is the given object; answers how many.</summary>
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            int count = 0;
+            foreach (Tween t in TweenManager.All)
+            {
+                if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)))
+                {
+                    t.KillTween(complete);
+                    count++;
+                }
+            }
+            return count;
+        }
+
+        public static int KillAll(bool complete = false)
+        {
+            Tween[] all = TweenManager.All;
+            foreach (Tween t in all) t.KillTween(complete);
+            return all.Length;
+        }
+
+        public static bool IsTweening(object targetOrId)
+        {
+            foreach (Tween t in TweenManager.All)
+            {
+                if (t.active && t.playing && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) return true;
+            }
+            return false;
+        }
+
+        public static int TotalPlayingTweens()
+        {
+            int count = 0;
+            foreach (Tween t in TweenManager.All) if (t.active && t.playing) count++;
+            return count;
+        }
+
+        /// <summary>Advances the tweens set to UpdateType.Manual.</summary>
+        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
+        {
+            TweenManager.Advance(deltaTime, unscaledDeltaTime, true);
+        }
+    }
+}

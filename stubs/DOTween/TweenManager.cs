@@ -1,0 +1,49 @@
+// Stand-in for DOTween: the list of live tweens, advanced once per engine frame (or by DOTween.ManualUpdate for manual ones).
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DG.Tweening
+{
+    internal static class TweenManager
+    {
+        private static readonly List<Tween> tweens = new List<Tween>();
+        private static bool hooked;
+
+        internal static void Add(Tween t)
+        {
+            tweens.Add(t);
+            if (!hooked)
+            {
+                hooked = true;
+                EngineLoop.OnFrameUpdate += OnFrame;
+            }
+        }
+
+        internal static void Remove(Tween t)
+        {
+            tweens.Remove(t);
+        }
+
+        internal static Tween[] All => tweens.ToArray();
+
+        private static void OnFrame()
+        {
+            Advance(Time.deltaTime, Time.unscaledDeltaTime, false);
+        }
+
+        internal static void Advance(float deltaTime, float unscaledDeltaTime, bool manual)
+        {
+            foreach (Tween t in tweens.ToArray())
+            {
+                if (!t.active || t.parentSequence != null) continue;
+                if ((t.updateType == UpdateType.Manual) != manual) continue;
+                if (t.TargetIsGone())
+                {
+                    t.KillTween(false);
+                    continue;
+                }
+                t.Step(t.isIndependentUpdate ? unscaledDeltaTime : deltaTime);
+            }
+        }
+    }
+}

@@ -1,0 +1,231 @@
+// Stand-in for TextMeshPro: TMP_InputField keeps its text (limited and filtered by content type), its focus, and calls its events.
+using System;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_InputField : Selectable, ISubmitHandler, ICancelHandler
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SelectionEvent : UnityEvent<string> { }
+
+        [SerializeField] protected string m_Text = string.Empty;
+        [SerializeField] private int m_CharacterLimit;
+        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
+        private bool m_HasFocus;
+        private bool m_WasCanceled;
+        private string m_OriginalText = string.Empty;
+        private int m_CaretPosition;
+        private int m_SelectionAnchor;
+
+        public TMP_Text textComponent;
+        public Graphic placeholder;
+        public RectTransform textViewport;
+        public LineType lineType = LineType.SingleLine;
+        public bool readOnly;
+        public bool richText = true;
+        public bool onFocusSelectAll = true;
+        public bool resetOnDeActivation = true;
+        public bool restoreOriginalTextOnEscape = true;
+        public float pointSize = 14f;
+
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        public SubmitEvent onSubmit = new SubmitEvent();
+        public SelectionEvent onSelect = new SelectionEvent();
+        public SelectionEvent onDeselect = new SelectionEvent();
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+
+        public bool isFocused { get { return m_HasFocus; } }
+        public bool wasCanceled { get { return m_WasCanceled; } }
+        public bool multiLine { get { return lineType != LineType.SingleLine; } }
+
+        public ContentType contentType
+        {
+            get { return m_ContentType; }
+            set { m_ContentType = value; SetText(m_Text, true); }
+        }
+
+        public int characterLimit
+        {
+            get { return m_CharacterLimit; }
+            set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); }
+        }
+
+        public string text
+        {
+            get { return m_Text; }
+            set { SetText(value, true); }
+        }
+
+        public int caretPosition
+        {
+            get { return m_CaretPosition; }
+            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectionAnchor = m_CaretPosition; }
+        }
+
+        public int stringPosition { get { return caretPosition; } set { caretPosition = value; } }
+        public int selectionAnchorPosition { get { return m_SelectionAnchor; } set { m_SelectionAnchor = Mathf.Clamp(value, 0, m_Text.Length); } }
+        public int selectionFocusPosition { get { return m_CaretPosition; } set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
+
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
+        // Keeps only the characters the content type allows, up to the character limit.
+        private string Filter(string value)
+        {
+            value = value ?? string.Empty;
+            if (m_ContentType == ContentType.IntegerNumber || m_ContentType == ContentType.DecimalNumber || m_ContentType == ContentType.Pin || m_ContentType == ContentType.Alphanumeric)
+            {
+                StringBuilder sb = new StringBuilder();
+                bool hasPoint = false;
+                foreach (char c in value)
+                {
+                    bool ok;
+                    switch (m_ContentType)
+                    {
+                        case ContentType.Alphanumeric: ok = char.IsLetterOrDigit(c); break;
+                        case ContentType.Pin: ok = char.IsDigit(c); break;
+                        case ContentType.DecimalNumber:
+                            ok = char.IsDigit(c) || (c == '-' && sb.Length == 0) || ((c == '.' || c == ',') && !hasPoint);
+                            hasPoint |= ok && (c == '.' || c == ',');
+                            break;
+                        default: ok = char.IsDigit(c) || (c == '-' && sb.Length == 0); break;
+                    }
+                    if (ok) sb.Append(c);
+                }
+                value = sb.ToString();
+            }
+            if (lineType == LineType.SingleLine)
+            {
+                value = value.Replace("\n", string.Empty).Replace("\r", string.Empty);
+            }
+            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
+            {
+                value = value.Substring(0, m_CharacterLimit);
+            }
+            return value;
+        }
+
+        private void SetText(string value, bool sendCallback)
+        {
+            value = Filter(value);
+            if (m_Text == value)
+            {
+                return;
+            }
+            m_Text = value;
+            m_CaretPosition = Mathf.Clamp(m_CaretPosition, 0, m_Text.Length);
+            m_SelectionAnchor = Mathf.Clamp(m_SelectionAnchor, 0, m_Text.Length);
+            if (textComponent != null)
+            {
+                textComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
+            }
+            if (placeholder != null)
+            {
+                placeholder.enabled = m_Text.Length == 0;
+            }
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(m_Text);
+            }
+        }
+
+        public void ActivateInputField()
+        {
+            if (!IsActive() || !IsInteractable() || m_HasFocus)
+            {
+                return;
+            }
+            m_HasFocus = true;
+            m_WasCanceled = false;
+            m_OriginalText = m_Text;
+            if (onFocusSelectAll)
+            {
+                m_SelectionAnchor = 0;
+                m_CaretPosition = m_Text.Length;
+            }
+        }
+
+        public void DeactivateInputField(bool clearSelection = false)
+        {
+            if (!m_HasFocus)
+            {
+                return;
+            }
+            m_HasFocus = false;
+            if (m_WasCanceled && restoreOriginalTextOnEscape)
+            {
+                SetText(m_OriginalText, true);
+            }
+            if (clearSelection)
+            {
+                m_SelectionAnchor = m_CaretPosition;
+            }
+            onEndEdit.Invoke(m_Text);
+        }
+
+        public void MoveTextStart(bool shift)
+        {
+            m_CaretPosition = 0;
+            if (!shift) m_SelectionAnchor = 0;
+        }
+
+        public void MoveTextEnd(bool shift)
+        {
+            m_CaretPosition = m_Text.Length;
+            if (!shift) m_SelectionAnchor = m_CaretPosition;
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            onSelect.Invoke(m_Text);
+            ActivateInputField();
+        }
+
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            DeactivateInputField();
+            base.OnDeselect(eventData);
+            onDeselect.Invoke(m_Text);
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                return;
+            }
+            if (m_HasFocus)
+            {
+                onSubmit.Invoke(m_Text);
+                DeactivateInputField();
+            }
+            else
+            {
+                ActivateInputField();
+            }
+        }
+
+        // Escape: the edit is cancelled and the original text comes back.
+        public virtual void OnCancel(BaseEventData eventData)
+        {
+            if (!m_HasFocus)
+            {
+                return;
+            }
+            m_WasCanceled = true;
+            DeactivateInputField();
+        }
+    }
+}

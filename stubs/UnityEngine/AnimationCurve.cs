@@ -1,0 +1,127 @@
+// Stand-in for the Unity engine: AnimationCurve, keys evaluated by cubic Hermite interpolation with their tangents.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
+    public class AnimationCurve
+    {
+        [JsonProperty("keys")] private List<Keyframe> m_Keys = new List<Keyframe>();
+        [JsonProperty("preWrapMode")] private WrapMode m_PreWrapMode = WrapMode.Clamp;
+        [JsonProperty("postWrapMode")] private WrapMode m_PostWrapMode = WrapMode.Clamp;
+
+        public AnimationCurve()
+        {
+        }
+
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            this.keys = keys;
+        }
+
+        public Keyframe[] keys
+        {
+            get => m_Keys.ToArray();
+            set
+            {
+                m_Keys = new List<Keyframe>(value ?? new Keyframe[0]);
+                m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public int length => m_Keys.Count;
+        public Keyframe this[int index] => m_Keys[index];
+        public WrapMode preWrapMode { get => m_PreWrapMode; set => m_PreWrapMode = value; }
+        public WrapMode postWrapMode { get => m_PostWrapMode; set => m_PostWrapMode = value; }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
+        }
+
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+        }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
+        }
+
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+
+        /// <summary>Adds the key in time order; answers its index, or -1 when a key already sits at that time.</summary>
+        public int AddKey(Keyframe key)
+        {
+            int index = 0;
+            while (index < m_Keys.Count && m_Keys[index].time < key.time) index++;
+            if (index < m_Keys.Count && m_Keys[index].time == key.time) return -1;
+            m_Keys.Insert(index, key);
+            return index;
+        }
+
+        public int MoveKey(int index, Keyframe key)
+        {
+            Keyframe old = m_Keys[index];
+            m_Keys.RemoveAt(index);
+            int newIndex = AddKey(key);
+            if (newIndex < 0)
+            {
+                m_Keys.Insert(index, old);
+                return index;
+            }
+            return newIndex;
+        }
+
+        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
+
+        public void ClearKeys() => m_Keys.Clear();
+
+        public float Evaluate(float time)
+        {
+            int count = m_Keys.Count;
+            if (count == 0) return 0f;
+            if (count == 1) return m_Keys[0].value;
+            float start = m_Keys[0].time, end = m_Keys[count - 1].time;
+            float span = end - start;
+            if (time < start) time = Wrap(time, start, span, m_PreWrapMode);
+            else if (time > end) time = Wrap(time, start, span, m_PostWrapMode);
+            if (time <= start) return m_Keys[0].value;
+            if (time >= end) return m_Keys[count - 1].value;
+            int i = 1;
+            while (m_Keys[i].time < time) i++;
+            return Hermite(m_Keys[i - 1], m_Keys[i], time);
+        }
+
+        private static float Wrap(float time, float start, float span, WrapMode mode)
+        {
+            if (span <= 0f) return start;
+            switch (mode)
+            {
+                case WrapMode.Loop: return start + Mathf.Repeat(time - start, span);
+                case WrapMode.PingPong: return start + Mathf.PingPong(time - start, span);
+                default: return Mathf.Clamp(time, start, start + span);
+            }
+        }
+
+        private static float Hermite(Keyframe k0, Keyframe k1, float time)
+        {
+            float dt = k1.time - k0.time;
+            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+            float s = (time - k0.time) / dt;
+            float s2 = s * s, s3 = s2 * s;
+            float h00 = 2f * s3 - 3f * s2 + 1f;
+            float h10 = s3 - 2f * s2 + s;
+            float h01 = -2f * s3 + 3f * s2;
+            float h11 = s3 - s2;
+            return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
+        }
+    }
+}

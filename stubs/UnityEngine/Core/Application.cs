@@ -1,0 +1,199 @@
+// Stand-in for the Unity engine: application paths (under STUDIO_DATA_DIR or a per-user folder), platform, quit and log events.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)> queuedLogs = new System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)>();
+        private static int mainThreadId = Environment.CurrentManagedThreadId;
+        private static string dataFolderOverride;
+        private static bool quittingRaised;
+
+        public static event LogCallback logMessageReceived;
+
+        public static event Func<bool> wantsToQuit;
+
+        public static event Action quitting;
+
+        /// <summary>The root folder of every path below: set by the host/tests, else STUDIO_DATA_DIR, else a folder in the user's local app data (or the temp folder).</summary>
+        public static string DataFolder
+        {
+            get
+            {
+                string folder = dataFolderOverride;
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = Environment.GetEnvironmentVariable("STUDIO_DATA_DIR");
+                }
+                if (string.IsNullOrEmpty(folder))
+                {
+                    string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                    folder = Path.Combine(string.IsNullOrEmpty(local) ? Path.GetTempPath() : local, "AnimatronicsStudio");
+                }
+                return folder;
+            }
+            set { dataFolderOverride = value; }
+        }
+
+        private static string Folder(string sub)
+        {
+            string path = sub == null ? DataFolder : Path.Combine(DataFolder, sub);
+            Directory.CreateDirectory(path);
+            return path.Replace('\\', '/');
+        }
+
+        public static string persistentDataPath
+        {
+            get { return Folder("Persistent"); }
+        }
+
+        public static string dataPath
+        {
+            get { return Folder("Data"); }
+        }
+
+        public static string streamingAssetsPath
+        {
+            get { return Folder(Path.Combine("Data", "StreamingAssets")); }
+        }
+
+        public static string temporaryCachePath
+        {
+            get { return Folder("Cache"); }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                {
+                    return RuntimePlatform.WindowsPlayer;
+                }
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                {
+                    return RuntimePlatform.OSXPlayer;
+                }
+                return RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isFocused { get; set; } = true;
+
+        public static string version { get; set; } = "1.0.0";
+
+        public static string productName { get; set; } = "Studio";
+
+        public static string companyName { get; set; } = "Studio";
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static bool runInBackground { get; set; }
+
+        /// <summary>True once Quit was called and no wantsToQuit handler refused (the host then stops its loop).</summary>
+        public static bool QuitRequested { get; private set; }
+
+        /// <summary>The URLs passed to OpenURL, in order (nothing is opened).</summary>
+        public static System.Collections.Generic.List<string> OpenedUrls { get; } = new System.Collections.Generic.List<string>();
+
+        public static void Quit()
+        {
+            Quit(0);
+        }
+
+        public static void Quit(int exitCode)
+        {
+            Func<bool> handlers = wantsToQuit;
+            if (handlers != null)
+            {
+                foreach (Func<bool> handler in handlers.GetInvocationList())
+                {
+                    if (!handler())
+                    {
+                        return;
+                    }
+                }
+            }
+            QuitRequested = true;
+            RaiseQuitting();
+        }
+
+        public static void OpenURL(string url)
+        {
+            OpenedUrls.Add(url);
+            Debug.Log("OpenURL: " + url);
+        }
+
+        internal static void RaiseQuitting()
+        {
+            if (quittingRaised)
+            {
+                return;
+            }
+            quittingRaised = true;
+            quitting?.Invoke();
+        }
+
+        /// <summary>Clears the quit state (EngineLoop.Shutdown ends a run).</summary>
+        internal static void ResetQuit()
+        {
+            quittingRaised = false;
+            QuitRequested = false;
+        }
+
+        /// <summary>Called at the start of each frame on the frame loop's thread: delivers logs made on other threads.</summary>
+        internal static void BeginFrameOnMainThread()
+        {
+            mainThreadId = Environment.CurrentManagedThreadId;
+            while (queuedLogs.TryDequeue(out var log))
+            {
+                DeliverLog(log.Item1, log.Item2, log.Item3);
+            }
+        }
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            if (Environment.CurrentManagedThreadId != mainThreadId)
+            {
+                queuedLogs.Enqueue((condition, stackTrace, type));
+                return;
+            }
+            DeliverLog(condition, stackTrace, type);
+        }
+
+        private static void DeliverLog(string condition, string stackTrace, LogType type)
+        {
+            LogCallback handlers = logMessageReceived;
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (LogCallback handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(condition, stackTrace, type);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Exception in a log handler: " + e);
+                }
+            }
+        }
+    }
+}

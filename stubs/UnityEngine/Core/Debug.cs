@@ -1,0 +1,111 @@
+// Stand-in for the Unity engine: logging to standard output (and Application.logMessageReceived); drawing calls draw nothing.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        private static readonly object writeLock = new object();
+
+        private static void Write(LogType type, string message, string stackTrace, string consoleText = null)
+        {
+            string prefix = type == LogType.Log ? string.Empty : "[" + type + "] ";
+            lock (writeLock)
+            {
+                Console.Out.WriteLine(prefix + (consoleText ?? message));
+                Console.Out.Flush();
+            }
+            Application.RaiseLog(message, stackTrace ?? string.Empty, type);
+        }
+
+        private static string Text(object message)
+        {
+            return message == null ? "Null" : message.ToString();
+        }
+
+        public static void Log(object message)
+        {
+            Write(LogType.Log, Text(message), null);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Log(message);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            Log(string.Format(format, args));
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write(LogType.Warning, Text(message), null);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            LogWarning(message);
+        }
+
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            LogWarning(string.Format(format, args));
+        }
+
+        public static void LogError(object message)
+        {
+            Write(LogType.Error, Text(message), null);
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            LogError(message);
+        }
+
+        public static void LogErrorFormat(string format, params object[] args)
+        {
+            LogError(string.Format(format, args));
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace, exception.ToString());
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, "Assertion failed", null);
+            }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, Text(message), null);
+            }
+        }
+
+        public static void Assert(bool condition, object message, Object context)
+        {
+            Assert(condition, message);
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true)
+        {
+        }
+
+    }
+}

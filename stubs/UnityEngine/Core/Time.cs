@@ -1,0 +1,67 @@
+// Stand-in for the Unity engine: frame time, advanced by EngineLoop.RunFrame (all clocks are simulated so runs are repeatable).
+namespace UnityEngine
+{
+    public static class Time
+    {
+        private static float timeScaleValue = 1f;
+        private static float levelLoadTime;
+
+        public static float time { get; private set; }
+
+        public static float deltaTime { get; private set; }
+
+        public static float unscaledTime { get; private set; }
+
+        public static float unscaledDeltaTime { get; private set; }
+
+        public static float realtimeSinceStartup { get; private set; }
+
+        public static int frameCount { get; private set; }
+
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+
+        public static float timeSinceLevelLoad
+        {
+            get { return time - levelLoadTime; }
+        }
+
+        public static float timeScale
+        {
+            get { return timeScaleValue; }
+            set { timeScaleValue = value < 0f ? 0f : value; }
+        }
+
+        internal static void Advance(float delta)
+        {
+            if (delta < 0f)
+            {
+                delta = 0f;
+            }
+            frameCount++;
+            unscaledDeltaTime = delta;
+            unscaledTime += delta;
+            realtimeSinceStartup += delta;
+            deltaTime = (delta > maximumDeltaTime ? maximumDeltaTime : delta) * timeScaleValue;
+            time += deltaTime;
+        }
+
+        internal static void MarkLevelLoaded()
+        {
+            levelLoadTime = time;
+        }
+
+        internal static void Reset()
+        {
+            time = 0f;
+            deltaTime = 0f;
+            unscaledTime = 0f;
+            unscaledDeltaTime = 0f;
+            realtimeSinceStartup = 0f;
+            frameCount = 0;
+            timeScaleValue = 1f;
+            levelLoadTime = 0f;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine.EventSystems: a hit of a raycaster, and the raycaster base.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
+        public BaseRaycaster module;
+        public float distance;
+        public float index;
+        public int depth;
+        public int sortingLayer;
+        public int sortingOrder;
+        public Vector3 worldPosition;
+        public Vector3 worldNormal;
+        public Vector2 screenPosition;
+
+        public bool isValid { get { return module != null && gameObject != null; } }
+
+        public void Clear()
+        {
+            this = default(RaycastResult);
+        }
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        internal static readonly List<BaseRaycaster> all = new List<BaseRaycaster>();
+
+        public abstract Camera eventCamera { get; }
+        public virtual int sortOrderPriority { get { return int.MinValue; } }
+        public virtual int renderOrderPriority { get { return int.MinValue; } }
+
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (!all.Contains(this))
+            {
+                all.Add(this);
+            }
+        }
+
+        protected override void OnDisable()
+        {
+            all.Remove(this);
+            base.OnDisable();
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for UnityEngine.EventSystems: UIBehaviour, the base of the UI components, with its overridable messages.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnRectTransformDimensionsChange() { }
+        protected virtual void OnTransformParentChanged() { }
+        protected virtual void OnCanvasGroupChanged() { }
+
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+
+        public bool IsDestroyed()
+        {
+            return this == null;
+        }
+
+        // Called by RectTransform when the size of its rect changes.
+        internal void NotifyRectTransformDimensionsChange()
+        {
+            OnRectTransformDimensionsChange();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: the physics world; Simulate steps the articulation bodies' joint drives.
+namespace UnityEngine
+{
+    public static class Physics
+    {
+        public static bool autoSimulation = true;
+
+        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+        /// <summary>Advances every enabled articulation body by step seconds.</summary>
+        public static void Simulate(float step)
+        {
+            if (step <= 0f)
+            {
+                return;
+            }
+            foreach (ArticulationBody body in Object.FindObjectsOfType<ArticulationBody>())
+            {
+                body.Step(step);
+            }
+        }
+    }
+}

@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine: mesh data (vertices, triangles, normals, uv, colors) with real bounds and normals.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Mesh : Object
+    {
+        private Vector3[] vertexArray = new Vector3[0];
+        private int[] triangleArray = new int[0];
+        private Vector3[] normalArray = new Vector3[0];
+        private Vector2[] uvArray = new Vector2[0];
+        private Color[] colorArray = new Color[0];
+
+        public Bounds bounds { get; set; }
+
+        /// <summary>Copies in and out, like the engine; setting recalculates the bounds.</summary>
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])vertexArray.Clone(); }
+            set
+            {
+                vertexArray = value != null ? (Vector3[])value.Clone() : new Vector3[0];
+                RecalculateBounds();
+            }
+        }
+
+        public int vertexCount
+        {
+            get { return vertexArray.Length; }
+        }
+
+        public int[] triangles
+        {
+            get { return (int[])triangleArray.Clone(); }
+            set { triangleArray = value != null ? (int[])value.Clone() : new int[0]; }
+        }
+
+        public Vector3[] normals
+        {
+            get { return (Vector3[])normalArray.Clone(); }
+            set { normalArray = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
+        }
+
+        public Vector2[] uv
+        {
+            get { return (Vector2[])uvArray.Clone(); }
+            set { uvArray = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
+        }
+
+        public Color[] colors
+        {
+            get { return (Color[])colorArray.Clone(); }
+            set { colorArray = value != null ? (Color[])value.Clone() : new Color[0]; }
+        }
+
+        public void SetVertices(List<Vector3> inVertices)
+        {
+            vertices = inVertices.ToArray();
+        }
+
+        public void RecalculateBounds()
+        {
+            if (vertexArray.Length == 0)
+            {
+                bounds = default;
+                return;
+            }
+            Bounds b = new Bounds(vertexArray[0], Vector3.zero);
+            for (int i = 1; i < vertexArray.Length; i++)
+            {
+                b.Encapsulate(vertexArray[i]);
+            }
+            bounds = b;
+        }
+
+        /// <summary>Vertex normals as the normalized sum of the faces' normals around each vertex.</summary>
+        public void RecalculateNormals()
+        {
+            Vector3[] sums = new Vector3[vertexArray.Length];
+            for (int t = 0; t + 2 < triangleArray.Length; t += 3)
+            {
+                int a = triangleArray[t], b = triangleArray[t + 1], c = triangleArray[t + 2];
+                Vector3 face = Vector3.Cross(vertexArray[b] - vertexArray[a], vertexArray[c] - vertexArray[a]);
+                sums[a] += face;
+                sums[b] += face;
+                sums[c] += face;
+            }
+            for (int i = 0; i < sums.Length; i++)
+            {
+                sums[i] = sums[i].normalized;
+            }
+            normalArray = sums;
+        }
+    }
+}

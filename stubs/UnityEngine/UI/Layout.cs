@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.UI layout: the layout components hold their settings; LayoutRebuilder has nothing to compute here since nothing is drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+    }
+
+    public interface ILayoutIgnorer
+    {
+        bool ignoreLayout { get; }
+    }
+
+    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        public virtual bool ignoreLayout { get; set; }
+        public virtual float minWidth { get; set; } = -1f;
+        public virtual float minHeight { get; set; } = -1f;
+        public virtual float preferredWidth { get; set; } = -1f;
+        public virtual float preferredHeight { get; set; } = -1f;
+        public virtual float flexibleWidth { get; set; } = -1f;
+        public virtual float flexibleHeight { get; set; } = -1f;
+        public virtual int layoutPriority { get; set; } = 1;
+    }
+
+    public abstract class LayoutGroup : UIBehaviour
+    {
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+
+        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
+
+        protected RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing;
+        public bool childForceExpandWidth = true;
+        public bool childForceExpandHeight = true;
+        public bool childControlWidth = true;
+        public bool childControlHeight = true;
+        public bool childScaleWidth;
+        public bool childScaleHeight;
+        public bool reverseArrangement;
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+
+        public FitMode horizontalFit = FitMode.Unconstrained;
+        public FitMode verticalFit = FitMode.Unconstrained;
+    }
+
+    public class AspectRatioFitter : UIBehaviour
+    {
+        public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
+
+        [SerializeField] private float m_AspectRatio = 1f;
+
+        public AspectMode aspectMode = AspectMode.None;
+
+        // Sizes the rect from the ratio for the modes where one side follows the other.
+        public float aspectRatio
+        {
+            get { return m_AspectRatio; }
+            set
+            {
+                m_AspectRatio = value;
+                RectTransform rt = transform as RectTransform;
+                if (rt == null || value <= 0f)
+                {
+                    return;
+                }
+                Rect r = rt.rect;
+                if (aspectMode == AspectMode.WidthControlsHeight)
+                {
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, r.width / value);
+                }
+                else if (aspectMode == AspectMode.HeightControlsWidth)
+                {
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, r.height * value);
+                }
+            }
+        }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+
+        public static void MarkLayoutForRebuild(RectTransform rect)
+        {
+        }
+    }
+}

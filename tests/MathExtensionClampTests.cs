@@ -1,0 +1,13 @@
+using Xunit;
+
+public class MathExtensionClampTests
+{
+    [Fact]
+    public void ClampsBothEndsInclusively()
+    {
+        Assert.Equal(0, MathExtensionClamp.Clamp(-5, 0, 10));
+        Assert.Equal(10, MathExtensionClamp.Clamp(15, 0, 10));
+        Assert.Equal(10, MathExtensionClamp.Clamp(10, 0, 10));
+        Assert.Equal(long.MaxValue - 1, MathExtensionClamp.Clamp(long.MaxValue, 0L, long.MaxValue - 1));
+    }
+}
