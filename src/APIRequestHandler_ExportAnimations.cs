@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Builds command data for a chosen set of animations. With no request body every clip is exported

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using System.Net;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
+using JalveVio.Bottango;
 
 public class APIRequestHandler_GetPlaybackState : APIRequestHandlerBase
 {

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 
 public class APIRequestHandler_Stop : APIRequestHandlerBase
 {

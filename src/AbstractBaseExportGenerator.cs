@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CalveVan;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 using static StudioExport;
 
 /// <summary>

@@ -5,7 +5,6 @@ using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
-using ThreeAxisRotationController = JalveVio.Bottango.UI.ThreeAxisRotationController;
 
 /// <summary>
 /// Shows or hides the colour panel, taking it out of layout while hidden so it leaves no gap.

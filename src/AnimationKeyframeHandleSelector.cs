@@ -396,10 +396,10 @@ public class AnimationKeyframeHandleSelector : MonoBehaviour, IEventResponder
 
     public void HandleEvent(BaseEvent baseEvent)
     {
-        // Refreshes after undo or redo of a handle type change; Mixed stack changes are skipped.
+        // Refreshes after undo or redo of a handle type change; newly added ones are skipped.
         if(baseEvent is UIEvent_UndoStackChanged undoStackChanged && 
             StudioUndo.CommandStateIsOrContainsType<KeyframeHandleTypeChangedCommandState>(undoStackChanged.commandState) &&
-            undoStackChanged.stackChangeType != CommandStateStacks.UndoStackChangeType.Mixed)
+            undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
             UpdateSelectionState();
 

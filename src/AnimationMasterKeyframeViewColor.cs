@@ -73,7 +73,7 @@ public class AnimationMasterKeyframeViewColor : MonoBehaviour, JalveVio.Core.Eve
         UIEvent_UndoStackChanged undoEvent = baseEvent as UIEvent_UndoStackChanged;
         if (undoEvent != null)
         {
-            if(undoEvent.stackChangeType != UIEvent_UndoStackChanged.ChangeType.Pushed)
+            if(undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 List<KeyframeEditedCommandState> editCommandStates = StudioUndo.GetCommandStates<KeyframeEditedCommandState>(undoEvent.commandState);
                 foreach (var state in editCommandStates)

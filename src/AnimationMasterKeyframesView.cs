@@ -258,7 +258,7 @@ public class AnimationMasterKeyframesView : MonoBehaviour, JalveVio.Core.Events.
             // Only undo and redo are handled, because a push happens when an edit is first made
             // and those edits already send their own keyframe events.
             if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(undoEvent.commandState) 
-                && undoEvent.stackChangeType != UIEvent_UndoStackChanged.ChangeType.Pushed)
+                && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 List<KeyframeEditedCommandState> editCommandStates = StudioUndo.GetCommandStates<KeyframeEditedCommandState>(undoEvent.commandState);
 

@@ -4,6 +4,7 @@ using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using JalveVio.Ixdevia.UI;
 
 /// <summary>
 /// Shows simulation results as one coloured strip per articulation joint track, aligned with the

@@ -311,11 +311,11 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
                 UpdateValidState(true);
                 break;
             case UIEvent_UndoStackChanged event_UndoStackChanged:
-                // Colours refresh when track add or remove commands enter the stack, but not when
-                // they are removed from it.
+                // Colours refresh when track add or remove commands are undone or redone, but not
+                // when they first enter the stack.
                 if ((StudioUndo.CommandStateIsOrContainsType<AnimationTracksRemovedCommandState>(event_UndoStackChanged.commandState) ||
                         StudioUndo.CommandStateIsOrContainsType<AnimationTrackAddedCommandState>(event_UndoStackChanged.commandState)) &&
-                        event_UndoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Removal) {
+                        event_UndoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
                     this.UpdateColors();
                 }
                 break;

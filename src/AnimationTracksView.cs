@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Ixdevia.UI;
 
 /// <summary>
 /// Row view for the tracks of the selected animation clip. Every lookup builds a new

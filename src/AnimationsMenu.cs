@@ -134,8 +134,8 @@ public class AnimationsMenu : BaseMenu, ITreeViewViewProvider {
             treeView.SetSelection(new List<TonicTreeViewItem> { selectedItem});
         } else if(baseEvent is UIEvent_UndoStackChanged undoChanged) {
             // After undo or redo of a reorder, the tree index is resynced from the clip's current
-            // position; a cleared stack moves nothing.
-            if(undoChanged.commandState is AnimatonClipIndexChangedCommandState &&  undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Cleared) {
+            // position.
+            if(undoChanged.commandState is AnimatonClipIndexChangedCommandState &&  undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
                 int newIndex = AnimationManager.Instance.animationClips.IndexOf((undoChanged.commandState as AnimatonClipIndexChangedCommandState).clip);
                 Debug.Log("new index is "+ newIndex);
                 TonicTreeViewItem item = treeView.GetItem(new AnimationsCellDataItem((undoChanged.commandState as AnimatonClipIndexChangedCommandState).clip));

@@ -4,7 +4,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
-using JalveVio.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -90,12 +89,12 @@ public class AnimationsMenuCell : TonicTreeViewItemView, IEventResponder {
         if (baseEvent is UIEvent_UndoStackChanged undoChanged) {
             // GetCommandState also finds states nested in a wrapper, so renames inside combined
             // undo entries refresh the label.
-            if (StudioUndo.GetCommandState<AnimationClipNameChangedCommandState>(undoChanged.commandState) != null && undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Cleared) {
+            if (StudioUndo.GetCommandState<AnimationClipNameChangedCommandState>(undoChanged.commandState) != null && undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
                 if(StudioUndo.GetCommandState<AnimationClipNameChangedCommandState>(undoChanged.commandState).clip == clip) {
                     animationName.text = clip.name;
                 }
             }
-            if (StudioUndo.GetCommandState<AnimatonClipLoopingChangedCommandState>(undoChanged.commandState) != null && undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Cleared) {
+            if (StudioUndo.GetCommandState<AnimatonClipLoopingChangedCommandState>(undoChanged.commandState) != null && undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
                 if (StudioUndo.GetCommandState<AnimatonClipLoopingChangedCommandState>(undoChanged.commandState).clip == clip) {
                     // Undo and redo restore clip.loop, so the toggle is reset from the clip rather
                     // than from the state.

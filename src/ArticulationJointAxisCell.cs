@@ -58,7 +58,7 @@ public class ArticulationJointAxisCell : BaseMenu
         {
             // Push is skipped because SetAxis already refreshes itself. Undo and redo change the
             // joint outside the dropdown, so it must be resynced.
-            if (StudioUndo.CommandStateIsOrContainsType<JointAxisChangedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Push)
+            if (StudioUndo.CommandStateIsOrContainsType<JointAxisChangedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateAxis();
             }

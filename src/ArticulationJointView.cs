@@ -7,7 +7,6 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.ArticulationView;
 using JalveVio.Bottango.UI;
-using JalveVio.Core.Collections;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -406,13 +405,13 @@ public class ArticulationJointView : PartView
             // Only undo and redo refresh the transform; on Do the drag itself has already moved
             // the joint.
             if (StudioUndo.CommandStateIsOrContainsType<JointOffsetChangedCommandState>(commandEvent.commandState)
-                && commandEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Do)
+                && commandEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateTransformToExpectedForMovement();
             }
 
             if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainNodeConfigurationChanged>(commandEvent.commandState)
-                && commandEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Do)
+                && commandEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 if(articulationJoint.associatedNode != null && articulationJoint.associatedNode.parentChain.configType == PhysicsChain.ConfigType.Advanced)
                     viewModel.UpdateCenterOfMassPosition(articulationJoint.associatedNode.configuration.CenterOfMass);

@@ -2,6 +2,7 @@ using System.Linq;
 using CalveVan;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Brings a kit project up to its bundled template: adds missing parts by name and copies template

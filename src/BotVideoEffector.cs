@@ -1,7 +1,6 @@
 using CalveVan;
 using Newtonsoft.Json;
 using System;
-using JalveVio.Core.Utils;
 using UnityEngine;
 
 public class BotVideoEffector : BotMediaEffector

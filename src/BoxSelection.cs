@@ -1,4 +1,3 @@
-using Bottango;
 using System.Collections.Generic;
 using JalveVio.Bottango.UI;
 using JalveVio.Bottango.Articulation;

@@ -86,7 +86,7 @@ public class ClipAnimationMarkers : MonoBehaviour, IEventResponder
                 break;
             // Repositions on any undo stack change for marker edits other than a command being
             // added.
-            case UIEvent_UndoStackChanged undoEvent when StudioUndo.CommandStateIsOrContainsType<AnimationMakerEditedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UndoStackChangeType.CommandAddedToStack:
+            case UIEvent_UndoStackChanged undoEvent when StudioUndo.CommandStateIsOrContainsType<AnimationMakerEditedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added:
                 UpdateAllMarkerPositions();
                 break;
         }

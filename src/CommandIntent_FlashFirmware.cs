@@ -71,12 +71,12 @@ public class CommandIntent_FlashFirmware :
         }
 
         IExecutableCommand executableCommand = null;
-        // Any other communication type returns null, so the flash only runs over the serial and
-        // relay links.
+        // Any other communication type returns null, so the flash only runs over the serial,
+        // networked and relay links.
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
             {
                 if (flashState == FlashState.Start)
@@ -113,7 +113,7 @@ public class CommandIntent_FlashFirmware :
                 }
                 else
                 {
-                    string checksumStr = hexDataUtil.GetChecksum();
+                    string checksumStr = hexDataUtil.GetChecksum().ToString();
                     executableCommand = new ExecutableCommand_CalveVanAPI(NAME, this, SERIAL_API_UPDATE_OTA, SERIAL_API_UPDATE_OTA_END, checksumStr);
                     // The end request is the last transmission, so sending is finished here while
                     // the reply is still awaited.

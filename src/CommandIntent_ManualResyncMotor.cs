@@ -40,8 +40,8 @@ public class CommandIntent_ManualResyncMotor : AbstractBaseCommandIntent
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // Only move sends the numeric syncValue. The other types send a fixed keyword

@@ -31,8 +31,8 @@ public class CommandIntent_RegisterColorEventCaster :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // Each channel scales from 0..1 to 0..255, for example 1.0 to 255 and 0.2 to

@@ -25,8 +25,8 @@ public class CommandIntent_RegisterCurvedEventCaster :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // Precision is read from the configuration, which must be a

@@ -30,8 +30,8 @@ public class CommandIntent_RegisterCustomMotor :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // StartSignal is invoked when the command is built, so the starting signal

@@ -30,8 +30,8 @@ public class CommandIntent_RegisterI2CServo :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // StartPWM is invoked at build time, so the value sent is the one current when

@@ -30,8 +30,8 @@ public class CommandIntent_RegisterOnOffEventCaster :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // getStartOn is read at build time. Without a pin, 255 is sent in its place.

@@ -30,8 +30,8 @@ public class CommandIntent_RegisterPinStepper :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // The four pins go first in Pin0 to Pin3 order, then the counter and clockwise

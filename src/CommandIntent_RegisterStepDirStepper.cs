@@ -30,8 +30,8 @@ public class CommandIntent_RegisterStepDirStepper :
         IExecutableCommand executableCommand = null;
         switch (communicationType)
         {
-            case SerialCommunicationType.Serial_9600:
-            case SerialCommunicationType.Serial_14400:
+            case SerialCommunicationType.Serial:
+            case SerialCommunicationType.NetworkedSockets:
             case SerialCommunicationType.Relay:
                 {
                     // ClockwiseIsLow sets which direction-pin level means clockwise.

@@ -1,15 +1,9 @@
 using DG.Tweening;
 using Newtonsoft.Json;
 using TMPro;
-using JalveVio.Bottango.Animation;
-using JalveVio.Bottango.AnimationGraph;
-using JalveVio.Bottango.Interconnect;
-using JalveVio.Bottango.Services;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Video;
 using JalveVio.Core;
 using JalveVio.Core.Events;
-using JalveVio.Bottango.Utility;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using TMPro;
-using JalveVio.Bottango.Animation;
 using JalveVio.Core.Events;
 
 /// <summary>

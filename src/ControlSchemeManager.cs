@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using JalveVio.Bottango.Data;
 using JalveVio.Core.Events;
-using UI.ControlMapping;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

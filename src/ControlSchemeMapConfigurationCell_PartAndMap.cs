@@ -5,8 +5,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using JalveVio.Bottango.Animation;
-using JalveVio.Core.Managers;
 
 /// <summary>
 /// This component has empty Start and Update methods and does nothing at runtime.

@@ -1,4 +1,4 @@
-using JalveVio.Bottango.Animation;
+using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;

@@ -1,4 +1,3 @@
-using JalveVio.Core.Util.Tween;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -3,7 +3,6 @@ using TMPro;
 using JalveVio.Bottango;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
-using JalveVio.Bottango.SerialHandling;
 using UnityEngine;
 using JalveVio.Bottango.UI;
 using JalveVio.Bottango.Articulation;

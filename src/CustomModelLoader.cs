@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Bottango;
 using Ixdevia.Builder;
-using Bottango.UI;
 using JalveVio.Bottango.UI;
-using JalveVio.Core.ConnectionMonitoring;
 using JalveVio.Core.Events;
 using TriLib;
 using UnityEngine;

@@ -211,11 +211,11 @@ public class DopeMarkersView : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_UndoStackChanged stackChange)
         {
-            // Only undo and other non-redo changes that include an edited-marker command move
+            // Only undo and redo of changes that include an edited-marker command move
             // markers here, since the marker frames may have been restored without a per-track
             // change event.
             if (StudioUndo.CommandStateIsOrContainsType<AnimationMakerEditedCommandState>(stackChange.commandState) &&
-                stackChange.stackChangeType != StackChangeType.Redone)
+                stackChange.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateAllMarkerPositions();
             }

@@ -3,6 +3,7 @@ using CalveVan;
 using TMPro;
 using UnityEngine.UI;
 using JalveVio.Bottango.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// One selectable connection type in the driver connection-type modal. Configure decides whether

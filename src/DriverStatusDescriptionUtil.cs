@@ -1,4 +1,5 @@
 using CalveVan;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Builds the user-facing explanation for a controller's connection status.

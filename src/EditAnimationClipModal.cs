@@ -4,7 +4,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
-using JalveVio.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,6 +2,7 @@ using CalveVan;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Part that drives hardware through a serial controller, with live state, pin conflict checks and

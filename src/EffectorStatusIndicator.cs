@@ -1,6 +1,7 @@
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Maps effector status to a light colour; any status not listed falls back to red.

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// The base class used for all event casters in Bottango.

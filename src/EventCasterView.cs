@@ -31,7 +31,7 @@ public abstract class EventCasterView : PartView
         boxCollider.size = new Vector3(0.2f / scale, 1f / scale, 0.01f / scale);
         partColliders = new List<Collider>() { boxCollider };
 
-        modelParent.gameObject.AddComponent<StudioBillboard>().target = CameraControl.Instance.GetCamera().transform;
+        modelParent.gameObject.AddComponent<JalveVio.Ixdevia.UI.StudioBillboard>().target = CameraControl.Instance.GetCamera().transform;
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using DG.Tweening;
 using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango;
-using JalveVio.Bottango.Helpers;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
@@ -132,7 +131,7 @@ public class EventHomeConfigurationCell : BaseMenu
 
             if (StudioUndo.CommandStateIsOrContainsType<OnOffEventCasterHomeOnCommandState>(eventAsUndo.commandState))
             {
-                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.ChangeType.NewlyStoredCommand)
+                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     // After an undo or redo, the toggle is redrawn from the restored value, with
                     // animation.

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
-using JalveVio.Bottango.Helpers;
 
 /// <summary>
 /// Edits a custom event's output pin. A null pin means the pin is not driven. Trigger casters also
@@ -235,7 +234,7 @@ public class EventPinCell : BaseMenu
             // animation. Newly stored commands are skipped.
             if (StudioUndo.CommandStateIsOrContainsType<CustomEventPinChangedCommandState>(eventAsUndo.commandState))
             {
-                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.ChangeType.NewlyStoredCommand)
+                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     Draw(true);
                 }
@@ -243,7 +242,7 @@ public class EventPinCell : BaseMenu
 
             if (StudioUndo.CommandStateIsOrContainsType<CustomEventTriggerIsHighChangedCommandState>(eventAsUndo.commandState))
             {
-                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.ChangeType.NewlyStoredCommand)
+                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     Draw(true);
                 }

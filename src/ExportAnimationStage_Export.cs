@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Final stage: picks the output format and, for code, lists each controller's generated data size.

@@ -2,6 +2,7 @@ using CalveVan;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using JalveVio.Bottango;
 
 
 /// <summary>

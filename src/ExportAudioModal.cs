@@ -9,6 +9,7 @@ using CalveVan;
 using JalveVio.Bottango.UI;
 using System.Collections.Concurrent;
 using System.IO;
+using JalveVio.Bottango;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using CalveVan;
 using System;
 using UnityEngine;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Editor;
 
 /// <summary>
 /// Owns a SerialController on one port during a search. It closes once modules are received or the

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.ExceptionHandling.Dispatch;
-using JalveVio.Bottango.ExceptionHandling;
-using JalveVio.Bottango.Services;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,7 +22,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
     [SerializeField] private RectTransform selectionContainer;
     [SerializeField] private RectTransform dragContainer;
 
-    [SerializeField] private ConsolidatedTrackHandleCellsView handlesCellView;
+    [SerializeField] private JalveVio.Ixdevia.UI.ConsolidatedTrackHandleCellsView handlesCellView;
     [SerializeField] private OptimizedLineListRenderer lineListRenderer;
 
     [SerializeField] private float handleSize;
@@ -46,7 +43,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
     /// </summary>
     bool dragDidInit = false;
 
-    private ConsolidatedGraphTrackKeyframesView graphTrackView;
+    private JalveVio.Ixdevia.UI.ConsolidatedGraphTrackKeyframesView graphTrackView;
     private BotKeyframe handleDraggedKeyframe;
     private bool handleDraggedInTangent;
     /// <summary>
@@ -65,7 +62,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
     }
 
     public void Configure(
-        ConsolidatedGraphTrackKeyframesView graphTrackView)
+        JalveVio.Ixdevia.UI.ConsolidatedGraphTrackKeyframesView graphTrackView)
     {
         this.graphTrackView = graphTrackView;
         handlesCellView.transform.SetParent(handleParent);
@@ -132,7 +129,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
         foreach (var key in keyframes)
         {
             // A keyframe that is not a MovementKeyframe is passed on as null.
-            GraphHandleView handleView = new GraphHandleView(key as MovementKeyframe, this, timeStampView);
+            JalveVio.Ixdevia.UI.GraphHandleView handleView = new JalveVio.Ixdevia.UI.GraphHandleView(key as MovementKeyframe, this, timeStampView);
 
             handleViews.Add(key, handleView);
         }
@@ -403,7 +400,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
         return new Vector2(graphTrackView.xSpacing * keyframe.Frame, Mathf.Lerp(yMinMax.x, yMinMax.y, keyframe.Movement));
     }
 
-    public List<GraphHandleView> GetAllCurrentHandleView()
+    public List<JalveVio.Ixdevia.UI.GraphHandleView> GetAllCurrentHandleView()
     {
         return handleViews.Values.ToList();
     }
@@ -447,5 +444,5 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
 
     #endregion Standard Interaction Interface
 
-    Dictionary<BotKeyframe, GraphHandleView> handleViews = new Dictionary<BotKeyframe, GraphHandleView>();
+    Dictionary<BotKeyframe, JalveVio.Ixdevia.UI.GraphHandleView> handleViews = new Dictionary<BotKeyframe, JalveVio.Ixdevia.UI.GraphHandleView>();
 }

@@ -2,9 +2,6 @@ using CalveVan;
 using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.ExceptionHandling.Dispatch;
-using JalveVio.Bottango.ExceptionHandling;
-using JalveVio.Bottango.Services;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -32,12 +29,12 @@ public class GraphTrackLinesView : MonoBehaviour
 
     #region Standard Track Editor Methods
 
-    private ConsolidatedGraphTrackKeyframesView graphTrackView;
+    private JalveVio.Ixdevia.UI.ConsolidatedGraphTrackKeyframesView graphTrackView;
     private Vector2 yMinMax;
 
     private const int MAX_VTRX_PER_RENDERER = 60000;
 
-    public void Configure(ConsolidatedGraphTrackKeyframesView graphTrackView)
+    public void Configure(JalveVio.Ixdevia.UI.ConsolidatedGraphTrackKeyframesView graphTrackView)
     {
         this.graphTrackView = graphTrackView;
     }

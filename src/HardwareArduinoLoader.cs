@@ -10,6 +10,7 @@ using System.Collections;
 using CielaSpike;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Scene singleton that runs one driver firmware upload at a time. The uploaders report from other

@@ -8,6 +8,8 @@ using JalveVio.Core.UI;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango.UI;
+using JalveVio.Bottango;
 
 public class HardwareLogMenu : MonoBehaviour, IEventResponder
 {

@@ -1,5 +1,4 @@
 using CalveVan;
-using TCPConnectionEditor;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using JalveVio.Ixdevia.UI;
@@ -16,9 +15,9 @@ public class HardwareMenu : BaseMenu
     [SerializeField] private GameObject statusGroup;
     [SerializeField] private GameObject configureGroup;
     [SerializeField] private GameObject logGroup;
-    [SerializeField] private ModeTab statusTab;
-    [SerializeField] private ModeTab configureTab;
-    [SerializeField] private ModeTab logTab;
+    [SerializeField] private JalveVio.Bottango.UI.ModeTab statusTab;
+    [SerializeField] private JalveVio.Bottango.UI.ModeTab configureTab;
+    [SerializeField] private JalveVio.Bottango.UI.ModeTab logTab;
     [SerializeField] private GameObject configureNose;
     [SerializeField] private GameObject logNose;
     [SerializeField] private GameObject statusNose;
@@ -36,7 +35,7 @@ public class HardwareMenu : BaseMenu
         statusMenu.Configure();
         portsList.Configure();
         driversList.Configure();
-        driverDetails.Configure(SerialCommsManager.Instance.GetDefaultController());
+        driverDetails.Configure(JalveVio.Bottango.SerialCommsManager.Instance.GetDefaultController());
         driverLogMenu.Configure();
 
     }
@@ -54,10 +53,10 @@ public class HardwareMenu : BaseMenu
     {
         // Selection is announced before the undo state is recorded, and the undo state stores the
         // new controller's list index for restoring its position.
-        var controller = SerialCommsManager.Instance.CreateController("New Driver");
-        EventsManager.Instance.SendEvent(new UIEvent_ControllerSelected(controller));
+        var controller = JalveVio.Bottango.SerialCommsManager.Instance.CreateController("New Driver");
+        EventsManager.Instance.SendEvent(new JalveVio.Bottango.UI.UIEvent_ControllerSelected(controller));
 
-        ControllerCreatedCommandState createNew = new ControllerCreatedCommandState(controller, SerialCommsManager.Instance.GetAllControllers().IndexOf(controller), false);
+        ControllerCreatedCommandState createNew = new ControllerCreatedCommandState(controller, JalveVio.Bottango.SerialCommsManager.Instance.GetAllControllers().IndexOf(controller), false);
         StudioUndo.Instance.RegisterCommandState(createNew);
     }
 

@@ -7,6 +7,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Cell for one bridge driver, listing every other controller whose metadata names it as their

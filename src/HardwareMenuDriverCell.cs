@@ -4,6 +4,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Row for one motor driver in the list, tracking selection through selection events rather than

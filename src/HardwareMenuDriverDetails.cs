@@ -7,6 +7,7 @@ using JalveVio.Core.CoreAnimation;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Details panel for the selected driver; forwards configuration to each section and swaps

@@ -4,6 +4,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Advanced section showing baud rate and max message length for the driver's communication type.

@@ -1,4 +1,3 @@
-using BotTangoDynamixel;
 using CalveVan;
 using TMPro;
 using JalveVio.Bottango.UI;
@@ -6,6 +5,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// UI for setting the curve playback strategy on a controller
@@ -366,7 +366,7 @@ public class HardwareMenuDriverDetails_Advanced_CurveHandling : MonoBehaviour, I
     {
         if (baseEvent is UIEvent_UndoStackChanged undoChanged && (undoChanged.commandState is ControllerPrecisionChangedCommandState))
         {
-            if (undoChanged.stackChangeType != UndoStackChangeType.Push)
+            if (undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 signalPrecisionDropdown.SetValueWithoutNotify((int)selectedMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.driverSignalPrecision);
             }

@@ -1,12 +1,11 @@
-using BotTangoDynamixel;
 using CalveVan;
 using TMPro;
-using JalveVio.Bottango.ShadedLine;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// General UI for setting controller/driver behaviour:
@@ -67,12 +66,12 @@ public class HardwareMenuDriverDetails_Advanced_DriverDetails : MonoBehaviour, I
         // Undo and redo set the toggle with notify true, so the toggle's own handler may run
         // again.
         if (baseEvent is UIEvent_UndoStackChanged undoChanged
-                && undoChanged.commandState is ControllerLiveOnLaunchChangedCommandState && undoChanged.stackChangeType != UndoStackChangeType.Push)
+                && undoChanged.commandState is ControllerLiveOnLaunchChangedCommandState && undoChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
             driverLiveOnLaunchToggle.SetState(selectedMetaData.LiveOnLaunch, true);
         }
         else if (baseEvent is UIEvent_UndoStackChanged undoChangedDynamixel
-                && undoChangedDynamixel.commandState is ControllerDynamixeVerboseLogCommandState && undoChangedDynamixel.stackChangeType != UndoStackChangeType.Push)
+                && undoChangedDynamixel.commandState is ControllerDynamixeVerboseLogCommandState && undoChangedDynamixel.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
             // This cast assumes the current metadata is Dynamixel metadata.
             dynamixelVerboseLogToggle.SetState((selectedMetaData.communicationTypeMetaData as SerialCommunicationType_Dynamixel_MetaData).verboseLog, true);

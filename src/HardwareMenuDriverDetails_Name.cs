@@ -5,6 +5,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Detail-panel section that edits the selected controller's name and shows its connection type,

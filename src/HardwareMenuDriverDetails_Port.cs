@@ -12,6 +12,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Settings section for one controller's connection: shows and edits USB strategy, port, network
@@ -647,9 +648,9 @@ public class HardwareMenuDriverDetails_Port : MonoBehaviour, IHardwareMenuDriver
 			}
 			UIEvent_UndoStackChanged clearEvent = baseEvent as UIEvent_UndoStackChanged;
 			if (clearEvent != null) {
-				// Redraws on strategy changes from the undo stack, but not when the change is an
-				// undo.
-				if (clearEvent.commandState is ControllerSearchTypeChangedCommandState && clearEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.UndoPerformed) {
+				// Redraws on strategy changes from the undo stack, but not when the change is first
+				// added.
+				if (clearEvent.commandState is ControllerSearchTypeChangedCommandState && clearEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
 					Draw(true, true);
 				}
 				return;

@@ -3,6 +3,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 
 /// <summary>

@@ -6,6 +6,7 @@ using DG.Tweening;
 using JalveVio.Core.UI;
 using CalveVan;
 using JalveVio.Bottango.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Upload button and progress display for one selected controller; it follows the shared loader's

@@ -6,6 +6,7 @@ using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Keeps one cell per SerialController from the comms manager, adding and removing cells to match

@@ -4,8 +4,8 @@ using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
-using Debug = JalveVio.Debug;
 
 /// <summary>
 /// Holds the global live switch and the undoable "live on launch" option for the hardware menu.

@@ -7,8 +7,8 @@ using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
-using Debug = JalveVio.Debug;
 
 /// <summary>
 /// One USB port row; it shows the live controller on that port and takes part in port indication,

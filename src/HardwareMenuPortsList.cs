@@ -6,8 +6,8 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango;
 
-using Debug = JalveVio.Debug;
 
 /// <summary>
 /// Polls the system every half second and keeps port cells and bridge cells in step with the ports

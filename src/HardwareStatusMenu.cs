@@ -4,7 +4,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;
-using static JalveVio.Core.UI.ButtonWithIcon;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Lists one driver cell per connected controller, rebuilt whenever a controller is created or

@@ -4,6 +4,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// One row for a controller: its live toggle, last port, and one child cell for each motor, event

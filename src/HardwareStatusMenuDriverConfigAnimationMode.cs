@@ -5,6 +5,7 @@ using JalveVio.Core.UI;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Switches a toggleable board between live USB control and playing exported animations.

@@ -1,6 +1,7 @@
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Shows how a controller is connected, its status, and for Bolt projects a button to reset to USB.

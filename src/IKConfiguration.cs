@@ -6,7 +6,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Bottango;
 using JalveVio.Core.Events;
-using JalveVio.Core.Media;
 using JalveVio.Core.UI;
 
 /// <summary>

@@ -73,7 +73,7 @@ public interface ILiveControlMap
     /// Must be paired with FinalizeAtRecordingEnd. The expected time is null when the recording
     /// length is unknown.
     /// </summary>
-    void InitializeForRecordingWillBegin(IAnimatableDriverTarget overrideStartTarget, long? expectedRecordingTime);
+    void InitializeForRecordingWillBegin(IAnimatableDriverTarget overrideStartTarget = null, long? expectedRecordingTime = null);
     void FinalizeAtRecordingEnd();
     ILiveControlAxis liveControlAxis { get; }
 

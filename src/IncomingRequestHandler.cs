@@ -1,4 +1,5 @@
 using UnityEngine;
+using JalveVio.Bottango;
 
 
 /// <summary>

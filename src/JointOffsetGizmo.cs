@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.CalveVan;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using CalveVan;
 using static ArticulationJoint;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using JalveVio.Bottango.Animation.Resources;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -7,7 +6,7 @@ using JalveVio.Core.Transitionable;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class JointOffsetsPanelSpawner : BottomConfigurationPanelSpawner
+public class JointOffsetsPanelSpawner : JalveVio.Core.UI.BottomConfigurationPanelSpawner
 {
     /// <summary>
     /// Set while a target pose is being chosen so ShouldBeShown keeps the panel hidden until that
@@ -101,7 +100,7 @@ public class JointOffsetsPanelSpawner : BottomConfigurationPanelSpawner
 
     protected override void UpdateCloneWithNewSelection(Part selectedItem)
     {
-        (clone as JointOffsetsPanel).UpdateSelectedJoint();
+        (clone as JalveVio.Core.UI.JointOffsetsPanel).UpdateSelectedJoint();
         // Runs after the clone refreshes so the height matches the new joint's motor state.
         UpdateSize();
     }

@@ -22,7 +22,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
     public static KeyframeDragHandler Instance { get { if (_instance == null) { _instance = FindObjectOfType<KeyframeDragHandler>(); } return _instance; } }
 
     [SerializeField] private TimeStampView timeStampView = null;
-    [SerializeField] private AnimationKeyframesView_Graph graphView = null;
+    [SerializeField] private JalveVio.Ixdevia.UI.AnimationKeyframesView_Graph graphView = null;
 
     /// <summary>
     /// Indexed by frame, sized durationInFrames + 1 so that frames 0 through the last frame

@@ -1,4 +1,3 @@
-using Bottango.Core.Util;
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;

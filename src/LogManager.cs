@@ -4,6 +4,7 @@ using System.Diagnostics;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using JalveVio.Bottango;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

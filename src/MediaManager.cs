@@ -7,12 +7,10 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Core.Utility;
-using JalveVio.Core.Utility.PersistantPath;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Owns every imported audio and video track as a BotMediaEffector, turns media files into Unity

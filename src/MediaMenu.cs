@@ -7,8 +7,8 @@ using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Core;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// A menu that lists the project's media tracks and custom models.

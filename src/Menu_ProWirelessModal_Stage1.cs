@@ -7,6 +7,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Reconfigures the first controller to accept only a board named "SOLAR" and waits until it

@@ -7,6 +7,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Creates a second controller restricted to a board named "NOVA" and waits for it to connect.

@@ -5,6 +5,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// One step of the wireless setup wizard, run as a state machine that DrawState advances once per

@@ -4,6 +4,7 @@ using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
 using JalveVio.Bottango.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Lists the serial ports found and rescans once a second while open, so that boards being plugged

@@ -6,6 +6,7 @@ using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
 using JalveVio.Bottango.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Board picker for firmware upload. It points to a recommended board when the connected hardware

@@ -5,7 +5,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Bottango;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
-using JalveVio.Core.Media;
 
 /// <summary>
 /// Shows the lock state of a part, or for imported models a missing-file or lost-connection notice

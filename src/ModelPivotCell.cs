@@ -4,15 +4,9 @@ using JalveVio.Core;
 using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
-using JalveVio.Core.Platforms;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
-using JalveVio.SharedLibrary.Project;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Core.Utilities;
-using JalveVio.Input;
-using JalveVio.Input.Mapping;
-using Models = JalveVio.Input.Mapping.Models;
 
 /// <summary>
 /// Panel that edits the pivot position and rotation offset stored on the custom model media for one

@@ -3,7 +3,6 @@ using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
-using JalveVio.core;
 using UnityEngine;
 
 /// <summary>

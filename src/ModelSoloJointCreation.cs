@@ -4,7 +4,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
-using JalveVio.core;
 using UnityEngine;
 
 /// <summary>

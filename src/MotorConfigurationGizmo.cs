@@ -2,14 +2,11 @@ using DG.Tweening;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using JalveVio.Bottango.Animation;
-using JalveVio.Bottango.Animation.Resources;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
-using JalveVio.Core.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -422,7 +422,7 @@ public class MotorConfigurationPanel : BaseMenu
             // After undo of a signal change the motor is re-driven to home if Home is selected;
             // redo is skipped.
             if (StudioUndo.CommandStateIsOrContainsType<MotorSignalsChangedCommandState>(undoEvent.commandState)
-                && undoEvent.stackChangeType != StudioUndo.StackChangeType.Redo
+                && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added
                 && currentGizmoState == GizmoState.Home)
             {
                 DriveToStateValue(GizmoState.Home);

@@ -248,7 +248,7 @@ public class MotorPostProcessorCell : BaseMenu
         // Refreshes only on undo or redo of an add command, not when the state is first added,
         // because the select handler has already redrawn.
         if (baseEvent is UIEvent_UndoStackChanged undoStackEvent
-             && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangReason.StateAdded
+             && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added
              && StudioUndo.CommandStateIsOrContainsType<PostProcessorAddedCommandState>(undoStackEvent.commandState))
         {
             UpdateConfigState();

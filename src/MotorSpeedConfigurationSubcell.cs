@@ -3,15 +3,9 @@ using UnityEngine.UI;
 using JalveVio.Core;
 using JalveVio.Bottango;
 using JalveVio.Core.UI;
-using JalveVio.Core.Platforms;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
-using JalveVio.SharedLibrary.Project;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Core.Utilities;
-using JalveVio.Input;
-using JalveVio.Input.Mapping;
-using Models = JalveVio.Input.Mapping.Models;
 
 /// <summary>
 /// Max speed is committed only when focus ends, so typing does not change the motor on each

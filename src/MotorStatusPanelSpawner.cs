@@ -5,7 +5,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Core.UI;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Bottango.UIAL;
 
 /// <summary>
 /// Shows the motor status panel while a motor or event caster is the single selection in Configure

@@ -1,4 +1,3 @@
-using DG.Tweening.Plugins;
 using System;
 using TMPro;
 using JalveVio.Bottango.Articulation;
@@ -6,6 +5,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 using static CommandIntent_ManualResyncMotor;
 
 /// <summary>

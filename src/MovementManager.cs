@@ -8,6 +8,7 @@ using System.Runtime;
 using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
+using JalveVio.Bottango;
 
 /// <summary>
 /// A singleton that handles the playback of movements for in the Bottango application.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalveVio.Bottango.Extensions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Sprites;

@@ -3,6 +3,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango.UI;
 
 /// <summary>
 /// Dims the screen in Media and Hardware modes and clears the dimming in the other modes.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Holds a PartHolder snapshot so a deleted part can be rebuilt on redo.

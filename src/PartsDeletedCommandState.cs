@@ -4,6 +4,7 @@ using CalveVan;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Undo step for deleting parts. Every dictionary holds a link the delete cut, keyed by the object

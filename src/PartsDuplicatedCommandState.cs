@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Undo step for duplicating parts. Apply recreates the copies and Revert deletes them again.

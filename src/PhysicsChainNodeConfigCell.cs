@@ -5,14 +5,9 @@ using JalveVio.Core;
 using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
-using JalveVio.Core.Platforms;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
-using JalveVio.SharedLibrary.Project;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Core.Utilities;
-using JalveVio.Input;
-using Models = JalveVio.Input.Mapping.Models;
 
 /// <summary>
 /// Edits physics settings for one node of a physics chain. The chain's config type chooses the

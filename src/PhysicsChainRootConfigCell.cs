@@ -4,7 +4,6 @@ using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.Model;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -320,28 +319,28 @@ public class PhysicsChainRootConfigCell : BaseMenu
 
         if (baseEvent is UIEvent_UndoStackChanged undoEvent)
         {
-            // Undo changes caused by a simulation reset are ignored here. Each branch returns, so
+            // Newly added commands are ignored here. Each branch returns, so
             // a compound command refreshes only for the first matching type.
-            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsAdded>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.SimulationReset)
+            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsAdded>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateRemoveJointsButton();
                 return;
             }
 
-            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsRemoved>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.SimulationReset)
+            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsRemoved>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateRemoveJointsButton();
                 return;
             }
 
-            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainNodeConfigurationChanged>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.SimulationReset)
+            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainNodeConfigurationChanged>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateSlider();
                 UpdateDetails();
                 return;
             }
 
-            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainConfigurationTypeChanged>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.SimulationReset)
+            if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainConfigurationTypeChanged>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateView();
                 return;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.IK;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.Serialization;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;

@@ -6,7 +6,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Core.UI;
 using JalveVio.Bottango;
 using JalveVio.Core.Events;
-using JalveVio.Core.Media;
 
 /// <summary>
 /// Lists one mixer's target poses as a reorderable tree, with add, remove and index changes all

@@ -2,7 +2,6 @@ using DG.Tweening;
 using RTG;
 using System.Collections.Generic;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,8 @@
-using HardwareArduinoLoader;
 using TMPro;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Turns on or off the wireless kit made of two boards. More than one controller means wireless

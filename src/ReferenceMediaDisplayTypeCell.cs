@@ -55,7 +55,7 @@ public class ReferenceMediaDisplayTypeCell : BaseMenu
         // which already shows it.
         if (baseEvent is UIEvent_UndoStackChanged undoStackEvent
             && StudioUndo.CommandStateIsOrContainsType<ReferenceMediaDisplayTypeCommandState>(undoStackEvent.commandState)
-            && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangReason.StateAdded)
+            && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
             displayTypeDropdown.SetValueWithoutNotify((int)referenceMedia.displayType);
         }

@@ -93,7 +93,7 @@ public class ReferenceMediaTargetMediaCell : BaseMenu
 
         if (baseEvent is UIEvent_UndoStackChanged undoStackEvent
             && StudioUndo.CommandStateIsOrContainsType<ReferenceMediaPrefferedVideoCommandState>(undoStackEvent.commandState)
-            && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangReason.StateAdded)
+            && undoStackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
             UpdateDropdown();
         }

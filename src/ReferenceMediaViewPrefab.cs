@@ -15,7 +15,7 @@ public class ReferenceMediaViewPrefab : MonoBehaviour
     [SerializeField] private Canvas canvas;
     [SerializeField] private RawImage image;
     [SerializeField] private TransitionableObject selection;
-    [SerializeField] private StudioBillboard billboard;
+    [SerializeField] private JalveVio.Ixdevia.UI.StudioBillboard billboard;
     [SerializeField] private CanvasGroup overallCanvasGroup;
 
     private ReferenceMedia referenceMedia;

@@ -2,7 +2,6 @@ using JalveVio.Bottango;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
 using UnityEngine;
-using JalveVio.Core.Elements.UI;
 using JalveVio.Core.UI;
 
 /// <summary>

@@ -8,6 +8,7 @@ using JalveVio.Bottango.Articulation;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Receives driver callbacks, which may arrive off the main loop, and turns most of them into
@@ -52,7 +53,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 		serialTimeEvents.Enqueue(delegate
 		{
 			SerialControllerMetaData controllerData = SerialCommsManager.Instance.GetMetaDataForController(controller);
-			Utils.Log("sucessful handshake on controller with name: " + controllerData.Name, controller);
+			Utils.Log("sucessful handshake on controller with name: " + controllerData.Name, controller, LogLevel.Info);
 			controllerData.LastSuccessfulPort = controllerData.LastOpenedPort;
 			controllerData.DriverVersion = driverVersion;
 			controllerData.DriverVersionGood = true;
@@ -83,7 +84,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 	{
 		serialTimeEvents.Enqueue(delegate
 		{
-			Utils.Log("Handshake Timeout on: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name + ". Continuing to try and connect...", source);
+			Utils.Log("Handshake Timeout on: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name + ". Continuing to try and connect...", source, LogLevel.Info);
 			UpdateStatus(source, SerialControllerStatus.HandshakeTimedOut);
 		});
 	}
@@ -114,7 +115,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 	{
 		// The log is written at once on the calling thread; only the status change and stopping of
 		// peers wait for the main loop.
-		Utils.Log("listen only reported on controller with name: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name, source);
+		Utils.Log("listen only reported on controller with name: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name, source, LogLevel.Info);
 		serialTimeEvents.Enqueue(delegate
 		{
 			UpdateStatus(source, SerialControllerStatus.NotAcceptingCommands);
@@ -187,7 +188,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 					}
 				}
 			}
-			Utils.Log("Modules complete for controller with name: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name, source);
+			Utils.Log("Modules complete for controller with name: " + SerialCommsManager.Instance.GetMetaDataForController(source).Name, source, LogLevel.Info);
 			EventsManager.Instance.SendEvent(new UIEvent_ControllerModulesUpdated(source));
 		});
 	}
@@ -197,7 +198,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 		if (macAddress != null)
 		{
 			// Bytes are shown colon-separated in hex, e.g. {0x01, 0xAB} becomes "01:AB".
-			Utils.Log("MAC address recieved for driver : " + SerialCommsManager.Instance.GetMetaDataForController(controller).Name + " " + BitConverter.ToString(macAddress).Replace("-", ":"), controller);
+			Utils.Log("MAC address recieved for driver : " + SerialCommsManager.Instance.GetMetaDataForController(controller).Name + " " + BitConverter.ToString(macAddress).Replace("-", ":"), controller, LogLevel.Info);
 			// The MAC is stored on the calling thread, not in a queued action, so matching in
 			// OnControllerModulesReported can see it as soon as it arrives; only the UI event
 			// waits for the main loop.
@@ -563,7 +564,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 
 	public void OnHardwareEffectorSignalReported(EffectorPart effectorPart, int position)
 	{
-		Utils.Log("effector signal reported: " + effectorPart.Name + " " + position, effectorPart.serialController);
+		Utils.Log("effector signal reported: " + effectorPart.Name + " " + position, effectorPart.serialController, LogLevel.Info);
 		serialTimeEvents.Enqueue(delegate
 		{
 			effectorPart.OnHardwareSignalReported(position);

@@ -1,6 +1,7 @@
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Base for driver setting undo records; the default Apply and Revert do nothing, and GetMetaData

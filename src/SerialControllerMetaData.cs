@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 using JalveVio.Bottango.Articulation;
 using Newtonsoft.Json;
+using JalveVio.Bottango;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CalveVan;
 using UnityEngine;
+using JalveVio.Bottango;
 
 
 /// <summary>

@@ -1,5 +1,4 @@
 using TMPro;
-using JalveVio.core;
 using JalveVio.Core.UI;
 using UnityEngine;
 

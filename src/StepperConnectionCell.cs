@@ -608,7 +608,7 @@ public class StepperConnectionCell :  BaseMenu
             // since the UI already matches them.
             if (StudioUndo.CommandStateIsOrContainsType<MotorHardwareConfigurationChangedCommandState>(eventAsUndo.commandState))
             {
-                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.ChangeType.NewlyStoredCommand)
+                if (eventAsUndo.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     ClearAll();
                     SetView();

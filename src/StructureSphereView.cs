@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PrimitivesPro.GameObjects;
-using MainThreadDispatchHelpers;
 using JalveVio.Core;
-using JalveVio.Bottango.ArticulationState;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.MotionEngine;
 using HighlightPlus;
-using JalveVio.Bottango.ControlState;
-using JalveVio.Bottango.VirtuosoEngine;
 using JalveVio.Bottango.ArticulationView;
 
 

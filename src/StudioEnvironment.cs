@@ -1,4 +1,3 @@
-using Bottango.Core.Util;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,6 +1,7 @@
 using CalveVan;
 using System.Collections.Generic;
 using System.Linq;
+using JalveVio.Bottango;
 
 public static class StudioExport { 
     public class AnimationExportDataResult {

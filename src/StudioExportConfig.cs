@@ -4,6 +4,7 @@ using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using UnityEngine;
+using JalveVio.Bottango;
 
 /// <summary>
 /// Holds the user's export choices: which clips to export with their triggers, the starting and

@@ -17,6 +17,7 @@ using CalveVan;
 using BottangoLegacy;
 using Newtonsoft.Json.Linq;
 using System;
+using JalveVio.Bottango;
 
 
 public static class StudioSaveLoad
@@ -72,7 +73,7 @@ public static class StudioSaveLoad
         settingsSet = true;
     }
 
-    public static void SerializeProject(bool saveAs, Action<bool> onComplete)
+    public static void SerializeProject(bool saveAs, Action<bool> onComplete = null)
     {
         //set the settings for reading / writing
         //raises event if settings are broken

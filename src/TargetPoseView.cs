@@ -26,7 +26,7 @@ public class TargetPoseView : PartView
 
         viewObject = Instantiate(partSerializationDepot.targetPosePrefab, this.modelParent.transform);
         // Billboard keeps the marker turned toward the active camera.
-        modelParent.gameObject.AddComponent<StudioBillboard>().target = CameraControl.Instance.GetCamera().transform;
+        modelParent.gameObject.AddComponent<JalveVio.Ixdevia.UI.StudioBillboard>().target = CameraControl.Instance.GetCamera().transform;
 
         boxCollider = viewObject.AddComponent<BoxCollider>();
 

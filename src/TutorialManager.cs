@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.CalveVan;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -4,7 +4,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
-using JalveVio.Core.UI.Input;
 using UnityEngine;
 
 public class GenericModalData

@@ -81,7 +81,7 @@ namespace CalveVan {
                 }
                 logPrefix += "]";
             }
-            Utils.Log(logPrefix, _controller);
+            Utils.Log(logPrefix, _controller, LogLevel.Info);
 
             // Only enqueues; the curve is checked for duplicates and ordering later, on the
             // sending pass, and may be dropped there.
@@ -93,7 +93,7 @@ namespace CalveVan {
         /// priority command so it is not held behind queued curve commands.
         /// </summary>
         public void ClearAllCurves(bool alsoClearOnDevice = true) {
-            Utils.Log("ClearAllCurves() for " + GetDescription(), _controller);
+            Utils.Log("ClearAllCurves() for " + GetDescription(), _controller, LogLevel.Info);
             _curveSet.ClearAllCurves();
             inProgressMultiCommandCurve = null;
             inProgressMultiCommandCurveCommandIntent = null;
@@ -203,11 +203,11 @@ namespace CalveVan {
             _isStarted = true;
             inProgressMultiCommandCurve = null;
             inProgressMultiCommandCurveCommandIntent = null;
-            Utils.Log("Starting " + GetDescription(), _controller);
+            Utils.Log("Starting " + GetDescription(), _controller, LogLevel.Info);
         }
 
         public void Stop() {
-            Utils.Log("Stopping " + GetDescription(), _controller);
+            Utils.Log("Stopping " + GetDescription(), _controller, LogLevel.Info);
             _isStarted = false;
             inProgressMultiCommandCurve = null;
             inProgressMultiCommandCurveCommandIntent = null;

@@ -168,10 +168,10 @@ namespace CalveVan
                                 lastSentEvaluated = evaluated;
                                 
                                 IExecutableCommand executableCommand = null;
-                                // Int_8 precision, and Signal precision when the hardware gave no
+                                // Default precision, and Signal precision when the hardware gave no
                                 // range, both send the multiplied integer; Float_32 sends the 0..1
                                 // float; any other precision sends the raw signal.
-                                if (config.curveSignalPrecision == DriverSignalPrecision.Int_8 ||
+                                if (config.curveSignalPrecision == DriverSignalPrecision.Default ||
                                     (config.curveSignalPrecision == DriverSignalPrecision.Signal && !foundMinMax))
                                 {
                                     // With timestamps on, the sample time is sent ahead of the
@@ -231,7 +231,7 @@ namespace CalveVan
 
                         }
                     }
-                    else if (config.DriverCurveStrategy == DriverCurveStrategy.Batched)
+                    else if (config.DriverCurveStrategy == DriverCurveStrategy.Precached)
                     {
                         // End values are worked out before the instant check, because both the
                         // instant and the full-curve command send them.
@@ -247,7 +247,7 @@ namespace CalveVan
                         IExecutableCommand executableCommand = null;
                         if (isInstant)
                         {
-                            if (config.curveSignalPrecision == DriverSignalPrecision.Int_8 ||
+                            if (config.curveSignalPrecision == DriverSignalPrecision.Default ||
                                 (config.curveSignalPrecision == DriverSignalPrecision.Signal && !foundMinMax))
                             {
                                 executableCommand = new ExecutableCommand_CalveVanAPI(NAME_INSTANT, this,
@@ -293,7 +293,7 @@ namespace CalveVan
                             int endControlSignal = Mathf.RoundToInt(Mathf.Lerp(min, max, endControlEvaluated));
 
 
-                            if (config.curveSignalPrecision == DriverSignalPrecision.Int_8 ||
+                            if (config.curveSignalPrecision == DriverSignalPrecision.Default ||
                                 (config.curveSignalPrecision == DriverSignalPrecision.Signal && !foundMinMax))
                             {
                                 executableCommand = new ExecutableCommand_CalveVanAPI(NAME_BEZ, this,

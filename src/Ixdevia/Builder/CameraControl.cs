@@ -3,6 +3,7 @@ using DG.Tweening;
 using JalveVio.Bottango.UI;
 using JalveVio.Core;
 using UnityEngine;
+using JalveVio.Ixdevia.UI;
 
 namespace Ixdevia.Builder
 {

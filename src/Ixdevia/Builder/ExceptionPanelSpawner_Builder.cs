@@ -4,6 +4,7 @@ using JalveVio.Core.CoreAnimation;
 using DG.Tweening;
 using JalveVio.Ixdevia.UI;
 using JalveVio.Core.Events;
+using JalveVio.Bottango.UI;
 
 namespace Ixdevia.Builder
 {

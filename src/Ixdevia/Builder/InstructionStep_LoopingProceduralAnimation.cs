@@ -1,5 +1,3 @@
-using Bottango.ProceduralAnimation;
-using JalveVio.PerformanceWarning;
 using UnityEngine;
 
 namespace Ixdevia.Builder

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Newtonsoft.Json;
 using TMPro;
-using JalveVio.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using static Ixdevia.Builder.InstructionChapter;

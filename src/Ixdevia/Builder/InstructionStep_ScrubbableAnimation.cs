@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using JalveVio.Core.Utility;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using JalveVio.Common;
 using JalveVio.Core.CoreAnimation;
 
 namespace Ixdevia.Builder

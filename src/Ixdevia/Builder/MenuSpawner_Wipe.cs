@@ -1,5 +1,4 @@
 using UnityEngine;
-using Bottango;
 
 namespace Ixdevia.Builder
 {

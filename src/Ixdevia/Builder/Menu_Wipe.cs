@@ -1,4 +1,3 @@
-using Bottango;
 using DG.Tweening;
 using JalveVio.Core.CoreAnimation;
 using UnityEngine;

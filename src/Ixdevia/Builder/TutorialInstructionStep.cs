@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using JalveVio.Core.Utility;
 using Newtonsoft.Json;
-using JalveVio.Common;
 
 namespace Ixdevia.Builder
 {

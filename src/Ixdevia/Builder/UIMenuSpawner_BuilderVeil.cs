@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Bottango;
 using DG.Tweening;
 using UnityEngine;
 

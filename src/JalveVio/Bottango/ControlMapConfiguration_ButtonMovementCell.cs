@@ -4,7 +4,6 @@ using JalveVio.Core.UI;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using static JalveVio.Bottango.ExternalAPIControlAxis_SerializedConfiguration;
 
 namespace JalveVio.Bottango
 {

@@ -2,7 +2,6 @@ using TMPro;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using static JalveVio.Bottango.ExternalAPIControlAxis_SerializedConfiguration;
 
 namespace JalveVio.Bottango
 {

@@ -358,10 +358,10 @@ namespace JalveVio.Bottango.Articulation
                 case UIEvent_UndoStackChanged stackChanged:
                     if (!animationPlayer.Recording && !animationPlayer.SnapshotRecording())
                     {
-                        // Only undo steps that contain keyframe edits re-jog, and redo is
-                        // excluded.
+                        // Only undo and redo steps that contain keyframe edits re-jog; a newly
+                        // added command is excluded.
                         if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(stackChanged.commandState)
-                            && stackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Redo)
+                            && stackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                             animationPlayer.JogToCurrentPlaytime(false, true);
                     }
                     break;

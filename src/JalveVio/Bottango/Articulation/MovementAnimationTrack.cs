@@ -51,7 +51,7 @@ namespace JalveVio.Bottango.Articulation
                     BezierCurve curveForKeyframes = GetBezierCurveForKeyframes(timeframePosition.botKeyframe1, timeframePosition.botKeyframe2);
 
                     //make sure the query time falls in the proper segment of the full curve
-                    playTimeInMS = playTimeInMS.Clamp(timeframePosition.botKeyframe1.Frame.FrameToMS(parentClip.FPS), timeframePosition.botKeyframe2.Frame.FrameToMS(parentClip.FPS));
+                    playTimeInMS = MathExtensionClamp.Clamp(playTimeInMS, timeframePosition.botKeyframe1.Frame.FrameToMS(parentClip.FPS), timeframePosition.botKeyframe2.Frame.FrameToMS(parentClip.FPS));
 
                     // The bezier is queried by time in ms, so the result is the curve's Y at that
                     // time, which is then treated as a normalized movement.

@@ -1,7 +1,6 @@
 using HighlightPlus;
 using JalveVio.Bottango.ArticulationView;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace JalveVio.Bottango.Articulation
 {

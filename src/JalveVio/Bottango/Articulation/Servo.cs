@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using JalveVio.Bottango.ArticulationView;
 using UnityEngine;
+using CalveVan;
 
 namespace JalveVio.Bottango.Articulation
 {

@@ -1,5 +1,4 @@
 using HighlightPlus;
-using PrimitivesPro.Factories;
 using PrimitivesPro.GameObjects;
 using PrimitivesPro.Primitives;
 using System.Collections.Generic;

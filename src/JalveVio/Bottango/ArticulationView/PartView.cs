@@ -307,7 +307,7 @@ namespace JalveVio.Bottango.ArticulationView
 
             if (baseEvent is UIEvent_UndoStackChanged undoStackChanged) {
                 if (StudioUndo.CommandStateIsOrContainsType<PartVisibilityChangedCommandState>(undoStackChanged.commandState)
-                    && undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Redo) {
+                    && undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added) {
 
                     var visibleCommands = StudioUndo.GetCommandStates<PartVisibilityChangedCommandState>(undoStackChanged.commandState);
                     foreach (var cmd in visibleCommands) {

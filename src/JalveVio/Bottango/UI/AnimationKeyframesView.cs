@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Profiling;
 using UnityEngine.UI;
+using JalveVio.Ixdevia.UI;
 
 namespace JalveVio.Bottango.UI
 {
@@ -114,7 +115,7 @@ namespace JalveVio.Bottango.UI
                     // Push events are skipped because the original edit already raised its own
                     // keyframe events. Only undo and redo need to re-dirty the affected tracks
                     // here.
-                    if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(undoStackChanged.commandState) && undoStackChanged.stackChangeType != StackEventType.Push)
+                    if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(undoStackChanged.commandState) && undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         // Tracks are collected into a set so a track with many edited keyframes is
                         // dirtied once.
@@ -143,7 +144,7 @@ namespace JalveVio.Bottango.UI
 
                     // Undoing or redoing a duration change affects every row, so all views are
                     // dirtied. This matches the UIEvent_AnimationDurationChanged case.
-                    if (StudioUndo.CommandStateIsOrContainsType<AnimationClipDurationChangedCommandState>(undoStackChanged.commandState) && undoStackChanged.stackChangeType != StackEventType.Push)
+                    if (StudioUndo.CommandStateIsOrContainsType<AnimationClipDurationChangedCommandState>(undoStackChanged.commandState) && undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         foreach (BotAnimationTrack track in consolidatedViews.Keys)
                         {
@@ -156,7 +157,7 @@ namespace JalveVio.Bottango.UI
                     if ((StudioUndo.CommandStateIsOrContainsType<AnimationTracksRemovedCommandState>(undoStackChanged.commandState)
                         || StudioUndo.CommandStateIsOrContainsType<AnimationTrackAddedCommandState>(undoStackChanged.commandState)
                         || (StudioUndo.CommandStateIsOrContainsType<AnimationTracksIndexesChangedCommandState>(undoStackChanged.commandState)))
-                        && undoStackChanged.stackChangeType != StackEventType.Push)
+                        && undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         HandleTracksIndexesChanged();
                         break;

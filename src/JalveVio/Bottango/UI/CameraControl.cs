@@ -5,6 +5,7 @@ using JalveVio.Core.UI;
 using DG.Tweening;
 using RTG;
 using UnityEngine;
+using JalveVio.Ixdevia.UI;
 
 namespace JalveVio.Bottango.UI
 {
@@ -50,7 +51,7 @@ namespace JalveVio.Bottango.UI
         public float m_x = 0.0f;
         public float m_y = 0.0f;
 
-        public CanvasScaleAdjuster canvasScaleAdjuster;
+        public JalveVio.Ixdevia.UI.CanvasScaleAdjuster canvasScaleAdjuster;
 
         Plane m_dragPlane;
         Vector3 m_lastMousePosition;

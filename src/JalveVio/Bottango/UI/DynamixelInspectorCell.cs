@@ -6,6 +6,7 @@ using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using CalveVan;
 
 namespace JalveVio.Bottango.UI
 {
@@ -382,11 +383,11 @@ namespace JalveVio.Bottango.UI
             }
             else if (baseEvent is UIEvent_UndoStackChanged undoEvent)
             {
-                // After a redo or new command the model and protocol controls are redrawn from the
-                // data; undone changes are not redrawn here.
+                // After an undo or redo the model and protocol controls are redrawn from the
+                // data; new commands are not redrawn here.
                 if (StudioUndo.CommandStateIsOrContainsType<DynamixelModelChangedCommandState>(undoEvent.commandState))
                 {
-                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undone)
+                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         dropdownProtocol.SetValueWithoutNotify(((SerializedDynamixelHardwareConfiguration)dynamixel.serializedMotorHardwareConfiguration).Protocol - 1);
 
@@ -408,7 +409,7 @@ namespace JalveVio.Bottango.UI
                 }
                 else if (StudioUndo.CommandStateIsOrContainsType<DynamixelProtocolCommandState>(undoEvent.commandState))
                 {
-                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undone)
+                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         dropdownProtocol.SetValueWithoutNotify(((SerializedDynamixelHardwareConfiguration)dynamixel.serializedMotorHardwareConfiguration).Protocol - 1);
                     }

@@ -191,13 +191,13 @@ namespace JalveVio.Bottango.UI
             if(baseEvent is UIEvent_UndoStackChanged)
             {
                 UIEvent_UndoStackChanged undoEvent = baseEvent as UIEvent_UndoStackChanged;
-                // After undo or redo, the widgets are set again from the model; Pop changes are
+                // After undo or redo, the widgets are set again from the model; new commands are
                 // skipped.
-                if(undoEvent.commandState is EffectorPartDriverChangedCommandState && undoEvent.stackChangeType != StackChangeType.Pop)
+                if(undoEvent.commandState is EffectorPartDriverChangedCommandState && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     driverDropdown.SetValueWithoutNotify(SerialCommsManager.Instance.GetAllControllers().IndexOf(effectorPart.serialController));
                 }
-                if (undoEvent.commandState is EffectorLiveOnLaunchCommandState && undoEvent.stackChangeType != StackChangeType.Pop)
+                if (undoEvent.commandState is EffectorLiveOnLaunchCommandState && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     liveOnLanuchToggle.SetState(effectorPart.liveOnLaunch, animated: true);
                 }

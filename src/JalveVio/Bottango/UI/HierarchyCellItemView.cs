@@ -223,7 +223,7 @@ namespace JalveVio.Bottango.UI
                     // Visibility is refreshed only after an undo or redo, not after the user's own
                     // action, which already raised PartVisibilityChanged. A change to any ancestor
                     // also counts, since hiding a parent hides this part.
-                    if (StudioUndo.CommandStateIsOrContainsType<PartVisibilityChangedCommandState>(typedEvent.commandState) && typedEvent.stackChangeType != UIEvent_UndoStackChanged.UndoStackChangeType.UserDo)
+                    if (StudioUndo.CommandStateIsOrContainsType<PartVisibilityChangedCommandState>(typedEvent.commandState) && typedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         foreach (var state in StudioUndo.GetCommandStates<PartVisibilityChangedCommandState>(typedEvent.commandState))
                         {

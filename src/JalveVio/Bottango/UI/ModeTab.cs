@@ -1,8 +1,7 @@
 using DG.Tweening;
 
-using ModeTabs = JalveVio.Bottango.ButtonGroup_ModeTabs;
+using ModeTabs = JalveVio.Bottango.UI.ModeTabs;
 using JalveVio.Core.Events;
-using JalveVio.Core.Serialization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,10 @@
 using DG.Tweening;
-using ModeTabs = JalveVio.Bottango.ButtonGroup_ModeTabs;
+using ModeTabs = JalveVio.Bottango.UI.ModeTabs;
 using CalveVan;
 using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
-using JalveVio.Core.Serialization;
-using JalveVio.Core.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -72,11 +72,11 @@ namespace JalveVio.Bottango.UI
             {
                 UIEvent_UndoStackChanged undoEvent = baseEvent as UIEvent_UndoStackChanged;
                 // A compound command that holds a link create or remove also redraws.
-                if (StudioUndo.CommandStateIsOrContainsType<MotorJointLinkCreatedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != StackChangeType.Pop)
+                if (StudioUndo.CommandStateIsOrContainsType<MotorJointLinkCreatedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     Draw();
                 }
-                if (StudioUndo.CommandStateIsOrContainsType<MotorJointLinkRemovedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != StackChangeType.Pop)
+                if (StudioUndo.CommandStateIsOrContainsType<MotorJointLinkRemovedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     Draw();
                 }

@@ -290,11 +290,11 @@ namespace JalveVio.Bottango.UI
             base.HandleEvent(baseEvent);
             if (baseEvent is UIEvent_UndoStackChanged undoEvent)
             {
-                // Any hardware config change redone or newly made rebinds both panels from
+                // Any hardware config change undone or redone rebinds both panels from
                 // scratch, since the config type may have changed.
                 if (StudioUndo.CommandStateIsOrContainsType<MotorHardwareConfigurationChangedCommandState>(undoEvent.commandState))
                 {
-                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undone)
+                    if (undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         ClearPin();
                         ClearI2C();

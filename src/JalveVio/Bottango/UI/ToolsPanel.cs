@@ -14,7 +14,7 @@ namespace JalveVio.Bottango.UI
     {
         public ToolsHandlesGroup handlesGroup;
         public ToolsAxisGroup axisGroup;
-        public ToolsPivotGroup pivotGroup;
+        public Ixdevia.UI.ToolsPivotGroup pivotGroup;
         public ToolsDuplicate duplicateGroup;
         public ToolsChildLockGroup childLockGroup;
 

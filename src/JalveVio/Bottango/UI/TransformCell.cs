@@ -2,7 +2,6 @@ using DG.Tweening;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core;
 using JalveVio.Core.Events;
-using JalveVio.Core.Serialization;
 using JalveVio.Core.UI;
 using UnityEngine;
 

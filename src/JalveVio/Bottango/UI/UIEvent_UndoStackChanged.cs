@@ -9,39 +9,12 @@ namespace JalveVio.Bottango.UI
     {
         /// <summary>
         /// Added: a new command was stored. Apply: a command was redone. Revert: a command was undone.
-        /// The other names are the same three under the names some views use; Cleared and
-        /// SimulationReset are never sent by the undo stack.
         /// </summary>
         public enum StackChangeType
         {
             Added,
             Apply,
-            Revert,
-            Cleared,
-            SimulationReset,
-            Push = Added,
-            Do = Added,
-            Redo = Apply,
-            Undo = Revert,
-            Undone = Revert,
-            UndoPerformed = Revert,
-            Removal = Revert
-        }
-
-        public static class ChangeType
-        {
-            public const StackChangeType Pushed = StackChangeType.Added;
-            public const StackChangeType NewlyStoredCommand = StackChangeType.Added;
-        }
-
-        public static class StackChangReason
-        {
-            public const StackChangeType StateAdded = StackChangeType.Added;
-        }
-
-        public static class UndoStackChangeType
-        {
-            public const StackChangeType UserDo = StackChangeType.Added;
+            Revert
         }
 
         public ICommandState commandState { get; }

@@ -471,9 +471,8 @@ namespace JalveVio.Bottango.UI
             else if(baseEvent is UIEvent_UndoStackChanged)
             {
                 UIEvent_UndoStackChanged stackChangeEvent = baseEvent as UIEvent_UndoStackChanged;
-                // The gizmo is refreshed on every stack change except Undo, so it follows parts
-                // moved by redo or apply.
-                if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undo)
+                // The gizmo is refreshed on undo and redo, so it follows parts moved by them.
+                if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                 {
                     if (activeMultiGizmo != null)
                         gizmosToTransfomrGizmo[activeMultiGizmo].RefreshPositionAndRotation();
@@ -481,7 +480,7 @@ namespace JalveVio.Bottango.UI
 
                 if (StudioUndo.CommandStateIsOrContainsType<PartHomePositionCommandState>(stackChangeEvent.commandState))
                 {
-                    if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undo)
+                    if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         List<PartHomePositionCommandState> commandStates = StudioUndo.GetCommandStates<PartHomePositionCommandState>(stackChangeEvent.commandState);
                         foreach (PartHomePositionCommandState commandState in commandStates)
@@ -497,7 +496,7 @@ namespace JalveVio.Bottango.UI
 
                 if (StudioUndo.CommandStateIsOrContainsType<PartHomeRotationCommandState>(stackChangeEvent.commandState))
                 {
-                    if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undo)
+                    if (stackChangeEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
                     {
                         List<PartHomeRotationCommandState> commandStates = StudioUndo.GetCommandStates<PartHomeRotationCommandState>(stackChangeEvent.commandState);
                         foreach (PartHomeRotationCommandState commandState in commandStates)

@@ -1,9 +1,8 @@
 using DG.Tweening;
 using System.Collections.Generic;
-using JalveVio.Ixdevia.Articulation;
-using JalveVio.Ixdevia.Services;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.Math;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;
+using JalveVio.Bottango.UI;
 
 namespace JalveVio.Ixdevia.UI
 {

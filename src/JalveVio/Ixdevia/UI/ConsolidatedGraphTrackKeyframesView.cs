@@ -1,11 +1,8 @@
 using DG.Tweening;
 using System.Collections.Generic;
-using JalveVio.Ixdevia.Services;
 using JalveVio.Core.Events;
-using JalveVio.Core.Math;
 using UnityEngine;
 using UnityEngine.Events;
-using JalveVio.Ixdevia.Articulation;
 using UnityEngine.UI;
 
 namespace JalveVio.Ixdevia.UI
@@ -22,7 +19,7 @@ namespace JalveVio.Ixdevia.UI
         [SerializeField]
         private GraphTrackLinesView trackLinesView;
 
-        public BotAnimationTrack track;
+        public Bottango.Articulation.BotAnimationTrack track;
         private Vector2 lastYMinMax;
 
         public override void SetDataProvider(IConsolodatedTrackKeyframesViewDataProvider dataProvider)
@@ -40,7 +37,7 @@ namespace JalveVio.Ixdevia.UI
             clickHandler.nextPassDownInteractionHandler = handlesView;
         }
 
-        public void SetAnimationTrack(BotAnimationTrack track)
+        public void SetAnimationTrack(Bottango.Articulation.BotAnimationTrack track)
         {
             this.track = track;
         }
@@ -61,14 +58,14 @@ namespace JalveVio.Ixdevia.UI
         {
             trackLinesView.Draw();
 
-            HashSet<BotKeyframe> selectedSet = new HashSet<BotKeyframe>();
+            HashSet<Bottango.Articulation.BotKeyframe> selectedSet = new HashSet<Bottango.Articulation.BotKeyframe>();
             for (int i = 0; i < selected.Length; i++)
             {
                 // selected and keyframes are read as parallel arrays; null slots are skipped so
                 // only real keyframes count as selected.
                 if (selected[i] && keyframes[i] != null)
                 {
-                    selectedSet.Add(keyframes[i] as BotKeyframe);
+                    selectedSet.Add(keyframes[i] as Bottango.Articulation.BotKeyframe);
                 }
             }
             handlesView.SetHandles(selectedSet);
@@ -111,7 +108,7 @@ namespace JalveVio.Ixdevia.UI
 
         public void HandleEvent(BaseEvent baseEvent)
         {
-            if (baseEvent is UIEvent_KeyframesHandleTypeChanged ev)
+            if (baseEvent is Bottango.UI.UIEvent_KeyframesHandleTypeChanged ev)
             {
                 foreach (var keyframe in ev.keyframes)
                 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using JalveVio.Ixdevia.Articulation;
-using JalveVio.Ixdevia.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 

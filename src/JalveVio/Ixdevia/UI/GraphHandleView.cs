@@ -1,9 +1,5 @@
-using JalveVio.Ixdevia.Articulation;
-using JalveVio.Ixdevia.Services;
 using JalveVio.Core;
 using JalveVio.Core.Events;
-using JalveVio.Core.Math;
-using JalveVio.Core.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -12,12 +8,12 @@ namespace JalveVio.Ixdevia.UI
     public class GraphHandleView
     { 
         public GraphTrackHandlesView handlesView;
-        public MovementKeyframe keyframe;
+        public Bottango.Articulation.MovementKeyframe keyframe;
 
-        public TimeStampView timeStampView;
+        public Bottango.UI.TimeStampView timeStampView;
 
 
-        public GraphHandleView(MovementKeyframe keyframe, GraphTrackHandlesView handlesView, TimeStampView timeStampView)
+        public GraphHandleView(Bottango.Articulation.MovementKeyframe keyframe, GraphTrackHandlesView handlesView, Bottango.UI.TimeStampView timeStampView)
         {
             this.keyframe = keyframe;
             this.handlesView = handlesView;
@@ -33,17 +29,17 @@ namespace JalveVio.Ixdevia.UI
             bool hasIn = true;
             bool hasOut = true;
 
-            if (keyframe.HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth)
+            if (keyframe.HandleType == Bottango.Articulation.MovementKeyframe.KeyframeHandleType.LinearBoth)
             {
                 hasIn = false;
                 hasOut = false;
             }
-            else if (keyframe.HandleType == MovementKeyframe.KeyframeHandleType.LinearIn)
+            else if (keyframe.HandleType == Bottango.Articulation.MovementKeyframe.KeyframeHandleType.LinearIn)
             {
                 hasIn = false;
                 hasOut = true;
             }
-            else if (keyframe.HandleType == MovementKeyframe.KeyframeHandleType.LinearOut)
+            else if (keyframe.HandleType == Bottango.Articulation.MovementKeyframe.KeyframeHandleType.LinearOut)
             {
                 hasIn = true;
                 hasOut = false;

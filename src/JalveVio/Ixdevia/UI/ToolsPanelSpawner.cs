@@ -1,6 +1,7 @@
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
+using JalveVio.Bottango.UI;
 
 namespace JalveVio.Ixdevia.UI
 {

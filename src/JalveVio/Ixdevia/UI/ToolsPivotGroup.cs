@@ -4,10 +4,10 @@ using UnityEngine.UI;
 
 namespace JalveVio.Ixdevia.UI
 {
-    public class ToolsPivotGroup : ToolGroup
+    public class ToolsPivotGroup : Bottango.UI.ToolGroup
     {
-        public ToolGroupToggle groupToggle;
-        public ToolGroupToggle individualToggle;
+        public Bottango.UI.ToolGroupToggle groupToggle;
+        public Bottango.UI.ToolGroupToggle individualToggle;
 
         void Start()
         {
@@ -16,7 +16,7 @@ namespace JalveVio.Ixdevia.UI
             toggles.Add(individualToggle);
         }
 
-        public override void HandleToggleClick(ToolGroupToggle toggle)
+        public override void HandleToggleClick(Bottango.UI.ToolGroupToggle toggle)
         {
             base.HandleToggleClick(toggle);
             if (toggle == individualToggle)
@@ -37,7 +37,7 @@ namespace JalveVio.Ixdevia.UI
         /// </summary>
         public override void HandleEvent(BaseEvent baseEvent)
         {
-            if(baseEvent is UIEvent_PivotChanged)
+            if(baseEvent is Bottango.UI.UIEvent_PivotChanged)
             {
                 if(ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local)
                 {

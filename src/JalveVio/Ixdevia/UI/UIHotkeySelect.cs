@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Linq;
+using JalveVio.Bottango.UI;
 
 namespace JalveVio.Ixdevia.UI
 {

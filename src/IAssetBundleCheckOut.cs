@@ -1,0 +1,7 @@
+/// <summary>
+/// Holder of an asset bundle checkout; the streaming asset manager keeps a bundle loaded while any
+/// holder has it checked out.
+/// </summary>
+public interface IAssetBundleCheckOut
+{
+}
