@@ -397,9 +397,9 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
         //then iterate over all of the driver targets for each animatable and weight average them for a single new driver target for that animatable
         if (animatableToPoseMap.Count > 0)
         {
-            foreach (var animatable in animatableToPoseMap.Keys.ToList())
+            foreach (var mappedAnimatable in animatableToPoseMap.Keys.ToList())
             {
-                Dictionary<IAnimatableDriverTarget, float> driverTargets = animatableToPoseMap[animatable];
+                Dictionary<IAnimatableDriverTarget, float> driverTargets = animatableToPoseMap[mappedAnimatable];
 
                 // The first target decides the kind for the whole part. Targets of mixed kinds for
                 // one part are not handled here.
@@ -431,7 +431,7 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
                         movementNormalized = movementTotal / (float)driverTargets.Count;
                     }
 
-                    resultListToModify.Add(new MovementDriverTarget(animatable.GetAnimatableDriver(), movementNormalized));
+                    resultListToModify.Add(new MovementDriverTarget(mappedAnimatable.GetAnimatableDriver(), movementNormalized));
                 }
                 else if (driverTargets.Keys.ToList()[0] is DimensionalMovementDriverTarget) //multi dimensional
                 {
@@ -467,10 +467,10 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
                             // There is no zero-weight fallback here. A total weight of 0 yields
                             // NaN or infinity.
                             float linearAdd = movementTotals[i] / totalWeight;
-                            movementNormalized.Add(new MovementDriverTarget(animatable.GetAnimatableDriver(), linearAdd));
+                            movementNormalized.Add(new MovementDriverTarget(mappedAnimatable.GetAnimatableDriver(), linearAdd));
                         }
 
-                        resultListToModify.Add(new DimensionalMovementDriverTarget(animatable.GetAnimatableDriver(), movementNormalized));
+                        resultListToModify.Add(new DimensionalMovementDriverTarget(mappedAnimatable.GetAnimatableDriver(), movementNormalized));
                     }
                 }
                 else

@@ -217,7 +217,7 @@ public class AnimationTrackCellBlend : AnimationTrackCell
 		if (animationTrackForPosition == animationTrack)
 			return base.GetKeyframeYLocalOffset(animationTrackForPosition);
 
-		if ((animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.oneDimensional)
+		if ((animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.OneDimension)
 			return base.GetKeyframeYLocalOffset(animationTrackForPosition);
 		
 		// A missing index defaults to 0, so any track not found among the internal tracks is
@@ -248,7 +248,7 @@ public class AnimationTrackCellBlend : AnimationTrackCell
 		if (!tracksView.animationPanel.InGraph)
 			return;
 
-		if ((animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.oneDimensional)
+		if ((animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.OneDimension)
 		{
 			base.UpdateColors();
 			return;

@@ -202,7 +202,7 @@ public abstract class BotMediaEffector : IHardwareEffector, IAnimatable
         if (serialController == null)
         {
             // guess we'll have to edit one!
-            serialController = SerialCommsManager.Instance.GetDefaultControllerForHardwareEffector(this);
+            serialController = SerialCommsManager.Instance.GetDefaultControllerForHardwareEffector(this, true);
         }
 
         RegisterWithSerialController(serialController);

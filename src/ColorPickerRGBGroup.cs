@@ -21,14 +21,14 @@ public class ColorPickerRGBGroup : MonoBehaviour
         // any typed value is applied.
         int? lastR = null;
         inputR.Configure(
-            getter: () =>
+            GetTargetInt: () =>
             {
                 // Channels are stored as 0..1 floats, so 0.5 shows as 128 after rounding to the
                 // 0..255 range.
                 lastR = Mathf.RoundToInt(colorPicker.R * 255);
                 return (int)lastR;
             },
-            textChanged: (int x) =>
+            SetTargetInt: (int x) =>
             {
                 // Out of range input is clamped rather than rejected, so typing 300 sets the
                 // channel to 255.
@@ -53,12 +53,12 @@ public class ColorPickerRGBGroup : MonoBehaviour
 
         int? lastG = null;
         inputG.Configure(
-            getter: () =>
+            GetTargetInt: () =>
             {
                 lastG = Mathf.RoundToInt(colorPicker.G * 255);
                 return (int)lastG;
             },
-            textChanged: (int x) =>
+            SetTargetInt: (int x) =>
             {
                 x = Mathf.Clamp(x, 0, 255);
                 if (lastG == null || (lastG != null && x != lastG))
@@ -75,12 +75,12 @@ public class ColorPickerRGBGroup : MonoBehaviour
 
         int? lastB = null;
         inputB.Configure(
-            getter: () =>
+            GetTargetInt: () =>
             {
                 lastB = Mathf.RoundToInt(colorPicker.B * 255);
                 return (int)lastB;
             },
-            textChanged: (int x) =>
+            SetTargetInt: (int x) =>
             {
                 x = Mathf.Clamp(x, 0, 255);
                 if (lastB == null || (lastB != null && x != lastB))
@@ -99,12 +99,12 @@ public class ColorPickerRGBGroup : MonoBehaviour
         // "#fff" and "#FFFFFF" count as different.
         string lastHex = null;
         inputHex.Configure(
-            getter: () =>
+            GetTargetString: () =>
             {
                 lastHex = ColorToHex(colorPicker.CurrentColor);
                 return lastHex;
             },
-            textChanged: (string x) =>
+            SetTargetString: (string x) =>
             {
                 if (lastHex == null || (lastHex != null && x != lastHex))
                 {

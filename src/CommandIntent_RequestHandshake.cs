@@ -43,7 +43,7 @@ public class CommandIntent_RequestHandshake : AbstractBaseCommandIntent
     private bool gotReadyBeforePayload = false;
     private bool legacyReadyForOk = false;
 
-    private AbstractGetDataCommandIntent.DataRequestState updatedDataState = AbstractGetDataCommandIntent.DataRequestState.SendNewDataRequest;
+    private AbstractGetDataCommandIntent.DataRequestState updatedDataState = AbstractGetDataCommandIntent.DataRequestState.Init;
 
     CalveVan.ISerialControllerCallbacks callbacks;
 

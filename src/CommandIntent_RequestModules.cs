@@ -479,8 +479,8 @@ public class CommandIntent_RequestModules : AbstractBaseCommandIntent
             Utils.Log("Incoming modules unable to parse param value", LogLevel.Warning);
             return;
         }
-        // Zero selects plain reset; any other number also occupies the queue.
-        modulesConfig.stopButtonBehavior = (occupyState == 0) ? SharedCalveVanAPIMetaData.StopButtonBehavior.ResetAll : SharedCalveVanAPIMetaData.StopButtonBehavior.ResetAll_WithQueueOccupation;
+        // Zero selects pause only; any other number also turns the master off (disconnect).
+        modulesConfig.stopButtonBehavior = (occupyState == 0) ? SharedCalveVanAPIMetaData.StopButtonBehavior.Pause : SharedCalveVanAPIMetaData.StopButtonBehavior.Disconnect;
 
         int dynamicRes;
 

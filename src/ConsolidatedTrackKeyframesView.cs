@@ -248,7 +248,7 @@ public class ConsolidatedTrackKeyframesView : UIBehaviour
 
     public bool[] GetSelectedKeyframesForImagebuilder(ConsolidatedTrackKeyframesImageBuilder imageBuilder)
     {
-        int selectionHash = StudioSelectionManager.Instance.KeyframeSelectionSet.currentSelectionHash;
+        HashSet<ISelectable> selectionHash = StudioSelectionManager.Instance.KeyframeSelectionSet.currentSelectionHash;
         bool[] segmentedSelected = new bool[keyframes.Length];
         int minInclusive = imageBuilders.IndexOf(imageBuilder) * MAX_COUNT;
         int maxInclusive = minInclusive + MAX_COUNT - 1;

@@ -17,7 +17,7 @@ public class ControlMapConfiguration_AudioPreviewGizmo : MonoBehaviour
     public void Configure(BotMediaEffector mediaEffector)
     {
         this.mediaEffector = mediaEffector;
-        waveformImageView.SetData(mediaEffector);
+        waveformImageView.SetData(mediaEffector, null);
         playIcon.SetActive(true);
         stopIcon.SetActive(false);
     }

@@ -76,10 +76,10 @@ public class ControlSchemeMapConfigurationPanel : BaseMenu
             {
                 if (dimControlMap.animatable is PoseBlend)
                 {
-                    if ((dimControlMap.animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.Three_dimensions)
+                    if ((dimControlMap.animatable as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.OneDimension)
                     {
-                        // For a three-dimension pose blend the loop index is forced to 1 on each
-                        // pass, so sub-map 1 is used and the sub-map count must go past index 1.
+                        // A one-dimension pose blend animates only index 1 (the y axis), so its
+                        // single pass uses sub-map 1.
                         i = 1;
                     }
                 }

@@ -262,7 +262,7 @@ public class CustomModelManager : MonoBehaviour, IMediaProvider, IEventResponder
 			Part part = null;
 			if (modelMedia.PointIsConverted(item.path))
 			{
-				CustomModelPathConversion conversionPoint = modelMedia.GetConversionPointForPath(item.path);
+				CustomModelMedia.ConversionPoint conversionPoint = modelMedia.GetConversionPointForPath(item.path);
 				part = conversionPoint.GetNewPart();
 			}
 			else

@@ -172,6 +172,23 @@ public class DimensionalAnimationTrack : BotAnimationTrack
         return results;
     }
 
+    /// <summary>
+    /// The keyframes the dimensions hold at frame, one for each keyed dimension.
+    /// </summary>
+    public List<BotKeyframe> GetKeyframesFromFrame(int frame)
+    {
+        List<BotKeyframe> results = new List<BotKeyframe>();
+        foreach (MovementAnimationTrack track in internalTracks)
+        {
+            BotKeyframe keyframe = track.GetKeyframeFromFrame(frame);
+            if (keyframe != null)
+            {
+                results.Add(keyframe);
+            }
+        }
+        return results;
+    }
+
     public override int GetKeyframeCount()
     {
         int count = 0;

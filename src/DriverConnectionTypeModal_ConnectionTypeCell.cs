@@ -43,21 +43,21 @@ public class DriverConnectionTypeModal_ConnectionTypeCell : MonoBehaviour
             case ConnectionType.Serial:
                 // Serial counts as current only for plain USB. A USB controller acting as a relay
                 // bridge is shown under Bridge instead.
-                currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.USBSerial && !controllerMetaData.IsRelayBridge());
+                currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.Serial && !controllerMetaData.IsRelayBridge());
                 // A peer still waiting on its bridge is shown as current under Peer, not Serial.
                 if(controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata != null && controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.peerWaitingOnBridgeToTransition) {
                     currentTextHint.SetActive(false);
                 }
                 break;
             case ConnectionType.Bridge:
-                currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.USBSerial && controllerMetaData.IsRelayBridge());
+                currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.Serial && controllerMetaData.IsRelayBridge());
                 // Bridge support is only known after the driver reports it over a live connection,
                 // so a non-live controller is always disabled here.
                 if (!controller.IsLive) {
                     statusDescription = "Connect to this driver over USB to check if creating a wireless bridge is supported by the driver, or to enable that functionality.";
                     SetDisabled(statusDescription);
                 }
-                else if (calveVanAPIMetaData == null || calveVanAPIMetaData.relayType == SharedCalveVanAPIMetaData.RelayType.None) {
+                else if (calveVanAPIMetaData == null || calveVanAPIMetaData.relayType == SharedCalveVanAPIMetaData.RelayType.Unsupported) {
                     // This separates "the driver reported and has no relay" from "the driver has
                     // not reported yet this session", so the hint only claims lack of support in
                     // the first case.
@@ -78,7 +78,7 @@ public class DriverConnectionTypeModal_ConnectionTypeCell : MonoBehaviour
                     statusDescription = "Connect to this driver over USB to check if connecting to a wireless bridge is supported by the driver, or to enable that functionality.";
                     SetDisabled(statusDescription);
                 }
-                else if (controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata == null || controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.relayType == SharedCalveVanAPIMetaData.RelayType.None) {
+                else if (controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata == null || controllerMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.relayType == SharedCalveVanAPIMetaData.RelayType.Unsupported) {
                     if (controllerMetaData.ModulesSetAtLeastOnceThisSession) {
                         statusDescription = "This driver has not reported that it is able to connect to a wireless bridge.";
                     }
@@ -97,14 +97,14 @@ public class DriverConnectionTypeModal_ConnectionTypeCell : MonoBehaviour
                 currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.NetworkedSockets);
                 // Network and DYNAMIXEL can only be reached from USB Serial. Any other current
                 // type disables these cells, including when that type is already current.
-                if(controllerMetaData.communicationType != SerialCommunicationType.USBSerial) {
+                if(controllerMetaData.communicationType != SerialCommunicationType.Serial) {
                     statusDescription = "Set this driver back to USB Serial before changing to a network socket communication type";
                     SetDisabled(statusDescription);
                 }
                 break;
             case ConnectionType.Dynamixel:
                 currentTextHint.SetActive(controllerMetaData.communicationType == SerialCommunicationType.Dynamixel);
-                if (controllerMetaData.communicationType != SerialCommunicationType.USBSerial) {
+                if (controllerMetaData.communicationType != SerialCommunicationType.Serial) {
                     statusDescription = "Set this driver back to USB Serial before changing to a DYNAMIXEL communication type";
                     SetDisabled(statusDescription);
                 }

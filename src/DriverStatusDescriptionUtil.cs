@@ -50,7 +50,7 @@ public static class DriverStatusDescriptionUtil
                     statusDescription = "Could not find a port with the path "+ controllerMetaData.communicationTypeMetaData.portConnectionMetaData.SearchExactPath;
                 }
                 else if (usbMetaData != null) {
-                    if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.ExactPort) {
+                    if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.Select) {
                         statusDescription = "Could not find a port with the path: " + usbMetaData.SearchExactPath + ".";
                     }
                     else if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.Search) {
@@ -79,11 +79,11 @@ public static class DriverStatusDescriptionUtil
             case SerialControllerStatus.MultipleQueryHits:
                 // Non-USB types get a generic message because they have no exact path or query to
                 // quote.
-                if (controllerMetaData.communicationType != SerialCommunicationType.USBSerial) {
+                if (controllerMetaData.communicationType != SerialCommunicationType.Serial) {
                     statusDescription = "There are multiple possible ports for the query. Please create a more specific query.";
                 }
                 else if (usbMetaData != null) {
-                    if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.ExactPort) {
+                    if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.Select) {
                         statusDescription = "There are multiple possible ports for the query: " + usbMetaData.SearchExactPath + ". Please create a more specific query.";
                     }
                     else if (usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.Search) {

@@ -37,7 +37,7 @@ public class ExportAnimationStage_SelectEffectors : MonoBehaviour
                         // Effectors that can't go live, and media effectors not set to play on
                         // hardware, block the export; a name can appear more than once if several
                         // tracks share it.
-                        if (hardwareEffector is EffectorPart && (hardwareEffector as EffectorPart).GetCouldGoLiveResult().result != EffectorPart.CouldGoLiveResult.Result.good)
+                        if (hardwareEffector is EffectorPart && (hardwareEffector as EffectorPart).GetCouldGoLiveResult().result != EffectorPart.CouldGoLiveResult.Result.CouldGoLive)
                         {
                             badNameIdentifiers.Add(hardwareEffector.GetName());
 

@@ -353,7 +353,7 @@ public class GraphTrackHandlesView : MonoBehaviour, IPassDownInteractionHandler
             // Keyframe change is sent on every drag step so the curve redraws live, and playback
             // jogs to show the new pose.
             EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(handleDraggedKeyframe, false));
-            AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true);
+            AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true, false);
         }
         else
         {

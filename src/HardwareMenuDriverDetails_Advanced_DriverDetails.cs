@@ -126,7 +126,7 @@ public class HardwareMenuDriverDetails_Advanced_DriverDetails : MonoBehaviour, I
                 versionText.text = "0.8.0d1";
                 dynamixelVerboseLogParent.SetActive(false);
                 audioKeyframeTypeParent.SetActive(true);
-                if (selectedMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.audioKeyframeType == AudioKeyframeType.TriggeredPlayback)
+                if (selectedMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.audioKeyframeType == SharedCalveVanAPIMetaData.AudioKeyframeType.TriggerEvent)
                 {
                     audioKeyframeTypeText.text = "Trigger Event";
                 }
@@ -137,7 +137,7 @@ public class HardwareMenuDriverDetails_Advanced_DriverDetails : MonoBehaviour, I
 
                 // The stop button row only appears once the controller is live, handshaken and
                 // reports some stop behaviour.
-                if (!selectedController.IsLive || !selectedController.IsHandshake ||selectedMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.stopButtonBehavior == SharedCalveVanAPIMetaData.StopButtonBehavior.None)
+                if (!selectedController.IsLive || !selectedController.IsHandshake ||selectedMetaData.communicationTypeMetaData.sharedSerialAPIMetadata.stopButtonBehavior == SharedCalveVanAPIMetaData.StopButtonBehavior.Unsupported)
                 {
                     stopButtonParent.SetActive(false);
                 }

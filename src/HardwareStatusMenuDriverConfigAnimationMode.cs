@@ -62,7 +62,7 @@ public class HardwareStatusMenuDriverConfigAnimationMode : MonoBehaviour, IEvent
         // nothing.
         if(CurrentListenState == SharedCalveVanAPIMetaData.ListenState.Toggleable_Exported)
         {
-            OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration pongIntent = new OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration(OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration.ConfigurationType.CommandSource, controller);
+            CommandIntent_SetConfiguration pongIntent = new CommandIntent_SetConfiguration(CommandIntent_SetConfiguration.ConfigurationType.CommandSource, controller);
             pongIntent.SetAnimCommandSourceTokens(2);
 
             controller.AddPriorityCommand(pongIntent);
@@ -78,7 +78,7 @@ public class HardwareStatusMenuDriverConfigAnimationMode : MonoBehaviour, IEvent
     {
         if (CurrentListenState == SharedCalveVanAPIMetaData.ListenState.Toggleable_LiveControl)
         {
-            OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration pongIntent = new OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration(OutGoingCommandWrapperProServoUtil.CommandIntent_SetConfiguration.ConfigurationType.CommandSource, controller);
+            CommandIntent_SetConfiguration pongIntent = new CommandIntent_SetConfiguration(CommandIntent_SetConfiguration.ConfigurationType.CommandSource, controller);
             pongIntent.SetAnimCommandSourceTokens(3);
 
             controller.AddPriorityCommand(pongIntent);

@@ -51,7 +51,7 @@ public class HardwareStatusMenuDriverConfigConnection : MonoBehaviour, IEventRes
         var md = SerialCommsManager.Instance.GetMetaDataForController(controller);
         switch (md.communicationType)
         {
-            case CalveVan.SerialCommunicationType.Serial:
+            case SerialCommunicationType.Serial:
                 if (md.IsRelayBridge())
                 {
                     connectionTypeString += "USB (Create Wireless Bridge)";
@@ -62,7 +62,7 @@ public class HardwareStatusMenuDriverConfigConnection : MonoBehaviour, IEventRes
                     connectionTypeString += "USB Connection";
                 }
                 break;
-            case CalveVan.SerialCommunicationType.Relay:
+            case SerialCommunicationType.Relay:
                 connectionTypeString += "Connect to Wireless Bridge";
                 // A Relay connection type is assumed to carry relay-peer metadata; if it does not,
                 // the cast yields null and this line throws.
@@ -71,10 +71,10 @@ public class HardwareStatusMenuDriverConfigConnection : MonoBehaviour, IEventRes
                     connectionTypeString += " (" + (md.communicationTypeMetaData as SerialCommunicationType_RelayPeer_MetaData).associatedBridgeControllerMetadata.Name + ")";
                 }
                 break;
-            case CalveVan.SerialCommunicationType.NetworkedSockets:
+            case SerialCommunicationType.NetworkedSockets:
                 connectionTypeString += "Network Connection";
                 break;
-            case CalveVan.SerialCommunicationType.Dynamixel:
+            case SerialCommunicationType.Dynamixel:
                 connectionTypeString += "DYNAMIXEL via USB";
                 break;
             default:
@@ -85,7 +85,7 @@ public class HardwareStatusMenuDriverConfigConnection : MonoBehaviour, IEventRes
         // default controller is in UnmatchedPeerState.
         if(ProjectDefaults.Instance.BoltProject && 
             SerialCommsManager.Instance.GetAllControllers().Count == 1 && 
-            SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status == CalveVan.SerialControllerStatus.UnmatchedPeerState)
+            SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status == SerialControllerStatus.UnmatchedPeerState)
         {
             boltResetToUSBButtonParent.SetActive(true);
         }
@@ -103,7 +103,7 @@ public class HardwareStatusMenuDriverConfigConnection : MonoBehaviour, IEventRes
     {
         // The button is hidden right away; a later status-change Draw may show it again if the
         // state persists.
-        CalveVanSharedAPI.SerialControllerCommunicationSwitcherUtil util = new CalveVanSharedAPI.SerialControllerCommunicationSwitcherUtil(null);
+        SerialControllerCommunicationSwitcherUtil util = new SerialControllerCommunicationSwitcherUtil(null);
         util.SetUSB(this.controller);
 
         boltResetToUSBButtonParent.gameObject.SetActive(false);

@@ -70,10 +70,10 @@ public class HardwareStatusMenuMediaCell : MonoBehaviour, IEventResponder
     {
         if(mediaEffector.AssociatedDriverIsI2SAudio())
         {
-            OutGoingCommandWrapperProAudioUtil.I2SExportedAudioStatus status = mediaEffector.GetI2SExportedAudioStatus();
+            I2SExportedAudioStatus status = mediaEffector.GetI2SExportedAudioStatus();
 
-            // Status values above 5 hide the status line. Red is the fallback colour only for
-            // None; any other colour leaves the previous text colour in place.
+            // Status values above 5 hide the status line. Red is applied only for Red; any other
+            // colour leaves the previous text colour in place.
             if ((int)status <= 5)
             {
                 i2sStatusText.gameObject.SetActive(true);
@@ -87,7 +87,7 @@ public class HardwareStatusMenuMediaCell : MonoBehaviour, IEventResponder
                 {
                     i2sStatusText.color = YellowColorText;
                 }
-                else if (color == StatusIndicatiorColor.None)
+                else if (color == StatusIndicatiorColor.Red)
                 {
                     i2sStatusText.color = RedColorText;
                 }

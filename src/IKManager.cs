@@ -29,7 +29,7 @@ public class IKManager : MonoBehaviour
     /// </summary>
     public void BuildChainEquivilent(IKChain iKChain)
     {
-        if (iKChain.ValidateChain() != IKChain.ValidationStatus.NoProblems)
+        if (iKChain.ValidateChain() != IKChain.ErrorState.None)
         {
             return;
         }

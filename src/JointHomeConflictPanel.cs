@@ -59,7 +59,7 @@ public class JointHomeConflictPanel : BaseMenu
                 conflictResDropdown.options = list;
                 // Without notify, so filling the dropdown doesn't call SetResolutionStrategy and
                 // add an undo step.
-                conflictResDropdown.SetValueWithoutNotify(joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.TargetJointHome ? 0 : 1);
+                conflictResDropdown.SetValueWithoutNotify(joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.UsePrimaryJointHome ? 0 : 1);
             }
         }
     }
@@ -80,7 +80,7 @@ public class JointHomeConflictPanel : BaseMenu
     public void SetResolutionStrategy(int dropdownValue)
     {
         // Needs a joint from UpdateSelectedJoint; mapping here must match the option order above.
-        joint.motorLink.conflictResolutionStrategy = dropdownValue == 0 ? MotorJointLink.ConflictResolutionStrategy.TargetJointHome : MotorJointLink.ConflictResolutionStrategy.TargetMotorHome;
+        joint.motorLink.conflictResolutionStrategy = dropdownValue == 0 ? MotorJointLink.ConflictResolutionStrategy.UsePrimaryJointHome : MotorJointLink.ConflictResolutionStrategy.UseMotorHome;
         EventsManager.Instance.SendEvent(new UIEvent_MotorLinkConflictResolutionStrategyChanged(joint.motorLink));
         StudioUndo.Instance.RegisterCommandState(new JointConflictResoltionChanged(joint, joint.motorLink.conflictResolutionStrategy));
     }
@@ -104,7 +104,7 @@ public class JointHomeConflictPanel : BaseMenu
         {
             if (resolutionChanged.jointLink.articulationJoint == joint)
             {
-                var targetValue = joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.TargetJointHome ? 0 : 1;
+                var targetValue = joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.UsePrimaryJointHome ? 0 : 1;
                 if(conflictResDropdown.value != targetValue)
                 {
                     conflictResDropdown.SetValueWithoutNotify(targetValue);

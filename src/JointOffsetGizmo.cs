@@ -42,12 +42,12 @@ public class JointOffsetGizmo : ObjectTransformGizmo
         //find if this joint is in an active IK chain. If so, setup the ik equivilent join for it
         //so we limit the joint to only it's current restrictions and syncronize moving the ik target
         //with the joint
-        IKChain[] activeChains = PartDepot.Instance.GetParts<IKChain>();
+        IKChain[] activeChains = PartDepot.Instance.GetParts<IKChain>().ToArray();
         // Only the first matching chain is used, because of the break. A joint found in several
         // chains syncs with just one of them.
         for (int i = 0; i < activeChains.Length; i++)
         {
-            if (activeChains[i].animLocked && activeChains[i].cachedErrorState == IKManager.IKChainErrorState.OK && activeChains[i].GetAllJointsFromRootToTip().Contains(joint))
+            if (activeChains[i].animLocked && activeChains[i].cachedErrorState == IKChain.ErrorState.None && activeChains[i].GetAllJointsFromRootToTip().Contains(joint))
             {
                 JalveVio.Bottango.IKEquivilent iKEquivilent = IKManager.Instance.GetIKEquivilent(activeChains[i]);
                 // Part sync is switched off so the solver follows the jogged joint during the
@@ -247,7 +247,7 @@ public class JointOffsetGizmo : ObjectTransformGizmo
     private bool IsOnline()
     {
         bool isOnline = false;
-        SerialController[] boards = SerialCommsManager.Instance.GetAllControllers();
+        SerialController[] boards = SerialCommsManager.Instance.GetAllControllers().ToArray();
         for (int i = 0; i < boards.Length; i++)
         {
             SerialControllerStatus status = SerialCommsManager.Instance.GetMetaDataForController(boards[i]).Status;
@@ -272,7 +272,7 @@ public class JointOffsetGizmo : ObjectTransformGizmo
         List<IAnimatableDriverTarget> driverTargets = new List<IAnimatableDriverTarget>();
         JalveVio.Bottango.IKEquivilent iKEquivilent = IKManager.Instance.GetIKEquivilent(draggedChain);
 
-        ArticulationJoint[] joints = draggedChain.GetAllJointsFromRootToTip();
+        ArticulationJoint[] joints = draggedChain.GetAllJointsFromRootToTip().ToArray();
         for (int i = 0; i < joints.Length; i++)
         {
             if (joints[i] != joint)

@@ -317,7 +317,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                 if (draggedKeyframes[i] == null) { continue; }
                 foreach (BotKeyframe kf in draggedKeyframes[i])
                 {
-                    if (kf is MovementKeyframe && (kf as MovementKeyframe).HandleType == MovementKeyframe.MovementHandleType.Auto)
+                    if (kf is MovementKeyframe && (kf as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.AutoSmooth)
                     {
                         if (!frameToRebalance.Contains(kf as MovementKeyframe))
                         {
@@ -328,7 +328,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                     BotKeyframe previousFrame = kf.animationTrack.GetKeyframeBeforeKeyframe(kf);
                     if (previousFrame != null
                         && previousFrame is MovementKeyframe
-                        && (previousFrame as MovementKeyframe).HandleType == MovementKeyframe.MovementHandleType.Auto
+                        && (previousFrame as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.AutoSmooth
                         && !frameToRebalance.Contains(previousFrame as MovementKeyframe))
                     {
                         frameToRebalance.Add(previousFrame as MovementKeyframe);
@@ -337,7 +337,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                     BotKeyframe nextFrame = kf.animationTrack.GetKeyframeAfterKeyframe(kf);
                     if (nextFrame != null
                         && nextFrame is MovementKeyframe
-                        && (nextFrame as MovementKeyframe).HandleType == MovementKeyframe.MovementHandleType.Auto
+                        && (nextFrame as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.AutoSmooth
                         && !frameToRebalance.Contains(nextFrame as MovementKeyframe))
                     {
                         frameToRebalance.Add(nextFrame as MovementKeyframe);
@@ -504,7 +504,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                     BotKeyframe previousFrame = kf.animationTrack.GetKeyframeBeforeKeyframe(kf);
                     if (previousFrame != null
                         && previousFrame is MovementKeyframe
-                        && (previousFrame as MovementKeyframe).HandleType == MovementKeyframe.MovementHandleType.Auto
+                        && (previousFrame as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.AutoSmooth
                         && !frameToRebalance.Contains(previousFrame as MovementKeyframe))
                     {
                         frameToRebalance.Add(previousFrame as MovementKeyframe);
@@ -513,7 +513,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                     BotKeyframe nextFrame = kf.animationTrack.GetKeyframeAfterKeyframe(kf);
                     if (nextFrame != null
                         && nextFrame is MovementKeyframe
-                        && (nextFrame as MovementKeyframe).HandleType == MovementKeyframe.MovementHandleType.Auto
+                        && (nextFrame as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.AutoSmooth
                         && !frameToRebalance.Contains(nextFrame as MovementKeyframe))
                     {
                         frameToRebalance.Add(nextFrame as MovementKeyframe);

@@ -365,7 +365,7 @@ public class LiveControlMapEditInstance
                 practiceRecorder = null;
                 // Returns the rig to the animation's pose at the current playtime after live
                 // practice moved it.
-                AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime();
+                AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(false, true);
             }
 
             // Pairs with InitializeForRecordingWillBegin below.

@@ -83,14 +83,14 @@ public class MediaMenu : BaseMenu
         Action<string> returnFilePath = (string returnedPath) => {
             // An empty string means the picker was cancelled, so nothing is added.
             if (returnedPath != string.Empty) {
-                MediaManager.Instance.AddMediaFromPath(new MediaPath(returnedPath));
+                MediaManager.Instance.AddMediaFromPath(new MediaPath(returnedPath), null);
             }
         };
 
         // The audio list is extended in place with the video extensions before building the
         // filter.
-        List<string> extensions = MediaManager.Instance.GetPlatformAudioExtensions();
-        extensions.AddRange(MediaManager.Instance.GetPlatformVideoExtensions());
+        List<string> extensions = MediaManager.Instance.GetPlatformAudioExtensions(false);
+        extensions.AddRange(MediaManager.Instance.GetPlatformVideoExtensions(false));
         ExtensionFilter extensionFilter = new ExtensionFilter("Audio or Video", extensions.ToArray());
         FileBrowserSingleton.Instance.OpenFile("Open File", "", "project", extensionFilter, returnFilePath);
     }
@@ -98,11 +98,11 @@ public class MediaMenu : BaseMenu
     public void AddCustomModel() {
         Action<string> returnFilePath = (string returnedPath) => {
             if (returnedPath != string.Empty) {
-                CustomModelManager.Instance.AddMediaFromPath(new MediaPath(returnedPath));
+                CustomModelManager.Instance.AddMediaFromPath(new MediaPath(returnedPath), null);
             }
         };
 
-        List<string> extensions = CustomModelManager.Instance.GetPlatformModelExtensions();
+        List<string> extensions = CustomModelManager.Instance.GetPlatformModelExtensions(false);
         ExtensionFilter extensionFilter = new ExtensionFilter("3D Model", extensions.ToArray());
         FileBrowserSingleton.Instance.OpenFile("Open File", "", "project", extensionFilter, returnFilePath);
     }
@@ -195,12 +195,12 @@ public class MediaMenu : BaseMenu
         // the model filter.
         if (mediaProvider is MediaManager) {
             if (path.GetMediaType() == MediaPath.MediaType.Audio) {
-                mediaSubcell.SetValidExtensions("Audio File", MediaManager.Instance.GetPlatformAudioExtensions().ToArray());
+                mediaSubcell.SetValidExtensions("Audio File", MediaManager.Instance.GetPlatformAudioExtensions(false).ToArray());
             } else {
-                mediaSubcell.SetValidExtensions("Video File", MediaManager.Instance.GetPlatformVideoExtensions().ToArray());
+                mediaSubcell.SetValidExtensions("Video File", MediaManager.Instance.GetPlatformVideoExtensions(false).ToArray());
             }
         } else {
-            mediaSubcell.SetValidExtensions("3D Model", CustomModelManager.Instance.GetPlatformModelExtensions().ToArray());
+            mediaSubcell.SetValidExtensions("3D Model", CustomModelManager.Instance.GetPlatformModelExtensions(false).ToArray());
         }
         
         mediaToSubcells.Add(path, mediaSubcell);

@@ -180,7 +180,7 @@ public class MediaSubcell : MonoBehaviour, IAssetBundleCheckOut {
 
         GenericModalData modalData = new GenericModalData(deleteWarningHeaderText, modalBodyText,
             () => {
-                mediaProvider.RemoveMedia(mediaPath);
+                mediaProvider.RemoveMedia(mediaPath, true);
             });
         EventsManager.Instance.SendEvent(new UIEvent_ShowGenericModal(modalData));
     }
@@ -190,7 +190,7 @@ public class MediaSubcell : MonoBehaviour, IAssetBundleCheckOut {
         Action<string> returnFilePath = (string returnedPath) => {
             // A cancelled picker returns an empty string and leaves the path unchanged.
             if (returnedPath != string.Empty) {
-                mediaProvider.UpdateMediaPath(mediaPath, new MediaPath(returnedPath));
+                mediaProvider.UpdateMediaPath(mediaPath, new MediaPath(returnedPath), true, null);
             }
         };
 
@@ -206,7 +206,7 @@ public class MediaSubcell : MonoBehaviour, IAssetBundleCheckOut {
     public void HandleRefresh() {
         MediaProviderValidMediaResult result = mediaProvider.MediaIsValid(mediaPath);
         if (result.isValid) {
-            mediaProvider.UpdateMediaPath(mediaPath, mediaPath, false);
+            mediaProvider.UpdateMediaPath(mediaPath, mediaPath, false, null);
         }
 
         UpdateView();

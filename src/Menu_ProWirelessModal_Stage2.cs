@@ -120,8 +120,8 @@ public class Menu_ProWirelessModal_Stage2 : MonoBehaviour, IProWirelessModalStag
 				updateFirmwareButtonView.gameObject.SetActive(false);
 				break;
 			case SerialControllerStatus.BadVersion:
-			case SerialControllerStatus.NeedsUpdate:
-			case SerialControllerStatus.NeedsUpdateFromBootloader:
+			case SerialControllerStatus.HandshakeTimedOut:
+			case SerialControllerStatus.UploadFailed:
 				updateFirmwareButtonView.gameObject.SetActive(true);
 				break;
 			default:

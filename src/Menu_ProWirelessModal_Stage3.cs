@@ -158,7 +158,7 @@ public class Menu_ProWirelessModal_Stage3 : MonoBehaviour, IProWirelessModalStag
             // Sends the bridge command once and moves straight on, so the command is not re-sent
             // every frame.
             case State.SetNovaToBridge:
-                SerialControllerCommunicationSwitcherUtil commSwitcher0 = new SerialControllerCommunicationSwitcherUtil();
+                SerialControllerCommunicationSwitcherUtil commSwitcher0 = new SerialControllerCommunicationSwitcherUtil(null);
                 commSwitcher0.SetBridge(nova);
                 state = State.WaitingForNovaAfterBridge;
                 progressNote.text = "Setting up wireless on Bottango Nova...";
@@ -182,7 +182,7 @@ public class Menu_ProWirelessModal_Stage3 : MonoBehaviour, IProWirelessModalStag
                 // this state retries every frame.
                 if (solar.IsHandshake)
                 {
-                    SerialControllerCommunicationSwitcherUtil commSwitcher1 = new SerialControllerCommunicationSwitcherUtil();
+                    SerialControllerCommunicationSwitcherUtil commSwitcher1 = new SerialControllerCommunicationSwitcherUtil(null);
                     commSwitcher1.BeginSetPeer(solar);
                     commSwitcher1.FinalizeSetPeer(solar, nova);
                     

@@ -262,7 +262,7 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
             return;
         }
 
-        signalSlider.Show();
+        signalSlider.Show(true);
     }
 
     public void SetInactive()
@@ -280,7 +280,7 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
             return;
         }
 
-        signalSlider.Hide();
+        signalSlider.Hide(true);
     }
 
     public void HandleClick()

@@ -65,7 +65,7 @@ public class MotorSynchronizationPanel : BaseMenu
                 // Any positive direction means clockwise; zero and negatives are
                 // counter-clockwise.
                 bool clockwise = direction > 0;
-                SyncType type = clockwise ? SyncType.gotoClockwise : SyncType.gotoCounterClockwise;
+                SyncType type = clockwise ? SyncType.autoCW : SyncType.autoCC;
 
                 motor.ManualSync(type, 0);
                 // The blocker stays up until the panel is set up again; completion arrives by

@@ -1,13 +1,23 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Several command states recorded as one undo step: applied in order, reverted in reverse order.
-/// Nested wrappers are searched by the typed lookups.
+/// Several command states recorded as one undo step: applied in order, reverted in reverse order
+/// unless revertIsBackToFront is cleared. Nested wrappers are searched by the typed lookups.
 /// </summary>
 public class MultipleCommandWrapper : ICommandState
 {
     public List<ICommandState> constituantCommands;
     private string name;
+
+    /// <summary>
+    /// True (the default) reverts the last part first; false reverts in the order of Apply.
+    /// </summary>
+    public bool revertIsBackToFront = true;
+
+    /// <summary>
+    /// When set, the domain of the whole step, whatever its parts name.
+    /// </summary>
+    public CommandStateDomain? forceDomain = null;
 
     public MultipleCommandWrapper(List<ICommandState> constituantCommands, string name)
     {
@@ -25,6 +35,15 @@ public class MultipleCommandWrapper : ICommandState
 
     public virtual void Revert()
     {
+        if (!revertIsBackToFront)
+        {
+            foreach (ICommandState command in constituantCommands)
+            {
+                command.Revert();
+            }
+            return;
+        }
+
         for (int i = constituantCommands.Count - 1; i >= 0; i--)
         {
             constituantCommands[i].Revert();
@@ -47,10 +66,15 @@ public class MultipleCommandWrapper : ICommandState
     }
 
     /// <summary>
-    /// The first domain of a part that names one; Any when none does.
+    /// The forced domain if set, else the first domain of a part that names one; Any when none does.
     /// </summary>
     public virtual CommandStateDomain GetDomain()
     {
+        if (forceDomain != null)
+        {
+            return (CommandStateDomain)forceDomain;
+        }
+
         foreach (ICommandState command in constituantCommands)
         {
             CommandStateDomain domain = command.GetDomain();

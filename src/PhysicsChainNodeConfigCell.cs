@@ -52,7 +52,7 @@ public class PhysicsChainNodeConfigCell : BaseMenu
     {
         // Only the advanced path wires the inputs. In simple mode they are hidden and keep
         // whatever earlier bindings they had.
-        if(node.parentChain.configType == PhysicsConfigurationType.Simple)
+        if(node.parentChain.configType == PhysicsChain.ConfigType.Simple)
         {
             foreach(GameObject gameObject in simpleObjects)
             {

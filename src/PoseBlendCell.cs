@@ -124,7 +124,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
         addPoseButton.desiredInteractableState = true;
         // Runs even after a cancelled pick, which re-evaluates the blend at the driver's current
         // target.
-        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
     }
 
     public void ChangeDimensions(int val)
@@ -132,7 +132,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
         poseBlend.blendDimensions = val == 0 ? BlendDimensions.OneDimension : BlendDimensions.TwoDimension;
         EventsManager.Instance.SendEvent(new UIEvent_PoseBlendChangedDimensions(poseBlend));
         StudioUndo.Instance.RegisterCommandState(new PoseBlendDimensionsChangedCommandState(poseBlend, poseBlend.blendDimensions));
-        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
     }
 
     public void Update()
@@ -170,7 +170,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
                     // selection remains.
                     StudioSelectionManager.Instance.BlendTargetSelectionSet.DeregisterSelectables(StudioSelectionManager.Instance.BlendTargetSelectionSet.CurrentSelection);
                     StudioUndo.Instance.RegisterCommandState(new PoseBlendPosesChangedCommandState(poseBlend, new Dictionary<PoseBlendWeightPoint, int>(), deleteDictionary));
-                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
                 }
             }
         }

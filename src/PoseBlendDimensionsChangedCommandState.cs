@@ -32,7 +32,7 @@ public class PoseBlendDimensionsChangedCommandState : PoseBlendCommandState
     {
         // Revert assumes there are only two dimension values and flips to whichever one
         // newDimensions is not.
-        poseBlend.blendDimensions = newDimensions == PoseBlend.BlendDimensions.OneDimensional ? PoseBlend.BlendDimensions.TwoDimensional : PoseBlend.BlendDimensions.OneDimensional;
+        poseBlend.blendDimensions = newDimensions == PoseBlend.BlendDimensions.OneDimension ? PoseBlend.BlendDimensions.TwoDimension : PoseBlend.BlendDimensions.OneDimension;
         EventsManager.Instance.SendEvent(new UIEvent_PoseBlendChangedDimensions(poseBlend));
 
         poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);

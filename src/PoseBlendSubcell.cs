@@ -72,7 +72,7 @@ public class PoseBlendSubcell : TonicTreeViewItemView, IEventResponder, ISelecta
                 {
                     poseBlend.ChangeWeightPointPosition(weightPoint.targetPose, new Vector2(newPos, weightPoint.position.y));
                     EventsManager.Instance.SendEvent(new UIEvent_PoseBlendWeightPointChanged(poseBlend, new List<PoseBlendWeightPoint>() { weightPoint }));
-                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
                     lastInputedTextFloatX = (float)System.Math.Round(this.weightPoint.position.x, 2);
                 }
             },
@@ -95,7 +95,7 @@ public class PoseBlendSubcell : TonicTreeViewItemView, IEventResponder, ISelecta
                 {
                     poseBlend.ChangeWeightPointPosition(weightPoint.targetPose, new Vector2(weightPoint.position.x, newPos));
                     EventsManager.Instance.SendEvent(new UIEvent_PoseBlendWeightPointChanged(poseBlend, new List<PoseBlendWeightPoint>() { weightPoint }));
-                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+                    poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
                     lastInputedTextFloatY = (float)System.Math.Round(this.weightPoint.position.y, 2);
                 }
             },
@@ -138,7 +138,7 @@ public class PoseBlendSubcell : TonicTreeViewItemView, IEventResponder, ISelecta
         List<ISelectable> list = new List<ISelectable>() { weightPoint.targetPose };
         StudioSelectionManager.Instance.BlendTargetSelectionSet.DeregisterSelectables(list);
         StudioUndo.Instance.RegisterCommandState(new PoseBlendPosesChangedCommandState(poseBlend, new Dictionary<PoseBlendWeightPoint, int>(), new Dictionary<PoseBlendWeightPoint, int>() { { weightPoint, index } }));
-        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true);
+        poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
     }
 
     private void UpdateDimensionsVisability()

@@ -170,7 +170,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 						Utils.Log("Non matching peer state reported on : " + SerialCommsManager.Instance.GetMetaDataForController(source).Name + " but bridge mac matches existing controller: " + matchingBridgeController.Name, source, LogLevel.Warning);
 						// The cast below only works if switching to Relay installs relay-peer
 						// metadata; the effector list passed here is empty.
-						controllerData.SetCommunicationType(SerialCommunicationType.Relay, persistantOnly: false, new List<IHardwareEffector>());
+						controllerData.SetCommunicationType(SerialCommunicationType.Relay, registerCommandState: false, new List<IHardwareEffector>());
 						controllerData.communicationTypeMetaData.sharedSerialAPIMetadata.ClearActiveRelayPeerId();
 						(controllerData.communicationTypeMetaData as SerialCommunicationType_RelayPeer_MetaData).associatedBridgeControllerMetadata = SerialCommsManager.Instance.GetMetaDataForController(matchingBridgeController);
 						// The peer is stopped and marked Resetting so it reconnects through the
@@ -234,7 +234,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 			{
 				if (effector.GetSerialIdentifier() == pivotIdentifier && effector is Motor)
 				{
-					(effector as Motor).SetSynchronized(isSynchronized: true);
+					(effector as Motor).SetSynchronized(synchronized: true);
 					EventsManager.Instance.SendEvent(new UIEVent_MotorSynchronizationChanged(effector as Motor, isSynchronized: true));
 					// The end-synchronisation event is only sent when this motor is the single
 					// selected item.
@@ -270,7 +270,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 				{
 					if (effector is Motor)
 					{
-						(effector as Motor).SetSynchronized(isSynchronized: false);
+						(effector as Motor).SetSynchronized(synchronized: false);
 					}
 				}
 			});
@@ -338,13 +338,13 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 						// status below.
 						if (controllerMetaData.IsRelayPeer() && controllerMetaData.GetBridgeController() != null)
 						{
-							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), live: false);
 							SerialCommsManager.Instance.GetMetaDataForController(controllerMetaData.GetBridgeController()).errorString = "Peer: " + controllerMetaData.Name + " reported error: " + capture.SourceException.Message + ".";
 							UpdateStatus(controllerMetaData.GetBridgeController(), SerialControllerStatus.BridgeHasPeerError);
 						}
 						else
 						{
-							SerialCommsManager.Instance.SetControllerLive(controller, isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controller, live: false);
 						}
 						// CantOpenPort is the default status for every device error; only the
 						// busy-port case overrides it.
@@ -432,13 +432,13 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 					{
 						if (controllerMetaData.IsRelayPeer() && controllerMetaData.GetBridgeController() != null)
 						{
-							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), live: false);
 							SerialCommsManager.Instance.GetMetaDataForController(controllerMetaData.GetBridgeController()).errorString = "Peer: " + controllerMetaData.Name + " reported error: " + capture.SourceException.Message + ". Command not recieved";
 							UpdateStatus(controllerMetaData.GetBridgeController(), SerialControllerStatus.BridgeHasPeerError);
 						}
 						else
 						{
-							SerialCommsManager.Instance.SetControllerLive(controller, isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controller, live: false);
 						}
 						controllerMetaData.errorString = capture.SourceException.Message;
 						UpdateStatus(controller, SerialControllerStatus.CommandUndelivered);
@@ -470,13 +470,13 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 					{
 						if (controllerMetaData.IsRelayPeer() && controllerMetaData.GetBridgeController() != null)
 						{
-							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controllerMetaData.GetBridgeController(), live: false);
 							SerialCommsManager.Instance.GetMetaDataForController(controllerMetaData.GetBridgeController()).errorString = "Peer: " + controllerMetaData.Name + " reported error: " + capture.SourceException.Message + ". Unhandled Exception";
 							UpdateStatus(controllerMetaData.GetBridgeController(), SerialControllerStatus.BridgeHasPeerError);
 						}
 						else
 						{
-							SerialCommsManager.Instance.SetControllerLive(controller, isLive: false);
+							SerialCommsManager.Instance.SetControllerLive(controller, live: false);
 						}
 						controllerMetaData.errorString = capture.SourceException.Message;
 						UpdateStatus(controller, SerialControllerStatus.MiscError);
@@ -507,7 +507,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 			// keeps the current communication type.
 			if (controller.communicationTypeMetaData.sharedSerialAPIMetadata != null && controller.communicationTypeMetaData.sharedSerialAPIMetadata.switchMetadataToUSBSerialOnReboot)
 			{
-				controller.SetCommunicationType(SerialCommunicationType.Serial, persistantOnly: false, new List<IHardwareEffector>());
+				controller.SetCommunicationType(SerialCommunicationType.Serial, registerCommandState: false, new List<IHardwareEffector>());
 				controller.communicationTypeMetaData.sharedSerialAPIMetadata.switchMetadataToUSBSerialOnReboot = false;
 				EventsManager.Instance.SendEvent(new UIEvent_DriverConnectionTypeChanged(source));
 			}
@@ -545,7 +545,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 					serialTimeEvents.Enqueue(delegate
 					{
 						Utils.Log("Stopping owning bridge (" + bridgeData.Name + ") controller of " + peerData.Name);
-						SerialCommsManager.Instance.SetControllerLive(bridge, isLive: false);
+						SerialCommsManager.Instance.SetControllerLive(bridge, live: false);
 						SerialCommsManager.Instance.GetMetaDataForController(bridge).errorString = "Lost peer: " + peerData.Name;
 						UpdateStatus(bridge, SerialControllerStatus.BridgeHasPeerError);
 						// The bridge is taken offline before the lost peer is stopped, so both end

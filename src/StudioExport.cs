@@ -169,7 +169,7 @@ public static class StudioExport {
                 byte[] pMAC = SerialCommsManager.Instance.GetMetaDataForController(peerController).communicationTypeMetaData.sharedSerialAPIMetadata.lastRecievedMACAddress;
                 var registerRelayCommand = new CommandIntent_RegisterRelayController(controller, peerController, pMAC);
                 var bridgeCommConfig = SerialCommsManager.Instance.GetMetaDataForController(controller).GenerateCommandConfiguration(controller, true);
-                var registerCOmmand = registerRelayCommand.GetNextExecutableCommand(SerialCommunicationType.Serial, bridgeCommConfig) as ExecutableCommand_CalveVanAPI;
+                var registerCOmmand = registerRelayCommand.GetNextExecutableCommand(SerialCommunicationType.Serial, bridgeCommConfig, 0) as ExecutableCommand_CalveVanAPI;
                 var rawString = registerCOmmand.Raw;
                 if (escapeNewline)
                     rawString += "\\n";
@@ -240,13 +240,13 @@ public static class StudioExport {
             }
 
             if (overrideTarget != null) {
-                var registerCOmmand = targetEffector.Key.GenerateSerialHardwareConfiguration(overrideTarget).GetRegisterCommandIntent().GetNextExecutableCommand(SerialCommunicationType.Serial, metaData.GenerateCommandConfiguration(controller, true));
+                var registerCOmmand = targetEffector.Key.GenerateSerialHardwareConfiguration(overrideTarget).GetRegisterCommandIntent().GetNextExecutableCommand(SerialCommunicationType.Serial, metaData.GenerateCommandConfiguration(controller, true), 0);
                 var registerCommandString = "";
                 // Peer addressing is applied only when an ID is known for this controller;
                 // otherwise the plain command is written even for a relay peer.
                 if (metaData.IsRelayPeer() && peersToID != null && peersToID.ContainsKey(controller)) {
                     registerCOmmand.FlagAsRelayPeer(controller, bridgeController);
-                    registerCOmmand.SetIDAndFinalizePeerCmd("sR", peersToID[controller]);
+                    registerCOmmand.SetIDAndFinalizePeerCmd("sR", peersToID[controller], null);
                     registerCommandString += (registerCOmmand as ExecutableCommand_CalveVanAPI).Raw;
                 }
                 else {
@@ -264,10 +264,10 @@ public static class StudioExport {
         }
 
         foreach (var otherEffector in otherEffectors) {
-            var registerCOmmand = otherEffector.GenerateSerialHardwareConfiguration(null).GetRegisterCommandIntent().GetNextExecutableCommand(SerialCommunicationType.Serial, metaData.GenerateCommandConfiguration(controller, true));
+            var registerCOmmand = otherEffector.GenerateSerialHardwareConfiguration(null).GetRegisterCommandIntent().GetNextExecutableCommand(SerialCommunicationType.Serial, metaData.GenerateCommandConfiguration(controller, true), 0);
             if (metaData.IsRelayPeer() && peersToID != null && peersToID.ContainsKey(controller)) {
                 registerCOmmand.FlagAsRelayPeer(controller, bridgeController);
-                registerCOmmand.SetIDAndFinalizePeerCmd("sR", peersToID[controller]);
+                registerCOmmand.SetIDAndFinalizePeerCmd("sR", peersToID[controller], null);
             }
             var registerCommandString = (registerCOmmand as ExecutableCommand_CalveVanAPI).Raw;
 
@@ -362,10 +362,10 @@ public static class StudioExport {
         var commandConfig = metaData.GenerateCommandConfiguration(controller, true);
 
 
-        // CurveWithTime controllers receive whole curves with start times. Any other strategy
+        // Precached controllers receive whole curves with start times. Any other strategy
         // falls through to fixed-rate sampling of instantaneous positions.
         if ((commandConfig as CommandConfiguration_CalveVanAPI).DriverCurveStrategy == 
-            CommandConfiguration_CalveVanAPI.DriverCurveStrategyType.CurveWithTime) {
+            DriverCurveStrategy.Precached) {
 
             //sync writing to the device
             if (metaData.communicationTypeMetaData.sharedSerialAPIMetadata != null && 
@@ -433,7 +433,7 @@ public static class StudioExport {
                                     }
                                     
                                     if (validEffectors.Contains(hardwareEffector) && serialCurve != null) {
-                                        var curveCommand = serialCurve.GetSetCurveCommandIntent(hardwareEffector.GenerateSerialHardwareConfiguration(null)).GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig);
+                                        var curveCommand = serialCurve.GetSetCurveCommandIntent(hardwareEffector.GenerateSerialHardwareConfiguration(null)).GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig, serialCurve.StartTime);
 
 
                                         sharedWrap.AddCommand(curveCommand);
@@ -458,10 +458,10 @@ public static class StudioExport {
                             // The sync intent can yield several executable commands. Pulling until
                             // null emits every split piece, and each piece carries the group's
                             // shared start time.
-                            var curve = curveSyncCIntent.GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig);
+                            var curve = curveSyncCIntent.GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig, curveStartTime.GetValueOrDefault());
                             while (curve != null) {
                                 if (peerID != null) { 
-                                    curve.SetIDAndFinalizePeerCmd("sR", (int)peerID); 
+                                    curve.SetIDAndFinalizePeerCmd("sR", (int)peerID, null); 
                                 }
 
                                 var fullString = (curve as ExecutableCommand_CalveVanAPISyncWrapper).postSplitRaw;
@@ -474,7 +474,7 @@ public static class StudioExport {
                                 // assignment. That cannot happen once numAdded is above zero.
                                 result.AddResult(fullString, curveStartTime.GetValueOrDefault(), false);
 
-                                curve = curveSyncCIntent.GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig);
+                                curve = curveSyncCIntent.GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig, curveStartTime.GetValueOrDefault());
                             }
                         }
                     }
@@ -516,7 +516,7 @@ public static class StudioExport {
                             if (validEffectors.Contains(hardwareEffector) && serialCurve != null) {
                                 var curveCommand = serialCurve.GetSetCurveCommandIntent(hardwareEffector.GenerateSerialHardwareConfiguration(null)).GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig, currentPlaytime);
                                 if (curveCommand != null) {
-                                    if (peerID != null) { curveCommand.FlagAsRelayPeer(controller, bridgeController); curveCommand.SetIDAndFinalizePeerCmd("sR", (int)peerID); }
+                                    if (peerID != null) { curveCommand.FlagAsRelayPeer(controller, bridgeController); curveCommand.SetIDAndFinalizePeerCmd("sR", (int)peerID, null); }
                                     var fullString = (curveCommand as ExecutableCommand_CalveVanAPI).Raw;
                                     if (escapeNewline)
                                         fullString += "\\n";
@@ -554,9 +554,9 @@ public static class StudioExport {
             foreach (var hardwareEffector in curve.GetHardwareEffectors()) {
                 var serialCurve = curve.GetAnimatableDriver().ConvertMovementCurveToSerialCurve(curve).CloneAndOffsetByTime(0);
                 if (validEffectors.Contains(hardwareEffector) && serialCurve != null) {
-                    var curveCommand = serialCurve.GetSetCurveCommandIntent(hardwareEffector.GenerateSerialHardwareConfiguration(null)).GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig);
+                    var curveCommand = serialCurve.GetSetCurveCommandIntent(hardwareEffector.GenerateSerialHardwareConfiguration(null)).GetNextExecutableCommand(SerialCommunicationType.Serial, commandConfig, serialCurve.StartTime);
 
-                    if (peerID != null) { curveCommand.FlagAsRelayPeer(controller, bridgeController); curveCommand.SetIDAndFinalizePeerCmd("sR", (int)peerID); }
+                    if (peerID != null) { curveCommand.FlagAsRelayPeer(controller, bridgeController); curveCommand.SetIDAndFinalizePeerCmd("sR", (int)peerID, null); }
                     var fullString = (curveCommand as ExecutableCommand_CalveVanAPI).Raw;
 
                     if (escapeNewline)

@@ -310,9 +310,9 @@ public class ToolsManager : MonoBehaviour, IEventResponder
                 break;
 
             case UIEvent_JointSelectedOffsetChanged offsetChanged:
-                // Handles stay locked while any joint offset target other than NONE is being
+                // Handles stay locked while any joint offset target other than Home is being
                 // edited.
-                if (offsetChanged.jointOffsetTarget != UIEvent_JointSelectedOffsetChanged.TargetType.NONE)
+                if (offsetChanged.jointOffsetTarget != ArticulationJoint.OffsetType.Home)
                 {
                     lockHandles = true;
                 }

@@ -39,7 +39,7 @@ public class TutorialTriggerMonitor_Calibrate : ITutorialTriggerMonitor, IEventR
     private bool Complete()
     {
         // complete if every motor has a calibration
-        Motor[] motors = PartDepot.Instance.GetParts<Motor>();
+        Motor[] motors = PartDepot.Instance.GetParts<Motor>().ToArray();
         // With no motors the check passes.
         for (int i = 0; i < motors.Length; i++)
         {

@@ -38,7 +38,7 @@ public class TutorialTriggerMonitor_EnableMotors : ITutorialTriggerMonitor, IEve
     private bool Complete()
     {
         // complete if every motor is live and fully connected
-        Motor[] motors = PartDepot.Instance.GetParts<Motor>();
+        Motor[] motors = PartDepot.Instance.GetParts<Motor>().ToArray();
         // With no motors the check passes.
         for (int i = 0; i < motors.Length; i++)
         {

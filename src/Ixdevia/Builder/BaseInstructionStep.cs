@@ -75,7 +75,7 @@ namespace Ixdevia.Builder
             Event_StepStarted.CastEvent(new Event_StepStartedArguments(this, parentChapter.GetCurrentStepIndex()));
             if (showYou)
             {
-                Event_ShowYou.CastEvent(new Event_ShowYouArguments(true));
+                Event_ShowYou.CastEvent(new Event_ShowYouArguments(true, false));
             }
         }
 
@@ -126,11 +126,11 @@ namespace Ixdevia.Builder
 
                 if (subBeat.showYou)
                 {
-                    Event_ShowYou.CastEvent(new Event_ShowYouArguments(true));
+                    Event_ShowYou.CastEvent(new Event_ShowYouArguments(true, false));
                 }
                 else if (subBeat.hideYou)
                 {
-                    Event_ShowYou.CastEvent(new Event_ShowYouArguments(false));
+                    Event_ShowYou.CastEvent(new Event_ShowYouArguments(false, false));
                 }
             }
             else

@@ -10,6 +10,8 @@ namespace Ixdevia.Builder
     public class SelectableComponentDetails : ScriptableObject
     {
         public string componentName;
+        // The project the component comes from, shown as the path of a model from an asset bundle.
+        public string projectName;
         public string locationDescription;
         [TextArea]
         public string componentDescription;

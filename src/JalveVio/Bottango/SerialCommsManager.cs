@@ -414,7 +414,7 @@ namespace JalveVio.Bottango
 
             if (uIDSearchHelper != null)
             {
-                SerialUIDSearchTarget searchTarget = uIDSearchHelper.GetSearchControllerForController(controller);
+                FakeSearchController searchTarget = uIDSearchHelper.GetSearchControllerForController(controller);
                 if (searchTarget != null)
                 {
                     Utils.Log("Cannot get metadata for a search controller", controller, LogLevel.Error);

@@ -45,6 +45,12 @@ namespace UnityEngine.InputSystem
             return 0f;
         }
 
+        // Whether the control is moved off its rest value by more than threshold.
+        public bool IsActuated(float threshold = 0f)
+        {
+            return EvaluateMagnitude() > threshold;
+        }
+
         protected T Add<T>(string controlName, string controlLayout, string controlDisplayName = null) where T : InputControl, new()
         {
             T control = new T { name = controlName, layout = controlLayout };

@@ -241,7 +241,7 @@ namespace JalveVio.Bottango.Articulation
                 {
                     // Both lists are fetched once per candidate; inner loops compare every pair,
                     // so the cost grows with the square of the track count.
-                    List<IAnimatable> subAnimatables = activeCandidateTrack.animatable.GetAnimatableDriver().GetAllSubAnimatables(true);
+                    List<IAnimatable> subAnimatables = activeCandidateTrack.animatable.GetAnimatableDriver().GetAllSubAnimatables(true, true);
                     List<IAnimatable> siblingAnimatables = activeCandidateTrack.animatable.GetAnimatableDriver().GetAllSiblingAnimatables();
 
                     foreach (BotAnimationTrack downstreamTrack in animationTracks)
@@ -333,7 +333,7 @@ namespace JalveVio.Bottango.Articulation
                 List<IMovementCurve> curves = new List<IMovementCurve>();
                 foreach (BotAnimationTrack animationTrack in GetValidTracks())
                 {
-                    curves.AddRange(animationTrack.GetAllCurves(CancellationToken.None));
+                    curves.AddRange(animationTrack.GetAllCurves(CancellationToken.None, null));
                 }
                 return curves;
             }

@@ -74,7 +74,7 @@ namespace JalveVio.Bottango.Articulation
                 {
                     if (baseTrack is MediaAnimationTrack)
                     {
-                        foreach (IMovementCurve mediaCurve in baseTrack.GetAllCurves(CancellationToken.None))
+                        foreach (IMovementCurve mediaCurve in baseTrack.GetAllCurves(CancellationToken.None, null))
                         {
                             collectedCurves.Add(mediaCurve.Clone());
                         }

@@ -134,7 +134,7 @@ namespace JalveVio.Bottango.Articulation
                     start,
                     length,
                     null);
-                curvesToReturn.AddRange(GetAnimatableDriver().GetAllMovementCurvesForReferenceMovementCurve(curve, expandToCoverAllTracks: true));
+                curvesToReturn.AddRange(GetAnimatableDriver().GetAllMovementCurvesForReferenceMovementCurve(curve, includeSiblingsAndSubanimatables: true));
                 onProgress?.Invoke();
                 if (cancellationToken.IsCancellationRequested)
                 {

@@ -349,7 +349,7 @@ namespace JalveVio.Bottango.Articulation
                 return ~(1 << 31);
             }
 
-            if (SerialCommsManager.Instance.GetMetaDataForController(serialController).communicationTypeMetaData.sharedSerialAPIMetadata.signalRange == MaxMotorSignalRange.Default)
+            if (SerialCommsManager.Instance.GetMetaDataForController(serialController).communicationTypeMetaData.sharedSerialAPIMetadata.signalRange == MaxMotorSignalRange.Default_16)
             {
                 return short.MaxValue;
             }
@@ -389,11 +389,11 @@ namespace JalveVio.Bottango.Articulation
                 return;
             }
 
-            ILiveControlMap[] controlMaps = ControlSchemeManager.Instance.activeControlScheme.GetControlMaps(false);
+            List<ILiveControlMap> controlMaps = ControlSchemeManager.Instance.activeControlScheme.GetControlMaps(false);
 
             foreach (var map in controlMaps)
             {
-                int[] allBindingIndexes = map.GetAllBindingIndexes(true);
+                List<int> allBindingIndexes = map.GetAllBindingIndexes(true);
                 foreach (var bindingIndex in allBindingIndexes)
                 {
                     // Every binding of every active control map is scanned, so a closed-loop input

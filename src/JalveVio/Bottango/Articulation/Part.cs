@@ -15,7 +15,7 @@ namespace JalveVio.Bottango.Articulation
     {
         #region fields properties
         private string _name = string.Empty;
-        public Pivot pivot = Pivot.local;
+        public Pivot pivot = Pivot.Center;
         public Vector3 customPivot = default;
         private Quaternion _homeLocalRotation = Quaternion.identity;
         private Vector3 _homeLocalPosition = default;

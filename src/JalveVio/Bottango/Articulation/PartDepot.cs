@@ -349,7 +349,7 @@ namespace JalveVio.Bottango.Articulation
         {
             foreach (IAnimatable animatable in GetAllAnimatables())
             {
-                if(animatable.GetAnimatableDriver().GetAllSubAnimatables(driveableOnly:false, statesOnly:false).Contains(child))
+                if(animatable.GetAnimatableDriver().GetAllSubAnimatables(includeSiblings: false, recursive: false).Contains(child))
                 {
                     return animatable;
                 }
@@ -745,7 +745,7 @@ namespace JalveVio.Bottango.Articulation
 
                             // The mixer fills posesState with the tracks and submaps it removes;
                             // they are copied out below for the combined undo.
-                            poseMixer.DeletePoses(new List<TargetPose>() { part as TargetPose }, sendUndoCommand: true, undoState: posesState);
+                            poseMixer.DeletePoses(new List<TargetPose>() { part as TargetPose }, deleteSubtracksAndSubmaps: true, csToModify: posesState);
 
                             EventsManager.Instance.SendEvent(new UIEvent_PoseMixerTargetPoseRemoved(poseMixer, part as TargetPose));
 
@@ -942,7 +942,7 @@ namespace JalveVio.Bottango.Articulation
                     allIgnoredAnimatables.Add(animatable);
                 }
 
-                foreach (IAnimatable subAnimatable in animatable.GetAnimatableDriver().GetAllSubAnimatables(driveableOnly: true, statesOnly: true))
+                foreach (IAnimatable subAnimatable in animatable.GetAnimatableDriver().GetAllSubAnimatables(includeSiblings: true, recursive: true))
                 {
                     if (!allIgnoredAnimatables.Contains(subAnimatable))
                     {
@@ -1014,7 +1014,7 @@ namespace JalveVio.Bottango.Articulation
                     {
                         retParams.targets.Add(joint.GetAnimatableDriver().GetHomeTarget());
                         articulationRootJoints.Add(joint);
-                        foreach (IAnimatable subMotors in joint.GetAnimatableDriver().GetAllSubAnimatables(driveableOnly: false, statesOnly: true))
+                        foreach (IAnimatable subMotors in joint.GetAnimatableDriver().GetAllSubAnimatables(includeSiblings: false, recursive: true))
                         {
                             if (!motorsHandledInArticulations.Contains(subMotors as Motor))
                             {

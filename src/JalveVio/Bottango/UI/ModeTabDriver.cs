@@ -145,7 +145,7 @@ namespace JalveVio.Bottango.UI
 
             foreach (IHardwareEffector effector in allEffectors)
             {
-                EffectorEventStatus status = effector.GetEffectorStatus();
+                EffectorStatus status = effector.GetEffectorStatus();
                 StatusIndicatiorColor color = EffectorStatusColors.GetColorForStatus(status);
 
                 // Effectors have no purple bucket. Any colour that is not red or yellow counts as

@@ -180,11 +180,11 @@ namespace JalveVio.Bottango.UI
                     scaleToggle.gameObject.SetActive(false);
                     break;
 
-                // Editing anything other than the part offset hides the handles and forces the
+                // Editing anything other than the home offset hides the handles and forces the
                 // View tool. The previous tool is cached and restored when the target returns to
-                // Part.
+                // Home.
                 case UIEvent_JointSelectedOffsetChanged e:
-                    if(e.jointOffsetTarget == ArticulationJoint.JointOffsetTarget.Part)
+                    if(e.jointOffsetTarget == ArticulationJoint.OffsetType.Home)
                     {
                         moveToggle.gameObject.SetActive(true);
                         rotateToggle.gameObject.SetActive(true);

@@ -160,7 +160,7 @@ namespace JalveVio.Bottango.UI
             {
                 // In Bolt projects, handles are shown only when exactly one ReferenceMedia is
                 // selected.
-                if (Bottango.ProjectDefaults.Instance.BoltProject)
+                if (ProjectDefaults.Instance.BoltProject)
                 {
                     if (selectedItems.Count == 1 && selectedItems[0] is ReferenceMedia)
                     {

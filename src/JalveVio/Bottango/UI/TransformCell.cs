@@ -98,7 +98,7 @@ namespace JalveVio.Bottango.UI
                         // value. This lets the panel show the expressed pose while the part is
                         // moved.
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.x.Approximately(target.HomeLocalPosition.x))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.x, target.HomeLocalPosition.x))
                         {
                             return target.partView.gameObject.transform.localPosition.x;
                         }
@@ -113,7 +113,7 @@ namespace JalveVio.Bottango.UI
                         Vector3 pos = target.HomeLocalPosition;
                         pos.x = f;
 
-                        target.SetHomeLocalPosition(pos);
+                        target.SetHomeLocalPosition(pos, true);
 
                         // The rotation is passed unchanged because only position changes here.
                         EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, target.HomeLocalRotation, prevPos));
@@ -130,7 +130,7 @@ namespace JalveVio.Bottango.UI
                         // Colours the field with the same test the getter uses, so a value that
                         // comes from the live pose is always drawn in expressedColor.
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.x.Approximately(target.HomeLocalPosition.x))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.x, target.HomeLocalPosition.x))
                         {
                             return expressedColor;
                         }
@@ -142,7 +142,7 @@ namespace JalveVio.Bottango.UI
                     () => 
                     {
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.y.Approximately(target.HomeLocalPosition.y))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.y, target.HomeLocalPosition.y))
                         {
                             return target.partView.gameObject.transform.localPosition.y;
                         }
@@ -155,7 +155,7 @@ namespace JalveVio.Bottango.UI
                         Vector3 pos = target.HomeLocalPosition;
                         pos.y = f;
                         
-                        target.SetHomeLocalPosition(pos);
+                        target.SetHomeLocalPosition(pos, true);
                         
                         EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, target.HomeLocalRotation, prevPos));
                     },
@@ -169,7 +169,7 @@ namespace JalveVio.Bottango.UI
                     () =>
                     {
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.y.Approximately(target.HomeLocalPosition.y))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.y, target.HomeLocalPosition.y))
                         {
                             return expressedColor;
                         }
@@ -181,7 +181,7 @@ namespace JalveVio.Bottango.UI
                     () => 
                     {
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.z.Approximately(target.HomeLocalPosition.z))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.z, target.HomeLocalPosition.z))
                         {
                             return target.partView.gameObject.transform.localPosition.z;
                         }
@@ -194,7 +194,7 @@ namespace JalveVio.Bottango.UI
                         Vector3 pos = target.HomeLocalPosition;
                         pos.z = f;
 
-                        target.SetHomeLocalPosition(pos);
+                        target.SetHomeLocalPosition(pos, true);
 
                         EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, target.HomeLocalRotation, prevPos));
                     },
@@ -208,7 +208,7 @@ namespace JalveVio.Bottango.UI
                     () =>
                     {
                         if (target is ArticulationJoint
-                            && !target.partView.gameObject.transform.localPosition.z.Approximately(target.HomeLocalPosition.z))
+                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.z, target.HomeLocalPosition.z))
                         {
                             return expressedColor;
                         }
@@ -224,7 +224,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.x.Approximately(target.HomeLocalRotation.eulerAngles.x))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x, target.HomeLocalRotation.eulerAngles.x))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.x;
                     }
@@ -239,7 +239,7 @@ namespace JalveVio.Bottango.UI
                     // the other axes, since Euler angles are not unique.
                     Quaternion euler = Quaternion.Euler(f, rotY.Parse().parsedVal, rotZ.Parse().parsedVal);
 
-                    target.SetHomeLocalRotation(euler);
+                    target.SetHomeLocalRotation(euler, true);
 
                     EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, prevRot, target.HomeLocalPosition));
                 },
@@ -255,7 +255,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.x.Approximately(target.HomeLocalRotation.eulerAngles.x))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x, target.HomeLocalRotation.eulerAngles.x))
                     {
                         return expressedColor;
                     }
@@ -267,7 +267,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.y.Approximately(target.HomeLocalRotation.eulerAngles.y))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y, target.HomeLocalRotation.eulerAngles.y))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.y;
                     }
@@ -279,7 +279,7 @@ namespace JalveVio.Bottango.UI
 
                     Quaternion euler = Quaternion.Euler(rotX.Parse().parsedVal, f, rotZ.Parse().parsedVal);
 
-                    target.SetHomeLocalRotation(euler);
+                    target.SetHomeLocalRotation(euler, true);
 
                     EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, prevRot, target.HomeLocalPosition));
                 },
@@ -293,7 +293,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.y.Approximately(target.HomeLocalRotation.eulerAngles.y))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y, target.HomeLocalRotation.eulerAngles.y))
                     {
                         return expressedColor;
                     }
@@ -305,7 +305,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.z.Approximately(target.HomeLocalRotation.eulerAngles.z))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z, target.HomeLocalRotation.eulerAngles.z))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.z;
                     }
@@ -317,7 +317,7 @@ namespace JalveVio.Bottango.UI
 
                     Quaternion euler = Quaternion.Euler(rotX.Parse().parsedVal, rotY.Parse().parsedVal, f);
 
-                    target.SetHomeLocalRotation(euler);
+                    target.SetHomeLocalRotation(euler, true);
 
                     EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(target, prevRot, target.HomeLocalPosition));
                 },
@@ -331,7 +331,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !target.partView.gameObject.transform.localRotation.eulerAngles.z.Approximately(target.HomeLocalRotation.eulerAngles.z))
+                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z, target.HomeLocalRotation.eulerAngles.z))
                     {
                         return expressedColor;
                     }
@@ -490,8 +490,8 @@ namespace JalveVio.Bottango.UI
             }
             else if (baseEvent is UIEvent_JointSelectedOffsetChanged jointSelectedEvent)
             {
-                // Any offset target other than None counts as an offset edit in progress.
-                if (jointSelectedEvent.jointOffsetTarget != UIEvent_JointSelectedOffsetChanged.JointOffsetTarget.None)
+                // Any offset target other than Home counts as an offset edit in progress.
+                if (jointSelectedEvent.jointOffsetTarget != ArticulationJoint.OffsetType.Home)
                 {
                     LockInteractivity(true);
                 }

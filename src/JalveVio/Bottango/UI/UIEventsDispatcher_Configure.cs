@@ -183,7 +183,7 @@ namespace JalveVio.Bottango.UI
                         moveBehaviour.SetTransformChannelFlags(RTG.ObjectTransformGizmo.Channels.Position);
                         // Pivot mode uses one object's mesh pivot; any other mode uses the center
                         // of the whole group.
-                        moveBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.PivotMode.Pivot ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
+                        moveBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
                         gizmosToTransfomrGizmo.Add(multiMoveGizmo.Gizmo, moveBehaviour);
                         multiMoveGizmo.Gizmo.SetEnabled(false);
                         enableHackGizmo = multiMoveGizmo.Gizmo;
@@ -199,7 +199,7 @@ namespace JalveVio.Bottango.UI
                         PartTransformGizmo rotateBehaviour = multiRotateGizmo.Gizmo.AddBehaviour<PartTransformGizmo>();
                         rotateBehaviour.SetTransformSpace(ToolsManager.Instance.GetActiveSpace());
                         rotateBehaviour.SetTransformChannelFlags(RTG.ObjectTransformGizmo.Channels.Rotation);
-                        rotateBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.PivotMode.Pivot ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
+                        rotateBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
                         gizmosToTransfomrGizmo.Add(multiRotateGizmo.Gizmo, rotateBehaviour);
                         multiRotateGizmo.Gizmo.SetEnabled(false);
                         enableHackGizmo = multiRotateGizmo.Gizmo;
@@ -215,7 +215,7 @@ namespace JalveVio.Bottango.UI
                         PartTransformGizmo scaleBehaviour = multiScaleGizmo.Gizmo.AddBehaviour<PartTransformGizmo>();
                         scaleBehaviour.SetTransformSpace(ToolsManager.Instance.GetActiveSpace());
                         scaleBehaviour.SetTransformChannelFlags(RTG.ObjectTransformGizmo.Channels.Scale);
-                        scaleBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.PivotMode.Pivot ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
+                        scaleBehaviour.SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
                         gizmosToTransfomrGizmo.Add(multiScaleGizmo.Gizmo, scaleBehaviour);
                         multiScaleGizmo.Gizmo.SetEnabled(false);
                         enableHackGizmo = multiScaleGizmo.Gizmo;
@@ -348,7 +348,7 @@ namespace JalveVio.Bottango.UI
             }
             transformGizmo.SetTargetObjects(allObjects);
             
-            if (ToolsManager.Instance.activePivot == ToolsManager.PivotMode.Pivot)
+            if (ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local)
                 transformGizmo.SetTargetPivotObject(allObjects[allObjects.Count - 1]);
             
             // Resets slider visibility after retargeting, because the scale gizmo's look may
@@ -464,7 +464,7 @@ namespace JalveVio.Bottango.UI
                 {
                     foreach (RTG.Gizmo gizmo in gizmosToTransfomrGizmo.Keys)
                     {
-                        gizmosToTransfomrGizmo[gizmo].SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.PivotMode.Pivot ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
+                        gizmosToTransfomrGizmo[gizmo].SetTransformPivot(ToolsManager.Instance.activePivot == ToolsManager.Pivot.Local ? RTG.GizmoObjectTransformPivot.ObjectMeshPivot : RTG.GizmoObjectTransformPivot.ObjectGroupCenter);
                     }
                 }
             }

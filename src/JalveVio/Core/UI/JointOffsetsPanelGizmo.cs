@@ -266,7 +266,7 @@ namespace JalveVio.Core.UI
 
                         // The side that wins the conflict is highlighted, and the losing side is
                         // dimmed to 0.6 alpha.
-                        if (joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.JointWins)
+                        if (joint.motorLink.conflictResolutionStrategy == MotorJointLink.ConflictResolutionStrategy.UsePrimaryJointHome)
                         {
                             selectedBackJoint.color = goodSelection;
                             selectedBackMotor.color = disabledSelection;

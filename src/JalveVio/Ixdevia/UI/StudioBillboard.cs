@@ -14,7 +14,7 @@ namespace JalveVio.Ixdevia.UI
             // The camera is looked up once when needed and then kept.
             if (target == null && targetCamera)
             {
-                target = CameraControl.Instance.GetCamera().transform;
+                target = JalveVio.Bottango.UI.CameraControl.Instance.GetCamera().transform;
             }
             if (target != null)
             {
