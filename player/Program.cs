@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,7 +12,8 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program
 {
-    const string USAGE = "usage: Player studio [--open FILE] | builder  [--frames N] [--file-dialog PATH] [--data DIR]";
+    const string USAGE = "usage: Player (studio [--open FILE] | builder) [--frames N] [--file-dialog PATH] [--data DIR]";
+    static readonly string[] SCENES = { StudioSceneStart.SCENE_NAME, BuilderSceneStart.SCENE_NAME };
     const float FRAME_TIME = 1f / 60f;
 
     public static int Main(string[] args)
@@ -23,7 +26,14 @@ public static class Program
             switch (args[i])
             {
                 case "--open": open = value; i++; break;
-                case "--frames": frames = long.Parse(value ?? "x"); i++; break;
+                case "--frames":
+                    if (!long.TryParse(value, out frames))
+                    {
+                        Console.Error.WriteLine(USAGE);
+                        return 2;
+                    }
+                    i++;
+                    break;
                 case "--file-dialog": Crosstales.FB.FileBrowser.NextAnswer = value; i++; break;
                 case "--data": Application.DataFolder = value; i++; break;
                 case "studio":
@@ -36,9 +46,14 @@ public static class Program
             Console.Error.WriteLine(USAGE);
             return 2;
         }
+        if (open != null && !File.Exists(open))
+        {
+            Console.Error.WriteLine("No such file: " + open);
+            return 2;
+        }
 
         // A scene the program asks for is built by its start class, as the engine loads it.
-        SceneManager.BuildSceneNames = new[] { StudioSceneStart.SCENE_NAME, BuilderSceneStart.SCENE_NAME };
+        SceneManager.BuildSceneNames = SCENES;
         SceneManager.SceneLoader = (loaded, mode) => Build(loaded.buildIndex, null);
         if (scene == "studio")
         {
@@ -53,8 +68,10 @@ public static class Program
 
         bool stop = false;
         Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop = true; };
+        using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop = true; });
         Stopwatch clock = Stopwatch.StartNew();
-        for (long frame = 0; frame < frames && !stop && !Application.QuitRequested; frame++)
+        long frame = 0;
+        for (; frame < frames && !stop && !Application.QuitRequested; frame++)
         {
             EngineLoop.RunFrame(FRAME_TIME);
             int wait = (int)((frame + 1) * FRAME_TIME * 1000 - clock.ElapsedMilliseconds);
@@ -63,7 +80,9 @@ public static class Program
                 Thread.Sleep(wait);
             }
         }
-        // Closing asks the program as a closing window would (wantsToQuit), then the objects go.
+        UnityEngine.Debug.Log("Stopping after " + frame + " frames");
+        // Closing asks the program as a closing window would (wantsToQuit); shutting down then
+        // destroys the scene's objects, newest first, so their OnDisable and OnDestroy run.
         if (!Application.QuitRequested)
         {
             Application.Quit();
@@ -74,6 +93,7 @@ public static class Program
 
     static void Build(int buildIndex, string open)
     {
+        UnityEngine.Debug.Log("Loading scene " + (buildIndex >= 0 && buildIndex < SCENES.Length ? SCENES[buildIndex] : buildIndex.ToString()) + (open != null ? ", opening " + open : string.Empty));
         if (buildIndex == StudioSceneStart.BUILD_INDEX)
         {
             StudioSceneStart.Load(open);

@@ -186,13 +186,10 @@ public class SelectionSet
             list.Add(view);
         }
 
+        // A new view starts unselected; it only needs telling when its item is already selected.
         if (currentSelectionHash.Contains(selectable))
         {
             view.SetViewSelected();
-        }
-        else
-        {
-            view.SetViewUnselected();
         }
     }
 

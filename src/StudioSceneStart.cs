@@ -14,9 +14,10 @@ using UnityEngine.UI;
 /// Starts the studio scene (build index 0): creates its managers, its camera rig and the part view
 /// template, then, once every Start has run, sends UIEvent_AppStart. A file to open goes to the
 /// cross-scene data carrier first, which SaveMonoBehaviour opens on app start; with no file the
-/// start does what the home screen's New Project does.
+/// start does what the home screen's New Project does. While LogManager.consoleLog is on, the
+/// program's log also goes to the console.
 /// </summary>
-public class StudioSceneStart : SceneStart
+public class StudioSceneStart : SceneStart, IEventResponder
 {
     public const int BUILD_INDEX = 0;
     public const string SCENE_NAME = "Studio";
@@ -34,7 +35,8 @@ public class StudioSceneStart : SceneStart
         Create<EventsDispatcherManager>("EventsDispatcherManager");
         Create<ProjectDefaults>("ProjectDefaults");
         Create<StudioUndo>("StudioUndo");
-        Create<LogManager>("LogManager");
+        // The program's log shows on the console too (see HandleEvent).
+        Create<LogManager>("LogManager", l => l.consoleLog = true);
         Create<SerialCommsManager>("SerialCommsManager");
         Create<AnimationManager>("AnimationManager");
         Create<MovementManager>("MovementManager");
@@ -132,6 +134,39 @@ public class StudioSceneStart : SceneStart
         depot.priorityLayer = 10;
         depot.invisibleLayer = 12;
         return view;
+    }
+
+    private void Awake()
+    {
+        EventsManager.Instance.RegisterResponder(this, true);
+    }
+
+    private void OnDestroy()
+    {
+        if (EventsManager.Instance != null)
+        {
+            EventsManager.Instance.RegisterResponder(this, false);
+        }
+    }
+
+    public void HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_LogUpdated logUpdated && LogManager.Instance.consoleLog)
+        {
+            LogMessage message = logUpdated.newMessage;
+            switch (message.logLevel)
+            {
+                case CalveVan.LogLevel.Error:
+                    Debug.LogError(message.ToExportString());
+                    break;
+                case CalveVan.LogLevel.Warning:
+                    Debug.LogWarning(message.ToExportString());
+                    break;
+                default:
+                    Debug.Log(message.ToExportString());
+                    break;
+            }
+        }
     }
 
     private void Start()

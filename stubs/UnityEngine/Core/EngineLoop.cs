@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the frame loop the host and tests drive (Start, Update, coroutines, LateUpdate, end of frame, destroy queue).
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -33,12 +34,6 @@ namespace UnityEngine
 
         /// <summary>True while RunFrame is running.</summary>
         public static bool InFrame { get; private set; }
-
-        /// <summary>The live GameObjects, in creation order.</summary>
-        public static IReadOnlyList<GameObject> GameObjects
-        {
-            get { return gameObjects.ToArray(); }
-        }
 
         /// <summary>Runs one frame of the engine, advancing Time by deltaTime seconds (scaled by Time.timeScale).</summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
@@ -123,7 +118,11 @@ namespace UnityEngine
         public static void Shutdown()
         {
             Application.RaiseQuitting();
-            foreach (GameObject go in gameObjects.ToArray())
+            // Newest first, so an object goes before the managers made ahead of it that its
+            // OnDestroy may still reach.
+            GameObject[] live = gameObjects.ToArray();
+            Array.Reverse(live);
+            foreach (GameObject go in live)
             {
                 if (!go.isDestroyed && go.transform.parent == null)
                 {
@@ -372,10 +371,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every root object of the scene that was not marked DontDestroyOnLoad.</summary>
+        /// <summary>Destroys every root object of the scene that was not marked DontDestroyOnLoad, newest first.</summary>
         internal static void DestroyScene(int sceneHandle)
         {
-            foreach (GameObject go in RootObjects(sceneHandle))
+            foreach (GameObject go in Enumerable.Reverse(RootObjects(sceneHandle)))
             {
                 go.DestroyNow();
             }
