@@ -9,9 +9,9 @@ using JalveVio.Core.Events;
 using UnityEngine;
 
 /// <summary>
-/// The local HTTP API. Listens on 127.0.0.1 at the project's API port, hands each request to the
-/// handler for its path on the listener thread (handlers reply at once), and runs the action a
-/// handler returns on the main thread from Update.
+/// The local HTTP API. Listens on 127.0.0.1 at the project's API port. The listener thread only
+/// queues requests: Update hands each to the handler for its path on the main thread (handlers
+/// reply at once, reading the program's state), then runs the actions the handlers returned.
 /// </summary>
 public class APIManager : MonoBehaviour
 {
@@ -45,8 +45,8 @@ public class APIManager : MonoBehaviour
         { STOP_PATH, (new[] { "POST", "PUT" }, new APIRequestHandler_Stop()) },
     };
 
-    private readonly ConcurrentQueue<IAPIRequestAction> pendingActions = new ConcurrentQueue<IAPIRequestAction>();
-    private int requestsSinceLastUpdate;
+    private readonly ConcurrentQueue<HttpListenerContext> pendingRequests = new ConcurrentQueue<HttpListenerContext>();
+    private readonly Queue<IAPIRequestAction> pendingActions = new Queue<IAPIRequestAction>();
     private HttpListener listener;
     private Thread listenerThread;
 
@@ -105,7 +105,9 @@ public class APIManager : MonoBehaviour
         {
             Utils.Log("Error closing API server: " + e.Message, LogLevel.Warning);
         }
-        while (pendingActions.TryDequeue(out _)) { }
+        // Requests still waiting went with the closed listener.
+        while (pendingRequests.TryDequeue(out _)) { }
+        pendingActions.Clear();
         Utils.Log("API server closed", LogLevel.Info);
         if (EventsManager.Instance != null)
         {
@@ -127,16 +129,16 @@ public class APIManager : MonoBehaviour
                 // Closing the listener ends the wait with an exception.
                 return;
             }
-            HandleContext(context);
+            pendingRequests.Enqueue(context);
         }
     }
 
     /// <summary>
-    /// Routes one request. Paths match without regard to case or a missing trailing slash.
+    /// Routes one request on the main thread. Paths match without regard to case or a missing
+    /// trailing slash.
     /// </summary>
     public void HandleContext(HttpListenerContext context)
     {
-        Interlocked.Increment(ref requestsSinceLastUpdate);
         string path = context.Request.Url.AbsolutePath;
         if (!path.EndsWith("/"))
         {
@@ -170,12 +172,17 @@ public class APIManager : MonoBehaviour
 
     private void Update()
     {
-        if (Interlocked.Exchange(ref requestsSinceLastUpdate, 0) > 0)
+        if (!pendingRequests.IsEmpty)
         {
             EventsManager.Instance.SendEvent(new UIEvent_APIRequestRecieved());
+            while (pendingRequests.TryDequeue(out HttpListenerContext context))
+            {
+                HandleContext(context);
+            }
         }
-        while (pendingActions.TryDequeue(out IAPIRequestAction action))
+        while (pendingActions.Count > 0)
         {
+            IAPIRequestAction action = pendingActions.Dequeue();
             try
             {
                 action.Excecute();

@@ -1,12 +1,17 @@
+using System;
+using System.Collections.Generic;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
+using JalveVio.Core.Transitionable;
 using UnityEngine;
 
 /// <summary>
 /// Starts the builder scene (build index 1): creates its managers, its camera rig, the instruction
-/// project and the ProjectLoader that runs it (the builder's menus reach the running project
-/// through ProjectLoader.Instance.SelectedProject), then, once every Start has run, casts
-/// Event_AppStart.
+/// project the scene holds (a small sample kit: chapters of steps) and the ProjectLoader that runs
+/// it (the builder's menus reach the running project through ProjectLoader.Instance.SelectedProject),
+/// and the menu spawners that walk the user through it: chapter selection (shown at launch), and
+/// while a chapter runs the next-step button, the step picker, the chapter back button and the wipe
+/// that changes steps. Once every Start has run it casts Event_AppStart.
 /// </summary>
 public class BuilderSceneStart : SceneStart
 {
@@ -20,8 +25,9 @@ public class BuilderSceneStart : SceneStart
     {
         CreateCommon();
         CreateCameraRig();
-        InstructionProject project = Create<InstructionProject>("Instruction Project");
+        InstructionProject project = CreateSampleKit();
         Create<ProjectLoader>("ProjectLoader", l => SetSerialized(l, "projectToLoad", project));
+        CreateMenus();
         return Create<BuilderSceneStart>("BuilderSceneStart");
     }
 
@@ -46,6 +52,87 @@ public class BuilderSceneStart : SceneStart
             c.transform.position = new Vector3(0, 2.5f, -5);
             c.transform.rotation = Quaternion.Euler(25, 0, 0);
         });
+    }
+
+    /// <summary>
+    /// The kit the scene holds. Chapters are the project's children and steps the chapters'
+    /// children, in the order the user builds them.
+    /// </summary>
+    private static InstructionProject CreateSampleKit()
+    {
+        InstructionProject project = Create<InstructionProject>("Sample Kit", p =>
+        {
+            p.projectProgressKey = "SampleKit";
+            p.SplashSceneName = StudioSceneStart.SCENE_NAME;
+        });
+        Chapter(project, "Base", "base", "Lay out the base parts", "Screw the servo to the base", "Fit the servo horn");
+        Chapter(project, "Head", "head", "Fit the head shell", "Connect the servo cable");
+        return project;
+    }
+
+    private static void Chapter(InstructionProject project, string name, string progressKey, params string[] stepNames)
+    {
+        InstructionChapter chapter = Create<InstructionChapter>(name, c =>
+        {
+            c.chapterName = name;
+            c.chapterProgressKey = progressKey;
+            c.partsWithQuantity = new InstructionChapter.ChapterPartWithQuantity[0];
+        }, project.transform);
+        foreach (string stepName in stepNames)
+        {
+            Create<BaseInstructionStep>(stepName, s => s.stepName = stepName, chapter.transform);
+        }
+    }
+
+    /// <summary>
+    /// The spawners on the canvas, each with its menu template. The wipe's "forward" and "back"
+    /// clips change the step at their midpoint event and hide the wipe when they end.
+    /// </summary>
+    private static void CreateMenus()
+    {
+        Transform templates = CreateTemplateHolder();
+        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
+
+        GameObject chapterSelection = MenuTemplate<Menu_ChapterSelection>(templates);
+        Wire(chapterSelection.GetComponentInChildren<ChapterSelectionCell>(true));
+        Spawner<MenuSpawner_ChapterSelection>(canvas, chapterSelection, true);
+        Spawner<MenuSpawner_NextStepButton>(canvas, MenuTemplate<Menu_NextStepButton>(templates));
+        Spawner<MenuSpawner_StepSelection>(canvas, MenuTemplate<Menu_StepSelection>(templates));
+        Spawner<MenuSpawner_ChapterBack>(canvas, MenuTemplate<Menu_ChapterBack>(templates));
+
+        GameObject wipe = MenuTemplate<Menu_Wipe>(templates, typeof(AnimatedTransitionableObject));
+        SetSerialized(wipe.GetComponent<AnimatedTransitionableObject>(), "states", new List<AnimatedTransitionableObject.AnimatedState> { WipeState("forward"), WipeState("back") });
+        Spawner<MenuSpawner_Wipe>(canvas, wipe);
+    }
+
+    /// <summary>
+    /// A menu template whose transition sits on the menu's own object.
+    /// </summary>
+    private static GameObject MenuTemplate<T>(Transform templates, Type transitionType = null) where T : BaseMenuBuilder
+    {
+        GameObject menu = Template(templates, typeof(T).Name, transitionType ?? typeof(TransitionableObject));
+        T component = menu.AddComponent<T>();
+        SetSerialized(component, "transition", menu.GetComponent<TransitionableObject>());
+        Wire(component);
+        return menu;
+    }
+
+    private static void Spawner<T>(Transform canvas, GameObject menuTemplate, bool showAtLaunch = false) where T : BaseMenuSpawnerBuilder
+    {
+        Create<T>(typeof(T).Name, s =>
+        {
+            SetSerialized(s, "menuTemplate", menuTemplate.GetComponent<BaseMenuBuilder>());
+            SetSerialized(s, "showAtLaunch", showAtLaunch);
+        }, canvas);
+    }
+
+    private static AnimatedTransitionableObject.AnimatedState WipeState(string name)
+    {
+        AnimatedTransitionableObject.AnimatedState state = new AnimatedTransitionableObject.AnimatedState();
+        state.name = name;
+        state.clip = new AnimationClip { name = "wipe_" + name, length = 0.5f };
+        state.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.25f, name = "wipe" });
+        return state;
     }
 
     private void Start()

@@ -90,17 +90,18 @@ namespace CalveVan
         }
 
         /// <summary>
-        /// Movement at a time; before the start and after the end the end values hold.
+        /// Movement at a time; before the start and after the end the end values hold. A curve of
+        /// no length (an instant move) is at its end.
         /// </summary>
         public float Evaluate(long timeInMS, float tolerance = 0.0001f)
         {
-            if (timeInMS <= StartTime)
-            {
-                return Start.Y;
-            }
             if (timeInMS >= EndTime)
             {
                 return End.Y;
+            }
+            if (timeInMS <= StartTime)
+            {
+                return Start.Y;
             }
             GetAbsolute(out _, out double y0, out _, out double y1, out _, out double y2, out _, out double y3);
             return (float)Cubic(y0, y1, y2, y3, GetParameterForTime(timeInMS, tolerance));

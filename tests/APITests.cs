@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Scene start")]
+public class APITests : IDisposable
+{
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "api-" + Guid.NewGuid().ToString("N"));
+    private readonly HttpClient client = new HttpClient();
+
+    public APITests()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        client.Dispose();
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        if (Directory.Exists(dataFolder))
+        {
+            Directory.Delete(dataFolder, true);
+        }
+    }
+
+    /// <summary>
+    /// Sends a request and runs frames until the answer comes: the program answers during frames.
+    /// </summary>
+    private (int code, JObject body) Send(string method, string path, string json = null)
+    {
+        HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), "http://127.0.0.1:" + APIManager.Instance.Port + path);
+        if (json != null)
+        {
+            request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+        }
+        Task<HttpResponseMessage> answer = client.SendAsync(request);
+        Assert.False(answer.Wait(20));
+        Assert.True(EngineLoop.RunUntil(() => answer.Wait(2), 2000));
+        string text = answer.Result.Content.ReadAsStringAsync().Result;
+        return ((int)answer.Result.StatusCode, text.Length > 0 ? JObject.Parse(text) : null);
+    }
+
+    [Fact]
+    public void TheLocalApiAnswersAndActsDuringFrames()
+    {
+        Servo servo = SmallProject.StartWithServoClip();
+        // A REST API binding on the servo, as the control map settings make it.
+        ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
+        ILiveControlMap map = servo.CreateNewControlMap();
+        ControlMapInputProvider_RestAPI input = new ControlMapInputProvider_RestAPI { inputIdentifier = "jaw" };
+        input.Initialize();
+        map.RecieveInputProvider(input, 0);
+        scheme.RegisterControlMap(map);
+        ControlSchemeManager.Instance.SetActiveControlScheme(scheme);
+
+        // A free loopback port as the project's API port, then the API menu's live switch.
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        ProjectDefaults.Instance.defaults.apiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        APIManager.Instance.StartServer();
+        Assert.True(APIManager.Instance.ServerLive);
+
+        Assert.Equal("Default Animation", (string)Send("GET", "/Animations").body["animations"][0]);
+        Assert.Equal(0, (int)Send("GET", "/Animations/Selected/").body["selectedAnimationIndex"]);
+        JObject state = Send("GET", "/PlaybackState/").body;
+        Assert.Equal(10000, (long)state["durationInMS"]);
+        Assert.Equal("Default Driver", (string)state["effectors"][0]["driverName"]);
+
+        (int code, JObject body) export = Send("POST", "/Animations/Export/", "{\"animationNames\": [\"Default Animation\"]}");
+        Assert.Contains("rSVPin,0,1000,2000,3000,1200", (string)export.body["animation commands"]);
+        Assert.Equal(422, Send("POST", "/Animations/Export/", "{\"animationIdexes\": [3]}").code);
+
+        Assert.Equal(202, Send("POST", "/LiveControl/Input/", "{\"identifier\": \"jaw\", \"value\": 0.75}").code);
+        Assert.Equal(0.75f, ((MovementDriverTarget)map.GetTarget()).targetMovement);
+
+        Assert.True(SerialCommsManager.Instance.live);
+        Assert.Equal(202, Send("PUT", "/Stop/").code);
+        Assert.False(SerialCommsManager.Instance.live);
+        Assert.Equal(404, Send("GET", "/Nothing/").code);
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// A studio started on a temp data folder, and the steps a user takes on a joint: spawning parts
+/// as the create cells do, linking a motor as the joint's motor cell does, moving the playhead and
+/// jogging the joint in Animate mode as the joint's track cell does.
+/// </summary>
+public abstract class JointRig : IDisposable
+{
+    protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "joint-rig-" + Guid.NewGuid().ToString("N"));
+
+    protected JointRig()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+        StartStudio(null);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
+    }
+
+    protected static void StartStudio(string file)
+    {
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load(file);
+        EngineLoop.RunFrames(3);
+    }
+
+    protected static T Spawn<T>(T part) where T : Part
+    {
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = part } }, false, part);
+        EngineLoop.RunFrames(2);
+        return part;
+    }
+
+    /// <summary>
+    /// A joint over an arm, driven by a servo, with the studio in Animate mode.
+    /// </summary>
+    protected static ArticulationJoint AnimatedJoint(out Servo servo)
+    {
+        StructureCube arm = Spawn(new StructureCube());
+        servo = Spawn(new Servo());
+        ArticulationJoint joint = Spawn(new ArticulationJoint());
+        PartDepot.Instance.ReparentPart(arm, joint);
+        new MotorJointLink(joint, servo).RegisterWithJointAndMotor();
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        return joint;
+    }
+
+    protected static void SetFrame(int frame)
+    {
+        EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(frame, false));
+        EngineLoop.RunFrames(2);
+    }
+
+    protected static void Jog(ArticulationJoint joint, float movement)
+    {
+        List<IAnimatableDriverTarget> targets = new List<IAnimatableDriverTarget> { new MovementDriverTarget(joint.GetAnimatableDriver(), movement) };
+        Jogger.SendJog(targets);
+        EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(targets));
+        EngineLoop.RunFrames(2);
+    }
+
+    protected static float Movement(IAnimatable animatable)
+    {
+        return (animatable.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement;
+    }
+}

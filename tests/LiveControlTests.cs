@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Scene start")]
+public class LiveControlTests : IDisposable, IEventResponder
+{
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "live-control-" + Guid.NewGuid().ToString("N"));
+    private HintData hint;
+    private Gamepad pad;
+
+    public LiveControlTests()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        InputSystem.RemoveDevice(pad);
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
+    }
+
+    void IEventResponder.HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_ShowHint showHint)
+        {
+            hint = showHint.hintData;
+        }
+    }
+
+    private float Movement(Servo servo)
+    {
+        return ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
+    }
+
+    // Movements run on the serial clock, which is real time.
+    private bool StickUntil(float y, Func<bool> reached)
+    {
+        InputSystem.QueueDeltaStateEvent(pad.leftStick.y, y);
+        return EngineLoop.RunUntil(() =>
+        {
+            Thread.Sleep(5);
+            return reached();
+        }, 600);
+    }
+
+    [Fact]
+    public void AStickBoundThroughTheSchemeModalMovesTheServoWhilePracticing()
+    {
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        EventsManager.Instance.RegisterResponder(this, true);
+        pad = InputSystem.AddDevice<Gamepad>();
+        Servo servo = new Servo();
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+
+        // New scheme, add control, pick the servo, auto detect the moved stick, Done.
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        ControlScheme scheme = manager.CreateNewControlScheme();
+        manager.SetActiveControlScheme(scheme);
+        manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        manager.editInstance.RunAutoDetect(null);
+        InputSystem.QueueDeltaStateEvent(pad.leftStick.y, 1f);
+        Assert.Equal("/Gamepad/leftStick/y", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
+        hint.onButton1();
+        EngineLoop.RunFrames(30);
+        ILiveControlMap map = Assert.Single(scheme.GetControlMaps());
+        Assert.Same(servo, map.animatable);
+        Assert.True(map.DeviceConnected);
+
+        manager.Practice();
+        // The whole stick spans the servo's range: full up is 1, half down is 0.25.
+        Assert.True(StickUntil(1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
+        Assert.True(StickUntil(-0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));
+        hint.onButton1();
+    }
+}

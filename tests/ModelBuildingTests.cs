@@ -1,0 +1,50 @@
+using System.IO;
+using System.Reflection;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Core.UI;
+using UnityEngine;
+using Xunit;
+
+[Collection("Scene start")]
+public class ModelBuildingTests : JointRig
+{
+    [Fact]
+    public void AJointInsertedAboveAPartUndoesAndReopensWithItsMotor()
+    {
+        StructureCube arm = Spawn(new StructureCube());
+        Servo servo = Spawn(new Servo());
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(arm);
+        GameObject cellObject = new GameObject("Insert Joint");
+        cellObject.SetActive(false);
+        CreateCellInsertJoint cell = cellObject.AddComponent<CreateCellInsertJoint>();
+        typeof(CreateCellInsertJoint).GetField("spawnButton", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cell, cellObject.AddComponent<JalveVioButton>());
+        cellObject.SetActive(true);
+
+        cell.DoCreate(false);
+        EngineLoop.RunFrames(2);
+        ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
+        Assert.Same(joint.partView.transform, arm.partView.transform.parent);
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.Empty(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.Null(PartDepot.Instance.GetPartParent(arm));
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
+
+        new MotorJointLink(joint, servo).RegisterWithJointAndMotor();
+        string file = Path.Combine(dataFolder, "Arm.btngo");
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        StudioSaveLoad.SerializeProject(true);
+        EngineLoop.Shutdown();
+        StartStudio(file);
+
+        joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
+        Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
+        Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);
+    }
+}

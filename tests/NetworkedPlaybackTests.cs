@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using CalveVan;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Scene start")]
+public class NetworkedPlaybackTests : IDisposable
+{
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "networked-playback-" + Guid.NewGuid().ToString("N"));
+    private readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+    private TcpClient device;
+
+    public NetworkedPlaybackTests()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        // The driver's loop thread ends before the scene and the device go.
+        if (SerialCommsManager.Instance != null)
+        {
+            SerialCommsManager.Instance.SetLive(false);
+            RunUntil(() => !SerialCommsManager.Instance.GetDefaultController()._loop.IsStarted);
+        }
+        device?.Close();
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
+    }
+
+    private static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    /// <summary>
+    /// The device end: checks each line's checksum, answers a handshake request by echoing its
+    /// code with the driver version, and acknowledges everything else with OK.
+    /// </summary>
+    private void RunDevice(int port, string version)
+    {
+        device = new TcpClient("127.0.0.1", port);
+        NetworkStream stream = device.GetStream();
+        new Thread(() =>
+        {
+            StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+            try
+            {
+                for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                {
+                    int hash = line.LastIndexOf(",h");
+                    string command = line.Substring(0, hash);
+                    string reply = "OK\n";
+                    if (CalveVanWireFormat.Checksum(command).ToString() != line.Substring(hash + 2))
+                    {
+                        reply = "HASH_FAIL\n";
+                    }
+                    else if (command.StartsWith("hRQ,"))
+                    {
+                        reply = "btngoHSK," + version + "," + command.Split(',')[1] + "\nOK\n";
+                    }
+                    received.Enqueue(command);
+                    byte[] data = Encoding.ASCII.GetBytes(reply);
+                    stream.Write(data, 0, data.Length);
+                }
+            }
+            catch (IOException)
+            {
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    // The driver's loop runs on its own thread; its callbacks reach the scene on the next frames.
+    private static bool RunUntil(Func<bool> condition)
+    {
+        return EngineLoop.RunUntil(() =>
+        {
+            Thread.Sleep(5);
+            return condition();
+        }, 1000);
+    }
+
+    /// <summary>
+    /// A new project with a servo whose driver the user switched to the network, on a free port,
+    /// with the servo's live switch on; returns once the driver listens.
+    /// </summary>
+    private Servo StartWithNetworkedServo(out SerialController driver, out int port)
+    {
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        Servo servo = new Servo();
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+
+        SerialCommsManager comms = SerialCommsManager.Instance;
+        SerialController networked = driver = comms.GetDefaultController();
+        new SerialControllerCommunicationSwitcherUtil(null).SetNetwork(driver);
+        port = FreePort();
+        ((SerialCommunicationType_Networked_MetaData)comms.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = port;
+        servo.SetLive(true);
+        Assert.True(RunUntil(() => networked._loop.HasOpenBridge));
+        return servo;
+    }
+
+    [Fact]
+    public void ANetworkedDriverHandshakesRegistersItsServoAndSendsItsMoves()
+    {
+        Servo servo = StartWithNetworkedServo(out SerialController driver, out int port);
+
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        string register = string.Join(",", "rSVPin", servo.Pins[0], servo.MinimumPWM, servo.MaximumPWM, servo.MaxSpeed, servo.HomePWM);
+        SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
+        Assert.True(RunUntil(() => received.Contains(register) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
+        Assert.StartsWith("hRQ,", received.First());
+
+        // The signal slider's home step: a new home signal, then an instant jog to home, which
+        // goes out as an instant curve to the servo's identifier in the driver's integer range.
+        servo.SetHomeSignal(servo.GetHomeSignal() + 100);
+        Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { servo.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
+        float home = (servo.HomePWM - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
+        int multiplier = metaData.communicationTypeMetaData.sharedSerialAPIMetadata.compressedIntMax;
+        string move = "sCI," + servo.Pins[0] + "," + Mathf.RoundToInt(home * multiplier);
+        Assert.True(RunUntil(() => received.Contains(move)), string.Join(" | ", received));
+    }
+
+    [Fact]
+    public void ADeviceWithAnotherDriverVersionIsRefusedAndGetsNoRegistration()
+    {
+        StartWithNetworkedServo(out SerialController driver, out int port);
+
+        RunDevice(port, "0.0.1");
+        Assert.True(RunUntil(() => SerialCommsManager.Instance.GetMetaDataForController(driver).Status == SerialControllerStatus.BadVersion));
+        Thread.Sleep(100);
+        EngineLoop.RunFrames(5);
+        Assert.DoesNotContain(received, c => c.StartsWith("rSVPin"));
+    }
+}
