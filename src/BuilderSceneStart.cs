@@ -1,17 +1,12 @@
-using System;
-using System.Collections.Generic;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
-using JalveVio.Core.Transitionable;
 using UnityEngine;
 
 /// <summary>
 /// Starts the builder scene (build index 1): creates its managers, its camera rig, the instruction
 /// project the scene holds (a small sample kit: chapters of steps) and the ProjectLoader that runs
 /// it (the builder's menus reach the running project through ProjectLoader.Instance.SelectedProject),
-/// and the menu spawners that walk the user through it: chapter selection (shown at launch), and
-/// while a chapter runs the next-step button, the step picker, the chapter back button and the wipe
-/// that changes steps. Once every Start has run it casts Event_AppStart.
+/// then, once every Start has run, casts Event_AppStart.
 /// </summary>
 public class BuilderSceneStart : SceneStart
 {
@@ -27,7 +22,6 @@ public class BuilderSceneStart : SceneStart
         CreateCameraRig();
         InstructionProject project = CreateSampleKit();
         Create<ProjectLoader>("ProjectLoader", l => SetSerialized(l, "projectToLoad", project));
-        CreateMenus();
         return Create<BuilderSceneStart>("BuilderSceneStart");
     }
 
@@ -82,57 +76,6 @@ public class BuilderSceneStart : SceneStart
         {
             Create<BaseInstructionStep>(stepName, s => s.stepName = stepName, chapter.transform);
         }
-    }
-
-    /// <summary>
-    /// The spawners on the canvas, each with its menu template. The wipe's "forward" and "back"
-    /// clips change the step at their midpoint event and hide the wipe when they end.
-    /// </summary>
-    private static void CreateMenus()
-    {
-        Transform templates = CreateTemplateHolder();
-        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-
-        GameObject chapterSelection = MenuTemplate<Menu_ChapterSelection>(templates);
-        Wire(chapterSelection.GetComponentInChildren<ChapterSelectionCell>(true));
-        Spawner<MenuSpawner_ChapterSelection>(canvas, chapterSelection, true);
-        Spawner<MenuSpawner_NextStepButton>(canvas, MenuTemplate<Menu_NextStepButton>(templates));
-        Spawner<MenuSpawner_StepSelection>(canvas, MenuTemplate<Menu_StepSelection>(templates));
-        Spawner<MenuSpawner_ChapterBack>(canvas, MenuTemplate<Menu_ChapterBack>(templates));
-
-        GameObject wipe = MenuTemplate<Menu_Wipe>(templates, typeof(AnimatedTransitionableObject));
-        SetSerialized(wipe.GetComponent<AnimatedTransitionableObject>(), "states", new List<AnimatedTransitionableObject.AnimatedState> { WipeState("forward"), WipeState("back") });
-        Spawner<MenuSpawner_Wipe>(canvas, wipe);
-    }
-
-    /// <summary>
-    /// A menu template whose transition sits on the menu's own object.
-    /// </summary>
-    private static GameObject MenuTemplate<T>(Transform templates, Type transitionType = null) where T : BaseMenuBuilder
-    {
-        GameObject menu = Template(templates, typeof(T).Name, transitionType ?? typeof(TransitionableObject));
-        T component = menu.AddComponent<T>();
-        SetSerialized(component, "transition", menu.GetComponent<TransitionableObject>());
-        Wire(component);
-        return menu;
-    }
-
-    private static void Spawner<T>(Transform canvas, GameObject menuTemplate, bool showAtLaunch = false) where T : BaseMenuSpawnerBuilder
-    {
-        Create<T>(typeof(T).Name, s =>
-        {
-            SetSerialized(s, "menuTemplate", menuTemplate.GetComponent<BaseMenuBuilder>());
-            SetSerialized(s, "showAtLaunch", showAtLaunch);
-        }, canvas);
-    }
-
-    private static AnimatedTransitionableObject.AnimatedState WipeState(string name)
-    {
-        AnimatedTransitionableObject.AnimatedState state = new AnimatedTransitionableObject.AnimatedState();
-        state.name = name;
-        state.clip = new AnimationClip { name = "wipe_" + name, length = 0.5f };
-        state.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.25f, name = "wipe" });
-        return state;
     }
 
     private void Start()
