@@ -45,8 +45,7 @@ public class ResolutionManager : MonoBehaviour {
     [ContextMenu("Reset ResSet")]
     public void ResetResSet()
     {
-        // Clears the EULA key, not the init_res_set key.
-        PlayerPrefsHelper.ResetKey("EULA_ACCEPTED");
+        PlayerPrefsHelper.ResetKey("init_res_set");
     }
 
     [ContextMenu("Reset All")]
