@@ -153,7 +153,7 @@ public class MediaKeyframeAccessoryObject : MonoBehaviour, IConsolidatedTrackKey
             // data and no error.
             if (keyframe != null && keyframe.animationTrack.animatable == waveformEvent.effector)
             {
-                if (waveformEvent.effector is BotAudioEffector audioEffector && audioEffector.hasWaveformData && !(waveformEvent.effector.hasError))
+                if (waveformEvent.effector.hasWaveformData && !(waveformEvent.effector.hasError))
                 {
                     waveformImageView.SetData(keyframe.animationTrack.animatable as BotMediaEffector, keyframe);
                 }

@@ -3,13 +3,13 @@ using JalveVio.Core.Events;
 namespace JalveVio.Bottango.UI
 {
     /// <summary>
-    /// Carries the media effector whose waveform has been generated.
+    /// Carries the audio effector whose waveform has been generated.
     /// </summary>
     public class UIEvent_AudioEffectorWaveformGenerated : BaseEvent
     {
-        public BotMediaEffector effector { get; }
+        public BotAudioEffector effector { get; }
 
-        public UIEvent_AudioEffectorWaveformGenerated(BotMediaEffector effector)
+        public UIEvent_AudioEffectorWaveformGenerated(BotAudioEffector effector)
         {
             this.effector = effector;
         }
