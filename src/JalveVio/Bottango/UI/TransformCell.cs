@@ -98,7 +98,7 @@ namespace JalveVio.Bottango.UI
                         // value. This lets the panel show the expressed pose while the part is
                         // moved.
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.x, target.HomeLocalPosition.x))
+                            && !target.partView.gameObject.transform.localPosition.x.Approximately(target.HomeLocalPosition.x))
                         {
                             return target.partView.gameObject.transform.localPosition.x;
                         }
@@ -130,7 +130,7 @@ namespace JalveVio.Bottango.UI
                         // Colours the field with the same test the getter uses, so a value that
                         // comes from the live pose is always drawn in expressedColor.
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.x, target.HomeLocalPosition.x))
+                            && !target.partView.gameObject.transform.localPosition.x.Approximately(target.HomeLocalPosition.x))
                         {
                             return expressedColor;
                         }
@@ -142,7 +142,7 @@ namespace JalveVio.Bottango.UI
                     () => 
                     {
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.y, target.HomeLocalPosition.y))
+                            && !target.partView.gameObject.transform.localPosition.y.Approximately(target.HomeLocalPosition.y))
                         {
                             return target.partView.gameObject.transform.localPosition.y;
                         }
@@ -169,7 +169,7 @@ namespace JalveVio.Bottango.UI
                     () =>
                     {
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.y, target.HomeLocalPosition.y))
+                            && !target.partView.gameObject.transform.localPosition.y.Approximately(target.HomeLocalPosition.y))
                         {
                             return expressedColor;
                         }
@@ -181,7 +181,7 @@ namespace JalveVio.Bottango.UI
                     () => 
                     {
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.z, target.HomeLocalPosition.z))
+                            && !target.partView.gameObject.transform.localPosition.z.Approximately(target.HomeLocalPosition.z))
                         {
                             return target.partView.gameObject.transform.localPosition.z;
                         }
@@ -208,7 +208,7 @@ namespace JalveVio.Bottango.UI
                     () =>
                     {
                         if (target is ArticulationJoint
-                            && !Mathf.Approximately(target.partView.gameObject.transform.localPosition.z, target.HomeLocalPosition.z))
+                            && !target.partView.gameObject.transform.localPosition.z.Approximately(target.HomeLocalPosition.z))
                         {
                             return expressedColor;
                         }
@@ -224,7 +224,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x, target.HomeLocalRotation.eulerAngles.x))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.x.Approximately(target.HomeLocalRotation.eulerAngles.x))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.x;
                     }
@@ -255,7 +255,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x, target.HomeLocalRotation.eulerAngles.x))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.x.Approximately(target.HomeLocalRotation.eulerAngles.x))
                     {
                         return expressedColor;
                     }
@@ -267,7 +267,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y, target.HomeLocalRotation.eulerAngles.y))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.y.Approximately(target.HomeLocalRotation.eulerAngles.y))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.y;
                     }
@@ -293,7 +293,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y, target.HomeLocalRotation.eulerAngles.y))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.y.Approximately(target.HomeLocalRotation.eulerAngles.y))
                     {
                         return expressedColor;
                     }
@@ -305,7 +305,7 @@ namespace JalveVio.Bottango.UI
                 () => 
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z, target.HomeLocalRotation.eulerAngles.z))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.z.Approximately(target.HomeLocalRotation.eulerAngles.z))
                     {
                         return target.partView.gameObject.transform.localRotation.eulerAngles.z;
                     }
@@ -331,7 +331,7 @@ namespace JalveVio.Bottango.UI
                 () =>
                 {
                     if (target is ArticulationJoint
-                        && !Mathf.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z, target.HomeLocalRotation.eulerAngles.z))
+                        && !target.partView.gameObject.transform.localRotation.eulerAngles.z.Approximately(target.HomeLocalRotation.eulerAngles.z))
                     {
                         return expressedColor;
                     }
