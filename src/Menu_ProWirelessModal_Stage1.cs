@@ -124,8 +124,8 @@ public class Menu_ProWirelessModal_Stage1 : MonoBehaviour, IProWirelessModalStag
 				updateFirmwareButtonView.gameObject.SetActive(false);
 				break;
 			case SerialControllerStatus.BadVersion:
-			case SerialControllerStatus.HandshakeTimedOut:
-			case SerialControllerStatus.UploadFailed:
+			case SerialControllerStatus.NeedsUpdate:
+			case SerialControllerStatus.NeedsUpdateFromBootloader:
 				updateFirmwareButtonView.gameObject.SetActive(true);
 				break;
 			default:

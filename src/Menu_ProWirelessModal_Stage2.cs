@@ -120,8 +120,8 @@ public class Menu_ProWirelessModal_Stage2 : MonoBehaviour, IProWirelessModalStag
 				updateFirmwareButtonView.gameObject.SetActive(false);
 				break;
 			case SerialControllerStatus.BadVersion:
-			case SerialControllerStatus.HandshakeTimedOut:
-			case SerialControllerStatus.UploadFailed:
+			case SerialControllerStatus.NeedsUpdate:
+			case SerialControllerStatus.NeedsUpdateFromBootloader:
 				updateFirmwareButtonView.gameObject.SetActive(true);
 				break;
 			default:

@@ -42,4 +42,6 @@ public enum SerialControllerStatus
     Uploading,
     UploadingSuccess,
     UploadFailed,
+    NeedsUpdate,
+    NeedsUpdateFromBootloader,
 }
