@@ -1,12 +1,16 @@
+using System;
+using System.Collections.Generic;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
+using JalveVio.Core.Transitionable;
 using UnityEngine;
 
 /// <summary>
 /// Starts the builder scene (build index 1): creates its managers, its camera rig, the instruction
-/// project the scene holds (a small sample kit: chapters of steps) and the ProjectLoader that runs
-/// it (the builder's menus reach the running project through ProjectLoader.Instance.SelectedProject),
-/// then, once every Start has run, casts Event_AppStart.
+/// project the scene holds (a small sample kit: chapters of steps), the ProjectLoader that runs
+/// it (the builder's menus reach the running project through ProjectLoader.Instance.SelectedProject)
+/// and its screens, each a spawner holding its menu template, then, once every Start has run,
+/// casts Event_AppStart.
 /// </summary>
 public class BuilderSceneStart : SceneStart
 {
@@ -22,7 +26,62 @@ public class BuilderSceneStart : SceneStart
         CreateCameraRig();
         InstructionProject project = CreateSampleKit();
         Create<ProjectLoader>("ProjectLoader", l => SetSerialized(l, "projectToLoad", project));
+        CreateScreens();
         return Create<BuilderSceneStart>("BuilderSceneStart");
+    }
+
+    /// <summary>
+    /// The screens, in drawing order under one canvas: chapter selection is up at app start, the
+    /// chapter's own screens follow its start and end, and the veil sits under the error panel, the
+    /// one modal.
+    /// </summary>
+    private static void CreateScreens()
+    {
+        Transform templates = CreateTemplateHolder();
+        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
+        Spawner<MenuSpawner_ChapterSelection>(canvas, Template(templates, "Chapter Selection", typeof(Menu_ChapterSelection)), true);
+        Spawner<MenuSpawner_ChapterParts>(canvas, Template(templates, "Chapter Parts", typeof(Menu_ChapterParts)));
+        Spawner<MenuSpawner_StepSelection>(canvas, Template(templates, "Step Selection", typeof(Menu_StepSelection)));
+        Spawner<MenuSpawner_ChapterBack>(canvas, Template(templates, "Chapter Back", typeof(Menu_ChapterBack)));
+        Spawner<MenuSpawner_NextStepButton>(canvas, Template(templates, "Next Step Button", typeof(Menu_NextStepButton)));
+        Spawner<MenuSpawner_StepText>(canvas, AnimatedTemplate(templates, "Step Text", typeof(Menu_StepText), "StepTextTrans", "trans", "trans"));
+        Spawner<MenuSpawner_ComponentInfo>(canvas, AnimatedTemplate(templates, "Component Info", typeof(Menu_ComponentInfo), "InfoTrans", "trans", "trans"));
+        Spawner<MenuSpawner_ProceduralSubbeats>(canvas, Template(templates, "Procedural Subbeats", typeof(Menu_ProceduralSubbeats)));
+        Spawner<MenuSpawner_VideoPlayer>(canvas, Template(templates, "Video Player", typeof(Menu_VideoPlayer)));
+        Spawner<MenuSpawner_Wipe>(canvas, AnimatedTemplate(templates, "Wipe", typeof(Menu_Wipe), "Wipe", "swap", "forward", "back"));
+        Spawner<UIMenuSpawner_BuilderVeil>(canvas, Template(templates, "Veil", typeof(UIMenu_VeilBuilder)));
+        Spawner<ExceptionPanelSpawner_Builder>(canvas, Template(templates, "Exception Panel", typeof(ExceptionPanel_Builder)), false, true);
+    }
+
+    private static T Spawner<T>(Transform canvas, GameObject menuTemplate, bool showAtLaunch = false, bool isModal = false) where T : BaseMenuSpawnerBuilder
+    {
+        return Create<T>(typeof(T).Name, s =>
+        {
+            SetSerialized(s, "menuTemplate", menuTemplate.GetComponent<BaseMenuBuilder>());
+            SetSerialized(s, "showAtLaunch", showAtLaunch);
+            s.isModal = isModal;
+        }, canvas);
+    }
+
+    /// <summary>
+    /// A menu template drawn by clips: each of its states plays a one second clip that passes the
+    /// named event halfway through (where the menu swaps its content or the step).
+    /// </summary>
+    private static GameObject AnimatedTemplate(Transform templates, string name, Type menu, string clipName, string eventName, params string[] states)
+    {
+        GameObject template = Template(templates, name, typeof(AnimatedTransitionableObject));
+        List<AnimatedTransitionableObject.AnimatedState> clips = new List<AnimatedTransitionableObject.AnimatedState>();
+        foreach (string state in states)
+        {
+            AnimatedTransitionableObject.AnimatedState clip = new AnimatedTransitionableObject.AnimatedState { name = state, clip = new AnimationClip { name = clipName } };
+            clip.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.5f, name = eventName });
+            clips.Add(clip);
+        }
+        SetSerialized(template.GetComponent<AnimatedTransitionableObject>(), "states", clips);
+        Component menuComponent = template.AddComponent(menu);
+        SetSerialized(menuComponent, "transition", template.GetComponent<AnimatedTransitionableObject>());
+        Wire(menuComponent);
+        return template;
     }
 
     /// <summary>

@@ -23,26 +23,34 @@ public class BuilderTests : IDisposable
     }
 
     [Fact]
-    public void AChapterIsBuiltStepByStepAndKeptAsCompleted()
+    public void AChapterPickedFromChapterSelectionRunsStepByStepToCompletion()
     {
         SceneManager.SetActiveScene(BuilderSceneStart.SCENE_NAME, BuilderSceneStart.BUILD_INDEX);
         BuilderSceneStart.Load();
         EngineLoop.RunFrames(3);
-        InstructionProject project = ProjectLoader.Instance.SelectedProject;
-        Assert.Equal(2, project.chapters.Count);
+        MenuSpawner_ChapterSelection chapterSelection = UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterSelection>();
+        Assert.True(chapterSelection.IsShown);
 
-        // What a chapter cell's press, and then the wipe between steps, do.
-        project.StartChapter(project.chapters[0]);
-        InstructionChapter chapter = project.GetCurrentChapter();
-        Assert.Equal("Lay out the base parts", chapter.GetCurrentStep().stepName);
-        BaseInstructionStep current = chapter.GetCurrentStep(true);
-        Event_StepCompletedClear.CastEvent(new Event_StepCompletedClearArguments(current, chapter.GetStepAfterStep(current)));
+        chapterSelection.GetClone().GetComponentsInChildren<ChapterSelectionCell>()[0].Press();
         EngineLoop.RunFrames(2);
+        Assert.False(chapterSelection.IsShown);
+        InstructionChapter chapter = ProjectLoader.Instance.SelectedProject.GetCurrentChapter();
+        Assert.Equal("Lay out the base parts", chapter.GetCurrentStep().stepName);
+
+        // The next step button plays the wipe, which changes the step halfway through.
+        MenuSpawner_NextStepButton nextStep = UnityEngine.Object.FindObjectOfType<MenuSpawner_NextStepButton>();
+        ((Menu_NextStepButton)nextStep.GetClone()).HandleClick();
+        EngineLoop.RunFrames(90);
         Assert.Equal("Screw the servo to the base", chapter.GetCurrentStep().stepName);
         Assert.Empty(ProjectProgressHelper.GetProjectProgress("SampleKit").completedChapters);
 
-        project.EndCurrentChapter(true);
+        for (int i = 0; i < 2; i++)
+        {
+            ((Menu_NextStepButton)nextStep.GetClone()).HandleClick();
+            EngineLoop.RunFrames(90);
+        }
         Assert.Equal(new[] { "base" }, ProjectProgressHelper.GetProjectProgress("SampleKit").completedChapters);
+        Assert.True(chapterSelection.IsShown);
         Assert.Null(EngineLoop.LastException);
     }
 }
