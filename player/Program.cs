@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
@@ -12,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program
 {
-    const string USAGE = "usage: Player (studio [--open FILE] | builder) [--frames N] [--file-dialog PATH] [--data DIR]";
+    const string USAGE = "usage: Player (studio [--open FILE] | builder) [--frames N] [--file-dialog PATH] [--data DIR] [--audio-input FILE.wav]";
     static readonly string[] SCENES = { StudioSceneStart.SCENE_NAME, BuilderSceneStart.SCENE_NAME };
     const float FRAME_TIME = 1f / 60f;
 
@@ -36,6 +37,15 @@ public static class Program
                     break;
                 case "--file-dialog": Crosstales.FB.FileBrowser.NextAnswer = value; i++; break;
                 case "--data": Application.DataFolder = value; i++; break;
+                case "--audio-input":
+                    if (!File.Exists(value))
+                    {
+                        Console.Error.WriteLine("No such file: " + value);
+                        return 2;
+                    }
+                    Microphone.DeviceFiles = (Microphone.DeviceFiles ?? new string[0]).Append(value).ToArray();
+                    i++;
+                    break;
                 case "studio":
                 case "builder": scene = args[i]; break;
                 default: Console.Error.WriteLine(USAGE); return 2;

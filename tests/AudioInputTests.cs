@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Scene start")]
+public class AudioInputTests : IDisposable, IEventResponder
+{
+    private const int RATE = 44100;
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "audio-input-" + Guid.NewGuid().ToString("N"));
+    private HintData hint;
+
+    public AudioInputTests()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Shutdown();
+        Microphone.DeviceFiles = null;
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
+    }
+
+    void IEventResponder.HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_ShowHint showHint)
+        {
+            hint = showHint.hintData;
+        }
+    }
+
+    // A 16-bit mono WAV file as the studio's only capture device.
+    private void StartStudioWithDevice(string name, List<short> samples)
+    {
+        string file = Path.Combine(dataFolder, name);
+        using (BinaryWriter w = new BinaryWriter(File.Create(file)))
+        {
+            w.Write("RIFF"u8);
+            w.Write(36 + samples.Count * 2);
+            w.Write("WAVEfmt "u8);
+            w.Write(16);
+            w.Write(0x10001); // PCM, mono
+            w.Write(RATE);
+            w.Write(RATE * 2);
+            w.Write(0x100002); // 2 bytes a frame, 16 bits
+            w.Write("data"u8);
+            w.Write(samples.Count * 2);
+            samples.ForEach(w.Write);
+        }
+        Microphone.DeviceFiles = new[] { file };
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        EventsManager.Instance.RegisterResponder(this, true);
+    }
+
+    // Frames at the real pace, as playback and movements run on the serial clock.
+    private static bool RunUntil(Func<bool> reached)
+    {
+        return EngineLoop.RunUntil(() =>
+        {
+            Thread.Sleep(15);
+            return reached();
+        }, 300);
+    }
+
+    [Fact]
+    public void LtcOnTheAudioInputStartsPlaybackAtItsTimecode()
+    {
+        // 30 fps LTC from 00:00:03:00: per bit a transition, and one more in the middle of a 1.
+        List<short> ltc = new List<short>();
+        short level = 12000;
+        for (int frame = 0; frame < 45; frame++)
+        {
+            int f = frame % 30, s = 3 + frame / 30;
+            long word = f % 10 | (f / 10) << 8 | (s % 10) << 16 | (long)(s / 10) << 24;
+            for (int bit = 0; bit < 160; bit++)
+            {
+                bool one = bit < 128 ? (word >> (bit / 2) & 1) == 1 : (0x3FFD >> (79 - bit / 2) & 1) == 1;
+                level = (short)(bit % 2 == 0 || one ? -level : level);
+                while (ltc.Count < (frame * 160 + bit + 1) * RATE / 4800)
+                {
+                    ltc.Add(level);
+                }
+            }
+        }
+        StartStudioWithDevice("ltc.wav", ltc);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+
+        // The hardware menu's external-time switch, on.
+        LTCManager.Instance.EnableExternalTimeTracking();
+
+        AnimationPlayer player = AnimationManager.Instance.animationPlayer;
+        Assert.True(LTCManager.Instance.externalTimeTrackingEnabled);
+        Assert.True(RunUntil(() => player.Playing), "no playback");
+        Assert.InRange(player.GetCurrentPlaytime(), 3000, 3300);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void AMicrophoneToneDrivesTheServosControlMapWhilePracticing()
+    {
+        // 190, 440 and 1000 Hz.
+        List<short> tone = new List<short>();
+        for (int i = 0; i < RATE; i++)
+        {
+            tone.Add((short)(10000 * (Math.Sin(2 * Math.PI * 190 * i / RATE) + Math.Sin(2 * Math.PI * 440 * i / RATE) + Math.Sin(2 * Math.PI * 1000 * i / RATE))));
+        }
+        StartStudioWithDevice("tone.wav", tone);
+        Servo servo = new Servo();
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+
+        // New scheme, add control, pick the servo, pick the microphone in the input modal, Done.
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        ControlScheme scheme = manager.CreateNewControlScheme();
+        manager.SetActiveControlScheme(scheme);
+        manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        manager.editInstance.SetMicrophoneDeviceOnMap(Assert.Single(Microphone.devices));
+        hint.onButton1();
+        EngineLoop.RunFrames(30);
+        Assert.True(Assert.Single(scheme.GetControlMaps()).DeviceConnected);
+
+        // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
+        manager.Practice();
+        Assert.True(RunUntil(() => ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement > 0.8f), "the tone moved nothing");
+        hint.onButton1();
+    }
+}
