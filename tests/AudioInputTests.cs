@@ -96,7 +96,7 @@ public class AudioInputTests : IDisposable, IEventResponder
         StartStudioWithDevice("ltc.wav", ltc);
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
 
-        // The hardware menu's external-time switch, on.
+        // What the hardware menu's external-time switch runs (LTCEnableMenu.SetExternalTimeEnabled(true)).
         LTCManager.Instance.EnableExternalTimeTracking();
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
