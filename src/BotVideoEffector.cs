@@ -60,8 +60,7 @@ public class BotVideoEffector : BotMediaEffector
         videoPlayback.UpdateRenderTexture();
         videoPlayback.SetExportAudioOverride(this.videoAudioExportMediaPath, this);
 
-        // Seconds to whole milliseconds, e.g. 12.3456 s gives 12346.
-        this.lengthInMS = (long)Math.Round(this.videoPlayback.GetLength() * 1000f);
+        this.lengthInMS = this.videoPlayback.GetLength();
 
         // Listeners registered through GetVideoSize hear about every size change after a player
         // swap.
@@ -162,7 +161,7 @@ public class BotVideoEffector : BotMediaEffector
 
         this.mediaPath = newPath;
         // The length is read from the current player, which is not changed here.
-        this.lengthInMS = (long)Math.Round(videoPlayback.GetLength() * 1000f);
+        this.lengthInMS = videoPlayback.GetLength();
     }
 
     public override AudioSource GetAudioSource()
