@@ -141,6 +141,9 @@ public class AnimationsMenu : BaseMenu, ITreeViewViewProvider {
                 TonicTreeViewItem item = treeView.GetItem(new AnimationsCellDataItem((undoChanged.commandState as AnimatonClipIndexChangedCommandState).clip));
                 treeView.ChangeItemIndex(item, newIndex);
             }
+            else if (undoChanged.commandState is AnimatonClipDeletedCommandState deleted && undoChanged.stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert) {
+                treeView.ChangeItemIndex(treeView.GetItem(new AnimationsCellDataItem(deleted.clip)), AnimationManager.Instance.animationClips.IndexOf(deleted.clip));
+            }
         }
         else if(baseEvent is UIEvent_BeginIndication) {
             lockCanvasGroup.interactable = false;

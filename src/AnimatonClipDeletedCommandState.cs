@@ -3,17 +3,20 @@ using JalveVio.Bottango.UI;
 
 /// <summary>
 /// Undo step for a deleted clip. replacement is the default clip the deletion made because no
-/// clip was left, or null; undo swaps it out for the deleted clip again.
+/// clip was left, or null; undo swaps it out for the deleted clip again. index is the clip's place
+/// in the list before the deletion.
 /// </summary>
 public class AnimatonClipDeletedCommandState : AnimationCommandState
 {
     public BotAnimationClip clip;
     public BotAnimationClip replacement;
+    public int index;
 
-    public AnimatonClipDeletedCommandState(BotAnimationClip clip, BotAnimationClip replacement)
+    public AnimatonClipDeletedCommandState(BotAnimationClip clip, BotAnimationClip replacement, int index)
     {
         this.clip = clip;
         this.replacement = replacement;
+        this.index = index;
     }
 
     public override void Apply()
@@ -29,7 +32,7 @@ public class AnimatonClipDeletedCommandState : AnimationCommandState
     }
 
     /// <summary>
-    /// The clip comes back at the end of the list and is selected.
+    /// The clip comes back at its place in the list and is selected.
     /// </summary>
     public override void Revert()
     {
@@ -40,6 +43,7 @@ public class AnimatonClipDeletedCommandState : AnimationCommandState
         else
         {
             AnimationManager.Instance.AddAnimationClip(clip);
+            AnimationManager.Instance.SetAnimationClipIndex(clip, index);
         }
     }
 

@@ -292,11 +292,12 @@ public class EditAnimationClipModal : BaseMenu {
 
     public void Delete() {
         BotAnimationClip deletedClip = editingClip;
+        int deletedIndex = AnimationManager.Instance.animationClips.IndexOf(editingClip);
         // The deleted clip and the clip selected next are both kept so undo can restore the clip
         // and the selection.
         BotAnimationClip nextClip = AnimationManager.Instance.DeleteAnimationClip(editingClip);
 
-        StudioUndo.Instance.RegisterCommandState(new AnimatonClipDeletedCommandState(deletedClip, nextClip));
+        StudioUndo.Instance.RegisterCommandState(new AnimatonClipDeletedCommandState(deletedClip, nextClip, deletedIndex));
         EventsManager.Instance.SendEvent(new UIEvent_HideEditClipModal(false, null));
     }
 
