@@ -63,6 +63,7 @@ public class BotAudioEffector : BotMediaEffector
         this.lengthInMS = newLength;
         hasError = audioClip == null || audioSource == null;
         errorString = hasError ? "Audio could not be loaded" : "";
+        lastOnFileHash = AudioHashUtility.GetAudioHash(audioClip);
 
         UpdateClipVolumeFromMasterVolume(MediaManager.Instance.GetMasterVolume());
         GenerateWaveform();

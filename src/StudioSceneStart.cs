@@ -62,6 +62,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(s, "simMaterial", new Material(Shader.Find("Standard")));
             s.simGradient = new Gradient();
         });
+        Create<MenuSpawner_ExportAudioModal>("MenuSpawner_ExportAudioModal", s =>
+        {
+            s.isModal = true;
+            SetSerialized(s, "menuTemplate", Template(templates, "Export Audio Modal", typeof(ExportAudioModal)).GetComponent<ExportAudioModal>());
+        });
 
         CameraControl cameraControl = CreateCameraRig();
         Transform parts = new GameObject("Parts").transform;

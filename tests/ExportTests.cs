@@ -1,10 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [Collection("Scene start")]
@@ -64,6 +69,48 @@ public class ExportTests : IDisposable, IEventResponder
         Assert.StartsWith(Curve + "\n", File.ReadAllText(Path.Combine(card, "0", "data.txt")));
         Assert.StartsWith("name=Default Animation\nplayOnStart=1\n", File.ReadAllText(Path.Combine(card, "0", "config.txt")));
         Assert.Equal(StudioExportConfig.Format.sd, ProjectDefaults.Instance.defaults.lastExportedConfig.format);
+    }
+
+    [Fact]
+    public void HardwareAudioExportsToTheCardWithTheHashOfItsWav()
+    {
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        // Half a second of a tone at 8 kHz, 16-bit mono, added as the media menu's Add Media does.
+        string wav = Path.Combine(dataFolder, "tone.wav");
+        using (BinaryWriter writer = new BinaryWriter(File.Create(wav)))
+        {
+            writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+            writer.Write(36 + 8000);
+            writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+            writer.Write(new int[] { 16, 0x10001, 8000, 16000, 0x100002 }.SelectMany(BitConverter.GetBytes).ToArray());
+            writer.Write(Encoding.ASCII.GetBytes("data"));
+            writer.Write(8000);
+            for (int i = 0; i < 4000; i++)
+            {
+                writer.Write((short)(Math.Sin(i * 0.05) * 12000));
+            }
+        }
+        MediaManager.Instance.AddMediaFromPath(new MediaPath(wav), null);
+        Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));
+        BotAudioEffector audio = (BotAudioEffector)MediaManager.Instance.mediaEffectors[0];
+        // Played on the default driver, which reported an I2S audio module when it connected.
+        audio.EnablePlayOnHardware();
+        SerialCommsManager.Instance.GetMetaDataForController(audio.serialController).communicationTypeMetaData.sharedSerialAPIMetadata.audioKeyframeType = SharedCalveVanAPIMetaData.AudioKeyframeType.is2Audio;
+
+        // The media menu's export button, then the modal's export to the card folder the user picks.
+        EventsManager.Instance.SendEvent(new UIEvent_ShowExportAudioModal());
+        EngineLoop.RunFrames(2);
+        Crosstales.FB.FileBrowser.NextAnswer = dataFolder;
+        UnityEngine.Object.FindObjectOfType<MenuSpawner_ExportAudioModal>().GetComponentInChildren<ExportAudioModal>().Export();
+        EngineLoop.RunFrames(2);
+
+        string card = Path.Combine(dataFolder, "audio", audio.GetSerialIdentifier());
+        string hash = AudioHashUtility.GetAudioHash(audio.audioClip);
+        Assert.Equal(hash, File.ReadAllText(card + "hash.txt"));
+        Assert.StartsWith(hash, Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(card + ".wav"))).ToLowerInvariant());
+        Assert.Null(EngineLoop.LastException);
     }
 
     public void HandleEvent(BaseEvent baseEvent)
