@@ -115,7 +115,7 @@ public class PhysicsChainView {
                 currentModelHolder.name = currentPart.Name + " model parent clone";
                 //go over each child in the current model holder to cleanup anything unneccesary
                 foreach (Transform child in currentModelHolder.GetComponentsInChildren<Transform>().ToList()) {
-                    if (child.gameObject != currentModelHolder.transform) {
+                    if (child.gameObject != currentModelHolder) {
                         // Flattens the copy so every child sits directly under the clone, keeping
                         // its world pose.
                         child.SetParent(currentModelHolder.transform, true);
