@@ -3,15 +3,15 @@ using JalveVio.Core.Events;
 namespace JalveVio.Bottango.UI
 {
     /// <summary>
-    /// Carries the playtime in milliseconds that playback has reached.
+    /// Carries the playtime that playback has reached, in seconds; it is sent with milliseconds.
     /// </summary>
     public class UIEvent_ScrubToPlaytime : BaseEvent
     {
-        public long playtime { get; }
+        public float playtime { get; }
 
-        public UIEvent_ScrubToPlaytime(long playtime)
+        public UIEvent_ScrubToPlaytime(long playtimeInMS)
         {
-            this.playtime = playtime;
+            this.playtime = playtimeInMS / 1000f;
         }
     }
 }
