@@ -70,7 +70,7 @@ public class CurvedDriverMovementCurve : IMovementCurve
 
     public void EvaluateForView(long playbackTimeInMS)
     {
-        animatableDriver.ExpressTarget(GetDriverTargetForPlaybackTimeInMS(playbackTimeInMS));
+        ExpressForView(GetDriverTargetForPlaybackTimeInMS(playbackTimeInMS));
     }
 
     /// <summary>
@@ -78,7 +78,24 @@ public class CurvedDriverMovementCurve : IMovementCurve
     /// </summary>
     public void FinishForView()
     {
-        animatableDriver.ExpressTarget(GetDriverTargetForPlaybackTimeInMS(bezierCurve.EndTime));
+        ExpressForView(GetDriverTargetForPlaybackTimeInMS(bezierCurve.EndTime));
+    }
+
+    /// <summary>
+    /// A motor's movement is also its linked joints' movement, as a joint's curve is also its
+    /// motor's, so the joints follow a motor's curve alone.
+    /// </summary>
+    private void ExpressForView(IAnimatableDriverTarget target)
+    {
+        animatableDriver.ExpressTarget(target);
+        if (animatableDriver.GetAnimatable() is Motor motor)
+        {
+            foreach (MotorJointLink link in motor.jointLinks)
+            {
+                IAnimatableDriver jointDriver = link.articulationJoint.GetAnimatableDriver();
+                jointDriver.ExpressTarget(new MovementDriverTarget(jointDriver, (target as MovementDriverTarget).targetMovement));
+            }
+        }
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Threading;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using UnityEngine;
 using Xunit;
 
@@ -38,5 +40,28 @@ public class PlaybackTests : JointRig
         Assert.Equal(1f, Movement(joint));
         Assert.Equal(20, player.selectedFrame);
         Assert.Equal(45f, joint.partView.transform.localRotation.eulerAngles.y, 2);
+    }
+
+    [Fact]
+    public void SimulatingTheClipRecordsAChainedJointFollowingItsServo()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        StructureCube stand = Spawn(new StructureCube());
+        PartDepot.Instance.ReparentPart(joint, stand);
+        // The chain the physics chain cell and its Add Joints make: the stand its root, the joint a node.
+        new PhysicsChain(stand, new List<ArticulationJoint> { joint });
+        Jog(joint, 0f);
+        SetFrame(30);
+        Jog(joint, 1f);
+
+        SimulationManager.Instance.BeginSimulation();
+        PhysicsChainNodeView view = SimulationManager.Instance.GetNodeViewForArticulationJoint(joint);
+        Assert.True(EngineLoop.RunUntil(() => view.frameCaptures.Count == 1000, 500));
+        Assert.Equal(-45f, view.frameCaptures[0].simulatedOffset, 1);
+        Assert.True(view.frameCaptures[999].simulatedOffset > 40f);
+
+        // Scrubbing shows the step recorded at the playtime; the body counts from the start pose.
+        EventsManager.Instance.SendEvent(new UIEvent_ScrubToPlaytime(500));
+        Assert.Equal(view.frameCaptures[50].simulatedOffset + 45f, view.body.jointPosition[0] * Mathf.Rad2Deg, 1);
     }
 }
