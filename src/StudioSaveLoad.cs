@@ -58,6 +58,7 @@ public static class StudioSaveLoad
         settings.Converters.Add(new Newtonsoft.Json.Converters.QuaternionConverter());
         settings.Converters.Add(new Newtonsoft.Json.Converters.VectorConverter());
         settings.TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+        settings.SerializationBinder = new ProjectSerializationBinder();
         settings.PreserveReferencesHandling = PreserveReferencesHandling.All;
         settings.ReferenceLoopHandling = ReferenceLoopHandling.Serialize;
         settings.MissingMemberHandling = MissingMemberHandling.Error;
