@@ -317,6 +317,7 @@ public static class StudioSaveLoad
                     PlayerPrefsHelper.ResetKey("DefaultLaunchProject");
                 }
                 CalveVan.Utils.Log("Unable to create project holder from json.", LogLevel.Info);
+                openedFilePath = prevOpenedFilePath;
                 return;
             }
 
