@@ -139,6 +139,30 @@ public class MediaPath
         return string.IsNullOrEmpty(directory) ? null : directory;
     }
 
+    /// <summary>
+    /// Two paths are equal when they name the same file (in the same asset bundle, if any), so the
+    /// same media is found again whichever MediaPath object names it.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+        return obj is MediaPath other && absolutePath == other.absolutePath && assetBundlePath == other.assetBundlePath;
+    }
+
+    public override int GetHashCode()
+    {
+        return HashCode.Combine(absolutePath, assetBundlePath);
+    }
+
+    public static bool operator ==(MediaPath a, MediaPath b)
+    {
+        return ReferenceEquals(a, b) || (a is not null && a.Equals(b));
+    }
+
+    public static bool operator !=(MediaPath a, MediaPath b)
+    {
+        return !(a == b);
+    }
+
     public override string ToString()
     {
         return GetPath(true);
