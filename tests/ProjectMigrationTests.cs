@@ -1,30 +1,72 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using BottangoLegacy;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
-public class ProjectMigrationTests
+[Collection("Scene start")]
+public class ProjectMigrationTests : IDisposable
 {
-    private static VersionedProjectHolderConverter Converter()
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "migration-" + Guid.NewGuid().ToString("N"));
+
+    // A version 9 project as the save-version steps read it: a servo on a USB driver whose port
+    // settings still sit on the driver itself.
+    private const string Version9 = @"{""$id"":""1"",""$type"":""ProjectHolder, Assembly-CSharp"",""saveVersion"":""9"",
+        ""parts"":{""$id"":""2"",""$type"":""System.Collections.Generic.List`1[[PartHolder, Assembly-CSharp]], mscorlib"",""$values"":[
+            {""$id"":""3"",""$type"":""PartHolder, Assembly-CSharp"",""part"":{""$id"":""4"",""$type"":""JalveVio.Bottango.Articulation.Servo, Assembly-CSharp"",""Name"":""Jaw"",
+                ""serializedMotorHardwareConfiguration"":{""$id"":""8"",""$type"":""SerializedPinServoHardwareConfiguration, Assembly-CSharp"",""Pin"":6}}}]},
+        ""serialControllerMetaDatas"":{""$id"":""5"",""$type"":""System.Collections.Generic.List`1[[SerialControllerMetaData, Assembly-CSharp]], mscorlib"",""$values"":[
+            {""$id"":""6"",""$type"":""SerialControllerMetaData, Assembly-CSharp"",""Name"":""Jaw Driver"",""communicationType"":""Serial"",
+             ""SearchQuery"":""usbmodem"",""UseExactPath"":false,""BaudRate"":57600,""signalRange"":""Int_32"",
+             ""Effectors"":{""$id"":""7"",""$type"":""System.Collections.Generic.List`1[[IHardwareEffector, Assembly-CSharp]], mscorlib"",""$values"":[{""$ref"":""4""}]}}]}}";
+
+    public ProjectMigrationTests()
     {
-        List<CompositeJsonMigration> migrations = new List<CompositeJsonMigration>()
-            { new BottangoLegacy.V12toV13.VersionMigration_v12_to_v13(), new BottangoLegacy.V13toV14.VersionMigration_v13_to_v14() };
-        return new VersionedProjectHolderConverter(migrations, StudioSaveLoad.CURRENT_SAVE_VERSION, StudioSaveLoad.SAVE_VERSION_KEY);
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
     }
 
     [Fact]
-    public void AnOlderFileIsRaisedStepByStepToTheCurrentVersion()
+    public void AVersion9FileOpensWithItsPartsAndPortSettings()
     {
-        JObject project = JObject.Parse("{\"saveVersion\":\"12\",\"name\":\"arm\",\"$id\":\"1\"}");
-        JObject migrated = Converter().Migrate(project);
-        Assert.Equal(StudioSaveLoad.CURRENT_SAVE_VERSION.ToString(), migrated.Value<string>("saveVersion"));
-        Assert.Equal("arm", migrated.Value<string>("name"));
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        string file = Path.Combine(dataFolder, "Jaw.btngo");
+        File.WriteAllText(file, Version9);
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        StudioSaveLoad.OpenAProject();
+        EngineLoop.RunFrames(2);
+
+        Assert.Null(EngineLoop.LastException);
+        Assert.Equal("Jaw", Assert.Single(PartDepot.Instance.GetAllParts()).Name);
+        SerialControllerMetaData driver = SerialCommsManager.Instance.GetMetaDataForController(Assert.Single(SerialCommsManager.Instance.GetAllControllers()));
+        Assert.Equal("Jaw Driver", driver.Name);
+        USBPortConnectionMetaData port = driver.communicationTypeMetaData.portConnectionMetaData;
+        Assert.Equal(USBPortConnectionMetaData.PortStrategy.Search, port.portStrategy);
+        Assert.Equal("usbmodem", port.SearchQuery);
+        Assert.Equal(57600, port.BaudRate);
+        Assert.Equal(MaxMotorSignalRange.Int_32, driver.communicationTypeMetaData.sharedSerialAPIMetadata.signalRange);
     }
 
     [Fact]
     public void FilesWithoutAVersionOrFromANewerOneAreLeftAlone()
     {
-        Assert.Equal("99", Converter().Migrate(JObject.Parse("{\"saveVersion\":\"99\"}")).Value<string>("saveVersion"));
-        Assert.Null(Converter().Migrate(JObject.Parse("{\"name\":\"x\"}")).Value<string>("saveVersion"));
+        VersionedProjectHolderConverter converter = new VersionedProjectHolderConverter(new List<CompositeJsonMigration>()
+            { new BottangoLegacy.V12toV13.VersionMigration_v12_to_v13(), new BottangoLegacy.V13toV14.VersionMigration_v13_to_v14() },
+            StudioSaveLoad.CURRENT_SAVE_VERSION, StudioSaveLoad.SAVE_VERSION_KEY);
+        Assert.Equal("99", converter.Migrate(JObject.Parse("{\"saveVersion\":\"99\"}")).Value<string>("saveVersion"));
+        Assert.Null(converter.Migrate(JObject.Parse("{\"name\":\"x\"}")).Value<string>("saveVersion"));
     }
 }
