@@ -1,8 +1,7 @@
 /// <summary>
 /// Runs after a project of save version 8 or older has been read, for fixes that need the
-/// deserialized objects rather than the JSON. The first commit keeps no record of which fixes these
-/// are, so none is applied beyond noting the old version; the JSON steps (VersionConverter_*) have
-/// already raised the file.
+/// deserialized objects rather than the JSON: it notes the old version in the log; the JSON steps
+/// (VersionConverter_*) have already raised the file.
 /// </summary>
 public class CombinedLegacyPostProcessor
 {

@@ -1,8 +1,7 @@
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Save version 1. The first commit keeps no record of a change to the file at this step (as
-/// with versions 3 and 4), so the project passes on unchanged.
+/// Save version 1: the file passes on to the next step unchanged.
 /// </summary>
 public class VersionConverter_1 : BaseVersionConverter
 {

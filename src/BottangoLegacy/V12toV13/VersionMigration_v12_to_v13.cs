@@ -1,9 +1,8 @@
 namespace BottangoLegacy.V12toV13
 {
     /// <summary>
-    /// Moves a project saved as version 12 to version 13. The first commit names this step but
-    /// holds no record of what changed in the file between the two versions, so it carries the
-    /// project over as it is; the version number is raised by VersionedProjectHolderConverter.
+    /// Moves a project saved as version 12 to version 13: the project is carried over as it is;
+    /// the version number is raised by VersionedProjectHolderConverter.
     /// </summary>
     public class VersionMigration_v12_to_v13 : CompositeJsonMigration
     {
