@@ -148,9 +148,13 @@ public class MediaPath
         return obj is MediaPath other && absolutePath == other.absolutePath && assetBundlePath == other.assetBundlePath;
     }
 
+    /// <summary>
+    /// From the file name, which stays the same when the path is followed to a moved project's
+    /// folder, so a path kept as a dictionary key is still found.
+    /// </summary>
     public override int GetHashCode()
     {
-        return HashCode.Combine(absolutePath, assetBundlePath);
+        return HashCode.Combine(GetName(), assetBundlePath);
     }
 
     public static bool operator ==(MediaPath a, MediaPath b)

@@ -3,23 +3,23 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Serialization;
 
 /// <summary>
-/// Names the types in a project file as the save-version steps read and write them: the program
-/// under its own assembly name and the core library as "mscorlib". Engine types named after the
+/// Names the core library "mscorlib" in a project file, as the save-version steps read and write it
+/// (the program's own types carry its assembly name, Assembly-CSharp). Engine types named after the
 /// engine's assemblies ("UnityEngine", "UnityEngine.CoreModule" ...) are read from the assembly that
 /// holds them here.
 /// </summary>
 public class ProjectSerializationBinder : DefaultSerializationBinder
 {
-    private const string CORE_LIBRARY = "mscorlib";
+    private const string SAVED_CORE_LIBRARY = "mscorlib";
 
-    private static readonly string coreLibrary = typeof(object).Assembly.GetName().Name;
+    private static readonly string runtimeCoreLibrary = typeof(object).Assembly.GetName().Name;
     private static readonly string engineLibrary = typeof(UnityEngine.Color).Assembly.GetName().Name;
 
     public override void BindToName(Type serializedType, out string assemblyName, out string typeName)
     {
         base.BindToName(serializedType, out assemblyName, out typeName);
-        assemblyName = assemblyName?.Replace(coreLibrary + ",", CORE_LIBRARY + ",");
-        typeName = typeName?.Replace(coreLibrary + ",", CORE_LIBRARY + ",");
+        assemblyName = assemblyName?.Replace(runtimeCoreLibrary + ",", SAVED_CORE_LIBRARY + ",");
+        typeName = typeName?.Replace(runtimeCoreLibrary + ",", SAVED_CORE_LIBRARY + ",");
     }
 
     public override Type BindToType(string assemblyName, string typeName)
