@@ -139,6 +139,34 @@ public class MediaPath
         return string.IsNullOrEmpty(directory) ? null : directory;
     }
 
+    /// <summary>
+    /// Two paths are equal when they name the same file (in the same asset bundle, if any), so the
+    /// same media is found again whichever MediaPath object names it.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+        return obj is MediaPath other && absolutePath == other.absolutePath && assetBundlePath == other.assetBundlePath;
+    }
+
+    /// <summary>
+    /// From the file name, which stays the same when the path is followed to a moved project's
+    /// folder, so a path kept as a dictionary key is still found.
+    /// </summary>
+    public override int GetHashCode()
+    {
+        return HashCode.Combine(GetName(), assetBundlePath);
+    }
+
+    public static bool operator ==(MediaPath a, MediaPath b)
+    {
+        return ReferenceEquals(a, b) || (a is not null && a.Equals(b));
+    }
+
+    public static bool operator !=(MediaPath a, MediaPath b)
+    {
+        return !(a == b);
+    }
+
     public override string ToString()
     {
         return GetPath(true);
