@@ -2,20 +2,21 @@ using JalveVio.Bottango;
 
 /// <summary>
 /// Undo step for a new driver. Undo deletes it and keeps its metadata, so redo puts back the same
-/// controller and settings at its old index. With reregisterEffectors, effectors still on the
-/// driver when it is undone are moved to another compatible driver instead of being dropped.
+/// controller and settings at its old index. A driver made for a new part's effectors
+/// (createdForEffectors) is undone before that part and keeps them in its metadata, so redo finds
+/// them on it again; any other driver hands effectors still on it to another compatible driver.
 /// </summary>
 public class ControllerCreatedCommandState : SerialControllerCommandState
 {
     public int index;
-    public bool reregisterEffectors;
+    public bool createdForEffectors;
     private SerialControllerMetaData metaData;
 
-    public ControllerCreatedCommandState(CalveVan.SerialController controller, int index, bool reregisterEffectors)
+    public ControllerCreatedCommandState(CalveVan.SerialController controller, int index, bool createdForEffectors)
     {
         this.controller = controller;
         this.index = index;
-        this.reregisterEffectors = reregisterEffectors;
+        this.createdForEffectors = createdForEffectors;
         metaData = GetMetaData();
     }
 
@@ -32,7 +33,7 @@ public class ControllerCreatedCommandState : SerialControllerCommandState
         if (SerialCommsManager.Instance.GetAllControllers().Contains(controller))
         {
             metaData = GetMetaData();
-            SerialCommsManager.Instance.DeleteController(controller, reregisterEffectors, true);
+            SerialCommsManager.Instance.DeleteController(controller, !createdForEffectors, true);
         }
     }
 

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Several command states recorded as one undo step: applied in order, reverted in reverse order
-/// unless revertIsBackToFront is cleared. Nested wrappers are searched by the typed lookups.
+/// Several command states recorded as one undo step: applied in order, and reverted in order too
+/// unless revertIsBackToFront is set. Nested wrappers are searched by the typed lookups.
 /// </summary>
 public class MultipleCommandWrapper : ICommandState
 {
@@ -10,9 +10,9 @@ public class MultipleCommandWrapper : ICommandState
     private string name;
 
     /// <summary>
-    /// True (the default) reverts the last part first; false reverts in the order of Apply.
+    /// True reverts the last part first; false (the default) reverts in the order of Apply.
     /// </summary>
-    public bool revertIsBackToFront = true;
+    public bool revertIsBackToFront = false;
 
     /// <summary>
     /// When set, the domain of the whole step, whatever its parts name.

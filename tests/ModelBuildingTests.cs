@@ -1,13 +1,31 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using Xunit;
 
 [Collection("Scene start")]
-public class ModelBuildingTests : JointRig
+public class ModelBuildingTests : JointRig, IEventResponder
 {
+    private GenericModalData shownModal;
+
+    public void HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_ShowGenericModal show)
+        {
+            shownModal = show.modalData;
+        }
+    }
+
+    private static void Select(params Part[] parts)
+    {
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part>(parts)));
+    }
+
     [Fact]
     public void AJointInsertedAboveAPartUndoesAndReopensWithItsMotor()
     {
@@ -46,5 +64,34 @@ public class ModelBuildingTests : JointRig
         Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
         Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
         Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);
+    }
+
+    [Fact]
+    public void ADeletedJointComesBackWithItsPartMotorAndSelection()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
+        EventsManager.Instance.RegisterResponder(this);
+        Select(joint);
+        PartDepot.Instance.DeleteAllSelectedParts();
+        shownModal.onButtonRightAction();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
+        Assert.Same(servo, joint.motorLink.motor);
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+        Assert.Equal(new ISelectable[] { joint }, StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
+        Assert.Empty(servo.jointLinks);
+        Assert.Empty(StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
+        Select(servo);
+        EngineLoop.RunFrames(2);
+        Assert.Null(EngineLoop.LastException);
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 public class UndoTests
 {
     [Fact]
-    public void ACollapsedGroupUndoesBackToFrontAndRedoesInOrder()
+    public void ACollapsedGroupUndoesAndRedoesAsOneStep()
     {
         new GameObject("Events").AddComponent<EventsManager>();
         new GameObject("Modes").AddComponent<JalveVio.Bottango.UI.EventsDispatcherManager>();
@@ -14,18 +14,20 @@ public class UndoTests
         try
         {
             BotAnimationClip clip = new BotAnimationClip(30, 90, "Wave");
-            undo.BeginCommandCollapse("Rename twice");
+            BotAnimationClip other = new BotAnimationClip(30, 90, "Walk");
+            undo.BeginCommandCollapse("Rename both");
             undo.RegisterCommandState(new AnimationClipNameChangedCommandState("Wave", "Nod", clip));
-            undo.RegisterCommandState(new AnimationClipNameChangedCommandState("Nod", "Shake", clip));
+            undo.RegisterCommandState(new AnimationClipNameChangedCommandState("Walk", "Run", other));
             undo.EndCommandCollapse();
-            clip.name = "Shake";
+            clip.name = "Nod";
+            other.name = "Run";
 
             Assert.True(undo.UndoAvailable);
             undo.Undo();
-            Assert.Equal("Wave", clip.name);
-            Assert.True(undo.RedoAvailable);
+            Assert.Equal(new[] { "Wave", "Walk" }, new[] { clip.name, other.name });
+            Assert.False(undo.UndoAvailable);
             undo.Redo();
-            Assert.Equal("Shake", clip.name);
+            Assert.Equal(new[] { "Nod", "Run" }, new[] { clip.name, other.name });
         }
         finally
         {
