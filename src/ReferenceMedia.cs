@@ -28,6 +28,18 @@ public class ReferenceMedia : Part
         base.AttachView(instantiatedView, arguments);
     }
 
+    public override Part CreateDuplicate()
+    {
+        return new ReferenceMedia();
+    }
+
+    public override void DeepCopyFieldsOntoPart(Part clone, bool rename)
+    {
+        base.DeepCopyFieldsOntoPart(clone, rename);
+        (clone as ReferenceMedia).targetMediaEffector = targetMediaEffector;
+        (clone as ReferenceMedia).displayType = displayType;
+    }
+
     public void SetMediaEffector(BotMediaEffector mediaEffector)
     {
         targetMediaEffector = mediaEffector;

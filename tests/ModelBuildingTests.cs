@@ -94,4 +94,20 @@ public class ModelBuildingTests : JointRig, IEventResponder
         EngineLoop.RunFrames(2);
         Assert.Null(EngineLoop.LastException);
     }
+
+    [Fact]
+    public void AJointDuplicatedWithItsMotorDrivesTheCopy()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        Select(joint, servo);
+
+        PartDepot.Instance.HandleDuplicateSelectedParts();
+        EngineLoop.RunFrames(2);
+        ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
+        Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
+        Assert.Same(copiedServo, copy.motorLink.motor);
+        Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+    }
 }

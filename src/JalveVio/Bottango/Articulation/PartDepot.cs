@@ -406,9 +406,8 @@ namespace JalveVio.Bottango.Articulation
                         {
                             newMotor = oldPartsToNewParts[oldMotor] as Motor;
                         }
-                        // The new link object is not stored here; the shown code keeps no
-                        // reference to it.
-                        new MotorJointLink(oldPartsToNewParts[oldPart] as ArticulationJoint, newMotor);
+                        // Registering the new link stores it on the cloned joint and its motor.
+                        new MotorJointLink(oldPartsToNewParts[oldPart] as ArticulationJoint, newMotor).RegisterWithJointAndMotor();
                     }
                     // Passes follow a fixed order: motor links, then IK references, then target
                     // pose remapping, then pose blend weight points, which depend on the cloned
