@@ -120,10 +120,18 @@ public class StudioSceneStart : SceneStart, IEventResponder
         depot.customMotorModelPrefab = Template(templates, "Custom Motor Model", typeof(MeshFilter), typeof(MeshRenderer));
         depot.dynamixelModelPrefab = Template(templates, "Dynamixel Model", typeof(MeshFilter), typeof(MeshRenderer));
         depot.poseBlendModelPrefab = Template(templates, "Pose Blend Model", typeof(MeshFilter), typeof(MeshRenderer));
+        // The blend's canvas with its slider, dragger and a weight point template per dimension mode;
+        // the points are copied beside their template.
+        PoseBlendViewPrefab blend = depot.poseBlendModelPrefab.AddComponent<PoseBlendViewPrefab>();
+        blend.weightPointTemplate1D = Child(depot.poseBlendModelPrefab, "Weight Point 1D");
+        Wire(blend.weightPointTemplate1D.AddComponent<PoseBlendTargetView>());
+        blend.weightPointTemplate2D = Child(depot.poseBlendModelPrefab, "Weight Point 2D");
+        Wire(blend.weightPointTemplate2D.AddComponent<PoseBlendTargetView>());
+        Wire(blend);
         depot.ikTargetPrefab = Template(templates, "IK Target", typeof(MeshFilter), typeof(MeshRenderer));
         depot.jointModelPrefab = Template(templates, "Joint Model", typeof(ArticulationJointViewModel));
         depot.eventModelPrefab = Template(templates, "Event Model", typeof(EventCasterViewPrefab));
-        depot.targetPosePrefab = Template(templates, "Target Pose Model", typeof(TargetPoseViewModel));
+        depot.targetPosePrefab = Template(templates, "Target Pose Model", typeof(RectTransform), typeof(TargetPoseViewModel));
         depot.referenceMediaModelPrefab = Template(templates, "Reference Media Model", typeof(ReferenceMediaViewPrefab));
         depot.poseMixerModelPrefab = Template(templates, "Pose Mixer Model");
         PoseMixerViewPrefab mixer = depot.poseMixerModelPrefab.AddComponent<PoseMixerViewPrefab>();

@@ -110,4 +110,20 @@ public class ModelBuildingTests : JointRig, IEventResponder
         Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
     }
+
+    [Fact]
+    public void APoseBlendShowsATargetPoseAddedToIt()
+    {
+        TargetPose pose = Spawn(new TargetPose());
+        PoseBlend blend = Spawn(new PoseBlend());
+        PoseBlend.PoseBlendWeightPoint point = blend.AddTargetPose(pose);
+        EventsManager.Instance.SendEvent(new UIEvent_PoseBlendTargetPoseAdded(blend, point, 0));
+        EngineLoop.RunFrames(2);
+
+        Select(blend);
+        Assert.Single(blend.partView.GetComponentsInChildren<PoseBlendTargetView>()).OnPointerClick(null);
+        Assert.True(StudioSelectionManager.Instance.BlendTargetSelectionSet.ContainsSelectable(pose));
+        EngineLoop.RunFrames(2);
+        Assert.Null(EngineLoop.LastException);
+    }
 }
