@@ -1,13 +1,31 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using Xunit;
 
 [Collection("Scene start")]
-public class ModelBuildingTests : JointRig
+public class ModelBuildingTests : JointRig, IEventResponder
 {
+    private GenericModalData shownModal;
+
+    public void HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_ShowGenericModal show)
+        {
+            shownModal = show.modalData;
+        }
+    }
+
+    private static void Select(params Part[] parts)
+    {
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part>(parts)));
+    }
+
     [Fact]
     public void AJointInsertedAboveAPartUndoesAndReopensWithItsMotor()
     {
@@ -46,5 +64,66 @@ public class ModelBuildingTests : JointRig
         Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
         Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
         Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);
+    }
+
+    [Fact]
+    public void ADeletedJointComesBackWithItsPartMotorAndSelection()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
+        EventsManager.Instance.RegisterResponder(this);
+        Select(joint);
+        PartDepot.Instance.DeleteAllSelectedParts();
+        shownModal.onButtonRightAction();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
+        Assert.Same(servo, joint.motorLink.motor);
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+        Assert.Equal(new ISelectable[] { joint }, StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
+        Assert.Empty(servo.jointLinks);
+        Assert.Empty(StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
+        Select(servo);
+        EngineLoop.RunFrames(2);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void AJointDuplicatedWithItsMotorDrivesTheCopy()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        Select(joint, servo);
+
+        PartDepot.Instance.HandleDuplicateSelectedParts();
+        EngineLoop.RunFrames(2);
+        ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
+        Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
+        Assert.Same(copiedServo, copy.motorLink.motor);
+        Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+    }
+
+    [Fact]
+    public void APoseBlendShowsATargetPoseAddedToIt()
+    {
+        TargetPose pose = Spawn(new TargetPose());
+        PoseBlend blend = Spawn(new PoseBlend());
+        PoseBlend.PoseBlendWeightPoint point = blend.AddTargetPose(pose);
+        EventsManager.Instance.SendEvent(new UIEvent_PoseBlendTargetPoseAdded(blend, point, 0));
+        EngineLoop.RunFrames(2);
+
+        Select(blend);
+        Assert.Single(blend.partView.GetComponentsInChildren<PoseBlendTargetView>()).OnPointerClick(null);
+        Assert.True(StudioSelectionManager.Instance.BlendTargetSelectionSet.ContainsSelectable(pose));
+        EngineLoop.RunFrames(2);
+        Assert.Null(EngineLoop.LastException);
     }
 }
