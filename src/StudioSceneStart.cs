@@ -35,6 +35,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Create<EventsDispatcherManager>("EventsDispatcherManager");
         Create<ProjectDefaults>("ProjectDefaults");
         Create<StudioUndo>("StudioUndo");
+        Create<AppVersionState>("AppVersionState");
         // The program's log shows on the console too (see HandleEvent).
         Create<LogManager>("LogManager", l => l.consoleLog = true);
         Create<SerialCommsManager>("SerialCommsManager");
