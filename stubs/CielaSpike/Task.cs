@@ -124,10 +124,5 @@ namespace CielaSpike
             task = new Task(routine);
             return behaviour.StartCoroutine(task.Drive());
         }
-
-        public static Coroutine StartCoroutineAsync(this MonoBehaviour behaviour, IEnumerator routine)
-        {
-            return StartCoroutineAsync(behaviour, routine, out Task _);
-        }
     }
 }

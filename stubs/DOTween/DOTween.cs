@@ -52,29 +52,6 @@ namespace DG.Tweening
             return count;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            Tween[] all = TweenManager.All;
-            foreach (Tween t in all) t.KillTween(complete);
-            return all.Length;
-        }
-
-        public static bool IsTweening(object targetOrId)
-        {
-            foreach (Tween t in TweenManager.All)
-            {
-                if (t.active && t.playing && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) return true;
-            }
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int count = 0;
-            foreach (Tween t in TweenManager.All) if (t.active && t.playing) count++;
-            return count;
-        }
-
         /// <summary>Advances the tweens set to UpdateType.Manual.</summary>
         public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
         {

@@ -1,4 +1,4 @@
-// Stand-in for DOTween: a sequence of tweens and callbacks placed on one timeline and played as a single tween.
+// Stand-in for DOTween: a sequence of tweens placed on one timeline and played as a single tween.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,6 @@ namespace DG.Tweening
         {
             public float start;
             public Tween tween;
-            public TweenCallback callback;
         }
 
         private readonly List<Entry> entries = new List<Entry>();
@@ -33,13 +32,6 @@ namespace DG.Tweening
             entries.Add(new Entry { start = at, tween = t });
             lastAppendStart = at;
             duration = Math.Max(duration, at + t.delay + t.FullDuration);
-            return this;
-        }
-
-        internal Sequence AddCallback(float at, TweenCallback callback)
-        {
-            if (callback != null) entries.Add(new Entry { start = at, callback = callback });
-            duration = Math.Max(duration, at);
             return this;
         }
 
@@ -71,15 +63,8 @@ namespace DG.Tweening
             lastLoopIndex = loopIndex;
             float p = duration > 0f ? EaseValue(loopPosition / duration) * duration : loopPosition;
             bool forward = p >= lastPosition;
-            float from = lastPosition;
             lastPosition = p;
             RenderChildren(p, !forward);
-            foreach (Entry e in entries.ToArray())
-            {
-                if (e.callback == null) continue;
-                bool crossed = forward ? (from < e.start && e.start <= p) : (p <= e.start && e.start < from);
-                if (crossed) e.callback();
-            }
         }
 
         private void RenderChildren(float p, bool reverse)

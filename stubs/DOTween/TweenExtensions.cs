@@ -31,13 +31,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static void TogglePause(this Tween t)
-        {
-            if (t == null || !t.active) return;
-            if (t.playing) t.Pause();
-            else t.Play();
-        }
-
         public static void Restart(this Tween t, bool includeDelay = true)
         {
             if (t == null || !t.active) return;
@@ -46,16 +39,6 @@ namespace DG.Tweening
             t.complete = false;
             if (t.started) t.MoveTo(0f, false);
             t.playing = true;
-        }
-
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (t == null || !t.active) return;
-            t.elapsedDelay = includeDelay ? 0f : t.delay;
-            if (t.started) t.MoveTo(0f, false);
-            t.completedLoops = 0;
-            t.complete = false;
-            t.playing = false;
         }
 
         /// <summary>Sends the tween to a time (loops included, delay excluded), paused unless andPlay.</summary>
@@ -70,20 +53,12 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing;
         public static bool IsComplete(this Tween t) => t != null && t.complete;
-        public static int CompletedLoops(this Tween t) => t == null ? 0 : t.completedLoops;
 
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             if (t == null) return 0f;
             if (!includeLoops) return t.duration;
             return t.loops < 0 ? float.PositiveInfinity : t.FullDuration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            if (includeLoops || t.duration <= 0f) return t.elapsed;
-            return t.elapsed - t.duration * System.Math.Min(t.completedLoops, System.Math.Max(1, t.loops) - 1);
         }
     }
 }

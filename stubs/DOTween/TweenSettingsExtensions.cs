@@ -124,7 +124,5 @@ namespace DG.Tweening
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.AddTween(atPosition, t);
         public static Sequence PrependInterval(this Sequence s, float interval) => s.Prepend(interval);
         public static Sequence AppendInterval(this Sequence s, float interval) => s.AppendTime(interval);
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.AddCallback(s.duration, callback);
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) => s.AddCallback(atPosition, callback);
     }
 }

@@ -7,9 +7,6 @@ namespace EasyEditor
     public class InspectorAttribute : Attribute
     {
         public string group = "";
-        public bool foldable;
-        public string description = "";
-        public int order;
     }
 
     [AttributeUsage(AttributeTargets.All)]

@@ -57,7 +57,6 @@ namespace RTG
         public const int XRotationSlider = 7;
         public const int YRotationSlider = 8;
         public const int ZRotationSlider = 9;
-        public const int MidScaleCap = 10;
 
         /// <summary>Axis index of a slider or rotation handle, -1 for others.</summary>
         public static int GetAxis(int handleId)

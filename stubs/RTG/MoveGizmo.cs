@@ -22,13 +22,11 @@ namespace RTG
         public void SetSliderCapVisible(int axisIndex, AxisSign axisSign, bool isVisible) => SetIn(hiddenSliderCaps, (axisIndex, axisSign), !isVisible);
         public bool IsSliderCapVisible(int axisIndex, AxisSign axisSign) => !hiddenSliderCaps.Contains((axisIndex, axisSign));
         public void SetDblSliderVisible(PlaneId planeId, bool isVisible) => SetIn(hiddenDblSliders, planeId, !isVisible);
-        public bool IsDblSliderVisible(PlaneId planeId) => !hiddenDblSliders.Contains(planeId);
         public void SetSliderLineType(GizmoLine3DType lineType) => SliderLineType = lineType;
         public void SetCylinderSliderRadius(float radius) => CylinderSliderRadius = radius;
         public void SetSliderShadeMode(GizmoShadeMode shadeMode) => SliderShadeMode = shadeMode;
         public void SetSliderCapShadeMode(GizmoShadeMode shadeMode) => SliderCapShadeMode = shadeMode;
         public void SetAxisColor(int axisIndex, Color color) => axisColors[axisIndex] = color;
-        public Color GetAxisColor(int axisIndex) => axisColors[axisIndex];
         public void SetHoveredColor(Color color) => HoveredColor = color;
 
         internal static void SetIn<T>(HashSet<T> set, T key, bool add)

@@ -23,8 +23,6 @@ namespace RTG
         private readonly List<GameObject> targetObjects = new List<GameObject>();
         private GameObject targetPivotObject;
 
-        public IReadOnlyList<GameObject> TargetObjects => targetObjects;
-        public GameObject TargetPivotObject => targetPivotObject;
         public GizmoSpace TransformSpace { get; private set; } = GizmoSpace.Global;
         public Channels TransformChannelFlags { get; private set; } = Channels.All;
         public GizmoObjectTransformPivot TransformPivot { get; private set; } = GizmoObjectTransformPivot.ObjectGroupCenter;

@@ -27,7 +27,6 @@ namespace RTG
         public void SetCamLookSliderVisible(bool isVisible) => IsCamLookSliderVisible = isVisible;
         public void SetMidCapBorderVisible(bool isVisible) => IsMidCapBorderVisible = isVisible;
         public void SetAxisVisible(int axisIndex, bool isVisible) => axisVisible[axisIndex] = isVisible;
-        public bool IsAxisVisible(int axisIndex) => axisVisible[axisIndex];
     }
 
     public class RotationGizmoSettings3D

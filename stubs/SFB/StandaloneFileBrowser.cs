@@ -1,5 +1,4 @@
 // Stand-in for StandaloneFileBrowser: no dialog is shown; it answers with the same shared setting as Crosstales.FB.FileBrowser.NextAnswer (used once), else as a cancel.
-using System;
 using Crosstales.FB;
 
 namespace SFB
@@ -24,12 +23,6 @@ namespace SFB
             return answer.Length == 0 ? new string[0] : new[] { answer };
         }
 
-        public static string[] OpenFolderPanel(string title, string directory, bool multiselect)
-        {
-            string answer = FileBrowser.TakeAnswer(title);
-            return answer.Length == 0 ? new string[0] : new[] { answer };
-        }
-
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
             return FileBrowser.TakeAnswer(title);
@@ -38,16 +31,6 @@ namespace SFB
         public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions)
         {
             return FileBrowser.TakeAnswer(title);
-        }
-
-        public static void SaveFilePanelAsync(string title, string directory, string defaultName, string extension, Action<string> cb)
-        {
-            cb?.Invoke(SaveFilePanel(title, directory, defaultName, extension));
-        }
-
-        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb)
-        {
-            cb?.Invoke(OpenFilePanel(title, directory, extensions, multiselect));
         }
     }
 }

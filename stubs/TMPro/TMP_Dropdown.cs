@@ -36,8 +36,6 @@ namespace TMPro
         public RectTransform template;
         public TMP_Text captionText;
         public Image captionImage;
-        public TMP_Text itemText;
-        public Image itemImage;
         public string placeholderText;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
@@ -59,8 +57,6 @@ namespace TMPro
             get { return m_Value; }
             set { SetValue(value, true); }
         }
-
-        public bool IsExpanded { get { return m_Expanded; } }
 
         public void SetValueWithoutNotify(int input)
         {
@@ -149,20 +145,6 @@ namespace TMPro
         public void Hide()
         {
             m_Expanded = false;
-        }
-
-        // Choosing option i from the open list: sets it, or flips its bit when multi-select.
-        public void OnSelectItem(int index)
-        {
-            if (index < 0 || index >= m_Options.Count)
-            {
-                return;
-            }
-            value = m_MultiSelect ? m_Value ^ (1 << index) : index;
-            if (!m_MultiSelect)
-            {
-                Hide();
-            }
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)

@@ -28,14 +28,11 @@ namespace TMPro
 
         public TMP_Text textComponent;
         public Graphic placeholder;
-        public RectTransform textViewport;
         public LineType lineType = LineType.SingleLine;
         public bool readOnly;
         public bool richText = true;
         public bool onFocusSelectAll = true;
-        public bool resetOnDeActivation = true;
         public bool restoreOriginalTextOnEscape = true;
-        public float pointSize = 14f;
 
         public SubmitEvent onEndEdit = new SubmitEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
@@ -45,7 +42,6 @@ namespace TMPro
 
         public bool isFocused { get { return m_HasFocus; } }
         public bool wasCanceled { get { return m_WasCanceled; } }
-        public bool multiLine { get { return lineType != LineType.SingleLine; } }
 
         public ContentType contentType
         {
@@ -70,10 +66,6 @@ namespace TMPro
             get { return m_CaretPosition; }
             set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectionAnchor = m_CaretPosition; }
         }
-
-        public int stringPosition { get { return caretPosition; } set { caretPosition = value; } }
-        public int selectionAnchorPosition { get { return m_SelectionAnchor; } set { m_SelectionAnchor = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int selectionFocusPosition { get { return m_CaretPosition; } set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
 
         public void SetTextWithoutNotify(string input)
         {
@@ -178,12 +170,6 @@ namespace TMPro
         {
             m_CaretPosition = 0;
             if (!shift) m_SelectionAnchor = 0;
-        }
-
-        public void MoveTextEnd(bool shift)
-        {
-            m_CaretPosition = m_Text.Length;
-            if (!shift) m_SelectionAnchor = m_CaretPosition;
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -3,8 +3,6 @@ using UnityEngine.UI;
 
 namespace UnityEngine.UI.Extensions
 {
-    public enum GradientMode { Global = 0, Local = 1 }
-
     public enum GradientDir { Vertical = 0, Horizontal = 1, DiagonalLeftToRight = 2, DiagonalRightToLeft = 3 }
 
     public class Gradient : BaseMeshEffect
@@ -12,7 +10,6 @@ namespace UnityEngine.UI.Extensions
         [SerializeField] private Color m_Vertex1 = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private Color m_Vertex2 = new Color(0f, 0f, 0f, 1f);
 
-        public GradientMode gradientMode = GradientMode.Global;
         public GradientDir gradientDir = GradientDir.Vertical;
         public bool overwriteAllColor;
 

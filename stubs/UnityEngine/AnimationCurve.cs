@@ -44,17 +44,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-        }
-
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
 
         /// <summary>Adds the key in time order; answers its index, or -1 when a key already sits at that time.</summary>
@@ -66,23 +55,6 @@ namespace UnityEngine
             m_Keys.Insert(index, key);
             return index;
         }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            Keyframe old = m_Keys[index];
-            m_Keys.RemoveAt(index);
-            int newIndex = AddKey(key);
-            if (newIndex < 0)
-            {
-                m_Keys.Insert(index, old);
-                return index;
-            }
-            return newIndex;
-        }
-
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
-        public void ClearKeys() => m_Keys.Clear();
 
         public float Evaluate(float time)
         {

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public AnimationClip clip;
-        public bool playAutomatically = true;
         private float startTime = -1f;
 
         /// <summary>True while the default clip is within its length since Play.</summary>

@@ -17,7 +17,6 @@ namespace UnityEngine
         private float markTime = Time.time;
 
         public bool keepAnimatorStateOnDisable;
-        public RuntimeAnimatorController runtimeAnimatorController;
 
         /// <summary>Seconds one pass of the current state takes.</summary>
         public float stateLength = 1f;
@@ -50,19 +49,9 @@ namespace UnityEngine
             bools[StringToHash(name)] = value;
         }
 
-        public bool GetBool(string name)
-        {
-            return bools.TryGetValue(StringToHash(name), out bool value) && value;
-        }
-
         public void SetInteger(string name, int value)
         {
             ints[StringToHash(name)] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            return ints.TryGetValue(StringToHash(name), out int value) ? value : 0;
         }
 
         public void SetFloat(string name, float value)
@@ -78,11 +67,6 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             triggers.Add(StringToHash(name));
-        }
-
-        public void ResetTrigger(string name)
-        {
-            triggers.Remove(StringToHash(name));
         }
 
         /// <summary>Jumps to a state (by hash) at a normalized time; a negative time keeps the current one.</summary>
@@ -148,9 +132,5 @@ namespace UnityEngine
                 normalizedTime += seconds * speedValue / stateLength;
             }
         }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
     }
 }

@@ -45,11 +45,6 @@ namespace UnityEngine
             return null;
         }
 
-        public string[] GetAllAssetNames()
-        {
-            return new string[0];
-        }
-
         public void Unload(bool unloadAllLoadedObjects)
         {
             loaded.Remove(this);

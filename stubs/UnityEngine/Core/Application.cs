@@ -52,19 +52,9 @@ namespace UnityEngine
             get { return Folder("Persistent"); }
         }
 
-        public static string dataPath
-        {
-            get { return Folder("Data"); }
-        }
-
         public static string streamingAssetsPath
         {
             get { return Folder(Path.Combine("Data", "StreamingAssets")); }
-        }
-
-        public static string temporaryCachePath
-        {
-            get { return Folder("Cache"); }
         }
 
         public static RuntimePlatform platform
@@ -88,22 +78,9 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool isEditor
-        {
-            get { return false; }
-        }
-
         public static bool isFocused { get; set; } = true;
 
         public static string version { get; set; } = "1.0.0";
-
-        public static string productName { get; set; } = "Studio";
-
-        public static string companyName { get; set; } = "Studio";
-
-        public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         /// <summary>True once Quit was called and no wantsToQuit handler refused (the host then stops its loop).</summary>
         public static bool QuitRequested { get; private set; }

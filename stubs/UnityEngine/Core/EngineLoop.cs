@@ -90,16 +90,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames of deltaTime until the given unscaled seconds have passed.</summary>
-        public static void RunFor(float seconds, float deltaTime = 1f / 60f)
-        {
-            float end = Time.unscaledTime + seconds - deltaTime * 0.5f;
-            while (Time.unscaledTime < end)
-            {
-                RunFrame(deltaTime);
-            }
-        }
-
         /// <summary>Runs frames until the condition is true or maxFrames have run; returns whether it became true.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 6000, float deltaTime = 1f / 60f)
         {

@@ -16,11 +16,6 @@ namespace UnityEngine
 
         public static string inputString { get; set; } = string.Empty;
 
-        public static int touchCount
-        {
-            get { return 0; }
-        }
-
         public static bool anyKey
         {
             get { return held.Count > 0; }
@@ -37,12 +32,6 @@ namespace UnityEngine
             {
                 releasedThisFrame.Add(key);
             }
-        }
-
-        /// <summary>Host: presses or releases mouse button 0 (left), 1 (right) or 2 (middle).</summary>
-        public static void SetMouseButton(int button, bool down)
-        {
-            SetKey(KeyCode.Mouse0 + button, down);
         }
 
         /// <summary>Host: sets the value GetAxis/GetAxisRaw return for an axis name ("Mouse X", "Horizontal" ...).</summary>

@@ -94,10 +94,5 @@ namespace UnityEngine
         {
             Coroutine.StopMatching(this, c => ReferenceEquals(c.routine, routine));
         }
-
-        public void StopAllCoroutines()
-        {
-            Coroutine.StopAll(this);
-        }
     }
 }

@@ -18,11 +18,6 @@ namespace UnityEngine
             set { objectName = value ?? string.Empty; }
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         public override int GetHashCode()
         {
             return instanceId;

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public static bool fullScreen { get; set; }
 
-        public static int sleepTimeout { get; set; }
-
         /// <summary>The display's resolution (host may set it); SetResolution changes only the window size.</summary>
         public static Resolution currentResolution
         {

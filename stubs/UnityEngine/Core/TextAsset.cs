@@ -35,11 +35,6 @@ namespace UnityEngine
             get { return (byte[])data.Clone(); }
         }
 
-        public long dataSize
-        {
-            get { return data.Length; }
-        }
-
         public override string ToString()
         {
             return text;

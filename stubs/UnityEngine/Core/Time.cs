@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Time
     {
         private static float timeScaleValue = 1f;
-        private static float levelLoadTime;
 
         public static float time { get; private set; }
 
@@ -18,14 +17,7 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
-        public static float timeSinceLevelLoad
-        {
-            get { return time - levelLoadTime; }
-        }
 
         public static float timeScale
         {
@@ -47,11 +39,6 @@ namespace UnityEngine
             time += deltaTime;
         }
 
-        internal static void MarkLevelLoaded()
-        {
-            levelLoadTime = time;
-        }
-
         internal static void Reset()
         {
             time = 0f;
@@ -61,7 +48,6 @@ namespace UnityEngine
             realtimeSinceStartup = 0f;
             frameCount = 0;
             timeScaleValue = 1f;
-            levelLoadTime = 0f;
         }
     }
 }

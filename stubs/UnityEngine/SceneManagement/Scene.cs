@@ -27,16 +27,6 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.Info(handleValue)?.buildIndex ?? -1; }
         }
 
-        public bool IsValid()
-        {
-            return SceneManager.Info(handleValue) != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return EngineLoop.RootObjects(handleValue).ToArray();
-        }
-
         public static bool operator ==(Scene a, Scene b)
         {
             return a.handleValue == b.handleValue;

@@ -140,12 +140,6 @@ namespace UnityEngine.SceneManagement
             return Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode).operation;
         }
 
-        /// <summary>Host: carries out a load at once (destroys the open scenes for Single, builds the new one through SceneLoader).</summary>
-        public static Scene LoadSceneNow(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            return Load(new LoadRequest { name = sceneName, buildIndex = Array.IndexOf(BuildSceneNames, sceneName), mode = mode });
-        }
-
         private static string NameOf(int buildIndex)
         {
             return buildIndex >= 0 && buildIndex < BuildSceneNames.Length ? BuildSceneNames[buildIndex] : "Scene" + buildIndex;
@@ -187,7 +181,6 @@ namespace UnityEngine.SceneManagement
             if (request.mode == LoadSceneMode.Single)
             {
                 SetActiveScene(scene);
-                Time.MarkLevelLoaded();
             }
             SceneLoader?.Invoke(scene, request.mode);
             sceneLoaded?.Invoke(scene, request.mode);
