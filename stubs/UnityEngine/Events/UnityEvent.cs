@@ -14,11 +14,6 @@ namespace UnityEngine.Events
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
 
-        public int GetListenerCount()
-        {
-            return listeners.Count;
-        }
-
         public void RemoveAllListeners()
         {
             listeners.Clear();

@@ -23,8 +23,6 @@ namespace UnityEngine.InputSystem
             set { m_DisplayName = value; }
         }
 
-        public string shortDisplayName { get { return displayName; } }
-
         public string path { get { return (parent != null ? parent.path : string.Empty) + "/" + name; } }
 
         public IReadOnlyList<InputControl> children { get { return m_Children; } }
@@ -154,19 +152,15 @@ namespace UnityEngine.InputSystem
     {
         public string interfaceName { get; set; }
         public string deviceClass { get; set; }
-        public string manufacturer { get; set; }
         public string product { get; set; }
         public string serial { get; set; }
         public string version { get; set; }
-        public string capabilities { get; set; }
 
         public bool empty { get { return string.IsNullOrEmpty(interfaceName) && string.IsNullOrEmpty(deviceClass) && string.IsNullOrEmpty(product); } }
     }
 
     public class InputDevice : InputControl
     {
-        public const int InvalidDeviceId = 0;
-
         private List<InputControl> m_AllControls;
 
         public InputDevice()
@@ -180,7 +174,6 @@ namespace UnityEngine.InputSystem
         public int deviceId { get; internal set; }
         public bool added { get; internal set; }
         public bool enabled { get; internal set; } = true;
-        public bool wasUpdatedThisFrame { get; internal set; }
         public double lastUpdateTime { get; internal set; }
 
         public override Type valueType { get { return typeof(byte[]); } }
@@ -322,14 +315,6 @@ namespace UnityEngine.InputSystem
 
         public IEnumerable<KeyControl> allKeys { get { return m_Keys.Values; } }
 
-        public KeyControl spaceKey { get { return m_Keys[Key.Space]; } }
-        public KeyControl enterKey { get { return m_Keys[Key.Enter]; } }
-        public KeyControl escapeKey { get { return m_Keys[Key.Escape]; } }
-        public KeyControl tabKey { get { return m_Keys[Key.Tab]; } }
-        public KeyControl leftShiftKey { get { return m_Keys[Key.LeftShift]; } }
-        public KeyControl leftCtrlKey { get { return m_Keys[Key.LeftCtrl]; } }
-        public KeyControl leftAltKey { get { return m_Keys[Key.LeftAlt]; } }
-
         public override void MakeCurrent() { current = this; }
     }
 
@@ -406,22 +391,9 @@ namespace UnityEngine.InputSystem.Controls
 
     public class ButtonControl : AxisControl
     {
-        private int m_PressedFrame = -1;
-        private int m_ReleasedFrame = -1;
-
         public float pressPoint = 0.5f;
 
         public bool isPressed { get { return ReadValue() >= pressPoint; } }
-        public bool wasPressedThisFrame { get { return m_PressedFrame == Time.frameCount; } }
-        public bool wasReleasedThisFrame { get { return m_ReleasedFrame == Time.frameCount; } }
-
-        internal override void WriteValue(float newValue)
-        {
-            bool was = isPressed;
-            base.WriteValue(newValue);
-            if (!was && isPressed) m_PressedFrame = Time.frameCount;
-            if (was && !isPressed) m_ReleasedFrame = Time.frameCount;
-        }
     }
 
     public class KeyControl : ButtonControl

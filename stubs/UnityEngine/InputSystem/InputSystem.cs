@@ -59,17 +59,6 @@ namespace UnityEngine.InputSystem
             onDeviceChange?.Invoke(device, InputDeviceChange.Removed);
         }
 
-        public static InputDevice GetDevice(string nameOrLayout)
-        {
-            return s_Devices.Find(d => string.Equals(d.name, nameOrLayout, StringComparison.OrdinalIgnoreCase))
-                ?? s_Devices.Find(d => InputControlPath.IsLayout(d, nameOrLayout));
-        }
-
-        public static InputDevice GetDeviceById(int deviceId)
-        {
-            return s_Devices.Find(d => d.deviceId == deviceId);
-        }
-
         // Writes a new value into a control, as a state event from the device would, and lets listening rebinds see it.
         public static void QueueDeltaStateEvent<TDelta>(InputControl control, TDelta delta, double time = -1) where TDelta : struct
         {
@@ -204,12 +193,6 @@ namespace UnityEngine.InputSystem
             return control != null ? control.ReadValueAsObject() : null;
         }
 
-        public float GetControlMagnitude()
-        {
-            InputControl control = enabled ? activeControl : null;
-            return control != null ? control.EvaluateMagnitude() : 0f;
-        }
-
         public void AddBinding(string path, string interactions = null, string processors = null, string groups = null)
         {
             m_Bindings.Add(new InputBinding(path, name, groups, processors, interactions));
@@ -218,28 +201,6 @@ namespace UnityEngine.InputSystem
         public void AddBinding(InputControl control)
         {
             AddBinding(control.path);
-        }
-
-        public void ApplyBindingOverride(int bindingIndex, string path)
-        {
-            InputBinding b = m_Bindings[bindingIndex];
-            b.overridePath = path;
-            m_Bindings[bindingIndex] = b;
-        }
-
-        public void RemoveAllBindingOverrides()
-        {
-            for (int i = 0; i < m_Bindings.Count; i++)
-            {
-                InputBinding b = m_Bindings[i];
-                b.overridePath = null;
-                m_Bindings[i] = b;
-            }
-        }
-
-        public InputActionRebindingExtensions.RebindingOperation PerformInteractiveRebinding(int bindingIndex = -1)
-        {
-            return new InputActionRebindingExtensions.RebindingOperation().WithAction(this).WithTargetBinding(bindingIndex);
         }
 
         public override string ToString()
@@ -342,36 +303,22 @@ namespace UnityEngine.InputSystem
 
     public static class InputActionRebindingExtensions
     {
-        // Waits for a control to be actuated past a threshold, then binds the action to it.
+        // Waits for a control to be actuated past a threshold, then hands it to OnComplete.
         public sealed class RebindingOperation : IDisposable
         {
-            private readonly List<string> m_IncludePaths = new List<string>();
             private readonly List<string> m_ExcludePaths = new List<string>();
-            private readonly List<InputControl> m_Candidates = new List<InputControl>();
             private Action<RebindingOperation> m_OnComplete;
             private Action<RebindingOperation> m_OnCancel;
-            private Func<InputControl, string> m_OnComputeBindingPath;
-            private string m_ExpectedControlType;
-            private int m_TargetBinding = -1;
             private float m_Threshold = 0.2f;
 
-            public InputAction action { get; private set; }
             public InputControl selectedControl { get; private set; }
-            public IReadOnlyList<InputControl> candidates { get { return m_Candidates; } }
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
 
-            public RebindingOperation WithAction(InputAction a) { action = a; return this; }
-            public RebindingOperation WithTargetBinding(int bindingIndex) { m_TargetBinding = bindingIndex; return this; }
-            public RebindingOperation WithExpectedControlType(string layoutName) { m_ExpectedControlType = layoutName; return this; }
-            public RebindingOperation WithControlsHavingToMatchPath(string path) { m_IncludePaths.Add(path); return this; }
             public RebindingOperation WithControlsExcluding(string path) { m_ExcludePaths.Add(path); return this; }
-            public RebindingOperation WithMagnitudeHavingToBeGreaterThan(float magnitude) { m_Threshold = magnitude; return this; }
-            public RebindingOperation OnMatchWaitForAnother(float seconds) { return this; }
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { m_OnCancel = callback; return this; }
-            public RebindingOperation OnComputeBindingPath(Func<InputControl, string> callback) { m_OnComputeBindingPath = callback; return this; }
 
             public RebindingOperation Start()
             {
@@ -407,15 +354,6 @@ namespace UnityEngine.InputSystem
                 {
                     return false;
                 }
-                if (m_ExpectedControlType != null && !InputControlPath.IsLayout(control, m_ExpectedControlType)
-                    && !(m_ExpectedControlType == "Axis" && control is AxisControl))
-                {
-                    return false;
-                }
-                if (m_IncludePaths.Count > 0 && !m_IncludePaths.Exists(p => InputControlPath.Matches(p, control)))
-                {
-                    return false;
-                }
                 return !m_ExcludePaths.Exists(p => InputControlPath.Matches(p, control));
             }
 
@@ -435,20 +373,6 @@ namespace UnityEngine.InputSystem
             private void Complete(InputControl control)
             {
                 selectedControl = control;
-                m_Candidates.Clear();
-                m_Candidates.Add(control);
-                if (action != null)
-                {
-                    string path = m_OnComputeBindingPath != null ? m_OnComputeBindingPath(control) : control.path;
-                    if (m_TargetBinding >= 0 && m_TargetBinding < action.bindings.Count)
-                    {
-                        action.ApplyBindingOverride(m_TargetBinding, path);
-                    }
-                    else
-                    {
-                        action.AddBinding(path);
-                    }
-                }
                 completed = true;
                 InputSystem.activeRebinds.Remove(this);
                 m_OnComplete?.Invoke(this);

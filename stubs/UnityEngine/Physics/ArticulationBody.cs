@@ -19,14 +19,6 @@ namespace UnityEngine
         FreeMotion = 2
     }
 
-    public enum ArticulationDriveType
-    {
-        Force = 0,
-        Acceleration = 1,
-        Target = 2,
-        Velocity = 3
-    }
-
     /// <summary>One axis drive: targets in degrees for rotation, metres for translation.</summary>
     public struct ArticulationDrive
     {
@@ -37,7 +29,6 @@ namespace UnityEngine
         public float forceLimit;
         public float target;
         public float targetVelocity;
-        public ArticulationDriveType driveType;
     }
 
     /// <summary>Per-axis values of a joint (radians for rotation, metres for translation).</summary>
@@ -98,12 +89,10 @@ namespace UnityEngine
         public ArticulationDofLock linearLockX = ArticulationDofLock.FreeMotion;
         public Vector3 anchorPosition;
         public Quaternion anchorRotation = Quaternion.identity;
-        public bool matchAnchors = true;
         public float mass = 1f;
         public float jointFriction = 0.05f;
         public float linearDamping = 0.05f;
         public float angularDamping = 0.05f;
-        public bool useGravity = true;
         public bool immovable;
 
         private readonly float[] position = new float[3];
@@ -134,12 +123,6 @@ namespace UnityEngine
         {
             get { return Space(position, true); }
             set { SetSpace(position, value, true); }
-        }
-
-        public ArticulationReducedSpace jointVelocity
-        {
-            get { return Space(velocity, true); }
-            set { SetSpace(velocity, value, true); }
         }
 
         private ArticulationReducedSpace Space(float[] values, bool toRadians)

@@ -30,16 +30,6 @@ namespace UnityEngine
             set { distanceValue = value; }
         }
 
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(normalValue, point) + distanceValue;
-        }
-
-        public bool GetSide(Vector3 point)
-        {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
         /// <summary>True when the ray hits the plane in front of its origin; enter is the distance along the ray (negative for a hit behind, 0 when parallel).</summary>
         public bool Raycast(Ray ray, out float enter)
         {

@@ -1,20 +1,7 @@
-// Stand-in for the Unity engine: profiler samples (no profiling here; the calls do nothing).
+// Stand-in for the Unity engine: the profiler, whose namespace the program's files name; none of its calls are made here.
 namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static bool enabled { get; set; }
-
-        public static void BeginSample(string name)
-        {
-        }
-
-        public static void BeginSample(string name, Object targetObject)
-        {
-        }
-
-        public static void EndSample()
-        {
-        }
     }
 }

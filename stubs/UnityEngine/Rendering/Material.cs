@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a material holding its shader's property values (colours, floats, textures, keywords).
+// Stand-in for the Unity engine: a material holding its shader's property values (colours, floats, textures).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,7 +8,6 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Shader shader;
         public int renderQueue = 2000;
@@ -28,7 +27,6 @@ namespace UnityEngine
             colors = new Dictionary<string, Color>(source.colors);
             floats = new Dictionary<string, float>(source.floats);
             textures = new Dictionary<string, Texture>(source.textures);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Color color
@@ -41,11 +39,6 @@ namespace UnityEngine
         {
             get { return GetTexture("_MainTex"); }
             set { SetTexture("_MainTex", value); }
-        }
-
-        public bool HasProperty(string name)
-        {
-            return colors.ContainsKey(name) || floats.ContainsKey(name) || textures.ContainsKey(name);
         }
 
         public Color GetColor(string name)
@@ -76,21 +69,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value)
         {
             textures[name] = value;
-        }
-
-        public void EnableKeyword(string keyword)
-        {
-            keywords.Add(keyword);
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-            keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return keywords.Contains(keyword);
         }
     }
 }

@@ -1,6 +1,4 @@
-// Stand-in for the Unity engine: mesh data (vertices, triangles, normals, uv, colors) with real bounds and normals.
-using System.Collections.Generic;
-
+// Stand-in for the Unity engine: mesh data (vertices, triangles, normals, uv, colors) with real bounds.
 namespace UnityEngine
 {
     public sealed class Mesh : Object
@@ -53,11 +51,6 @@ namespace UnityEngine
             set { colorArray = value != null ? (Color[])value.Clone() : new Color[0]; }
         }
 
-        public void SetVertices(List<Vector3> inVertices)
-        {
-            vertices = inVertices.ToArray();
-        }
-
         public void RecalculateBounds()
         {
             if (vertexArray.Length == 0)
@@ -71,25 +64,6 @@ namespace UnityEngine
                 b.Encapsulate(vertexArray[i]);
             }
             bounds = b;
-        }
-
-        /// <summary>Vertex normals as the normalized sum of the faces' normals around each vertex.</summary>
-        public void RecalculateNormals()
-        {
-            Vector3[] sums = new Vector3[vertexArray.Length];
-            for (int t = 0; t + 2 < triangleArray.Length; t += 3)
-            {
-                int a = triangleArray[t], b = triangleArray[t + 1], c = triangleArray[t + 2];
-                Vector3 face = Vector3.Cross(vertexArray[b] - vertexArray[a], vertexArray[c] - vertexArray[a]);
-                sums[a] += face;
-                sums[b] += face;
-                sums[c] += face;
-            }
-            for (int i = 0; i < sums.Length; i++)
-            {
-                sums[i] = sums[i].normalized;
-            }
-            normalArray = sums;
         }
     }
 }

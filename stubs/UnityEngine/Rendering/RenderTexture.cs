@@ -12,11 +12,6 @@ namespace UnityEngine
             this.depth = depth;
         }
 
-        public bool IsCreated()
-        {
-            return created;
-        }
-
         public bool Create()
         {
             created = true;

@@ -8,8 +8,6 @@ namespace UnityEngine
         private bool ownsInstances;
 
         public bool enabled = true;
-        public bool receiveShadows = true;
-        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
 
         public Material sharedMaterial
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a 2D texture holding its pixels in memory (set, read, resize).
+// Stand-in for the Unity engine: a 2D texture holding its pixels in memory (set, resize).
 namespace UnityEngine
 {
     public enum TextureFormat
@@ -74,18 +74,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The pixel at (x, y), clamped to the edge.</summary>
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels.Length == 0)
-            {
-                return Color.clear;
-            }
-            x = Mathf.Clamp(x, 0, textureWidth - 1);
-            y = Mathf.Clamp(y, 0, textureHeight - 1);
-            return pixels[y * textureWidth + x];
-        }
-
         /// <summary>All pixels, row by row from the bottom.</summary>
         public void SetPixels(Color[] colors)
         {
@@ -94,11 +82,6 @@ namespace UnityEngine
                 throw new System.ArgumentException("Texture2D.SetPixels: array size does not match the texture size.");
             }
             System.Array.Copy(colors, pixels, pixels.Length);
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
         }
 
         /// <summary>Uploads to the GPU in the engine: nothing to do here, the pixels are already held.</summary>

@@ -138,11 +138,6 @@ namespace UnityEngine.Video
             targetAudioSource = source;
         }
 
-        public AudioSource GetTargetAudioSource(ushort trackIndex)
-        {
-            return targetAudioSource;
-        }
-
         /// <summary>Opens the clip or file; prepareCompleted (or errorReceived) follows on the next frame.</summary>
         public void Prepare()
         {
