@@ -10,10 +10,6 @@ namespace UnityEngine.EventSystems
         private GameObject m_CurrentSelected;
         private bool m_SelectionGuard;
 
-        public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
-
         // The scene normally holds one; one is made on first use when it doesn't.
         public static EventSystem current
         {

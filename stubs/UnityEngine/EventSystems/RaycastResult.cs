@@ -10,10 +10,8 @@ namespace UnityEngine.EventSystems
         public float distance;
         public float index;
         public int depth;
-        public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
 
         public bool isValid { get { return module != null && gameObject != null; } }
@@ -29,8 +27,6 @@ namespace UnityEngine.EventSystems
         internal static readonly List<BaseRaycaster> all = new List<BaseRaycaster>();
 
         public abstract Camera eventCamera { get; }
-        public virtual int sortOrderPriority { get { return int.MinValue; } }
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 

@@ -11,12 +11,7 @@ namespace UnityEngine
 
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
-        public float planeDistance = 100f;
-        public bool overrideSorting;
-        public bool pixelPerfect;
         public int sortingOrder;
-        public int sortingLayerID;
-        public string sortingLayerName = "Default";
         public float referencePixelsPerUnit = 100f;
 
         public float scaleFactor
@@ -36,34 +31,6 @@ namespace UnityEngine
         public bool isRootCanvas
         {
             get { return transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
-        }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                Transform t = transform != null ? transform.parent : null;
-                while (t != null)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                    t = t.parent;
-                }
-                return root;
-            }
-        }
-
-        public static event System.Action willRenderCanvases;
-
-        // Brings every Graphic up to date with its dirty geometry.
-        public static void ForceUpdateCanvases()
-        {
-            UI.Graphic.RebuildDirty();
-            willRenderCanvases?.Invoke();
         }
     }
 
@@ -110,9 +77,6 @@ namespace UnityEngine
         private Color m_Color = new Color(1f, 1f, 1f, 1f);
         private float m_Alpha = 1f;
 
-        public bool cull;
-        public bool cullTransparentMesh;
-        public int absoluteDepth;
         public Material material { get; private set; }
         public Texture texture { get; private set; }
         public int vertexCount { get; private set; }
@@ -120,7 +84,6 @@ namespace UnityEngine
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public float GetAlpha() { return m_Alpha; }
         public void SetMaterial(Material m, Texture t) { material = m; texture = t; }
         public void SetTexture(Texture t) { texture = t; }
         public void SetVertexCount(int count) { vertexCount = count; }

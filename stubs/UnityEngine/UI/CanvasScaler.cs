@@ -6,15 +6,8 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-
         [SerializeField] private float m_ScaleFactor = 1f;
 
-        public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
-        public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
-        public Vector2 referenceResolution = new Vector2(800f, 600f);
-        public float matchWidthOrHeight;
         public float referencePixelsPerUnit = 100f;
 
         public float scaleFactor
@@ -40,8 +33,6 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics = true;
-
         public override Camera eventCamera
         {
             get

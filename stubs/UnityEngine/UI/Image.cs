@@ -5,8 +5,6 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
         public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
 
         [SerializeField] private Sprite m_Sprite;
         private Sprite m_OverrideSprite;
@@ -15,11 +13,6 @@ namespace UnityEngine.UI
 
         public FillMethod fillMethod = FillMethod.Radial360;
         public int fillOrigin;
-        public bool fillClockwise = true;
-        public bool fillCenter = true;
-        public bool preserveAspect;
-        public bool useSpriteMesh;
-        public float pixelsPerUnitMultiplier = 1f;
         public float alphaHitTestMinimumThreshold;
 
         public Sprite sprite
@@ -62,8 +55,6 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-
-        public bool hasBorder { get { return false; } }
 
         public override Texture mainTexture
         {
@@ -140,12 +131,6 @@ namespace UnityEngine.UI
                 m_Texture = value;
                 SetMaterialDirty();
             }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; SetVerticesDirty(); }
         }
 
         public override Texture mainTexture { get { return m_Texture != null ? m_Texture : s_WhiteTexture; } }

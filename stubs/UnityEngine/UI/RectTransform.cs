@@ -6,7 +6,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -47,12 +46,6 @@ namespace UnityEngine
                 Vector2 reference = AnchorReference;
                 localPosition = new Vector3(reference.x + value.x, reference.y + value.y, localPosition.z);
             }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 p = anchoredPosition; return new Vector3(p.x, p.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); Vector3 l = localPosition; localPosition = new Vector3(l.x, l.y, value.z); }
         }
 
         public Vector2 anchorMin
@@ -153,26 +146,6 @@ namespace UnityEngine
             {
                 sizeDelta = new Vector2(m_SizeDelta.x, size - pr.height * (m_AnchorMax.y - m_AnchorMin.y));
             }
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            float pivotOnAxis = vertical ? m_Pivot.y : m_Pivot.x;
-            float position = end ? -inset - size * (1f - pivotOnAxis) : inset + size * pivotOnAxis;
-
-            anchorMin = vertical ? new Vector2(m_AnchorMin.x, a) : new Vector2(a, m_AnchorMin.y);
-            anchorMax = vertical ? new Vector2(m_AnchorMax.x, a) : new Vector2(a, m_AnchorMax.y);
-            sizeDelta = vertical ? new Vector2(m_SizeDelta.x, size) : new Vector2(size, m_SizeDelta.y);
-            Vector2 p = anchoredPosition;
-            anchoredPosition = vertical ? new Vector2(p.x, position) : new Vector2(position, p.y);
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
-            DimensionsChanged();
         }
 
         // Tells this element's UI components, and children stretched with it, that the rect changed size.

@@ -8,7 +8,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
 
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -17,12 +16,8 @@ namespace UnityEngine.UI
         public bool horizontal = true;
         public bool vertical = true;
         public MovementType movementType = MovementType.Elastic;
-        public float elasticity = 0.1f;
         public bool inertia = true;
-        public float decelerationRate = 0.135f;
         public float scrollSensitivity = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility;
-        public ScrollbarVisibility verticalScrollbarVisibility;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         public Vector2 velocity;
 
@@ -220,11 +215,6 @@ namespace UnityEngine.UI
                 m_VerticalScrollbar.SetValueWithoutNotify(n.y);
             }
             onValueChanged.Invoke(n);
-        }
-
-        public virtual void StopMovement()
-        {
-            velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)

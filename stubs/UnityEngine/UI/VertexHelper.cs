@@ -11,9 +11,6 @@ namespace UnityEngine.UI
         public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0;
-        public Vector4 uv1;
-        public Vector4 uv2;
-        public Vector4 uv3;
 
         public static UIVertex simpleVert = new UIVertex
         {
@@ -30,7 +27,6 @@ namespace UnityEngine.UI
         private readonly List<int> m_Indices = new List<int>();
 
         public int currentVertCount { get { return m_Verts.Count; } }
-        public int currentIndexCount { get { return m_Indices.Count; } }
 
         public void Clear()
         {
@@ -59,17 +55,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx2);
         }
 
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = m_Verts.Count;
-            for (int i = 0; i < 4; i++)
-            {
-                m_Verts.Add(verts[i]);
-            }
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
         public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
         {
             int start = m_Verts.Count;
@@ -86,16 +71,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddUIVertexTriangleStream(List<UIVertex> verts)
-        {
-            int start = m_Verts.Count;
-            m_Verts.AddRange(verts);
-            for (int i = 0; i < verts.Count; i++)
-            {
-                m_Indices.Add(start + i);
-            }
-        }
-
         public void PopulateUIVertex(ref UIVertex vertex, int i)
         {
             vertex = m_Verts[i];
@@ -104,21 +79,6 @@ namespace UnityEngine.UI
         public void SetUIVertex(UIVertex vertex, int i)
         {
             m_Verts[i] = vertex;
-        }
-
-        // The triangles as a flat list of vertices, three per triangle.
-        public void GetUIVertexStream(List<UIVertex> stream)
-        {
-            stream.Clear();
-            foreach (int i in m_Indices)
-            {
-                stream.Add(m_Verts[i]);
-            }
-        }
-
-        public int GetIndex(int i)
-        {
-            return m_Indices[i];
         }
 
         public void Dispose()
