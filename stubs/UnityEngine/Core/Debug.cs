@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: logging to standard output (and Application.logMessageReceived); drawing calls draw nothing.
+// Stand-in for the Unity engine: logging to standard output (and Application.logMessageReceived).
 using System;
 
 namespace UnityEngine

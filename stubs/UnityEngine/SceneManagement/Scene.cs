@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: a loaded scene (name, build index, root objects).
-using System.Collections.Generic;
+// Stand-in for the Unity engine: a loaded scene (name, build index).
 
 namespace UnityEngine.SceneManagement
 {
