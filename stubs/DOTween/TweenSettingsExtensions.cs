@@ -65,33 +65,9 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetId<T>(this T t, object id) where T : Tween
-        {
-            t.id = id;
-            return t;
-        }
-
         public static T SetTarget<T>(this T t, object target) where T : Tween
         {
             t.target = target;
-            return t;
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            t.autoKill = autoKillOnCompletion;
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onStart = action;
-            return t;
-        }
-
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onPlay = action;
             return t;
         }
 
@@ -113,18 +89,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onKill = action;
-            return t;
-        }
-
         public static Sequence Append(this Sequence s, Tween t) => s.AppendTween(t);
         public static Sequence Join(this Sequence s, Tween t) => s.JoinTween(t);
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.AddTween(atPosition, t);
         public static Sequence PrependInterval(this Sequence s, float interval) => s.Prepend(interval);
         public static Sequence AppendInterval(this Sequence s, float interval) => s.AppendTime(interval);
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.AddCallback(s.duration, callback);
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) => s.AddCallback(atPosition, callback);
     }
 }

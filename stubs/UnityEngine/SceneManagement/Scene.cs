@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: a loaded scene (name, build index, root objects).
-using System.Collections.Generic;
+// Stand-in for the Unity engine: a loaded scene (name, build index).
 
 namespace UnityEngine.SceneManagement
 {
@@ -25,16 +24,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex
         {
             get { return SceneManager.Info(handleValue)?.buildIndex ?? -1; }
-        }
-
-        public bool IsValid()
-        {
-            return SceneManager.Info(handleValue) != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return EngineLoop.RootObjects(handleValue).ToArray();
         }
 
         public static bool operator ==(Scene a, Scene b)
