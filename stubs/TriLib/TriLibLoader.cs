@@ -136,7 +136,6 @@ namespace TriLib
             Mesh mesh = new Mesh();
             mesh.vertices = vertices.ToArray();
             mesh.triangles = triangles;
-            mesh.RecalculateNormals();
             GameObject part = new GameObject(name);
             part.transform.SetParent(model.transform, false);
             part.AddComponent<MeshFilter>().sharedMesh = mesh;
