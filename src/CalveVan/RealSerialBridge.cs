@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Text;
 
@@ -47,12 +48,20 @@ namespace CalveVan
 
         /// <summary>
         /// Raising DTR resets many boards, which is used to retry a handshake that got no answer.
+        /// A port without modem lines, or one whose device hung up, refuses it with a warning.
         /// </summary>
         public void SetDTR(bool enabled)
         {
-            if (port.IsOpen)
+            try
             {
-                port.DtrEnable = enabled;
+                if (port.IsOpen)
+                {
+                    port.DtrEnable = enabled;
+                }
+            }
+            catch (IOException e)
+            {
+                Utils.Log("Unable to set DTR on " + port.PortName + ": " + e.Message, LogLevel.Warning);
             }
         }
 
@@ -105,13 +114,19 @@ namespace CalveVan
 
         public void ClosePort()
         {
-            if (port.IsOpen)
+            try
             {
-                port.DtrEnable = false;
-                port.Close();
-                Utils.Log("Closed serial port " + port.PortName + " for " + controllerName, LogLevel.Info);
+                if (port.IsOpen)
+                {
+                    SetDTR(false);
+                    port.Close();
+                    Utils.Log("Closed serial port " + port.PortName + " for " + controllerName, LogLevel.Info);
+                }
             }
-            port.Dispose();
+            finally
+            {
+                port.Dispose();
+            }
         }
     }
 }
