@@ -43,7 +43,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Create<ControlSchemeManager>("ControlSchemeManager");
         Create<ToolsManager>("ToolsManager");
         Create<IKManager>("IKManager");
-        Create<DynamixelModelManager>("DynamixelModelManager", d => d.controlTables = new List<DynamixelControlTableDataObject>());
+        Create<DynamixelModelManager>("DynamixelModelManager", d => d.controlTables = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DynamixelControlTableDataObject>>(Resources.Load<TextAsset>("DynamixelControlTables").text));
         Create<LTCManager>("LTCManager", l => SetSerialized(l, "timeCodeSource", l.gameObject.AddComponent<LtcTimecodeSource>()));
         Create<APIManager>("APIManager");
         Create<HardwareArduinoLoader>("HardwareArduinoLoader");
