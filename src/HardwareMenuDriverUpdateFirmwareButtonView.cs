@@ -243,6 +243,7 @@ public class HardwareMenuDriverUpdateFirmwareButtonView : MonoBehaviour, IEventR
                     uploadProgressAnimator.SetInteger("State", UPLOAD_ANIMATOR_STATE_PROGRESS);
                 }
                 break;
+            case ArduinoUploader.State.Failed:
             case ArduinoUploader.State.Error:
                 if(controller != selectedController)
                 {

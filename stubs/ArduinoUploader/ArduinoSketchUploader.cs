@@ -1,8 +1,9 @@
-// Stand-in for ArduinoUploader: a board to flash is a device that is not here; the uploader reads and checks the Intel HEX sketch, reports the states and page progress of sending it, and records what it was sent.
+// Stand-in for ArduinoUploader: a board to flash is a device that is not here; the uploader reads and checks the Intel HEX sketch, opens the port, reports the states and page progress of sending it, and records what it was sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Ports;
 using ArduinoUploader.Hardware.Memory;
 
 namespace ArduinoUploader
@@ -38,7 +39,18 @@ namespace ArduinoUploader
                     throw new ArduinoUploaderException("Sketch of " + program.Length + " bytes does not fit the " + flash.Size + " byte flash.");
 
                 logger?.Info("Uploading " + program.Length + " bytes to " + options.ArduinoModel + " on " + options.PortName);
-                logger?.SetState(State.ResetWithInitialDataBaud);
+                logger?.SetState(State.Connecting);
+                try
+                {
+                    using (SerialPort port = new SerialPort(options.PortName, 115200))
+                    {
+                        port.Open();
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+                {
+                    throw new ArduinoUploaderException("Unable to open port " + options.PortName + ": " + e.Message, e);
+                }
                 logger?.SetState(State.WaitingForInitialDataResponse);
                 logger?.SetState(State.ResettingToUploadBaud);
                 logger?.SetState(State.Uploading);
@@ -50,6 +62,7 @@ namespace ArduinoUploader
                 }
                 LastSentProgram = program;
                 LastSentPort = options.PortName;
+                logger?.SetState(State.ResetWithInitialDataBaud);
                 logger?.SetState(State.Completed);
             }
             catch (ArduinoUploaderException e)
