@@ -9,8 +9,9 @@ namespace CalveVan
     /// <summary>
     /// Bridge to a device on the network. It listens on the local port given in its start
     /// arguments and talks to the device that connects there, with the same line framing as a
-    /// serial port. Until a device is connected the bridge is blocked; when the device drops, Read
-    /// throws so the loop ends and the controller can be restarted.
+    /// serial port. Until a device is connected the bridge is blocked; when the device drops, the
+    /// bridge is blocked again until a device connects, and a device that reconnects replaces the
+    /// old connection.
     /// </summary>
     public class NetworkedSerialBridge : ISerialBridge
     {
@@ -82,8 +83,7 @@ namespace CalveVan
                 // A closed connection shows as readable with nothing to read.
                 if (client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0)
                 {
-                    DropClient();
-                    throw new IOException("Network device disconnected from port " + port);
+                    DropDisconnectedClient();
                 }
                 Thread.Sleep(IdleWaitMS);
                 return null;
@@ -91,8 +91,8 @@ namespace CalveVan
             int count = stream.Read(readBuffer, 0, readBuffer.Length);
             if (count <= 0)
             {
-                DropClient();
-                throw new IOException("Network device disconnected from port " + port);
+                DropDisconnectedClient();
+                return null;
             }
             lines.Append(readBuffer, count);
             return lines.Next();
@@ -143,6 +143,12 @@ namespace CalveVan
             stream.WriteTimeout = WriteTimeoutMS;
             lines.Clear();
             Utils.Log("Network device connected from " + client.Client.RemoteEndPoint + " for " + controllerName, LogLevel.Info);
+        }
+
+        private void DropDisconnectedClient()
+        {
+            Utils.Log("Network device disconnected from port " + port + "; waiting for it to connect again", LogLevel.Warning);
+            DropClient();
         }
 
         private void DropClient()
