@@ -10,6 +10,7 @@ using System.Threading;
 using CalveVan;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -149,5 +150,24 @@ public class NetworkedPlaybackTests : IDisposable
         Thread.Sleep(100);
         EngineLoop.RunFrames(5);
         Assert.DoesNotContain(received, c => c.StartsWith("rSVPin"));
+    }
+
+    [Fact]
+    public void TheDevicesPlayAndStopRequestsPlayTheClipThenTurnMasterLiveOffAndSendStop()
+    {
+        StartWithNetworkedServo(out SerialController driver, out int port);
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => received.Any(c => c.StartsWith("rSVPin"))));
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        AnimationPlayer player = AnimationManager.Instance.animationPlayer;
+
+        // Clip 0 from the playhead (a negative time keeps it): the player jogs to it, then plays.
+        byte[] request = Encoding.ASCII.GetBytes("reqPlay,0,-1\n");
+        device.GetStream().Write(request, 0, request.Length);
+        Assert.True(RunUntil(() => player.PrePlayJogging || player.Playing));
+        request = Encoding.ASCII.GetBytes("reqStop\n");
+        device.GetStream().Write(request, 0, request.Length);
+        Assert.True(RunUntil(() => !SerialCommsManager.Instance.live && received.Contains("STOP")), string.Join(" | ", received));
+        Assert.False(player.PrePlayJogging || player.Playing);
     }
 }
