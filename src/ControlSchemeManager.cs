@@ -126,9 +126,10 @@ public class ControlSchemeManager : MonoBehaviour, IEventResponder
                     JalveVio.Bottango.Articulation.AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(false, true, null);
                 }
                 break;
-            // A change in API server state rechecks devices the same way an input device change
-            // does.
+            // A change in API server state, or in a driver's status (which a closed-loop input's
+            // effector depends on), rechecks devices the same way an input device change does.
             case JalveVio.Bottango.UI.UIEvent_APIServerLiveChanged:
+            case JalveVio.Bottango.UI.UIEvent_ControllerStatusChanged:
                 foreach (var controlScheme in controlSchemes)
                 {
                     controlScheme.HandleDeviceStateChange();
