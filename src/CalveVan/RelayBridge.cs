@@ -6,10 +6,11 @@ using System.Threading;
 namespace CalveVan
 {
     /// <summary>
-    /// Bridge of a relay peer: it has no port of its own. Commands are queued for the bridge
-    /// controller, which takes them with GetNextWrite and passes them down to the peer; the peer's
-    /// replies come back through EnqueResponse. Optionally a secondary serial port to the peer is
-    /// opened, whose output is logged.
+    /// Bridge of a relay peer: it has no port of its own. While open, the peer is registered with
+    /// the bridge controller, which asks its board for the peer's relay id. Commands are queued for
+    /// the bridge controller, which takes them with GetNextWrite and passes them down to the peer;
+    /// the peer's replies come back through EnqueResponse. Optionally a secondary serial port to
+    /// the peer is opened, whose output is logged.
     /// </summary>
     public class RelayBridge : ISerialBridge
     {
@@ -36,6 +37,7 @@ namespace CalveVan
             peerController = startArguments.peerController;
             this.callbacks = callbacks;
             OpenSecondaryPort(startArguments);
+            bridgeController.RegisterPeerRelayController(peerController);
         }
 
         public string PortName => "Relay to " + bridgeController.Name;
@@ -178,6 +180,7 @@ namespace CalveVan
         public void ClosePort()
         {
             closed = true;
+            bridgeController.DeregisterPeerRelayController(peerController);
             bool hadSecondary = secondaryPort != null;
             CloseSecondaryPort();
             if (hadSecondary)
