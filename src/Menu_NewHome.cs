@@ -32,6 +32,8 @@ public class Menu_NewHome : BaseMenu
 
 	public void NewProject()
 	{
+		// A new project starts in Configure mode, as a cleared one is left.
+		EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
 		EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
 	}
 

@@ -1,12 +1,16 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using HighlightPlus;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Core.Transitionable;
+using JalveVio.Core.UI;
 using JalveVio.Ixdevia.UI;
 using MinimizedTimeCode;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,7 +36,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // Anything that registers with the events manager in Awake comes after it.
         CreateCommon();
         Create<StudioSelectionManager>("StudioSelectionManager");
-        Create<EventsDispatcherManager>("EventsDispatcherManager");
+        Create<EventsDispatcherManager>("EventsDispatcherManager", CreateModes);
         Create<ProjectDefaults>("ProjectDefaults");
         Create<StudioUndo>("StudioUndo");
         // The program's log shows on the console too (see HandleEvent).
@@ -74,12 +78,119 @@ public class StudioSceneStart : SceneStart, IEventResponder
             s.partTopLevelParent = parts;
         });
         Create<SaveMonoBehaviour>("SaveMonoBehaviour");
+        Create<DeleteBlockerHack>("DeleteBlockerHack");
+        Create<TutorialManager>("TutorialManager");
+        Create<ResolutionManager>("ResolutionManager");
+        Create<CanvasScaleManager>("CanvasScaleManager");
+        CreateScreens(templates, cameraControl.canvasScaleAdjuster.transform);
 
         if (!string.IsNullOrEmpty(fileToOpen))
         {
             CrossSceneDataCarrier.Instance.Add(new CrossSceneData_OpenProject(Path.GetFullPath(fileToOpen)));
         }
         return Create<StudioSceneStart>("StudioSceneStart", s => s.newProject = string.IsNullOrEmpty(fileToOpen));
+    }
+
+    /// <summary>
+    /// The mode dispatchers the manager switches between; animate mode has no handling of its own.
+    /// </summary>
+    private static void CreateModes(EventsDispatcherManager manager)
+    {
+        SetSerialized(manager, "configureDispatcher", Child(manager.gameObject, "Configure").AddComponent<UIEventsDispatcher_Configure>());
+        SetSerialized(manager, "animateDispatcher", Child(manager.gameObject, "Animate").AddComponent<UIEventsDispatcher>());
+        SetSerialized(manager, "hardwareDispatcher", Child(manager.gameObject, "Hardware").AddComponent<UIEventsDispatcher_Hardware>());
+        SetSerialized(manager, "mediaDispatcher", Child(manager.gameObject, "Media").AddComponent<UIEventsDispatcher_Media>());
+        SetSerialized(manager, "modelSoloDispatcher", Child(manager.gameObject, "Model Solo").AddComponent<UIEventsDispatcher_ModelSolo>());
+    }
+
+    /// <summary>
+    /// Every screen: a spawner on the canvas holding its menu's template. The home screen shows at
+    /// launch; modals stack over the rest.
+    /// </summary>
+    private static void CreateScreens(Transform templates, Transform canvas)
+    {
+        HierarchyPanelSpawner hierarchy = Spawner<HierarchyPanelSpawner>(canvas, templates, typeof(HierarchyPanel), true,
+            setup: (s, menu) => Holds(menu, "Resizer", typeof(UIPanelResizer)));
+        Spawner<InspectorPanelSpawner>(canvas, templates, typeof(InspectorPanel), setup: (s, menu) => Prefabs(templates, menu.GetComponent<InspectorPanel>(),
+            ("nameCellPrefab", typeof(NameCell)), ("transformCellPrefab", typeof(TransformCell)), ("pivotCellPrefab", typeof(PivotCell)),
+            ("sphereHemispherePrefab", typeof(SphereHemisphereCell)), ("effectorDriverPrefab", typeof(EffectorDriverCell)),
+            ("servoConnectionPrefab", typeof(ServoConnectionCell)), ("stepperConnectionPrefab", typeof(StepperConnectionCell)),
+            ("modelLockPrefab", typeof(ModelLockCell)), ("ikConfigPrefab", typeof(IKConfiguration)), ("motorSpeedPrefab", typeof(MotorSpeedConfigurationSubcell)),
+            ("motorHornVisualPrefab", typeof(MotorHornVisualSubcell)), ("curvedEventSpeedPrefab", typeof(CurvedEventSpeedConfigurationSubcell)),
+            ("eventHomeConfigurationPrefab", typeof(EventHomeConfigurationCell)), ("jointAxisPrefab", typeof(ArticulationJointAxisCell)),
+            ("jointMotorPrefab", typeof(MotorLinkCell)), ("physicsChainRootPrefab", typeof(PhysicsChainRootConfigCell)),
+            ("physicsChainNodePrefab", typeof(PhysicsChainNodeConfigCell)), ("targetPosePrefab", typeof(TargetPoseCell)), ("poseBlendPrefab", typeof(PoseBlendCell)),
+            ("poseMixerPrefab", typeof(PoseMixerCell)), ("referenceMediaTargetMediaPrefab", typeof(ReferenceMediaTargetMediaCell)),
+            ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
+            ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
+            ("modelSoloVisibility", typeof(ModelSoloVisibilityCell))));
+        Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint));
+        Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs));
+        Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
+        Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
+        Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));
+        Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
+        Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
+        Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
+        Spawner<MotorSynchronizationPanelSpawner>(canvas, templates, typeof(MotorSynchronizationPanel));
+        Spawner<AnimationsMenuSpawner>(canvas, templates, typeof(AnimationsMenu));
+        Spawner<AnimationColorPanelSpawner>(canvas, templates, typeof(AnimationColorPanel));
+        Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
+        Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel));
+        Spawner<HardwareMenuSpawner>(canvas, templates, typeof(HardwareMenu));
+        Spawner<ModelSoloCompleteSpawner>(canvas, templates, typeof(ModelSoloComplete));
+        Spawner<ModelSoloJointCreationSpawner>(canvas, templates, typeof(ModelSoloJointCreation));
+        Spawner<ModelSoloScaleFactorSpawner>(canvas, templates, typeof(ModelSoloScaleFactor));
+        Spawner<ModelSoloCollapseCreationSpawner>(canvas, templates, typeof(ModelSoloCollapseCreation));
+        Spawner<ResolutionPanelSpawner>(canvas, templates, typeof(ResolutionPanel));
+        Spawner<MenuSpawner_InputBlock>(canvas, templates, typeof(Menu_InputBlock));
+        Spawner<MenuSpawner_LogOverlay>(canvas, templates, typeof(Menu_LogOverlay));
+        Spawner<MenuSpawner_TutorialOverlay>(canvas, templates, typeof(Menu_TutorialOverlay), setup: (s, menu) =>
+        {
+            // Each window fades and hides with its own canvas group.
+            SetSerialized(menu.GetComponent<Menu_TutorialOverlay>(), "textWindowCanvasGroup", menu.transform.Find("textWindow").gameObject.AddComponent<CanvasGroup>());
+            SetSerialized(menu.GetComponent<Menu_TutorialOverlay>(), "videoWindowCanvasGroup", menu.transform.Find("videoWindow").gameObject.AddComponent<CanvasGroup>());
+        });
+        Spawner<MenuSpawner_NewHome>(canvas, templates, typeof(Menu_NewHome), true);
+        Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true);
+        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true);
+        Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
+        Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true);
+        Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
+            setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
+        Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);
+        Spawner<MenuSpawner_DriverConnectionModal>(canvas, templates, typeof(DriverConnectionTypeModal), isModal: true);
+        Spawner<MenuSpawner_UploadStrategy>(canvas, templates, typeof(Menu_UploadStrategy), isModal: true);
+        Spawner<MenuSpawner_ProWirelessModal>(canvas, templates, typeof(Menu_ProWirelessModal), isModal: true, setup: (s, menu) =>
+        {
+            Holds(menu, "stage0GO", typeof(Menu_ProWirelessModal_Stage0));
+            Holds(menu, "stage1GO", typeof(Menu_ProWirelessModal_Stage1));
+            Holds(menu, "stage2GO", typeof(Menu_ProWirelessModal_Stage2));
+            Holds(menu, "stage3GO", typeof(Menu_ProWirelessModal_Stage3));
+            SetSerialized(menu.GetComponent<Menu_ProWirelessModal>(), "lights", new[] { 0, 1, 2, 3 }.Select(i => Holds(menu, "Light " + i, typeof(TweenedTransitionableObject)).GetComponent<TweenedTransitionableObject>()).ToArray());
+        });
+        Spawner<MenuSpawner_SelectBoltPort>(canvas, templates, typeof(Menu_SelectBoltPortModal), isModal: true,
+            setup: (s, menu) => Holds(menu, "template", typeof(SelectBoltPortModalCell)));
+        Spawner<MenuSpawner_BoltCalibration>(canvas, templates, typeof(BoltCalibrationMenu), isModal: true);
+        Spawner<MenuSpawner_JointHomeMismatchModal>(canvas, templates, typeof(JointHomeMismatchModal), isModal: true);
+        Spawner<MenuSpawner_LoadingModel>(canvas, templates, typeof(Menu_LoadingModel), isModal: true);
+        Spawner<MenuSpawner_HelpMenu>(canvas, templates, typeof(Menu_HelpModal), isModal: true);
+        Spawner<MenuSpawner_WhatsNew>(canvas, templates, typeof(WhatsNewMenu), isModal: true);
+        Spawner<MenuSpawner_About>(canvas, templates, typeof(BaseMenu), isModal: true,
+            setup: (s, menu) => Wire(Child(menu, "Supporters").AddComponent<SupportersCell>()));
+        Spawner<GenericModalSpawner>(canvas, templates, typeof(Menu_GenericModal), isModal: true);
+        Spawner<ExceptionPanelSpawner>(canvas, templates, typeof(ExceptionPanel), isModal: true);
+
+        // Every input field draws its text in a text of its own, and the driver logs colour each
+        // driver's name from one palette.
+        foreach (TMP_InputField field in templates.GetComponentsInChildren<TMP_InputField>(true))
+        {
+            field.textComponent = Child(field.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+        }
+        foreach (HardwareLogCell cell in templates.GetComponentsInChildren<HardwareLogCell>(true))
+        {
+            SetSerialized(cell, "nameTextColors", new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta });
+        }
     }
 
     /// <summary>
@@ -174,6 +285,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         EventsManager.Instance.SendEvent(new UIEvent_AppStart());
         if (newProject)
         {
+            // A new project starts in Configure mode, as a cleared one is left.
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
             EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
         }
     }

@@ -406,6 +406,21 @@ namespace JalveVio.Bottango.Articulation
                     }
                     break;
 
+                case UIEvent_CreateAnimationTrackClicked _:
+                    // A jog never carries media, so a media track is made here: the user picks one
+                    // of the media that has no track in the clip yet, and the new track is one
+                    // undo step.
+                    List<MediaPath> tracked = selectedAnimationClip.animationTracks.Where(t => t.animatable is BotMediaEffector).Select(t => (t.animatable as BotMediaEffector).mediaPath).ToList();
+                    EventsManager.Instance.SendEvent(new UIEvent_ShowMediaSelectModal(MediaManager.Instance, tracked, mediaPath =>
+                    {
+                        BotAnimationTrack track = MediaManager.Instance.GetMediaEffectorForPath(mediaPath).CreateNewTrack(selectedAnimationClip);
+                        AddTrack(track);
+                        StudioUndo.Instance.RegisterCommandState(new AnimationTrackAddedCommandState(track));
+                        EventsManager.Instance.SendEvent(new UIEvent_HideMediaSelectModal());
+                    }, null, "Create a Media Track", "Choose the audio or video file the new track plays.",
+                        "No Imported Audio or Video", "Import audio and video files into the project in the media tab."));
+                    break;
+
                 case UIEvent_AnimationKeyframesRemovedFromTrack _:
                     if (!animationPlayer.Recording && !animationPlayer.SnapshotRecording())
                         animationPlayer.JogToCurrentPlaytime(false, true);

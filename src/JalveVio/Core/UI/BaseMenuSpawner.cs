@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 
@@ -37,11 +38,24 @@ namespace JalveVio.Core.UI
             EventsManager.Instance.RegisterResponder(this, true);
         }
 
-        protected virtual void Start()
+        /// <summary>
+        /// Children left in the scene are destroyed at app start, so only clones made by this
+        /// spawner exist; a menu shown at launch is shown then.
+        /// </summary>
+        public virtual void OnAppStart()
         {
-            if (showAtLaunch && !IsShown)
+            InitialClear();
+            if (showAtLaunch)
             {
                 Show(false);
+            }
+        }
+
+        protected virtual void InitialClear()
+        {
+            foreach (Transform child in transform)
+            {
+                Destroy(child.gameObject);
             }
         }
 
@@ -61,6 +75,10 @@ namespace JalveVio.Core.UI
         void IEventResponder.HandleEvent(BaseEvent baseEvent)
         {
             BaseMenu before = clone;
+            if (baseEvent is UIEvent_AppStart)
+            {
+                OnAppStart();
+            }
             HandleEvent(baseEvent);
             if (clone != null && clone != before)
             {
