@@ -15,11 +15,13 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Starts the studio scene (build index 0): creates its managers, its camera rig and the part view
-/// template, then, once every Start has run, sends UIEvent_AppStart. A file to open goes to the
-/// cross-scene data carrier first, which SaveMonoBehaviour opens on app start; with no file the
-/// start does what the home screen's New Project does. While LogManager.consoleLog is on, the
-/// program's log also goes to the console.
+/// Starts the studio scene (build index 0): creates its managers, its mode dispatchers, its camera
+/// rig, the part view template and its screens (a spawner on the canvas for each, holding the
+/// menu's template), then, once every Start has run, sends UIEvent_AppStart, which shows the home
+/// screen. A file to open goes to the cross-scene data carrier first, which SaveMonoBehaviour
+/// opens on app start; with no file the start does what the home screen's New Project does. Either
+/// way the home screen gives way to the project. While LogManager.consoleLog is on, the program's
+/// log also goes to the console.
 /// </summary>
 public class StudioSceneStart : SceneStart, IEventResponder
 {
@@ -82,6 +84,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Create<TutorialManager>("TutorialManager");
         Create<ResolutionManager>("ResolutionManager");
         Create<CanvasScaleManager>("CanvasScaleManager");
+        Create<TooltipManager>("TooltipManager", t => Wire(t), cameraControl.canvasScaleAdjuster.transform);
         CreateScreens(templates, cameraControl.canvasScaleAdjuster.transform);
 
         if (!string.IsNullOrEmpty(fileToOpen))
@@ -151,7 +154,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(menu.GetComponent<Menu_TutorialOverlay>(), "textWindowCanvasGroup", menu.transform.Find("textWindow").gameObject.AddComponent<CanvasGroup>());
             SetSerialized(menu.GetComponent<Menu_TutorialOverlay>(), "videoWindowCanvasGroup", menu.transform.Find("videoWindow").gameObject.AddComponent<CanvasGroup>());
         });
-        Spawner<MenuSpawner_NewHome>(canvas, templates, typeof(Menu_NewHome), true);
+        Spawner<MenuSpawner_NewHome>(canvas, templates, typeof(Menu_NewHome), true,
+            setup: (s, menu) => Holds(menu, "recentProjectsCell/recentCellTemplate", typeof(HomeMenuRecentCell)));
         Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true);
         Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);

@@ -418,7 +418,7 @@ namespace JalveVio.Bottango.Articulation
                         StudioUndo.Instance.RegisterCommandState(new AnimationTrackAddedCommandState(track));
                         EventsManager.Instance.SendEvent(new UIEvent_HideMediaSelectModal());
                     }, null, "Create a Media Track", "Choose the audio or video file the new track plays.",
-                        "No Imported Audio or Video", "Import audio and video files into the project in the media tab."));
+                        "No Media Without a Track", "Every imported audio and video file has a track in this animation. Import more in the media tab."));
                     break;
 
                 case UIEvent_AnimationKeyframesRemovedFromTrack _:

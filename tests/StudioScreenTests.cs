@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using JalveVio.Core.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Scene start")]
+public class StudioScreenTests : IDisposable
+{
+    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "studio-screens-" + Guid.NewGuid().ToString("N"));
+
+    public StudioScreenTests()
+    {
+        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Shutdown();
+        Application.DataFolder = null;
+        Directory.Delete(dataFolder, true);
+    }
+
+    private static T Spawner<T>() where T : BaseMenuSpawner
+    {
+        return UnityEngine.Object.FindObjectOfType<T>();
+    }
+
+    private static M Menu<T, M>() where T : BaseMenuSpawner where M : BaseMenu
+    {
+        return (M)Spawner<T>().GetClone();
+    }
+
+    /// <summary>
+    /// What the sender does opens the spawner's screen, and nothing throws, not even inside an
+    /// event (the crash panel would be up).
+    /// </summary>
+    private static void Opens<T>(Action send) where T : BaseMenuSpawner
+    {
+        send();
+        // The loading modal shows only once a load has taken a quarter second.
+        EngineLoop.RunFrames(20);
+        Assert.True(Spawner<T>().IsShown, typeof(T).Name);
+        Assert.Null(EngineLoop.LastException);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
+    }
+
+    private static void Send(BaseEvent baseEvent)
+    {
+        EventsManager.Instance.SendEvent(baseEvent);
+    }
+
+    [Fact]
+    public void EveryScreenOpensFromWhatItsSenderSends()
+    {
+        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
+        StudioSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
+        Assert.True(Spawner<ModeTabsSpawner>().IsShown);
+        Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
+
+        Opens<MenuSpawner_NewHome>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
+        Opens<MenuSpawner_WhatsNew>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowWhatsNew());
+        Opens<MenuSpawner_About>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowAbout());
+        Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
+        Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
+        Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
+        Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
+        Opens<GenericModalSpawner>(() => Send(new UIEvent_ShowGenericModal(new GenericModalData("Title", "Body"))));
+        Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia>())));
+        Opens<MenuSpawner_ExternalTimeSettings>(() => Send(new UIEvent_ShowExternalTimeSettingsModal()));
+        Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
+        Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
+        Opens<MenuSpawner_DriverConnectionModal>(() => Send(new UIEvent_ShowDriverConnectionTypeModal(SerialCommsManager.Instance.GetDefaultController())));
+        Opens<MenuSpawner_UploadStrategy>(() => Send(new UIEvent_BeginSelectArduinoUploadType(SerialCommsManager.Instance.GetDefaultController())));
+        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
+        tutorial.steps.Add(new TutorialSequenceStep());
+        Opens<MenuSpawner_TutorialOverlay>(() => Send(new UIEvent_ShowTutorialOverlay(tutorial)));
+
+        Servo servo = new Servo();
+        Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
+        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
+        Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
+        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
+
+        Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
+        Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
+        Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
+        Opens<MenuSpawner_MediaSelectModal>(() => Send(new UIEvent_CreateAnimationTrackClicked()));
+        Opens<HardwareMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware));
+    }
+}
