@@ -140,7 +140,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<AnimationColorPanelSpawner>(canvas, templates, typeof(AnimationColorPanel));
         Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
         Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel));
-        Spawner<HardwareMenuSpawner>(canvas, templates, typeof(HardwareMenu));
+        Spawner<HardwareMenuSpawner>(canvas, templates, typeof(HardwareMenu), setup: (s, menu) => SetSerialized(menu.GetComponentInChildren<HardwareMenuDriverDetails>(true), "sectionParents",
+            new[] { typeof(HardwareMenuDriverDetails_Name), typeof(HardwareMenuDriverDetails_Port), typeof(HardwareMenuDriverDetails_StatusAndUpload),
+                typeof(HardwareMenuDriverDetails_Advanced_CommsType), typeof(HardwareMenuDriverDetails_Advanced_CurveHandling), typeof(HardwareMenuDriverDetails_Advanced_DriverDetails) }
+            .Select(section => Holds(menu, "driverDetails/" + section.Name, section)).ToList()));
         Spawner<ModelSoloCompleteSpawner>(canvas, templates, typeof(ModelSoloComplete));
         Spawner<ModelSoloJointCreationSpawner>(canvas, templates, typeof(ModelSoloJointCreation));
         Spawner<ModelSoloScaleFactorSpawner>(canvas, templates, typeof(ModelSoloScaleFactor));

@@ -66,14 +66,22 @@ public class StudioScreenTests : IDisposable
         Assert.True(Spawner<ModeTabsSpawner>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
 
-        Opens<MenuSpawner_NewHome>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
+        Servo servo = new Servo();
+        Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
+        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
+        Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
+        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
+
+        // Closing the changed project asks first; Don't Save goes home.
+        Opens<GenericModalSpawner>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
+        Opens<MenuSpawner_NewHome>(() => Menu<GenericModalSpawner, Menu_GenericModal>().OnButtonLeft());
         Opens<MenuSpawner_WhatsNew>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowWhatsNew());
         Opens<MenuSpawner_About>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowAbout());
         Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
+        Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
-        Opens<GenericModalSpawner>(() => Send(new UIEvent_ShowGenericModal(new GenericModalData("Title", "Body"))));
         Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia>())));
         Opens<MenuSpawner_ExternalTimeSettings>(() => Send(new UIEvent_ShowExternalTimeSettingsModal()));
         Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
@@ -83,12 +91,6 @@ public class StudioScreenTests : IDisposable
         TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
         tutorial.steps.Add(new TutorialSequenceStep());
         Opens<MenuSpawner_TutorialOverlay>(() => Send(new UIEvent_ShowTutorialOverlay(tutorial)));
-
-        Servo servo = new Servo();
-        Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
-        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
-        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
 
         Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
         Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
