@@ -139,7 +139,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<AnimationsMenuSpawner>(canvas, templates, typeof(AnimationsMenu));
         Spawner<AnimationColorPanelSpawner>(canvas, templates, typeof(AnimationColorPanel));
         Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
-        Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel));
+        // The cell templates its Configure doesn't hide start hidden.
+        Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel), setup: (s, menu) =>
+            new[] { "digitalButtonTriggerTemplate", "analogButtonTriggerTemplate", "audioMovementTemplate", "closedLoopMovementTemplate" }.ToList().ForEach(t => menu.transform.Find(t).gameObject.SetActive(false)));
         Spawner<HardwareMenuSpawner>(canvas, templates, typeof(HardwareMenu), setup: (s, menu) => SetSerialized(menu.GetComponentInChildren<HardwareMenuDriverDetails>(true), "sectionParents",
             new[] { typeof(HardwareMenuDriverDetails_Name), typeof(HardwareMenuDriverDetails_Port), typeof(HardwareMenuDriverDetails_StatusAndUpload),
                 typeof(HardwareMenuDriverDetails_Advanced_CommsType), typeof(HardwareMenuDriverDetails_Advanced_CurveHandling), typeof(HardwareMenuDriverDetails_Advanced_DriverDetails) }
@@ -184,7 +186,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<MenuSpawner_HelpMenu>(canvas, templates, typeof(Menu_HelpModal), isModal: true);
         Spawner<MenuSpawner_WhatsNew>(canvas, templates, typeof(WhatsNewMenu), isModal: true);
         Spawner<MenuSpawner_About>(canvas, templates, typeof(BaseMenu), isModal: true,
-            setup: (s, menu) => Wire(Child(menu, "Supporters").AddComponent<SupportersCell>()));
+            setup: (s, menu) => Holds(menu, "Supporters", typeof(SupportersCell)));
         Spawner<GenericModalSpawner>(canvas, templates, typeof(Menu_GenericModal), isModal: true);
         Spawner<ExceptionPanelSpawner>(canvas, templates, typeof(ExceptionPanel), isModal: true);
 
