@@ -142,6 +142,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // The cell templates its Configure doesn't hide start hidden.
         Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel), setup: (s, menu) =>
             new[] { "digitalButtonTriggerTemplate", "analogButtonTriggerTemplate", "audioMovementTemplate", "closedLoopMovementTemplate" }.ToList().ForEach(t => menu.transform.Find(t).gameObject.SetActive(false)));
+        Spawner<MediaMenuSpawner>(canvas, templates, typeof(MediaMenu), setup: (s, menu) =>
+        {
+            Holds(menu, "mediaTrackSubcellTemplate", typeof(MediaSubcell));
+            Holds(menu, "customModelSubcellTemplate", typeof(MediaSubcellEditableModel));
+        });
         Spawner<HardwareMenuSpawner>(canvas, templates, typeof(HardwareMenu), setup: (s, menu) => SetSerialized(menu.GetComponentInChildren<HardwareMenuDriverDetails>(true), "sectionParents",
             new[] { typeof(HardwareMenuDriverDetails_Name), typeof(HardwareMenuDriverDetails_Port), typeof(HardwareMenuDriverDetails_StatusAndUpload),
                 typeof(HardwareMenuDriverDetails_Advanced_CommsType), typeof(HardwareMenuDriverDetails_Advanced_CurveHandling), typeof(HardwareMenuDriverDetails_Advanced_DriverDetails) }
