@@ -71,6 +71,8 @@ public class StudioScreenTests : IDisposable
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
         Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
         Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
+        ArticulationJoint joint = new ArticulationJoint();
+        Opens<JointOffsetsPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = joint } }, false, joint));
 
         // Closing the changed project asks first; Don't Save goes home.
         Opens<GenericModalSpawner>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
@@ -97,7 +99,16 @@ public class StudioScreenTests : IDisposable
         Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
         Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
         Opens<MenuSpawner_MediaSelectModal>(() => Send(new UIEvent_CreateAnimationTrackClicked()));
+        servo = new Servo();
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+        ControlSchemeManager.Instance.BeginAddControl(ControlSchemeManager.Instance.CreateNewControlScheme());
+        Opens<MenuSpawner_ControlInputSelectionModal>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+        Opens<ControlSchemeMapConfigurationPanelSpawner>(() => Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>().OnRestAPI());
         Opens<HardwareMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware));
         Opens<MediaMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media));
+        File.WriteAllText(Path.Combine(dataFolder, "Triangle.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+        Crosstales.FB.FileBrowser.NextAnswer = Path.Combine(dataFolder, "Triangle.obj");
+        Opens<ModelSoloCompleteSpawner>(() => Menu<MediaMenuSpawner, MediaMenu>().AddCustomModel());
+        Assert.True(Spawner<SoloModeTabSpawner>().IsShown);
     }
 }
