@@ -114,6 +114,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
     {
         HierarchyPanelSpawner hierarchy = Spawner<HierarchyPanelSpawner>(canvas, templates, typeof(HierarchyPanel), true,
             setup: (s, menu) => Holds(menu, "Resizer", typeof(UIPanelResizer)));
+        // The create tab is the scene's own: the configure dispatcher shows it by its type.
+        Create<CreatePanel>("CreatePanel", p =>
+        {
+            p.gameObject.AddComponent<RectTransform>();
+            Holds(p.gameObject, "Insert Joint", typeof(CreateCellInsertJoint));
+            Holds(p.gameObject, "Physics Chain", typeof(CreateCellPhysicsChain));
+            Holds(p.gameObject, "Custom Model", typeof(CreateCellCustomModel));
+            Wire(p);
+        }, canvas);
         Spawner<InspectorPanelSpawner>(canvas, templates, typeof(InspectorPanel), setup: (s, menu) => Prefabs(templates, menu.GetComponent<InspectorPanel>(),
             ("nameCellPrefab", typeof(NameCell)), ("transformCellPrefab", typeof(TransformCell)), ("pivotCellPrefab", typeof(PivotCell)),
             ("sphereHemispherePrefab", typeof(SphereHemisphereCell)), ("effectorDriverPrefab", typeof(EffectorDriverCell)),

@@ -66,6 +66,9 @@ public class StudioScreenTests : IDisposable
         Assert.True(Spawner<ModeTabsSpawner>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
 
+        Menu<HierarchyPanelSpawner, HierarchyPanel>().HandleCreateClicked();
+        Assert.Equal(typeof(CreatePanel), EventsManager.Instance.GetLastSentEvent<UIEvent_MenuBecameActive>().menuToSetActive);
+
         Servo servo = new Servo();
         Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);

@@ -7,7 +7,7 @@ namespace JalveVio.Bottango.UI
     /// <summary>
     /// Owns the editor mode. Switching mode deactivates the old mode's dispatcher, announces the new
     /// mode with its UIEvent_SetMode event and activates the new dispatcher; every event is then
-    /// forwarded to the active dispatcher.
+    /// forwarded to the active dispatcher, and its end too.
     /// </summary>
     public class EventsDispatcherManager : MonoBehaviour, IEventResponder
     {
@@ -47,6 +47,7 @@ namespace JalveVio.Bottango.UI
         {
             _instance = this;
             EventsManager.Instance.RegisterResponder(this);
+            EventsManager.Instance.onEventHandled += HandleEndOfEvent;
         }
 
         public void OnDestroy()
@@ -54,6 +55,7 @@ namespace JalveVio.Bottango.UI
             if (EventsManager.Instance != null)
             {
                 EventsManager.Instance.RegisterResponder(this, false);
+                EventsManager.Instance.onEventHandled -= HandleEndOfEvent;
             }
             if (_instance == this)
             {
@@ -152,6 +154,18 @@ namespace JalveVio.Bottango.UI
             if (activeDispatcher != null && activeDispatcher.IsDispatcherActive)
             {
                 activeDispatcher.HandleEvent(baseEvent);
+            }
+        }
+
+        /// <summary>
+        /// Once every responder has had an event, the active dispatcher shows the panel it queued.
+        /// A mode event ends before its dispatcher is active; SetMode hands it over then.
+        /// </summary>
+        private void HandleEndOfEvent(BaseEvent baseEvent)
+        {
+            if (activeDispatcher != null && activeDispatcher.IsDispatcherActive)
+            {
+                activeDispatcher.HandleEndOfEvent(baseEvent);
             }
         }
     }

@@ -29,6 +29,11 @@ namespace JalveVio.Core.Events
         private readonly HashSet<IEventResponder> registeredResponders = new HashSet<IEventResponder>();
         private readonly Dictionary<Type, BaseEvent> lastSentEvents = new Dictionary<Type, BaseEvent>();
 
+        /// <summary>
+        /// Called with each event once every responder has had it.
+        /// </summary>
+        public event Action<BaseEvent> onEventHandled;
+
         void Awake()
         {
             _instance = this;
@@ -66,8 +71,8 @@ namespace JalveVio.Core.Events
         }
 
         /// <summary>
-        /// Keeps the event as the last one of its type, then calls every responder with it. A responder
-        /// that throws is logged and the rest still get the event.
+        /// Keeps the event as the last one of its type, then calls every responder with it, then
+        /// onEventHandled. A responder that throws is logged and the rest still get the event.
         /// </summary>
         public void SendEvent(BaseEvent baseEvent)
         {
@@ -101,6 +106,7 @@ namespace JalveVio.Core.Events
                     Debug.LogException(exception);
                 }
             }
+            onEventHandled?.Invoke(baseEvent);
         }
 
         /// <summary>
