@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -25,8 +26,7 @@ public class Menu_MediaSelectModal : BaseMenu
         base.Configure();
         onCancel = showEvent.onCancel;
 
-        List<MediaPath> media = showEvent.mediaProvider.GetAllMedia();
-        media.RemoveAll(mediaPath => showEvent.excludedMediaPaths != null && showEvent.excludedMediaPaths.Contains(mediaPath));
+        List<MediaPath> media = showEvent.mediaProvider.GetAllMedia().Where(mediaPath => showEvent.excludedMediaPaths == null || !showEvent.excludedMediaPaths.Contains(mediaPath)).ToList();
         titleText.text = media.Count > 0 ? showEvent.title : showEvent.emptyTitle;
         descriptionText.text = media.Count > 0 ? showEvent.description : showEvent.emptyDescription;
 
