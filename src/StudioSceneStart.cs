@@ -165,7 +165,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<ModelSoloScaleFactorSpawner>(canvas, templates, typeof(ModelSoloScaleFactor));
         Spawner<ModelSoloCollapseCreationSpawner>(canvas, templates, typeof(ModelSoloCollapseCreation));
         Spawner<ResolutionPanelSpawner>(canvas, templates, typeof(ResolutionPanel));
-        Spawner<MenuSpawner_InputBlock>(canvas, templates, typeof(Menu_InputBlock));
+        // The input block answers no event: it is up from launch.
+        Spawner<MenuSpawner_InputBlock>(canvas, templates, typeof(Menu_InputBlock), true);
         Spawner<MenuSpawner_LogOverlay>(canvas, templates, typeof(Menu_LogOverlay));
         Spawner<MenuSpawner_TutorialOverlay>(canvas, templates, typeof(Menu_TutorialOverlay), setup: (s, menu) =>
         {
