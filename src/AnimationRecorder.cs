@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JalveVio.Core.Events;
 using UnityEngine;
 using JalveVio.Bottango.Articulation;
-using UnityEngine.Rendering;
 using UnityEngine.Video;
 
 public class AnimationRecorder

@@ -2,12 +2,10 @@ using System;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Playables;
 using UnityEngine.EventSystems;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using DG.Tweening;
-using UnityEngine.Profiling;
 using UnityEngine.Networking;
 
 public class Menu_NewHome : BaseMenu

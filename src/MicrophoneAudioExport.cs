@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.IO;
-using SFB;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;

@@ -208,7 +208,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<ExceptionPanelSpawner>(canvas, templates, typeof(ExceptionPanel), isModal: true);
 
         // Every input field draws its text in a text of its own, and the driver logs colour each
-        // driver's name from one palette.
+        // driver's name from one palette and filter drivers by a multi-select dropdown.
         foreach (TMP_InputField field in templates.GetComponentsInChildren<TMP_InputField>(true))
         {
             field.textComponent = Child(field.gameObject, "Text").AddComponent<TextMeshProUGUI>();
@@ -216,6 +216,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
         foreach (HardwareLogCell cell in templates.GetComponentsInChildren<HardwareLogCell>(true))
         {
             SetSerialized(cell, "nameTextColors", new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta });
+        }
+        foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
+        {
+            log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
         }
     }
 

@@ -5,19 +5,15 @@ namespace Crosstales.FB
     {
         private static string nextAnswer;
 
-        /// <summary>The path the next dialog (of this library or of SFB) answers with; null makes it a cancel.</summary>
+        /// <summary>The path the next dialog answers with; null makes it a cancel.</summary>
         public static string NextAnswer
         {
             get => nextAnswer;
             set => nextAnswer = value;
         }
 
-        /// <summary>Title of the last dialog asked for, for checking.</summary>
-        public static string LastTitle { get; private set; }
-
-        internal static string TakeAnswer(string title)
+        internal static string TakeAnswer()
         {
-            LastTitle = title;
             string answer = nextAnswer;
             nextAnswer = null;
             return answer ?? string.Empty;
@@ -25,27 +21,27 @@ namespace Crosstales.FB
 
         public static string OpenSingleFile(string title, string directory, string defaultName, params ExtensionFilter[] extensions)
         {
-            return TakeAnswer(title);
+            return TakeAnswer();
         }
 
         public static string OpenSingleFile(string title, string directory, params string[] extensions)
         {
-            return TakeAnswer(title);
+            return TakeAnswer();
         }
 
         public static string OpenSingleFolder(string title, string directory = "")
         {
-            return TakeAnswer(title);
+            return TakeAnswer();
         }
 
         public static string SaveFile(string title, string directory, string defaultName, params ExtensionFilter[] extensions)
         {
-            return TakeAnswer(title);
+            return TakeAnswer();
         }
 
         public static string SaveFile(string title, string directory, string defaultName, params string[] extensions)
         {
-            return TakeAnswer(title);
+            return TakeAnswer();
         }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for TextMeshPro: TMP_InputField keeps its text (limited and filtered by content type), its focus, and calls its events.
+// Stand-in for TextMeshPro: TMP_InputField keeps its text (limited to its character limit and line type), its focus, and calls its events.
 using System;
-using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,7 +9,6 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable, ISubmitHandler, ICancelHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -19,7 +17,6 @@ namespace TMPro
 
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
-        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         private bool m_HasFocus;
         private bool m_WasCanceled;
         private string m_OriginalText = string.Empty;
@@ -42,12 +39,6 @@ namespace TMPro
 
         public bool isFocused { get { return m_HasFocus; } }
         public bool wasCanceled { get { return m_WasCanceled; } }
-
-        public ContentType contentType
-        {
-            get { return m_ContentType; }
-            set { m_ContentType = value; SetText(m_Text, true); }
-        }
 
         public int characterLimit
         {
@@ -72,31 +63,10 @@ namespace TMPro
             SetText(input, false);
         }
 
-        // Keeps only the characters the content type allows, up to the character limit.
+        // A single-line field drops line breaks; the text is cut at the character limit.
         private string Filter(string value)
         {
             value = value ?? string.Empty;
-            if (m_ContentType == ContentType.IntegerNumber || m_ContentType == ContentType.DecimalNumber || m_ContentType == ContentType.Pin || m_ContentType == ContentType.Alphanumeric)
-            {
-                StringBuilder sb = new StringBuilder();
-                bool hasPoint = false;
-                foreach (char c in value)
-                {
-                    bool ok;
-                    switch (m_ContentType)
-                    {
-                        case ContentType.Alphanumeric: ok = char.IsLetterOrDigit(c); break;
-                        case ContentType.Pin: ok = char.IsDigit(c); break;
-                        case ContentType.DecimalNumber:
-                            ok = char.IsDigit(c) || (c == '-' && sb.Length == 0) || ((c == '.' || c == ',') && !hasPoint);
-                            hasPoint |= ok && (c == '.' || c == ',');
-                            break;
-                        default: ok = char.IsDigit(c) || (c == '-' && sb.Length == 0); break;
-                    }
-                    if (ok) sb.Append(c);
-                }
-                value = sb.ToString();
-            }
             if (lineType == LineType.SingleLine)
             {
                 value = value.Replace("\n", string.Empty).Replace("\r", string.Empty);
@@ -120,7 +90,7 @@ namespace TMPro
             m_SelectionAnchor = Mathf.Clamp(m_SelectionAnchor, 0, m_Text.Length);
             if (textComponent != null)
             {
-                textComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
+                textComponent.text = m_Text;
             }
             if (placeholder != null)
             {

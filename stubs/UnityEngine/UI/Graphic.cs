@@ -22,7 +22,6 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
-        private static readonly HashSet<Graphic> s_Dirty = new HashSet<Graphic>();
         protected static Material s_DefaultUI;
 
         [SerializeField] protected Material m_Material;
@@ -34,7 +33,6 @@ namespace UnityEngine.UI
         private bool m_MaterialDirty = true;
         private readonly VertexHelper m_VertexHelper = new VertexHelper();
 
-        public Vector4 raycastPadding;
 
         protected static Texture2D s_WhiteTexture { get { return Texture2D.whiteTexture; } }
 
@@ -137,13 +135,11 @@ namespace UnityEngine.UI
         public virtual void SetVerticesDirty()
         {
             m_VertsDirty = true;
-            s_Dirty.Add(this);
         }
 
         public virtual void SetMaterialDirty()
         {
             m_MaterialDirty = true;
-            s_Dirty.Add(this);
         }
 
         protected override void OnEnable()
@@ -154,7 +150,6 @@ namespace UnityEngine.UI
 
         protected override void OnDisable()
         {
-            s_Dirty.Remove(this);
             base.OnDisable();
         }
 
@@ -179,7 +174,6 @@ namespace UnityEngine.UI
                 UpdateMaterial();
                 m_MaterialDirty = false;
             }
-            s_Dirty.Remove(this);
         }
 
         public virtual void LayoutComplete() { }
@@ -252,18 +246,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetNativeSize() { }
-
-        internal static void RebuildDirty()
-        {
-            foreach (Graphic g in new List<Graphic>(s_Dirty))
-            {
-                if (g != null)
-                {
-                    g.Rebuild(CanvasUpdate.PreRender);
-                }
-            }
-            s_Dirty.Clear();
-        }
     }
 
     public interface IMaskable
@@ -273,14 +255,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IMaskable
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
-
         public virtual void RecalculateMasking() { }
     }
 }

@@ -43,13 +43,6 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        public bool childForceExpandWidth = true;
-        public bool childForceExpandHeight = true;
-        public bool childControlWidth = true;
-        public bool childControlHeight = true;
-        public bool childScaleWidth;
-        public bool childScaleHeight;
-        public bool reverseArrangement;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }

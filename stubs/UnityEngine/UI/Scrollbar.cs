@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: Scrollbar keeps a 0..1 value (in steps if asked) and a handle size, calling onValueChanged.
+// Stand-in for UnityEngine.UI: Scrollbar keeps a 0..1 value and a handle size, calling onValueChanged.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,26 +14,16 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_Value;
         [SerializeField] private float m_Size = 0.2f;
-        [SerializeField] private int m_NumberOfSteps;
 
         public Direction direction = Direction.LeftToRight;
         public RectTransform handleRect;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
 
         public float value
         {
-            get
-            {
-                float v = m_Value;
-                if (m_NumberOfSteps > 1)
-                {
-                    v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                }
-                return v;
-            }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: Slider keeps value within min/max (whole numbers if asked), calls onValueChanged, and follows pointer drags.
+// Stand-in for UnityEngine.UI: Slider keeps value within min/max, calls onValueChanged, and follows pointer drags.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_MinValue = 0f;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
 
         public Direction direction = Direction.LeftToRight;
@@ -24,11 +23,10 @@ namespace UnityEngine.UI
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 
@@ -45,8 +43,7 @@ namespace UnityEngine.UI
 
         private float ClampValue(float input)
         {
-            float v = m_MinValue <= m_MaxValue ? Mathf.Clamp(input, m_MinValue, m_MaxValue) : Mathf.Clamp(input, m_MaxValue, m_MinValue);
-            return m_WholeNumbers ? Mathf.Round(v) : v;
+            return m_MinValue <= m_MaxValue ? Mathf.Clamp(input, m_MinValue, m_MaxValue) : Mathf.Clamp(input, m_MaxValue, m_MinValue);
         }
 
         protected virtual void Set(float input, bool sendCallback)

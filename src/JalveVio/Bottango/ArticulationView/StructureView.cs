@@ -6,7 +6,6 @@ using JalveVio.Core.Utility;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
 using Color = UnityEngine.Color;
-using UnityEngine.Rendering;
 using RTG;
 
 namespace JalveVio.Bottango.ArticulationView

@@ -5,7 +5,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 using JalveVio.Ixdevia.UI;
 
