@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
@@ -39,37 +38,27 @@ public class BuilderSceneStart : SceneStart
     {
         Transform templates = CreateTemplateHolder();
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-        Spawner<MenuSpawner_ChapterSelection>(canvas, Template(templates, "Chapter Selection", typeof(Menu_ChapterSelection)), true);
-        Spawner<MenuSpawner_ChapterParts>(canvas, Template(templates, "Chapter Parts", typeof(Menu_ChapterParts)));
-        Spawner<MenuSpawner_StepSelection>(canvas, Template(templates, "Step Selection", typeof(Menu_StepSelection)));
-        Spawner<MenuSpawner_ChapterBack>(canvas, Template(templates, "Chapter Back", typeof(Menu_ChapterBack)));
-        Spawner<MenuSpawner_NextStepButton>(canvas, Template(templates, "Next Step Button", typeof(Menu_NextStepButton)));
-        Spawner<MenuSpawner_StepText>(canvas, AnimatedTemplate(templates, "Step Text", typeof(Menu_StepText), "StepTextTrans", "trans", "trans"));
-        Spawner<MenuSpawner_ComponentInfo>(canvas, AnimatedTemplate(templates, "Component Info", typeof(Menu_ComponentInfo), "InfoTrans", "trans", "trans"));
-        Spawner<MenuSpawner_ProceduralSubbeats>(canvas, Template(templates, "Procedural Subbeats", typeof(Menu_ProceduralSubbeats)));
-        Spawner<MenuSpawner_VideoPlayer>(canvas, Template(templates, "Video Player", typeof(Menu_VideoPlayer)));
-        Spawner<MenuSpawner_Wipe>(canvas, AnimatedTemplate(templates, "Wipe", typeof(Menu_Wipe), "Wipe", "swap", "forward", "back"));
-        Spawner<UIMenuSpawner_BuilderVeil>(canvas, Template(templates, "Veil", typeof(UIMenu_VeilBuilder)));
-        Spawner<ExceptionPanelSpawner_Builder>(canvas, Template(templates, "Exception Panel", typeof(ExceptionPanel_Builder)), false, true);
-    }
-
-    private static T Spawner<T>(Transform canvas, GameObject menuTemplate, bool showAtLaunch = false, bool isModal = false) where T : BaseMenuSpawnerBuilder
-    {
-        return Create<T>(typeof(T).Name, s =>
-        {
-            SetSerialized(s, "menuTemplate", menuTemplate.GetComponent<BaseMenuBuilder>());
-            SetSerialized(s, "showAtLaunch", showAtLaunch);
-            s.isModal = isModal;
-        }, canvas);
+        Spawner<MenuSpawner_ChapterSelection>(canvas, templates, typeof(Menu_ChapterSelection), true);
+        Spawner<MenuSpawner_ChapterParts>(canvas, templates, typeof(Menu_ChapterParts));
+        Spawner<MenuSpawner_StepSelection>(canvas, templates, typeof(Menu_StepSelection));
+        Spawner<MenuSpawner_ChapterBack>(canvas, templates, typeof(Menu_ChapterBack));
+        Spawner<MenuSpawner_NextStepButton>(canvas, templates, typeof(Menu_NextStepButton));
+        Spawner<MenuSpawner_StepText>(canvas, templates, typeof(Menu_StepText), setup: (s, menu) => Animate(menu, "StepTextTrans", "trans", "trans"));
+        Spawner<MenuSpawner_ComponentInfo>(canvas, templates, typeof(Menu_ComponentInfo), setup: (s, menu) => Animate(menu, "InfoTrans", "trans", "trans"));
+        Spawner<MenuSpawner_ProceduralSubbeats>(canvas, templates, typeof(Menu_ProceduralSubbeats));
+        Spawner<MenuSpawner_VideoPlayer>(canvas, templates, typeof(Menu_VideoPlayer));
+        Spawner<MenuSpawner_Wipe>(canvas, templates, typeof(Menu_Wipe), setup: (s, menu) => Animate(menu, "Wipe", "swap", "forward", "back"));
+        Spawner<UIMenuSpawner_BuilderVeil>(canvas, templates, typeof(UIMenu_VeilBuilder));
+        Spawner<ExceptionPanelSpawner_Builder>(canvas, templates, typeof(ExceptionPanel_Builder), isModal: true);
     }
 
     /// <summary>
     /// A menu template drawn by clips: each of its states plays a one second clip that passes the
     /// named event halfway through (where the menu swaps its content or the step).
     /// </summary>
-    private static GameObject AnimatedTemplate(Transform templates, string name, Type menu, string clipName, string eventName, params string[] states)
+    private static void Animate(GameObject template, string clipName, string eventName, params string[] states)
     {
-        GameObject template = Template(templates, name, typeof(AnimatedTransitionableObject));
+        AnimatedTransitionableObject animated = template.AddComponent<AnimatedTransitionableObject>();
         List<AnimatedTransitionableObject.AnimatedState> clips = new List<AnimatedTransitionableObject.AnimatedState>();
         foreach (string state in states)
         {
@@ -77,11 +66,8 @@ public class BuilderSceneStart : SceneStart
             clip.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.5f, name = eventName });
             clips.Add(clip);
         }
-        SetSerialized(template.GetComponent<AnimatedTransitionableObject>(), "states", clips);
-        Component menuComponent = template.AddComponent(menu);
-        SetSerialized(menuComponent, "transition", template.GetComponent<AnimatedTransitionableObject>());
-        Wire(menuComponent);
-        return template;
+        SetSerialized(animated, "states", clips);
+        SetSerialized(template.GetComponent<BaseMenuBuilder>(), "transition", animated);
     }
 
     /// <summary>
