@@ -138,7 +138,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
             ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
             ("modelSoloVisibility", typeof(ModelSoloVisibilityCell))));
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint));
-        Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs));
+        // Each tab asks for its own mode, in the order of ModeTabs.ModeType.
+        Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs), setup: (s, menu) =>
+        {
+            string[] tabs = { "configureTab", "animateTab", "mediaTab", "hardwareTab" };
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                menu.transform.Find(tabs[i]).GetComponent<ModeTab>().modeType = (ModeTabs.ModeType)i;
+            }
+        });
         Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
@@ -94,10 +95,14 @@ public class AudioInputTests : IDisposable, IEventResponder
             }
         }
         StartStudioWithDevice("ltc.wav", ltc);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
 
-        // What the hardware menu's external-time switch runs (LTCEnableMenu.SetExternalTimeEnabled(true)).
-        LTCManager.Instance.EnableExternalTimeTracking();
+        // The driver tab, the hardware menu's external-time switch, then the animate tab.
+        ModeTabs tabs = (ModeTabs)UnityEngine.Object.FindObjectOfType<ModeTabsSpawner>().GetClone();
+        Action<ModeTabs.ModeType> click = mode => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
+        click(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(20);
+        UnityEngine.Object.FindObjectOfType<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
+        click(ModeTabs.ModeType.Animate);
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
         Assert.True(LTCManager.Instance.externalTimeTrackingEnabled);
