@@ -137,7 +137,14 @@ public class StudioSceneStart : SceneStart, IEventResponder
             ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
             ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
             ("modelSoloVisibility", typeof(ModelSoloVisibilityCell))));
-        Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint));
+        // A hint shown over another swaps its text halfway through its transition clip.
+        Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) =>
+        {
+            AnimatedTransitionableObject.AnimatedState state = new AnimatedTransitionableObject.AnimatedState { name = "transition", clip = new AnimationClip { name = "transition" } };
+            state.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.5f, name = "transition" });
+            SetSerialized(menu.GetComponent<Hint>(), "transition", menu.AddComponent<AnimatedTransitionableObject>());
+            SetSerialized(menu.GetComponent<AnimatedTransitionableObject>(), "states", new List<AnimatedTransitionableObject.AnimatedState> { state });
+        });
         // Each tab asks for its own mode, in the order of ModeTabs.ModeType.
         Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs), setup: (s, menu) =>
         {
@@ -159,7 +166,19 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
         // The cell templates its Configure doesn't hide start hidden.
         Spawner<ControlSchemeMapConfigurationPanelSpawner>(canvas, templates, typeof(ControlSchemeMapConfigurationPanel), setup: (s, menu) =>
-            new[] { "digitalButtonTriggerTemplate", "analogButtonTriggerTemplate", "audioMovementTemplate", "closedLoopMovementTemplate" }.ToList().ForEach(t => menu.transform.Find(t).gameObject.SetActive(false)));
+        {
+            new[] { "digitalButtonTriggerTemplate", "analogButtonTriggerTemplate", "audioMovementTemplate", "closedLoopMovementTemplate" }.ToList().ForEach(t => menu.transform.Find(t).gameObject.SetActive(false));
+            // Each audio cell's equalizer has its eight bands, and its waveform's time line its markers.
+            foreach (ControlMapConfiguration_AudioEqualizerGizmo equalizer in menu.GetComponentsInChildren<ControlMapConfiguration_AudioEqualizerGizmo>(true))
+            {
+                SetSerialized(equalizer, "bands", Enumerable.Range(0, 8).Select(i => Holds(equalizer.gameObject, "Band " + i, typeof(ControlMapConfiguration_AudioEqualizerGizmoBandSubcell))
+                    .GetComponent<ControlMapConfiguration_AudioEqualizerGizmoBandSubcell>()).ToList());
+            }
+            foreach (TimeStampView view in menu.GetComponentsInChildren<TimeStampView>(true))
+            {
+                new[] { "template0", "templateStandard", "templateFinal", "templateSpacer" }.ToList().ForEach(t => Holds(view.gameObject, t, typeof(TimeStampMarker)));
+            }
+        });
         Spawner<MediaMenuSpawner>(canvas, templates, typeof(MediaMenu), setup: (s, menu) =>
         {
             Holds(menu, "mediaTrackSubcellTemplate", typeof(MediaSubcell));
@@ -189,7 +208,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true);
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
-        Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true);
+        Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true,
+            setup: (s, menu) => Holds(menu, "microphones/microphoneCellTemplate", typeof(ControlMapSelectionMicrophoneSubcell)));
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
             setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
         Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);

@@ -124,16 +124,20 @@ public class AudioInputTests : IDisposable, IEventResponder
         Servo servo = new Servo();
         PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
 
-        // New scheme, add control, pick the servo, pick the microphone in the input modal, Done.
+        // New scheme, add control, pick the servo, pick the microphone in the input modal's list, Done.
         ControlSchemeManager manager = ControlSchemeManager.Instance;
         ControlScheme scheme = manager.CreateNewControlScheme();
         manager.SetActiveControlScheme(scheme);
         manager.BeginAddControl(scheme);
         StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        manager.editInstance.SetMicrophoneDeviceOnMap(Assert.Single(Microphone.devices));
-        hint.onButton1();
+        Menu_ControlInputSelectionModal inputs = (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        inputs.OnMicrophone();
+        inputs.GetComponentInChildren<ControlMapSelectionMicrophoneSubcell>().Select();
+        EngineLoop.RunFrames(60);
+        ((Hint)UnityEngine.Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
         EngineLoop.RunFrames(30);
         Assert.True(Assert.Single(scheme.GetControlMaps()).DeviceConnected);
+        Assert.Null(EngineLoop.LastException);
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
         manager.Practice();
