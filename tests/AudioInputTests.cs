@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
@@ -94,10 +95,14 @@ public class AudioInputTests : IDisposable, IEventResponder
             }
         }
         StartStudioWithDevice("ltc.wav", ltc);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
 
-        // What the hardware menu's external-time switch runs (LTCEnableMenu.SetExternalTimeEnabled(true)).
-        LTCManager.Instance.EnableExternalTimeTracking();
+        // The driver tab, the hardware menu's external-time switch, then the animate tab.
+        ModeTabs tabs = (ModeTabs)UnityEngine.Object.FindObjectOfType<ModeTabsSpawner>().GetClone();
+        Action<ModeTabs.ModeType> click = mode => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
+        click(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(20);
+        UnityEngine.Object.FindObjectOfType<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
+        click(ModeTabs.ModeType.Animate);
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
         Assert.True(LTCManager.Instance.externalTimeTrackingEnabled);
@@ -119,16 +124,20 @@ public class AudioInputTests : IDisposable, IEventResponder
         Servo servo = new Servo();
         PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
 
-        // New scheme, add control, pick the servo, pick the microphone in the input modal, Done.
+        // New scheme, add control, pick the servo, pick the microphone in the input modal's list, Done.
         ControlSchemeManager manager = ControlSchemeManager.Instance;
         ControlScheme scheme = manager.CreateNewControlScheme();
         manager.SetActiveControlScheme(scheme);
         manager.BeginAddControl(scheme);
         StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        manager.editInstance.SetMicrophoneDeviceOnMap(Assert.Single(Microphone.devices));
-        hint.onButton1();
+        Menu_ControlInputSelectionModal inputs = (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        inputs.OnMicrophone();
+        inputs.GetComponentInChildren<ControlMapSelectionMicrophoneSubcell>().Select();
+        EngineLoop.RunFrames(60);
+        ((Hint)UnityEngine.Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
         EngineLoop.RunFrames(30);
         Assert.True(Assert.Single(scheme.GetControlMaps()).DeviceConnected);
+        Assert.Null(EngineLoop.LastException);
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
         manager.Practice();
