@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
-using JalveVio.Core.Transitionable;
 using UnityEngine;
 
 /// <summary>
@@ -43,31 +41,13 @@ public class BuilderSceneStart : SceneStart
         Spawner<MenuSpawner_StepSelection>(canvas, templates, typeof(Menu_StepSelection));
         Spawner<MenuSpawner_ChapterBack>(canvas, templates, typeof(Menu_ChapterBack));
         Spawner<MenuSpawner_NextStepButton>(canvas, templates, typeof(Menu_NextStepButton));
-        Spawner<MenuSpawner_StepText>(canvas, templates, typeof(Menu_StepText), setup: (s, menu) => Animate(menu, "StepTextTrans", "trans", "trans"));
-        Spawner<MenuSpawner_ComponentInfo>(canvas, templates, typeof(Menu_ComponentInfo), setup: (s, menu) => Animate(menu, "InfoTrans", "trans", "trans"));
+        Spawner<MenuSpawner_StepText>(canvas, templates, typeof(Menu_StepText), setup: (s, menu) => Animate(menu.GetComponent<Menu_StepText>(), "StepTextTrans", "trans", "trans"));
+        Spawner<MenuSpawner_ComponentInfo>(canvas, templates, typeof(Menu_ComponentInfo), setup: (s, menu) => Animate(menu.GetComponent<Menu_ComponentInfo>(), "InfoTrans", "trans", "trans"));
         Spawner<MenuSpawner_ProceduralSubbeats>(canvas, templates, typeof(Menu_ProceduralSubbeats));
         Spawner<MenuSpawner_VideoPlayer>(canvas, templates, typeof(Menu_VideoPlayer));
-        Spawner<MenuSpawner_Wipe>(canvas, templates, typeof(Menu_Wipe), setup: (s, menu) => Animate(menu, "Wipe", "swap", "forward", "back"));
+        Spawner<MenuSpawner_Wipe>(canvas, templates, typeof(Menu_Wipe), setup: (s, menu) => Animate(menu.GetComponent<Menu_Wipe>(), "Wipe", "swap", "forward", "back"));
         Spawner<UIMenuSpawner_BuilderVeil>(canvas, templates, typeof(UIMenu_VeilBuilder));
         Spawner<ExceptionPanelSpawner_Builder>(canvas, templates, typeof(ExceptionPanel_Builder), isModal: true);
-    }
-
-    /// <summary>
-    /// A menu template drawn by clips: each of its states plays a one second clip that passes the
-    /// named event halfway through (where the menu swaps its content or the step).
-    /// </summary>
-    private static void Animate(GameObject template, string clipName, string eventName, params string[] states)
-    {
-        AnimatedTransitionableObject animated = template.AddComponent<AnimatedTransitionableObject>();
-        List<AnimatedTransitionableObject.AnimatedState> clips = new List<AnimatedTransitionableObject.AnimatedState>();
-        foreach (string state in states)
-        {
-            AnimatedTransitionableObject.AnimatedState clip = new AnimatedTransitionableObject.AnimatedState { name = state, clip = new AnimationClip { name = clipName } };
-            clip.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.5f, name = eventName });
-            clips.Add(clip);
-        }
-        SetSerialized(animated, "states", clips);
-        SetSerialized(template.GetComponent<BaseMenuBuilder>(), "transition", animated);
     }
 
     /// <summary>

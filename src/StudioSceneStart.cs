@@ -138,13 +138,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
             ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
             ("modelSoloVisibility", typeof(ModelSoloVisibilityCell))));
         // A hint shown over another swaps its text halfway through its transition clip.
-        Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) =>
-        {
-            AnimatedTransitionableObject.AnimatedState state = new AnimatedTransitionableObject.AnimatedState { name = "transition", clip = new AnimationClip { name = "transition" } };
-            state.events.Add(new AnimatedTransitionableObject.ClipEvent { time = 0.5f, name = "transition" });
-            SetSerialized(menu.GetComponent<Hint>(), "transition", menu.AddComponent<AnimatedTransitionableObject>());
-            SetSerialized(menu.GetComponent<AnimatedTransitionableObject>(), "states", new List<AnimatedTransitionableObject.AnimatedState> { state });
-        });
+        Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));
         // Each tab asks for its own mode, in the order of ModeTabs.ModeType.
         Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs), setup: (s, menu) =>
         {
