@@ -49,11 +49,6 @@ namespace UnityEngine
             return clip;
         }
 
-        public bool LoadAudioData()
-        {
-            return loadState == AudioDataLoadState.Loaded;
-        }
-
         /// <summary>Fills data with interleaved samples from frame offsetSamples on, wrapping round the clip's end.</summary>
         public bool GetData(float[] data, int offsetSamples)
         {

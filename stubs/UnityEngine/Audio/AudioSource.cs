@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: plays a clip on a clock that follows Time.unscaledTime (no sound is
-// output); the output and spectrum data are really worked out from the clip's samples at the play position.
+// output); the spectrum data is really worked out from the clip's samples at the play position.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
@@ -7,8 +7,6 @@ namespace UnityEngine
         private AudioClip clipValue;
         [System.NonSerialized]
         private bool playing;
-        [System.NonSerialized]
-        private bool paused;
         [System.NonSerialized]
         private double markPosition;
         [System.NonSerialized]
@@ -92,14 +90,12 @@ namespace UnityEngine
                 return;
             }
             playing = true;
-            paused = false;
             markTime = Time.unscaledTime;
         }
 
         public void Stop()
         {
             playing = false;
-            paused = false;
             markPosition = 0;
         }
 
@@ -109,15 +105,6 @@ namespace UnityEngine
             if (playing)
             {
                 playing = false;
-                paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (paused)
-            {
-                Play();
             }
         }
 
@@ -168,17 +155,6 @@ namespace UnityEngine
                 {
                     Stop();
                 }
-            }
-        }
-
-        /// <summary>The last samples.Length samples of a channel played up to now, scaled by the volume.</summary>
-        public void GetOutputData(float[] samples, int channel)
-        {
-            bool audible = Audible();
-            long end = timeSamples;
-            for (int i = 0; i < samples.Length; i++)
-            {
-                samples[i] = audible ? Heard(end - samples.Length + i, channel) : 0f;
             }
         }
 

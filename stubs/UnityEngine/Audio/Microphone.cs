@@ -57,11 +57,6 @@ namespace UnityEngine
             return clip;
         }
 
-        public static bool IsRecording(string deviceName)
-        {
-            return recordings.ContainsKey(deviceName);
-        }
-
         /// <summary>The sample frame of the clip the device writes next.</summary>
         public static int GetPosition(string deviceName)
         {
