@@ -113,5 +113,9 @@ public class StudioScreenTests : IDisposable
         Crosstales.FB.FileBrowser.NextAnswer = Path.Combine(dataFolder, "Triangle.obj");
         Opens<ModelSoloCompleteSpawner>(() => Menu<MediaMenuSpawner, MediaMenu>().AddCustomModel());
         Assert.True(Spawner<SoloModeTabSpawner>().IsShown);
+        Menu<ModelSoloCompleteSpawner, ModelSoloComplete>().HandleClick();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
+        Assert.Null(EngineLoop.LastException);
     }
 }
