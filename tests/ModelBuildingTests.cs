@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using Xunit;
 
@@ -109,6 +111,44 @@ public class ModelBuildingTests : JointRig, IEventResponder
         Assert.Same(copiedServo, copy.motorLink.motor);
         Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+    }
+
+    /// <summary>
+    /// Drags the one handle shown, as the mouse does on the tools panel's tool.
+    /// </summary>
+    private static void Drag(ToolGroupToggle tool, int handle, System.Action<RTG.Gizmo> step)
+    {
+        tool.HandleClick();
+        EngineLoop.RunFrames(2);
+        RTG.Gizmo gizmo = Assert.Single(RTG.RTGizmosEngine.Get.Gizmos, g => g.IsEnabled && g.ObjectTransformGizmo != null);
+        Assert.True(gizmo.BeginDrag(handle));
+        step(gizmo);
+        gizmo.EndDrag();
+        EngineLoop.RunFrames(2);
+    }
+
+    [Fact]
+    public void SeveralPartsMovedAndRotatedTogetherUndoAndRedo()
+    {
+        Part[] parts = { Spawn(new StructureCube()), Spawn(new Servo()) };
+        Select(parts);
+        ToolsHandlesGroup tools = ((ToolsPanel)Object.FindObjectOfType<ToolsPanelSpawner>().GetClone()).handlesGroup;
+
+        Drag(tools.moveToggle, RTG.GizmoHandleId.PXSlider, g => g.DragMove(Vector3.right));
+        Drag(tools.rotateToggle, RTG.GizmoHandleId.YRotationSlider, g => g.DragRotate(90));
+        Assert.All(parts, p => Assert.Equal(new Vector3(1, 0, 0), p.HomeLocalPosition));
+        Assert.All(parts, p => Assert.Equal(90, p.HomeLocalRotation.eulerAngles.y, 0.01f));
+        StudioUndo.Instance.Undo();
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.All(parts, p => Assert.Equal(Vector3.zero, p.partView.transform.localPosition));
+        Assert.All(parts, p => Assert.Equal(0, Quaternion.Angle(Quaternion.identity, p.HomeLocalRotation), 0.01f));
+        StudioUndo.Instance.Redo();
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.All(parts, p => Assert.Equal(new Vector3(1, 0, 0), p.partView.transform.localPosition));
+        Assert.All(parts, p => Assert.Equal(90, p.HomeLocalRotation.eulerAngles.y, 0.01f));
+        Assert.Null(EngineLoop.LastException);
     }
 
     [Fact]
