@@ -150,7 +150,7 @@ namespace RTG
 
         private Vector3 PivotFor(GameObject go)
         {
-            return TransformPivot == GizmoObjectTransformPivot.ObjectMeshPivot ? go.transform.position : GroupCenter();
+            return TransformPivot == GizmoObjectTransformPivot.ObjectMeshPivot ? go.transform.position : Gizmo.Transform.Position3D;
         }
 
         private Vector3 GroupCenter()
