@@ -1,4 +1,4 @@
-// Stand-in for TriLib: the model loader reads OBJ files and answers, one frame later, with a wrapper holding an object named after the file, with a child per `o`/`g` object carrying its mesh from the `v` and `f` lines; a file it cannot read (missing, or another format) is logged as an error and not answered.
+// Stand-in for TriLib: the model loader reads OBJ files and answers, one frame later, with a wrapper holding an object named after the file, with a child per `o`/`g` object carrying its mesh from the `v` and `f` lines and a material of its own; a file it cannot read (missing, or another format) is logged as an error and not answered.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -139,7 +139,7 @@ namespace TriLib
             GameObject part = new GameObject(name);
             part.transform.SetParent(model.transform, false);
             part.AddComponent<MeshFilter>().sharedMesh = mesh;
-            part.AddComponent<MeshRenderer>();
+            part.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         }
 
         private static float Number(string text)
