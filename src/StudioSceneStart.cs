@@ -198,7 +198,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Spawner<MenuSpawner_NewHome>(canvas, templates, typeof(Menu_NewHome), true,
             setup: (s, menu) => Holds(menu, "recentProjectsCell/recentCellTemplate", typeof(HomeMenuRecentCell)));
-        Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true);
+        // Create and duplicate hand the clip modal's transition their outro clip.
+        Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true,
+            setup: (s, menu) => Animate(menu.GetComponent<EditAnimationClipModal>(), null, null));
         Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true);
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);

@@ -99,6 +99,8 @@ public class StudioScreenTests : IDisposable
 
         Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
         Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
+        Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>().Submit();
+        Assert.Equal(2, AnimationManager.Instance.animationClips.Count);
         Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
         Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
         Opens<MenuSpawner_MediaSelectModal>(() => Send(new UIEvent_CreateAnimationTrackClicked()));
