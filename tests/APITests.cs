@@ -1,10 +1,8 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
@@ -12,26 +10,14 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-[Collection("Scene start")]
-public class APITests : IDisposable
+public class APITests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "api-" + Guid.NewGuid().ToString("N"));
     private readonly HttpClient client = new HttpClient();
 
-    public APITests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         client.Dispose();
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        if (Directory.Exists(dataFolder))
-        {
-            Directory.Delete(dataFolder, true);
-        }
+        base.Dispose();
     }
 
     /// <summary>

@@ -3,32 +3,21 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class AudioInputTests : IDisposable, IEventResponder
+public class AudioInputTests : SceneTest, IEventResponder
 {
     private const int RATE = 44100;
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "audio-input-" + Guid.NewGuid().ToString("N"));
     private HintData hint;
 
-    public AudioInputTests()
+    public override void Dispose()
     {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
+        base.Dispose();
         Microphone.DeviceFiles = null;
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
     }
 
     void IEventResponder.HandleEvent(BaseEvent baseEvent)
@@ -58,9 +47,7 @@ public class AudioInputTests : IDisposable, IEventResponder
             samples.ForEach(w.Write);
         }
         Microphone.DeviceFiles = new[] { file };
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         EventsManager.Instance.RegisterResponder(this, true);
     }
 

@@ -1,27 +1,11 @@
-using System;
 using System.IO;
 using Ixdevia.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class BuilderTests : IDisposable
+public class BuilderTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "builder-" + Guid.NewGuid().ToString("N"));
-
-    public BuilderTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
-
     [Fact]
     public void AChapterPickedFromChapterSelectionRunsStepByStepToCompletion()
     {

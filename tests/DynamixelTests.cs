@@ -1,36 +1,16 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using CalveVan;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class DynamixelTests : IDisposable
+public class DynamixelTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "dynamixel-" + Guid.NewGuid().ToString("N"));
-
-    public DynamixelTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
-
     [Fact]
     public void ANewDynamixelOnItsDefaultModelRegistersWithTorqueOnThenReportsItsPosition()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         new SerialControllerCommunicationSwitcherUtil(null).SetDynamixel(SerialCommsManager.Instance.GetDefaultController());
         Dynamixel dynamixel = new Dynamixel();
         PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = dynamixel } }, false, dynamixel);

@@ -9,35 +9,16 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class ExportTests : IDisposable, IEventResponder
+public class ExportTests : SceneTest, IEventResponder
 {
     private GenericModalData shownModal;
-
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
 
     // The servo (pin 0, 1000-2000 us, home at the clip's start pose 0.2) and its one curve: 0.2 to
     // 0.9 of 8192 from 0 to 1000 ms.
     private const string Register = "rSVPin,0,1000,2000,3000,1200";
     private const string Curve = "sC,0,0,1000,1638,250,0,7373,-250,0";
-
-    public ExportTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        if (Directory.Exists(dataFolder))
-        {
-            Directory.Delete(dataFolder, true);
-        }
-    }
 
     private string Export(StudioExportConfig config, StudioExportConfig.Format format)
     {
@@ -74,9 +55,7 @@ public class ExportTests : IDisposable, IEventResponder
     [Fact]
     public void HardwareAudioExportsToTheCardWithTheHashOfItsWav()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         // Half a second of a tone at 8 kHz, 16-bit mono, added as the media menu's Add Media does.
         string wav = Path.Combine(dataFolder, "tone.wav");
         using (BinaryWriter writer = new BinaryWriter(File.Create(wav)))

@@ -1,39 +1,19 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// A studio started on a temp data folder, and the steps a user takes on a joint: spawning parts
 /// as the create cells do, linking a motor as the joint's motor cell does, moving the playhead and
 /// jogging the joint in Animate mode as the joint's track cell does.
 /// </summary>
-public abstract class JointRig : IDisposable
+public abstract class JointRig : SceneTest
 {
-    protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "joint-rig-" + Guid.NewGuid().ToString("N"));
-
     protected JointRig()
     {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-        StartStudio(null);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
-
-    protected static void StartStudio(string file)
-    {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load(file);
-        EngineLoop.RunFrames(3);
+        StartStudio();
     }
 
     protected static T Spawn<T>(T part) where T : Part

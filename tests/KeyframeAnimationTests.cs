@@ -1,7 +1,6 @@
 using JalveVio.Bottango.Articulation;
 using Xunit;
 
-[Collection("Scene start")]
 public class KeyframeAnimationTests : JointRig
 {
     [Fact]

@@ -1,34 +1,22 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
-using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class LiveControlTests : IDisposable, IEventResponder
+public class LiveControlTests : SceneTest, IEventResponder
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "live-control-" + Guid.NewGuid().ToString("N"));
     private HintData hint;
     private Gamepad pad;
 
-    public LiveControlTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         InputSystem.RemoveDevice(pad);
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
+        base.Dispose();
     }
 
     void IEventResponder.HandleEvent(BaseEvent baseEvent)
@@ -58,9 +46,7 @@ public class LiveControlTests : IDisposable, IEventResponder
     [Fact]
     public void AStickBoundThroughTheSchemeModalMovesTheServoWhilePracticing()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         EventsManager.Instance.RegisterResponder(this, true);
         pad = InputSystem.AddDevice<Gamepad>();
         Servo servo = new Servo();

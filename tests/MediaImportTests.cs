@@ -1,28 +1,12 @@
-using System;
 using System.IO;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class MediaImportTests : IDisposable, IEventResponder
+public class MediaImportTests : SceneTest, IEventResponder
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"));
     private GenericModalData shownModal;
-
-    public MediaImportTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
 
     public void HandleEvent(BaseEvent baseEvent)
     {
@@ -35,9 +19,7 @@ public class MediaImportTests : IDisposable, IEventResponder
     [Fact]
     public void TheSameWavAddedTwiceIsRefused()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         EventsManager.Instance.RegisterResponder(this);
         string wav = Path.Combine(dataFolder, "Hello.wav");
         AudioClipWavGenerator.Save(wav, AudioClip.Create("Hello", 800, 1, 8000, false));

@@ -10,7 +10,6 @@ using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using Xunit;
 
-[Collection("Scene start")]
 public class ModelBuildingTests : JointRig, IEventResponder
 {
     private GenericModalData shownModal;

@@ -12,22 +12,14 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class NetworkedPlaybackTests : IDisposable
+public class NetworkedPlaybackTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "networked-playback-" + Guid.NewGuid().ToString("N"));
     private readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
     private TcpClient device;
 
-    public NetworkedPlaybackTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         // The driver's loop thread ends before the scene and the device go.
         if (SerialCommsManager.Instance != null)
@@ -36,9 +28,7 @@ public class NetworkedPlaybackTests : IDisposable
             RunUntil(() => !SerialCommsManager.Instance.GetDefaultController()._loop.IsStarted);
         }
         device?.Close();
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
+        base.Dispose();
     }
 
     private static int FreePort()
@@ -103,9 +93,7 @@ public class NetworkedPlaybackTests : IDisposable
     /// </summary>
     private Servo StartWithNetworkedServo(out SerialController driver, out int port)
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         Servo servo = new Servo();
         PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
 

@@ -6,7 +6,6 @@ using JalveVio.Core.Events;
 using UnityEngine;
 using Xunit;
 
-[Collection("Scene start")]
 public class PlaybackTests : JointRig
 {
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using BottangoLegacy;
@@ -6,14 +5,10 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class ProjectMigrationTests : IDisposable
+public class ProjectMigrationTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "migration-" + Guid.NewGuid().ToString("N"));
-
     // A version 9 project as the save-version steps read it: a servo on a USB driver whose port
     // settings still sit on the driver itself.
     private const string Version9 = @"{""$id"":""1"",""$type"":""ProjectHolder, Assembly-CSharp"",""saveVersion"":""9"",
@@ -25,24 +20,10 @@ public class ProjectMigrationTests : IDisposable
              ""SearchQuery"":""usbmodem"",""UseExactPath"":false,""BaudRate"":57600,""signalRange"":""Int_32"",
              ""Effectors"":{""$id"":""7"",""$type"":""System.Collections.Generic.List`1[[IHardwareEffector, Assembly-CSharp]], mscorlib"",""$values"":[{""$ref"":""4""}]}}]}}";
 
-    public ProjectMigrationTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
-
     [Fact]
     public void AVersion9FileOpensWithItsPartsAndPortSettings()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         string file = Path.Combine(dataFolder, "Jaw.btngo");
         File.WriteAllText(file, Version9);
         Crosstales.FB.FileBrowser.NextAnswer = file;

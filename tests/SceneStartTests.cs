@@ -1,40 +1,13 @@
-using System;
 using System.IO;
 using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 [CollectionDefinition("Scene start", DisableParallelization = true)]
-[Collection("Scene start")]
-public class SceneStartTests : IDisposable
+public class SceneStartTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "scene-start-" + Guid.NewGuid().ToString("N"));
-
-    public SceneStartTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        if (Directory.Exists(dataFolder))
-        {
-            Directory.Delete(dataFolder, true);
-        }
-    }
-
-    private static void StartStudio(string file = null)
-    {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load(file);
-        EngineLoop.RunFrames(3);
-    }
-
     private static string[] DriverNames()
     {
         return SerialCommsManager.Instance.GetAllControllers().Select(c => SerialCommsManager.Instance.GetMetaDataForController(c).Name).ToArray();

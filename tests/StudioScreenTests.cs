@@ -10,23 +10,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-[Collection("Scene start")]
-public class StudioScreenTests : IDisposable
+public class StudioScreenTests : SceneTest
 {
-    private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "studio-screens-" + Guid.NewGuid().ToString("N"));
-
-    public StudioScreenTests()
-    {
-        Application.DataFolder = Directory.CreateDirectory(dataFolder).FullName;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Shutdown();
-        Application.DataFolder = null;
-        Directory.Delete(dataFolder, true);
-    }
-
     private static T Spawner<T>() where T : BaseMenuSpawner
     {
         return UnityEngine.Object.FindObjectOfType<T>();
@@ -59,9 +44,7 @@ public class StudioScreenTests : IDisposable
     [Fact]
     public void EveryScreenOpensFromWhatItsSenderSends()
     {
-        SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
-        StudioSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        StartStudio();
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
         Assert.True(Spawner<ModeTabsSpawner>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
