@@ -7,9 +7,10 @@ using JalveVio.Core.UI;
 using UnityEngine;
 
 /// <summary>
-/// The animate tab's timeline panel: the track list on the side and one of three views beside it
-/// (dope sheet, graph or simulation). It switches views on the view events, redraws for the
-/// selected clip, and passes track changes on to the keyframe view in use.
+/// The animate tab's timeline panel: the tools and the time stamps above, the track list on the side
+/// and one of three views beside it (dope sheet, graph or simulation). It switches views on the
+/// view events, redraws for the selected clip, and passes track changes on to the keyframe view in
+/// use.
 /// </summary>
 public class AnimationPanel : BaseMenu
 {
@@ -21,6 +22,10 @@ public class AnimationPanel : BaseMenu
     private AnimationKeyframesView graphView;
     [SerializeField]
     private AnimationSimulationView simulationView;
+    [SerializeField]
+    private AnimationToolsPanel toolsPanel;
+    [SerializeField]
+    private TimeStampView timeStampView;
 
     [SerializeField]
     private GameObject dopeParent;
@@ -49,6 +54,7 @@ public class AnimationPanel : BaseMenu
     public override void Configure()
     {
         base.Configure();
+        timeStampView.Configure();
         tracksView.Configure();
         dopeView.Configure();
         graphView.Configure();
@@ -56,6 +62,7 @@ public class AnimationPanel : BaseMenu
         tracksView.DrawAllTracks();
         EnterTracksView();
         ActivateView(activeAnimationView);
+        toolsPanel.Configure();
     }
 
     public override void OnDestroy()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -156,6 +157,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<MotorSynchronizationPanelSpawner>(canvas, templates, typeof(MotorSynchronizationPanel));
         Spawner<AnimationsMenuSpawner>(canvas, templates, typeof(AnimationsMenu));
+        Spawner<AnimationPanelSpawner>(canvas, templates, typeof(AnimationPanel), setup: (s, menu) => AnimationPanelParts(menu));
         Spawner<AnimationColorPanelSpawner>(canvas, templates, typeof(AnimationColorPanel));
         Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
         // The cell templates its Configure doesn't hide start hidden.
@@ -244,6 +246,70 @@ public class StudioSceneStart : SceneStart, IEventResponder
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
+        }
+    }
+
+    /// <summary>
+    /// The timeline's parts share its track list, time stamps and track colours: a cell template per
+    /// kind of track, and on each keyframe view a row template (per kind of keyframe on the dope
+    /// sheet) sharing the view's box selection. Row and marker templates start hidden.
+    /// </summary>
+    private static void AnimationPanelParts(GameObject menu)
+    {
+        Component Fit(Component owner, string field, Type type, params Component[] above)
+        {
+            Component part = Part(owner.gameObject, field, type, above);
+            SetSerialized(owner, field, part);
+            return part;
+        }
+        AnimationPanel panel = menu.GetComponent<AnimationPanel>();
+        AnimationTracksView tracks = menu.GetComponentInChildren<AnimationTracksView>(true);
+        Component time = Fit(panel, "timeStampView", typeof(TimeStampView));
+        new[] { "template0", "templateStandard", "templateFinal", "templateSpacer" }.ToList().ForEach(t => Holds(time.gameObject, t, typeof(TimeStampMarker)));
+        Component colors = Part(menu, "Track Colors", typeof(AnimationTrackColors));
+        List<Color> palette = new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta };
+        SetSerialized(colors, "primaryColors", palette);
+        SetSerialized(colors, "secondaryColors", palette.Select(c => Color.Lerp(c, Color.black, 0.5f)).ToList());
+        Holds(menu, "Scroll Matchers", typeof(ScrollListMatcherOrchestrator));
+        foreach ((string kind, Type cell) in new[] { ("Joint", typeof(AnimationTrackCellJoint)), ("CurvedEvent", typeof(AnimationTrackCellCurvedEvent)),
+            ("OnOffEvent", typeof(AnimationTrackCellOnOff)), ("TriggerEvent", typeof(AnimationTrackCellTrigger)), ("Media", typeof(AnimationTrackCellMedia)),
+            ("Motor", typeof(AnimationTrackCellMotor)), ("PoseBlend", typeof(AnimationTrackCellBlend)), ("PoseMixer", typeof(AnimationTrackCellMixer)),
+            ("Color", typeof(AnimationTrackCellColor)), ("Empty", typeof(AnimationTrackCellEmpty)) })
+        {
+            Fit(tracks, "trackTemplate" + kind, cell, panel, tracks, time, colors);
+        }
+        Component dope = Part(menu.transform.Find("dopeParent").gameObject, "dopeView", typeof(AnimationKeyframesView_Dope), panel, tracks, time, colors);
+        SetSerialized(dope, "renderMovementOnly", false);
+        Component dopeBox = dope.transform.Find("boxSelection").GetComponent<UIBoxSelection>();
+        foreach ((string field, Type builder, Type accessory) in new[] { ("viewTemplate", typeof(ConsolidatedTrackKeyframesImageBuilder), null),
+            ("onOffViewTemplate", typeof(ConsolidatedOnOffTrackKeyframesImageBuilder), null),
+            ("colorViewTemplate", typeof(ConsolidatedTrackKeyframesImageBuilderWithAccessoryObjects), typeof(ColorKeyframeAccessoryObject)),
+            ("mediaViewTemplate", typeof(ConsolidatedTrackKeyframesImageBuilderWithAccessoryObjects), typeof(MediaKeyframeAccessoryObject)) })
+        {
+            Component row = Fit(dope, field, typeof(ConsolidatedTrackKeyframesView), dope, dopeBox, time, colors);
+            row.gameObject.SetActive(false);
+            Component image = Fit(row, "imageBuilderTemplate", builder, row, dope, dopeBox, time, colors);
+            if (accessory != null)
+            {
+                GameObject template = Part(image.gameObject, "accessoryTemplate", accessory, row, dope, dopeBox, time, colors).gameObject;
+                template.SetActive(false);
+                SetSerialized(image, "accessoryTemplate", template);
+            }
+        }
+        Component graph = Part(menu.transform.Find("graphParent").gameObject, "graphView", typeof(AnimationKeyframesView_Graph), panel, tracks, time, colors);
+        Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
+        SetSerialized(panel, "dopeView", dope);
+        SetSerialized(panel, "graphView", graph);
+        Fit(panel, "simulationView", typeof(AnimationSimulationView), panel, tracks, time, colors);
+        Fit(panel, "toolsPanel", typeof(AnimationToolsPanel), panel, tracks, time, colors, graph);
+        Part(menu, "Keyframe Drag", typeof(KeyframeDragHandler), panel, tracks, time, colors, graph);
+        foreach (Component markers in new[] { Part(menu.transform.Find("dopeParent").gameObject, "Dope Markers", typeof(DopeMarkersView), panel, tracks, time, colors),
+            Part(time.gameObject, "Clip Markers", typeof(ClipAnimationMarkers), panel, tracks, time, colors) })
+        {
+            foreach (Transform template in markers.transform)
+            {
+                template.gameObject.SetActive(false);
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -76,6 +77,12 @@ public class StudioScreenTests : IDisposable
         Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
         ArticulationJoint joint = new ArticulationJoint();
         Opens<JointOffsetsPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = joint } }, false, joint));
+        // The animate tab opens the timeline, whose dope sheet draws the servo's track once a jog keys it.
+        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
+        Opens<AnimationPanelSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Animate)));
+        Send(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), 0.5f) }));
+        EngineLoop.RunFrames(2);
+        Assert.NotNull(Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<ConsolidatedTrackKeyframesView>().keyframes[0]);
 
         // Closing the changed project asks first; Don't Save goes home.
         Opens<GenericModalSpawner>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
