@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -51,16 +50,6 @@ public class AudioInputTests : SceneTest, IEventResponder
         EventsManager.Instance.RegisterResponder(this, true);
     }
 
-    // Frames at the real pace, as playback and movements run on the serial clock.
-    private static bool RunUntil(Func<bool> reached)
-    {
-        return EngineLoop.RunUntil(() =>
-        {
-            Thread.Sleep(15);
-            return reached();
-        }, 300);
-    }
-
     [Fact]
     public void LtcOnTheAudioInputStartsPlaybackAtItsTimecode()
     {
@@ -93,7 +82,7 @@ public class AudioInputTests : SceneTest, IEventResponder
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
         Assert.True(LTCManager.Instance.externalTimeTrackingEnabled);
-        Assert.True(RunUntil(() => player.Playing), "no playback");
+        Assert.True(RunPacedUntil(() => player.Playing, 15, 300), "no playback");
         Assert.InRange(player.GetCurrentPlaytime(), 3000, 3300);
         Assert.Null(EngineLoop.LastException);
     }
@@ -128,7 +117,7 @@ public class AudioInputTests : SceneTest, IEventResponder
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
         manager.Practice();
-        Assert.True(RunUntil(() => ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement > 0.8f), "the tone moved nothing");
+        Assert.True(RunPacedUntil(() => ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement > 0.8f, 15, 300), "the tone moved nothing");
         hint.onButton1();
     }
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using Ixdevia.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;

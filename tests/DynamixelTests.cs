@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using CalveVan;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DynamixelTests : SceneTest

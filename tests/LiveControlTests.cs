@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -36,11 +35,7 @@ public class LiveControlTests : SceneTest, IEventResponder
     private bool StickUntil(float y, Func<bool> reached)
     {
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, y);
-        return EngineLoop.RunUntil(() =>
-        {
-            Thread.Sleep(5);
-            return reached();
-        }, 600);
+        return RunPacedUntil(reached, 5, 600);
     }
 
     [Fact]

@@ -80,11 +80,7 @@ public class NetworkedPlaybackTests : SceneTest
     // The driver's loop runs on its own thread; its callbacks reach the scene on the next frames.
     private static bool RunUntil(Func<bool> condition)
     {
-        return EngineLoop.RunUntil(() =>
-        {
-            Thread.Sleep(5);
-            return condition();
-        }, 1000);
+        return RunPacedUntil(condition, 5, 1000);
     }
 
     /// <summary>

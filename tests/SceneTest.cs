@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -25,6 +26,19 @@ public abstract class SceneTest : IDisposable
         {
             Directory.Delete(dataFolder, true);
         }
+    }
+
+    /// <summary>
+    /// Runs frames, each after the pause, until the condition holds or the frames run out: the
+    /// serial clock that movements and playback run on is real time.
+    /// </summary>
+    protected static bool RunPacedUntil(Func<bool> reached, int pauseMilliseconds, int frames)
+    {
+        return EngineLoop.RunUntil(() =>
+        {
+            Thread.Sleep(pauseMilliseconds);
+            return reached();
+        }, frames);
     }
 
     protected static void StartStudio(string file = null)

@@ -8,7 +8,6 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StudioScreenTests : SceneTest
