@@ -156,7 +156,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<MotorSynchronizationPanelSpawner>(canvas, templates, typeof(MotorSynchronizationPanel));
-        Spawner<AnimationsMenuSpawner>(canvas, templates, typeof(AnimationsMenu));
+        // Each row of the clip list is a clip cell: its name, loop toggle and settings button.
+        Spawner<AnimationsMenuSpawner>(canvas, templates, typeof(AnimationsMenu),
+            setup: (s, menu) => SetSerialized(menu.GetComponent<AnimationsMenu>(), "cellTemplate", Part(menu, "cellTemplate", typeof(AnimationsMenuCell))));
         Spawner<AnimationPanelSpawner>(canvas, templates, typeof(AnimationPanel), setup: (s, menu) => AnimationPanelParts(menu));
         Spawner<AnimationColorPanelSpawner>(canvas, templates, typeof(AnimationColorPanel));
         Spawner<ControlSchemeSelectionPanelSpawner>(canvas, templates, typeof(ControlSchemeSelectionPanel));
@@ -203,7 +205,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // Create and duplicate hand the clip modal's transition their outro clip.
         Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true,
             setup: (s, menu) => Animate(menu.GetComponent<EditAnimationClipModal>(), null, null));
-        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true);
+        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true,
+            setup: (s, menu) => Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell)));
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
         Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true,

@@ -90,7 +90,16 @@ public class StudioScreenTests : SceneTest
         Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
         Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>().Submit();
         Assert.Equal(2, AnimationManager.Instance.animationClips.Count);
+        // A clip's row opens the modal on its clip, whose Delete removes it.
+        Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>().Last().HandleSettings());
+        Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>().Delete();
+        Assert.Single(AnimationManager.Instance.animationClips);
         Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
+        // The wizard's last stage lists each driver's code size.
+        AnimationExportMenu export = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
+        export.GoNext();
+        export.GoNext();
+        export.GoNext();
         Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
         Opens<MenuSpawner_MediaSelectModal>(() => Send(new UIEvent_CreateAnimationTrackClicked()));
         servo = new Servo();
