@@ -226,7 +226,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<MenuSpawner_BoltCalibration>(canvas, templates, typeof(BoltCalibrationMenu), isModal: true);
         Spawner<MenuSpawner_JointHomeMismatchModal>(canvas, templates, typeof(JointHomeMismatchModal), isModal: true);
         Spawner<MenuSpawner_LoadingModel>(canvas, templates, typeof(Menu_LoadingModel), isModal: true);
-        Spawner<MenuSpawner_HelpMenu>(canvas, templates, typeof(Menu_HelpModal), isModal: true);
+        Spawner<MenuSpawner_HelpMenu>(canvas, templates, typeof(Menu_HelpModal), isModal: true,
+            setup: (s, menu) => Holds(menu, "tutorialTemplate", typeof(HelpModalTutorialCell)));
         Spawner<MenuSpawner_WhatsNew>(canvas, templates, typeof(WhatsNewMenu), isModal: true);
         Spawner<MenuSpawner_About>(canvas, templates, typeof(BaseMenu), isModal: true,
             setup: (s, menu) => Holds(menu, "Supporters", typeof(SupportersCell)));

@@ -74,7 +74,12 @@ public class StudioScreenTests : SceneTest
         Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
+        // The help modal lists the scene's tutorials; a cell starts its tutorial.
+        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
+        tutorial.steps.Add(new TutorialSequenceStep());
+        TutorialManager.Instance.StudioTutorialSequences.Add(tutorial);
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
+        Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
         Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia>())));
         Opens<MenuSpawner_ExternalTimeSettings>(() => Send(new UIEvent_ShowExternalTimeSettingsModal()));
@@ -82,9 +87,6 @@ public class StudioScreenTests : SceneTest
         Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
         Opens<MenuSpawner_DriverConnectionModal>(() => Send(new UIEvent_ShowDriverConnectionTypeModal(SerialCommsManager.Instance.GetDefaultController())));
         Opens<MenuSpawner_UploadStrategy>(() => Send(new UIEvent_BeginSelectArduinoUploadType(SerialCommsManager.Instance.GetDefaultController())));
-        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
-        tutorial.steps.Add(new TutorialSequenceStep());
-        Opens<MenuSpawner_TutorialOverlay>(() => Send(new UIEvent_ShowTutorialOverlay(tutorial)));
 
         Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
         Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
