@@ -111,4 +111,15 @@ public class StudioScreenTests : SceneTest
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
         Assert.Null(EngineLoop.LastException);
     }
+
+    [Fact]
+    public void LeavingConfigureHidesTheSelectedMotorsStatus()
+    {
+        StartStudio();
+        Servo servo = new Servo();
+        Opens<MotorStatusPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
+        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
+        Opens<MediaMenuSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Media)));
+        Assert.False(Spawner<MotorStatusPanelSpawner>().IsShown);
+    }
 }

@@ -76,12 +76,14 @@ namespace JalveVio.Bottango.UI
                 return;
             }
 
+            // The mode is the new one while the old dispatcher winds down, so what it sends
+            // (closing the create tab, ending the inspector) is handled for the mode entered.
+            currentMode = mode;
             if (activeDispatcher != null)
             {
                 activeDispatcher.SetThisDispatcherInactive();
             }
 
-            currentMode = mode;
             activeDispatcher = GetDispatcher(mode);
 
             BaseEvent modeEvent = CreateModeEvent(mode);
