@@ -52,12 +52,6 @@ namespace TMPro
             set { SetText(value, true); }
         }
 
-        public int caretPosition
-        {
-            get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectionAnchor = m_CaretPosition; }
-        }
-
         public void SetTextWithoutNotify(string input)
         {
             SetText(input, false);
