@@ -22,6 +22,7 @@ public class SelectionSet
 
     private HashSet<ISelectable> indicationTargets;
     private Action<ISelectable> onIndicated;
+    private bool indicationHighlight;
 
     public List<ISelectable> CurrentSelection
     {
@@ -245,6 +246,7 @@ public class SelectionSet
 
         indicationTargets = new HashSet<ISelectable>(validSelectables.Where(s => s != null));
         this.onIndicated = onIndicated;
+        indicationHighlight = highlight;
 
         foreach (KeyValuePair<ISelectable, List<ISelectableView>> pair in views)
         {
@@ -310,6 +312,7 @@ public class SelectionSet
     private Action<ISelectable> EndIndication(ISelectable picked)
     {
         Action<ISelectable> callback = onIndicated;
+        HashSet<ISelectable> targets = indicationTargets;
         indicationTargets = null;
         onIndicated = null;
 
@@ -317,7 +320,9 @@ public class SelectionSet
         {
             foreach (ISelectableView view in pair.Value.ToList())
             {
-                if (view is IIndicatableView indicatable)
+                // Only the views the indication marked are cleared: valid ones are marked only
+                // when highlighted.
+                if (view is IIndicatableView indicatable && (indicationHighlight || !targets.Contains(pair.Key)))
                 {
                     indicatable.ClearIndicatable(pair.Key == picked);
                 }

@@ -111,6 +111,22 @@ public class ModelBuildingTests : JointRig, IEventResponder
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
     }
 
+    [Fact]
+    public void AMotorPickedThroughTheJointsMotorCellBesideADynamixel()
+    {
+        ArticulationJoint joint = Spawn(new ArticulationJoint());
+        Spawn(new Dynamixel());
+        Servo servo = Spawn(new Servo());
+        Select(joint);
+        EngineLoop.RunFrames(2);
+
+        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
+        Select(servo);
+        EngineLoop.RunFrames(2);
+        Assert.Same(servo, joint.motorLink.motor);
+        Assert.Null(EngineLoop.LastException);
+    }
+
     /// <summary>
     /// Drags the one handle shown, as the mouse does on the tools panel's tool.
     /// </summary>
