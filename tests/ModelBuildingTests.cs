@@ -127,6 +127,21 @@ public class ModelBuildingTests : JointRig, IEventResponder
         Assert.Null(EngineLoop.LastException);
     }
 
+    [Fact]
+    public void ADynamixelCreatedUndoneAndRedoneShowsNoError()
+    {
+        Dynamixel dynamixel = Spawn(new Dynamixel());
+
+        // Undo takes the driver's change to the hardware mode, which the motor status panel leaves.
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.False(Object.FindObjectOfType<MotorStatusPanelSpawner>().IsShown);
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Contains(dynamixel, PartDepot.Instance.GetAllParts());
+        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+    }
+
     /// <summary>
     /// Drags the one handle shown, as the mouse does on the tools panel's tool.
     /// </summary>

@@ -76,12 +76,14 @@ namespace JalveVio.Bottango.UI
                 return;
             }
 
+            // The old dispatcher's closing events already see the new mode: panels that only
+            // belong to the old mode hide on them.
+            currentMode = mode;
             if (activeDispatcher != null)
             {
                 activeDispatcher.SetThisDispatcherInactive();
             }
 
-            currentMode = mode;
             activeDispatcher = GetDispatcher(mode);
 
             BaseEvent modeEvent = CreateModeEvent(mode);
