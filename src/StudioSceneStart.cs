@@ -114,8 +114,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
     /// </summary>
     private static void CreateScreens(Transform templates, Transform canvas)
     {
-        HierarchyPanelSpawner hierarchy = Spawner<HierarchyPanelSpawner>(canvas, templates, typeof(HierarchyPanel), true,
-            setup: (s, menu) => Holds(menu, "Resizer", typeof(UIPanelResizer)));
+        // Each row of the part tree is a hierarchy cell: its part's name, icon and status.
+        HierarchyPanelSpawner hierarchy = Spawner<HierarchyPanelSpawner>(canvas, templates, typeof(HierarchyPanel), true, setup: (s, menu) =>
+        {
+            Holds(menu, "Resizer", typeof(UIPanelResizer));
+            menu.GetComponent<HierarchyPanel>().viewTemplate = (HierarchyCellItemView)Part(menu, "viewTemplate", typeof(HierarchyCellItemView), menu.GetComponent<HierarchyPanel>());
+        });
         // The create tab is the scene's own: the configure dispatcher shows it by its type.
         Create<CreatePanel>("CreatePanel", p =>
         {
@@ -125,19 +129,26 @@ public class StudioSceneStart : SceneStart, IEventResponder
             Holds(p.gameObject, "Custom Model", typeof(CreateCellCustomModel));
             Wire(p);
         }, canvas);
-        Spawner<InspectorPanelSpawner>(canvas, templates, typeof(InspectorPanel), setup: (s, menu) => Prefabs(templates, menu.GetComponent<InspectorPanel>(),
-            ("nameCellPrefab", typeof(NameCell)), ("transformCellPrefab", typeof(TransformCell)), ("pivotCellPrefab", typeof(PivotCell)),
-            ("sphereHemispherePrefab", typeof(SphereHemisphereCell)), ("effectorDriverPrefab", typeof(EffectorDriverCell)),
-            ("servoConnectionPrefab", typeof(ServoConnectionCell)), ("stepperConnectionPrefab", typeof(StepperConnectionCell)),
-            ("modelLockPrefab", typeof(ModelLockCell)), ("ikConfigPrefab", typeof(IKConfiguration)), ("motorSpeedPrefab", typeof(MotorSpeedConfigurationSubcell)),
-            ("motorHornVisualPrefab", typeof(MotorHornVisualSubcell)), ("curvedEventSpeedPrefab", typeof(CurvedEventSpeedConfigurationSubcell)),
-            ("eventHomeConfigurationPrefab", typeof(EventHomeConfigurationCell)), ("jointAxisPrefab", typeof(ArticulationJointAxisCell)),
-            ("jointMotorPrefab", typeof(MotorLinkCell)), ("physicsChainRootPrefab", typeof(PhysicsChainRootConfigCell)),
-            ("physicsChainNodePrefab", typeof(PhysicsChainNodeConfigCell)), ("targetPosePrefab", typeof(TargetPoseCell)), ("poseBlendPrefab", typeof(PoseBlendCell)),
-            ("poseMixerPrefab", typeof(PoseMixerCell)), ("referenceMediaTargetMediaPrefab", typeof(ReferenceMediaTargetMediaCell)),
-            ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
-            ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
-            ("modelSoloVisibility", typeof(ModelSoloVisibilityCell))));
+        Spawner<InspectorPanelSpawner>(canvas, templates, typeof(InspectorPanel), setup: (s, menu) =>
+        {
+            InspectorPanel inspector = menu.GetComponent<InspectorPanel>();
+            Prefabs(templates, inspector,
+                ("nameCellPrefab", typeof(NameCell)), ("transformCellPrefab", typeof(TransformCell)), ("pivotCellPrefab", typeof(PivotCell)),
+                ("sphereHemispherePrefab", typeof(SphereHemisphereCell)), ("effectorDriverPrefab", typeof(EffectorDriverCell)),
+                ("servoConnectionPrefab", typeof(ServoConnectionCell)), ("stepperConnectionPrefab", typeof(StepperConnectionCell)),
+                ("modelLockPrefab", typeof(ModelLockCell)), ("ikConfigPrefab", typeof(IKConfiguration)), ("motorSpeedPrefab", typeof(MotorSpeedConfigurationSubcell)),
+                ("motorHornVisualPrefab", typeof(MotorHornVisualSubcell)), ("curvedEventSpeedPrefab", typeof(CurvedEventSpeedConfigurationSubcell)),
+                ("eventHomeConfigurationPrefab", typeof(EventHomeConfigurationCell)), ("jointAxisPrefab", typeof(ArticulationJointAxisCell)),
+                ("jointMotorPrefab", typeof(MotorLinkCell)), ("physicsChainRootPrefab", typeof(PhysicsChainRootConfigCell)),
+                ("physicsChainNodePrefab", typeof(PhysicsChainNodeConfigCell)), ("targetPosePrefab", typeof(TargetPoseCell)), ("poseBlendPrefab", typeof(PoseBlendCell)),
+                ("poseMixerPrefab", typeof(PoseMixerCell)), ("referenceMediaTargetMediaPrefab", typeof(ReferenceMediaTargetMediaCell)),
+                ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
+                ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
+                ("modelSoloVisibility", typeof(ModelSoloVisibilityCell)));
+            // The pose blend's and the pose mixer's lists are rows of their own subcells.
+            SetSerialized(inspector.poseBlendPrefab.GetComponent<PoseBlendCell>(), "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell)));
+            SetSerialized(inspector.poseMixerPrefab.GetComponent<PoseMixerCell>(), "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell)));
+        });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));
         // Each tab asks for its own mode, in the order of ModeTabs.ModeType.

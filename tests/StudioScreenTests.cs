@@ -54,6 +54,7 @@ public class StudioScreenTests : SceneTest
 
         Servo servo = new Servo();
         Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
+        Assert.Contains(Menu<HierarchyPanelSpawner, HierarchyPanel>().GetComponentsInChildren<HierarchyCellItemView>(), c => c.itemNameLabel.text == servo.Name);
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
         Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
         Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
