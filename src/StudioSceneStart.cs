@@ -220,8 +220,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             setup: (s, menu) => Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell)));
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
-        Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true,
-            setup: (s, menu) => Holds(menu, "microphones/microphoneCellTemplate", typeof(ControlMapSelectionMicrophoneSubcell)));
+        Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true, setup: (s, menu) =>
+        {
+            Holds(menu, "devices/deviceCellTemplate", typeof(ControlMapUsbSelectionDeviceSubcell));
+            Holds(menu, "usbInputs/inputCellTemplate", typeof(ControlMapUsbSelectionInputSubcell));
+            Holds(menu, "microphones/microphoneCellTemplate", typeof(ControlMapSelectionMicrophoneSubcell));
+        });
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
             setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
         Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);

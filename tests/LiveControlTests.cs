@@ -53,6 +53,7 @@ public class LiveControlTests : SceneTest, IEventResponder
         manager.SetActiveControlScheme(scheme);
         manager.BeginAddControl(scheme);
         StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        Assert.NotEmpty(UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone().GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>());
         manager.editInstance.RunAutoDetect(null);
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, 1f);
         Assert.Equal("/Gamepad/leftStick/y", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
