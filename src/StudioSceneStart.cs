@@ -211,7 +211,14 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
             setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
         Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);
-        Spawner<MenuSpawner_DriverConnectionModal>(canvas, templates, typeof(DriverConnectionTypeModal), isModal: true);
+        // The type stage holds a cell for each connection type.
+        Spawner<MenuSpawner_DriverConnectionModal>(canvas, templates, typeof(DriverConnectionTypeModal), isModal: true, setup: (s, menu) =>
+            SetSerialized(menu.GetComponentInChildren<DriverConnectionTypeModal_TypeStage>(true), "cells", Enum.GetValues<DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType>().Select(type =>
+            {
+                DriverConnectionTypeModal_ConnectionTypeCell cell = Holds(menu, "typeStage/" + type, typeof(DriverConnectionTypeModal_ConnectionTypeCell)).GetComponent<DriverConnectionTypeModal_ConnectionTypeCell>();
+                cell.connectionType = type;
+                return cell;
+            }).ToList()));
         Spawner<MenuSpawner_UploadStrategy>(canvas, templates, typeof(Menu_UploadStrategy), isModal: true);
         Spawner<MenuSpawner_ProWirelessModal>(canvas, templates, typeof(Menu_ProWirelessModal), isModal: true, setup: (s, menu) =>
         {

@@ -81,6 +81,10 @@ public class StudioScreenTests : SceneTest
         Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
         Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
         Opens<MenuSpawner_DriverConnectionModal>(() => Send(new UIEvent_ShowDriverConnectionTypeModal(SerialCommsManager.Instance.GetDefaultController())));
+        Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Serial).HandleClick();
+        EngineLoop.RunFrames(20);
+        Assert.False(Spawner<MenuSpawner_DriverConnectionModal>().IsShown);
         Opens<MenuSpawner_UploadStrategy>(() => Send(new UIEvent_BeginSelectArduinoUploadType(SerialCommsManager.Instance.GetDefaultController())));
         TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
         tutorial.steps.Add(new TutorialSequenceStep());
