@@ -120,13 +120,18 @@ public class StudioSceneStart : SceneStart, IEventResponder
             Holds(menu, "Resizer", typeof(UIPanelResizer));
             menu.GetComponent<HierarchyPanel>().viewTemplate = (HierarchyCellItemView)Part(menu, "viewTemplate", typeof(HierarchyCellItemView), menu.GetComponent<HierarchyPanel>());
         });
-        // The create tab is the scene's own: the configure dispatcher shows it by its type.
+        // The create tab is the scene's own: the configure dispatcher shows it by its type. It holds
+        // a cell per kind of part besides the joint, physics chain and custom model cells.
         Create<CreatePanel>("CreatePanel", p =>
         {
             p.gameObject.AddComponent<RectTransform>();
             Holds(p.gameObject, "Insert Joint", typeof(CreateCellInsertJoint));
             Holds(p.gameObject, "Physics Chain", typeof(CreateCellPhysicsChain));
             Holds(p.gameObject, "Custom Model", typeof(CreateCellCustomModel));
+            foreach (CreateCellPart.PartKind kind in Enum.GetValues<CreateCellPart.PartKind>())
+            {
+                Holds(p.gameObject, kind.ToString(), typeof(CreateCellPart)).GetComponent<CreateCellPart>().partKind = kind;
+            }
             Wire(p);
         }, canvas);
         Spawner<InspectorPanelSpawner>(canvas, templates, typeof(InspectorPanel), setup: (s, menu) =>

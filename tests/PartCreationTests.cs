@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class PartCreationTests : JointRig
+{
+    /// <summary>
+    /// Opens the create tab and clicks the cell of the given type (and kind, for a part's cell).
+    /// </summary>
+    private static void ClickCreateCell<T>(System.Func<T, bool> which = null) where T : CreateCell
+    {
+        EventsManager.Instance.SendEvent(new UIEvent_PartCreateButtonClicked());
+        EngineLoop.RunFrames(2);
+        T cell = Object.FindObjectOfType<CreatePanel>().GetComponentsInChildren<T>().Single(c => which == null || which(c));
+        cell.OnPointerClick(new PointerEventData(EventSystem.current));
+        EngineLoop.RunFrames(2);
+    }
+
+    [Fact]
+    public void AServoCreatedThroughItsCellDrivesAnInsertedJoint()
+    {
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.Servo);
+        Servo servo = Assert.Single(PartDepot.Instance.GetParts<Servo>());
+        Assert.Equal("Servo Motor", servo.Name);
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.Cube);
+        StructureCube arm = Assert.Single(PartDepot.Instance.GetParts<StructureCube>());
+        ClickCreateCell<CreateCellInsertJoint>();
+        ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
+
+        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        EngineLoop.RunFrames(2);
+        Assert.Same(servo, joint.motorLink.motor);
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+        Assert.Null(EngineLoop.LastException);
+    }
+}
