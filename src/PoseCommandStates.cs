@@ -112,9 +112,11 @@ public class TargetPoseAnimatablePoseDataCommitedCommandState : PoseCommandState
 
     public override void Apply()
     {
-        // ProcessTargets runs between StartSettingPose and EndSettingPose. The event and
-        // ExpressPose run only after EndSettingPose.
+        // The working copy is emptied and given the pose between StartSettingPose and
+        // EndSettingPose, so the pose becomes exactly newPose. The event and ExpressPose run only
+        // after EndSettingPose.
         targetPose.StartSettingPose(false);
+        targetPose.DeleteAnimatable(new List<IAnimatable>(targetPose.GetCurrentPose(true).Keys), true);
         targetPose.ProcessTargets(newPose);
         targetPose.EndSettingPose(true);
         EventsManager.Instance.SendEvent(new UIEvent_TargetPoseChangesCommited(targetPose));
@@ -135,6 +137,7 @@ public class TargetPoseAnimatablePoseDataCommitedCommandState : PoseCommandState
     public override void Revert()
     {
         targetPose.StartSettingPose(false);
+        targetPose.DeleteAnimatable(new List<IAnimatable>(targetPose.GetCurrentPose(true).Keys), true);
         targetPose.ProcessTargets(oldPose);
         targetPose.EndSettingPose(true);
         EventsManager.Instance.SendEvent(new UIEvent_TargetPoseChangesCommited(targetPose));

@@ -40,4 +40,30 @@ public class PartCreationTests : JointRig
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
         Assert.Null(EngineLoop.LastException);
     }
+
+    [Fact]
+    public void UndoingAFirstSetPoseEmptiesThePose()
+    {
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.CurvedEvent);
+        CurvedEventCaster caster = Assert.Single(PartDepot.Instance.GetParts<CurvedEventCaster>());
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.TargetPose);
+        TargetPose pose = Assert.Single(PartDepot.Instance.GetParts<TargetPose>());
+        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<TargetPoseCell>().SetPose();
+        EngineLoop.RunFrames(2);
+        EventCasterViewPrefab slider = caster.partView.GetComponentInChildren<EventCasterViewPrefab>();
+        slider.OnSlideBegin();
+        slider.OnSliderAdjusted(0.7f);
+        slider.OnSliderMouseUp();
+        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton2();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.False(pose.PoseHasTargets(true));
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
+        Assert.Null(EngineLoop.LastException);
+    }
 }
