@@ -41,14 +41,20 @@ public class PartsDuplicatedCommandState : PartCommandState
         }
         // Applies to the top-level holders and all of their children.
         PartSpawner.Instance.Restore(duplicatedParts);
+        // The copies' joint links, which the delete of Revert cut, are registered again.
+        foreach (var link in duplicatedJointLinks)
+        {
+            link.RegisterWithJointAndMotor();
+        }
     }
 
     public override void Revert()
     {
         PartDepot.Instance.DeleteParts(duplicatedParts, false);
     }
-    public PartsDuplicatedCommandState(List<PartHolder> parts)
+    public PartsDuplicatedCommandState(List<PartHolder> parts, List<MotorJointLink> jointLinks)
     {
         duplicatedParts = parts;
+        duplicatedJointLinks = jointLinks;
     }
 }

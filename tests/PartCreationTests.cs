@@ -66,4 +66,26 @@ public class PartCreationTests : JointRig
         Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
         Assert.Null(EngineLoop.LastException);
     }
+
+    [Fact]
+    public void ARedoneDuplicateKeepsTheCopiedJointsMotor()
+    {
+        ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part> { joint, servo }));
+        PartDepot.Instance.HandleDuplicateSelectedParts();
+        EngineLoop.RunFrames(2);
+        ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
+        Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.Null(copy.motorLink);
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Same(copiedServo, copy.motorLink.motor);
+        Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
+        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
+        Assert.Null(EngineLoop.LastException);
+    }
 }

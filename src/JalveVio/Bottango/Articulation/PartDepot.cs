@@ -390,6 +390,7 @@ namespace JalveVio.Bottango.Articulation
             PartSpawner.Instance.Restore(partHoldersToAdd);
 
             //fixup joint/motor links. pose blend weight points. IK chain references if needed
+            List<MotorJointLink> duplicatedJointLinks = new List<MotorJointLink>();
             foreach (Part oldPart in oldPartsToNewParts.Keys)
             {
                 //fixup joint/motor links
@@ -406,8 +407,11 @@ namespace JalveVio.Bottango.Articulation
                         {
                             newMotor = oldPartsToNewParts[oldMotor] as Motor;
                         }
-                        // Registering the new link stores it on the cloned joint and its motor.
-                        new MotorJointLink(oldPartsToNewParts[oldPart] as ArticulationJoint, newMotor).RegisterWithJointAndMotor();
+                        // Registering the new link stores it on the cloned joint and its motor;
+                        // redoing the duplicate registers it again.
+                        MotorJointLink newLink = new MotorJointLink(oldPartsToNewParts[oldPart] as ArticulationJoint, newMotor);
+                        newLink.RegisterWithJointAndMotor();
+                        duplicatedJointLinks.Add(newLink);
                     }
                     // Passes follow a fixed order: motor links, then IK references, then target
                     // pose remapping, then pose blend weight points, which depend on the cloned
@@ -508,7 +512,7 @@ namespace JalveVio.Bottango.Articulation
 
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(newSelectedParts));
 
-            PartsDuplicatedCommandState partsAdded = new PartsDuplicatedCommandState(partHoldersToAdd);
+            PartsDuplicatedCommandState partsAdded = new PartsDuplicatedCommandState(partHoldersToAdd, duplicatedJointLinks);
             PartSelectionCommandState partSelection = new PartSelectionCommandState(oldSelectedParts, newSelectedParts);
 
             List<ICommandState> iCommands = new List<ICommandState>() { partsAdded, partSelection };
