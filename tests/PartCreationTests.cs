@@ -88,4 +88,28 @@ public class PartCreationTests : JointRig
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
         Assert.Null(EngineLoop.LastException);
     }
+
+    [Fact]
+    public void UndoingAChildsDeletePutsItsRowBackBetweenItsSiblings()
+    {
+        for (int i = 0; i < 3; i++)
+        {
+            ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.Cube);
+        }
+        List<Part> cubes = PartDepot.Instance.GetAllParts();
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(cubes));
+        ClickCreateCell<CreateCellInsertJoint>();
+        ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cubes[1]);
+        PartDepot.Instance.DeleteAllSelectedParts();
+        ((Menu_GenericModal)Object.FindObjectOfType<GenericModalSpawner>().GetClone()).OnButtonRight();
+        EngineLoop.RunFrames(2);
+
+        StudioUndo.Instance.Undo();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(cubes, PartDepot.Instance.GetAllChildParts(joint));
+        TonicTreeView tree = ((HierarchyPanel)Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).treeView;
+        Assert.Equal(cubes, tree.GetItem(new HierarchyCellItemData(joint)).children.Select(row => ((HierarchyCellItemData)row.data).target));
+        Assert.Null(EngineLoop.LastException);
+    }
 }

@@ -261,7 +261,9 @@ namespace JalveVio.Bottango.UI
                     {
                         parentPartData = new HierarchyCellItemData(typedEvent.parent);
                     }
-                    treeView.AddItem(partData, parentPartData, typedEvent.siblingIndex);
+                    // Under a parent the row goes among its part rows: the view's sibling index
+                    // also counts the parent view's own children (its model and handle proxy).
+                    treeView.AddItem(partData, parentPartData, typedEvent.parent == null ? typedEvent.siblingIndex : PartDepot.Instance.GetAllChildParts(typedEvent.parent).IndexOf(typedEvent.part));
 
                     if (typedEvent.parent != null)
                     {
