@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// What kind of build is running, read from the application version, and the supporters list the
-/// about screen shows (a JSON object with the tiers "t0", "t1" and "t2"), empty in this build.
+/// about screen shows.
 /// </summary>
 public class AppVersionState : MonoBehaviour
 {
@@ -30,7 +30,8 @@ public class AppVersionState : MonoBehaviour
     public VersionState versionState { get; private set; } = VersionState.Release;
 
     /// <summary>
-    /// Empty: this build knows no supporters list, so the about screen hides its tiers.
+    /// The supporters list the about screen shows: a JSON object with the tiers "t0", "t1" and
+    /// "t2"; empty, the screen hides its tiers.
     /// </summary>
     public string supportersText { get; } = string.Empty;
 
