@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the static entry points (generic To tweens, sequences, kill and manual update).
+// Stand-in for DOTween: the static entry points (generic To tweens, sequences, kill).
 using UnityEngine;
 
 namespace DG.Tweening
@@ -50,12 +50,6 @@ namespace DG.Tweening
                 }
             }
             return count;
-        }
-
-        /// <summary>Advances the tweens set to UpdateType.Manual.</summary>
-        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
-        {
-            TweenManager.Advance(deltaTime, unscaledDeltaTime, true);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the list of live tweens, advanced once per engine frame (or by DOTween.ManualUpdate for manual ones).
+// Stand-in for DOTween: the list of live tweens, advanced once per engine frame, but for the manual ones, which only Goto moves.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,15 +28,15 @@ namespace DG.Tweening
 
         private static void OnFrame()
         {
-            Advance(Time.deltaTime, Time.unscaledDeltaTime, false);
+            Advance(Time.deltaTime, Time.unscaledDeltaTime);
         }
 
-        internal static void Advance(float deltaTime, float unscaledDeltaTime, bool manual)
+        internal static void Advance(float deltaTime, float unscaledDeltaTime)
         {
             foreach (Tween t in tweens.ToArray())
             {
                 if (!t.active || t.parentSequence != null) continue;
-                if ((t.updateType == UpdateType.Manual) != manual) continue;
+                if (t.updateType == UpdateType.Manual) continue;
                 if (t.TargetIsGone())
                 {
                     t.KillTween(false);

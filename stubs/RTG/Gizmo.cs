@@ -1,4 +1,4 @@
-// Stand-in for Runtime Transform Gizmos: a gizmo holding behaviours (move, rotate, scale, object transform); drags are driven through BeginDrag/DragMove/DragRotate/DragScale/EndDrag.
+// Stand-in for Runtime Transform Gizmos: a gizmo holding behaviours (move, rotate, scale, object transform); drags are driven through BeginDrag/DragMove/DragRotate/EndDrag.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -140,15 +140,6 @@ namespace RTG
             DragInfo.StepKind = 1;
             DragInfo.RelativeDragRotation = Quaternion.AngleAxis(degrees, direction);
             DragInfo.RelativeUnrotatedRotation += degrees;
-            DragUpdate();
-        }
-
-        /// <summary>A drag step of a scale handle by a per-axis factor.</summary>
-        public void DragScale(Vector3 scaleFactor)
-        {
-            if (!IsDragged) return;
-            DragInfo.StepKind = 2;
-            DragInfo.RelativeDragScale = scaleFactor;
             DragUpdate();
         }
 

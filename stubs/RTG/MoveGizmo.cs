@@ -18,9 +18,7 @@ namespace RTG
         public Color HoveredColor { get; private set; } = Color.yellow;
 
         public void SetSliderVisible(int axisIndex, AxisSign axisSign, bool isVisible) => SetIn(hiddenSliders, (axisIndex, axisSign), !isVisible);
-        public bool IsSliderVisible(int axisIndex, AxisSign axisSign) => !hiddenSliders.Contains((axisIndex, axisSign));
         public void SetSliderCapVisible(int axisIndex, AxisSign axisSign, bool isVisible) => SetIn(hiddenSliderCaps, (axisIndex, axisSign), !isVisible);
-        public bool IsSliderCapVisible(int axisIndex, AxisSign axisSign) => !hiddenSliderCaps.Contains((axisIndex, axisSign));
         public void SetDblSliderVisible(PlaneId planeId, bool isVisible) => SetIn(hiddenDblSliders, planeId, !isVisible);
         public void SetSliderLineType(GizmoLine3DType lineType) => SliderLineType = lineType;
         public void SetCylinderSliderRadius(float radius) => CylinderSliderRadius = radius;

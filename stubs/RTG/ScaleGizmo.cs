@@ -9,9 +9,7 @@ namespace RTG
         private readonly HashSet<(int, AxisSign)> hiddenSliderCaps = new HashSet<(int, AxisSign)>();
 
         public void SetSliderVisible(int axisIndex, AxisSign axisSign, bool isVisible) => MoveGizmoLookAndFeel3D.SetIn(hiddenSliders, (axisIndex, axisSign), !isVisible);
-        public bool IsSliderVisible(int axisIndex, AxisSign axisSign) => !hiddenSliders.Contains((axisIndex, axisSign));
         public void SetSliderCapVisible(int axisIndex, AxisSign axisSign, bool isVisible) => MoveGizmoLookAndFeel3D.SetIn(hiddenSliderCaps, (axisIndex, axisSign), !isVisible);
-        public bool IsSliderCapVisible(int axisIndex, AxisSign axisSign) => !hiddenSliderCaps.Contains((axisIndex, axisSign));
     }
 
     public class ScaleGizmo : GizmoBehaviour

@@ -26,7 +26,6 @@ namespace TMPro
         public TMP_Text textComponent;
         public Graphic placeholder;
         public LineType lineType = LineType.SingleLine;
-        public bool readOnly;
         public bool richText = true;
         public bool onFocusSelectAll = true;
         public bool restoreOriginalTextOnEscape = true;
@@ -50,11 +49,6 @@ namespace TMPro
         {
             get { return m_Text; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         // A single-line field drops line breaks; the text is cut at the character limit.

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public float frameRate = 60f;
         public bool legacy;
-        public WrapMode wrapMode = WrapMode.Default;
         public float length { get; set; } = 1f;
     }
 }

@@ -21,19 +21,6 @@ namespace UnityEngine
             get { return held.Count > 0; }
         }
 
-        /// <summary>Host: presses or releases a key (or mouse button: KeyCode.Mouse0..6).</summary>
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down && held.Add(key))
-            {
-                pressedThisFrame.Add(key);
-            }
-            else if (!down && held.Remove(key))
-            {
-                releasedThisFrame.Add(key);
-            }
-        }
-
         /// <summary>Host: sets the value GetAxis/GetAxisRaw return for an axis name ("Mouse X", "Horizontal" ...).</summary>
         public static void SetAxis(string axisName, float value)
         {

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public static bool autoSimulation = true;
 
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-
         /// <summary>Advances every enabled articulation body by step seconds.</summary>
         public static void Simulate(float step)
         {

@@ -8,14 +8,6 @@ namespace UnityEngine
         Trilinear = 2
     }
 
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
-    }
-
     public class Texture : Object
     {
         protected int textureWidth;
@@ -33,6 +25,5 @@ namespace UnityEngine
             set { textureHeight = value; }
         }
         public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
         public int sortingOrder;
-        public float referencePixelsPerUnit = 100f;
 
         public float scaleFactor
         {

@@ -8,8 +8,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private float m_ScaleFactor = 1f;
 
-        public float referencePixelsPerUnit = 100f;
-
         public float scaleFactor
         {
             get { return m_ScaleFactor; }

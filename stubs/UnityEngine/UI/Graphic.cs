@@ -244,8 +244,6 @@ namespace UnityEngine.UI
         {
             canvasRenderer.SetAlpha(alpha);
         }
-
-        public virtual void SetNativeSize() { }
     }
 
     public interface IMaskable

@@ -72,17 +72,6 @@ namespace UnityEngine.UI
         public float preferredWidth { get { Sprite s = overrideSprite; return s != null ? s.rect.width : 0f; } }
         public float preferredHeight { get { Sprite s = overrideSprite; return s != null ? s.rect.height : 0f; } }
 
-        public override void SetNativeSize()
-        {
-            Sprite s = overrideSprite;
-            if (s != null)
-            {
-                rectTransform.anchorMax = rectTransform.anchorMin;
-                rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height);
-                SetAllDirty();
-            }
-        }
-
         public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
         {
             return alphaHitTestMinimumThreshold <= 0f || color.a >= alphaHitTestMinimumThreshold;
@@ -134,14 +123,5 @@ namespace UnityEngine.UI
         }
 
         public override Texture mainTexture { get { return m_Texture != null ? m_Texture : s_WhiteTexture; } }
-
-        public override void SetNativeSize()
-        {
-            if (m_Texture != null)
-            {
-                rectTransform.anchorMax = rectTransform.anchorMin;
-                rectTransform.sizeDelta = new Vector2(m_Texture.width * m_UVRect.width, m_Texture.height * m_UVRect.height);
-            }
-        }
     }
 }

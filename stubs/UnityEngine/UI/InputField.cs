@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         public SubmitEvent onSubmit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public int characterLimit;
-        public bool readOnly;
 
         public bool isFocused { get { return m_HasFocus; } }
 
@@ -28,11 +27,6 @@ namespace UnityEngine.UI
         {
             get { return m_Text; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         private void SetText(string value, bool sendCallback)

@@ -69,7 +69,6 @@ namespace UnityEngine.UI
 
         public static Selectable[] allSelectablesArray { get { return s_Selectables.ToArray(); } }
 
-        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
 
