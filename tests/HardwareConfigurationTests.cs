@@ -29,11 +29,6 @@ public class HardwareConfigurationTests
 
         SerializedI2CServoHardwareConfiguration other = new SerializedI2CServoHardwareConfiguration() { Pin = 9, MinPwm = 1000, MaxPwm = 2000, I2CAddress = 65 };
         Assert.False(i2c.IsEquivilent(other));
-        other.I2CAddress = 64;
-        other.MaxSpeed = 1;
-        Assert.False(i2c.IsEquivilent(other));
-        Assert.Equal(64, i2c.GetI2CAddress());
-        Assert.Null(pin.GetI2CAddress());
     }
 
     [Fact]

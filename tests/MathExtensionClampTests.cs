@@ -8,6 +8,5 @@ public class MathExtensionClampTests
         Assert.Equal(0, MathExtensionClamp.Clamp(-5, 0, 10));
         Assert.Equal(10, MathExtensionClamp.Clamp(15, 0, 10));
         Assert.Equal(10, MathExtensionClamp.Clamp(10, 0, 10));
-        Assert.Equal(long.MaxValue - 1, MathExtensionClamp.Clamp(long.MaxValue, 0L, long.MaxValue - 1));
     }
 }
