@@ -145,9 +145,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
                 ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
                 ("modelSoloVisibility", typeof(ModelSoloVisibilityCell)));
-            // The pose blend's and the pose mixer's lists are rows of their own subcells.
-            SetSerialized(inspector.poseBlendPrefab.GetComponent<PoseBlendCell>(), "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell)));
-            SetSerialized(inspector.poseMixerPrefab.GetComponent<PoseMixerCell>(), "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell)));
+            // The pose blend's and the pose mixer's lists are rows of their own subcells, each row
+            // pointing at its owning cell.
+            PoseBlendCell blend = inspector.poseBlendPrefab.GetComponent<PoseBlendCell>();
+            SetSerialized(blend, "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell), blend));
+            PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
+            SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
         });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));
@@ -162,7 +165,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
-        Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));
+        // Each handle, for motors and for steppers, edits its own signal.
+        Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
+        {
+            foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
+            {
+                SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
+                SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
+            }
+        });
         Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
@@ -228,7 +239,13 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
             setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
-        Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);
+        // The frame rates are listed in StandardFrameRate order, the channels as the LTC source
+        // numbers them.
+        Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true, setup: (s, menu) =>
+        {
+            menu.transform.Find("frameRateDropdown").GetComponent<TMP_Dropdown>().AddOptions(Enum.GetValues<StandardFrameRate>().Select(r => ((FrameRate)r).AsFloat() + " FPS").ToList());
+            menu.transform.Find("channelDropdown").GetComponent<TMP_Dropdown>().AddOptions(new List<string> { "0", "1" });
+        });
         // The type stage holds a cell for each connection type.
         Spawner<MenuSpawner_DriverConnectionModal>(canvas, templates, typeof(DriverConnectionTypeModal), isModal: true, setup: (s, menu) =>
             SetSerialized(menu.GetComponentInChildren<DriverConnectionTypeModal_TypeStage>(true), "cells", Enum.GetValues<DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType>().Select(type =>
@@ -323,6 +340,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
             }
         }
         Component graph = Part(menu.transform.Find("graphParent").gameObject, "graphView", typeof(AnimationKeyframesView_Graph), panel, tracks, time, colors);
+        // The graph's markers of movement 0 and 1 sit at the bottom and the top of its y container.
+        Rect yRange = ((RectTransform)graph.transform.Find("yContainter")).rect;
+        graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
+        graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
         SetSerialized(panel, "dopeView", dope);
         SetSerialized(panel, "graphView", graph);
