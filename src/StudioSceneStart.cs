@@ -290,6 +290,16 @@ public class StudioSceneStart : SceneStart, IEventResponder
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
         }
+        // The hardware menu's views sit in their tabs' groups, so a hidden tab's views (their upload
+        // views too) are disabled.
+        foreach (HardwareMenu hardware in templates.GetComponentsInChildren<HardwareMenu>(true))
+        {
+            foreach ((string view, string group) in new[] { ("statusMenu", "statusGroup"), ("portsList", "configureGroup"), ("driversList", "configureGroup"),
+                ("driverDetails", "configureGroup"), ("driverLogMenu", "logGroup") })
+            {
+                hardware.transform.Find(view).SetParent(hardware.transform.Find(group), false);
+            }
+        }
     }
 
     /// <summary>
