@@ -227,14 +227,32 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // Create and duplicate hand the clip modal's transition their outro clip.
         Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true,
             setup: (s, menu) => Animate(menu.GetComponent<EditAnimationClipModal>(), null, null));
-        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true,
-            setup: (s, menu) => Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell)));
+        // Each stage of the export wizard is drawn by its own transition (a hidden stage is
+        // disabled), and the stages and their cells enable the wizard's own Next.
+        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true, setup: (s, menu) =>
+        {
+            Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell));
+            foreach ((string stage, string transition) in new[] { ("stageSelectAnimations", "animationsTransition"), ("stageSelectEffectors", "effectorsTransition"),
+                ("stageSettings", "settingsTransition"), ("stageExport", "exportTransition") })
+            {
+                DestroyImmediate(menu.transform.Find(transition).gameObject);
+                SetSerialized(menu.GetComponent<AnimationExportMenu>(), transition, menu.transform.Find(stage).gameObject.AddComponent<TransitionableObject>());
+            }
+            foreach (Type part in new[] { typeof(ExportAnimationStage_SelectAnimations), typeof(ExportAnimationStage_SelectAnimations_AnimationCell), typeof(ExportAnimationStage_SelectEffectors),
+                typeof(ExportAnimationStage_SelectEffectors_DriverCell), typeof(ExportAnimationStage_SelectEffectors_EffectorCell), typeof(ExportAnimationStage_Settings) })
+            {
+                Component wired = menu.GetComponentInChildren(part, true);
+                DestroyImmediate(wired.transform.Find("nextButton").gameObject);
+                SetSerialized(wired, "nextButton", menu.transform.Find("nextButton").GetComponent<JalveVioButton>());
+            }
+        });
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
         Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true, setup: (s, menu) =>
         {
             Holds(menu, "devices/deviceCellTemplate", typeof(ControlMapUsbSelectionDeviceSubcell));
             Holds(menu, "usbInputs/inputCellTemplate", typeof(ControlMapUsbSelectionInputSubcell));
+            Holds(menu, "usbInputs/inputCellParentTemplate", typeof(ControlMapUsbSelectionInputSubcell));
             Holds(menu, "microphones/microphoneCellTemplate", typeof(ControlMapSelectionMicrophoneSubcell));
         });
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using JalveVio.Core.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class StudioTemplateTests : JointRig
+{
+    private Gamepad pad;
+
+    public override void Dispose()
+    {
+        if (pad != null)
+        {
+            InputSystem.RemoveDevice(pad);
+        }
+        base.Dispose();
+    }
+
+    [Fact]
+    public void TheExportWizardsNextIsBlockedByAnUnpinnedEventCasterAndBackKeepsOneRowPerClip()
+    {
+        // Two events with no pin share the default identifier; the keyed one can't go live.
+        OnOffEventCaster caster = Spawn(new OnOffEventCaster());
+        Spawn(new OnOffEventCaster());
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new OnOffDriverTarget(caster.GetAnimatableDriver(), true) }));
+        EngineLoop.RunFrames(2);
+
+        ((AnimationsMenu)Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleExportClicked();
+        EngineLoop.RunFrames(20);
+        AnimationExportMenu export = (AnimationExportMenu)Object.FindObjectOfType<AnimationExportMenuSpawner>().GetClone();
+        JalveVioButton next = export.transform.Find("nextButton").GetComponent<JalveVioButton>();
+        export.GoNext();
+        EngineLoop.RunFrames(2);
+        Assert.False(next.interactable);
+        export.GoBack();
+        EngineLoop.RunFrames(2);
+        Assert.Single(export.GetComponentsInChildren<ExportAnimationStage_SelectAnimations_AnimationCell>());
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void AGamepadsButtonIsPickedInTheInputModal()
+    {
+        pad = InputSystem.AddDevice<Gamepad>();
+        Servo servo = Spawn(new Servo());
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        manager.BeginAddControl(manager.CreateNewControlScheme());
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        EngineLoop.RunFrames(2);
+
+        BaseMenu modal = Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        Assert.Single(modal.GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>()).Select();
+        modal.GetComponentsInChildren<ControlMapUsbSelectionInputSubcell>().Single(c => c.transform.Find("nameText").GetComponent<TextMeshProUGUI>().text == "Button South").Select();
+        Assert.Equal("/Gamepad/buttonSouth", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
+    }
+}
