@@ -150,9 +150,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
                 ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
                 ("modelSoloVisibility", typeof(ModelSoloVisibilityCell)));
-            // The pose blend's and the pose mixer's lists are rows of their own subcells.
-            SetSerialized(inspector.poseBlendPrefab.GetComponent<PoseBlendCell>(), "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell)));
-            SetSerialized(inspector.poseMixerPrefab.GetComponent<PoseMixerCell>(), "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell)));
+            // The pose blend's and the pose mixer's lists are rows of their own subcells, each row
+            // pointing at its owning cell.
+            PoseBlendCell blend = inspector.poseBlendPrefab.GetComponent<PoseBlendCell>();
+            SetSerialized(blend, "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell), blend));
+            PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
+            SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
         });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));
@@ -167,7 +170,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
-        Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));
+        // Each handle, for motors and for steppers, edits its own signal.
+        Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
+        {
+            foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
+            {
+                SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
+                SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
+            }
+        });
         Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
@@ -221,19 +232,43 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // Create and duplicate hand the clip modal's transition their outro clip.
         Spawner<EditAnimationClipModalSpawner>(canvas, templates, typeof(EditAnimationClipModal), isModal: true,
             setup: (s, menu) => Animate(menu.GetComponent<EditAnimationClipModal>(), null, null));
-        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true,
-            setup: (s, menu) => Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell)));
+        // Each stage of the export wizard is drawn by its own transition (a hidden stage is
+        // disabled), and the stages and their cells enable the wizard's own Next.
+        Spawner<AnimationExportMenuSpawner>(canvas, templates, typeof(AnimationExportMenu), isModal: true, setup: (s, menu) =>
+        {
+            Holds(menu, "stageExport/driverTemplateCode", typeof(ExportAnimationStage_ExportDriverCell));
+            foreach ((string stage, string transition) in new[] { ("stageSelectAnimations", "animationsTransition"), ("stageSelectEffectors", "effectorsTransition"),
+                ("stageSettings", "settingsTransition"), ("stageExport", "exportTransition") })
+            {
+                DestroyImmediate(menu.transform.Find(transition).gameObject);
+                SetSerialized(menu.GetComponent<AnimationExportMenu>(), transition, menu.transform.Find(stage).gameObject.AddComponent<TransitionableObject>());
+            }
+            foreach (Type part in new[] { typeof(ExportAnimationStage_SelectAnimations), typeof(ExportAnimationStage_SelectAnimations_AnimationCell), typeof(ExportAnimationStage_SelectEffectors),
+                typeof(ExportAnimationStage_SelectEffectors_DriverCell), typeof(ExportAnimationStage_SelectEffectors_EffectorCell), typeof(ExportAnimationStage_Settings) })
+            {
+                Component wired = menu.GetComponentInChildren(part, true);
+                DestroyImmediate(wired.transform.Find("nextButton").gameObject);
+                SetSerialized(wired, "nextButton", menu.transform.Find("nextButton").GetComponent<JalveVioButton>());
+            }
+        });
         Spawner<MenuSpawner_ExportAudioModal>(canvas, templates, typeof(ExportAudioModal), isModal: true);
         Spawner<ControlSchemeModalSpawner>(canvas, templates, typeof(ControlSchemeModal), isModal: true);
         Spawner<MenuSpawner_ControlInputSelectionModal>(canvas, templates, typeof(Menu_ControlInputSelectionModal), isModal: true, setup: (s, menu) =>
         {
             Holds(menu, "devices/deviceCellTemplate", typeof(ControlMapUsbSelectionDeviceSubcell));
             Holds(menu, "usbInputs/inputCellTemplate", typeof(ControlMapUsbSelectionInputSubcell));
+            Holds(menu, "usbInputs/inputCellParentTemplate", typeof(ControlMapUsbSelectionInputSubcell));
             Holds(menu, "microphones/microphoneCellTemplate", typeof(ControlMapSelectionMicrophoneSubcell));
         });
         Spawner<MenuSpawner_MediaSelectModal>(canvas, templates, typeof(Menu_MediaSelectModal), isModal: true,
             setup: (s, menu) => menu.transform.Find("template").gameObject.AddComponent<Button>());
-        Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true);
+        // The frame rates are listed in StandardFrameRate order, the channels as the LTC source
+        // numbers them.
+        Spawner<MenuSpawner_ExternalTimeSettings>(canvas, templates, typeof(UIMenu_ExternalTimeSettings), isModal: true, setup: (s, menu) =>
+        {
+            menu.transform.Find("frameRateDropdown").GetComponent<TMP_Dropdown>().AddOptions(Enum.GetValues<StandardFrameRate>().Select(r => ((FrameRate)r).AsFloat() + " FPS").ToList());
+            menu.transform.Find("channelDropdown").GetComponent<TMP_Dropdown>().AddOptions(new List<string> { "0", "1" });
+        });
         // The type stage holds a cell for each connection type.
         Spawner<MenuSpawner_DriverConnectionModal>(canvas, templates, typeof(DriverConnectionTypeModal), isModal: true, setup: (s, menu) =>
             SetSerialized(menu.GetComponentInChildren<DriverConnectionTypeModal_TypeStage>(true), "cells", Enum.GetValues<DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType>().Select(type =>
@@ -277,6 +312,16 @@ public class StudioSceneStart : SceneStart, IEventResponder
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
+        }
+        // The hardware menu's views sit in their tabs' groups, so a hidden tab's views (their upload
+        // views too) are disabled.
+        foreach (HardwareMenu hardware in templates.GetComponentsInChildren<HardwareMenu>(true))
+        {
+            foreach ((string view, string group) in new[] { ("statusMenu", "statusGroup"), ("portsList", "configureGroup"), ("driversList", "configureGroup"),
+                ("driverDetails", "configureGroup"), ("driverLogMenu", "logGroup") })
+            {
+                hardware.transform.Find(view).SetParent(hardware.transform.Find(group), false);
+            }
         }
     }
 
@@ -328,6 +373,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
             }
         }
         Component graph = Part(menu.transform.Find("graphParent").gameObject, "graphView", typeof(AnimationKeyframesView_Graph), panel, tracks, time, colors);
+        // The graph's markers of movement 0 and 1 sit at the bottom and the top of its y container.
+        Rect yRange = ((RectTransform)graph.transform.Find("yContainter")).rect;
+        graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
+        graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
         SetSerialized(panel, "dopeView", dope);
         SetSerialized(panel, "graphView", graph);
