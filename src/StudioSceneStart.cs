@@ -161,6 +161,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             }
         });
         Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
+        // The bottom drawer sizes itself to the bottom panel it holds and hides the panel it gives up.
+        Create<TabContents>("TabContents", t =>
+        {
+            SetSerialized(t, "layout", t.gameObject.AddComponent<LayoutElement>());
+            SetSerialized(t, "canvasRT", canvas);
+        }, canvas);
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));
         Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
@@ -345,7 +351,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
     /// </summary>
     private static CameraControl CreateCameraRig()
     {
-        CanvasScaleAdjuster scaleAdjuster = Create<CanvasScaleAdjuster>("Canvas", a => a.canvasScaler = a.GetComponent<CanvasScaler>());
+        // The canvas's rect covers the screen.
+        CanvasScaleAdjuster scaleAdjuster = Create<CanvasScaleAdjuster>("Canvas", a =>
+        {
+            a.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+            a.canvasScaler = a.GetComponent<CanvasScaler>();
+        });
         GameObject target = new GameObject("Camera Target");
         return Create<CameraControl>("Main Camera", c =>
         {

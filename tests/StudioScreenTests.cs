@@ -56,7 +56,9 @@ public class StudioScreenTests : SceneTest
         Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
         Assert.Contains(Menu<HierarchyPanelSpawner, HierarchyPanel>().GetComponentsInChildren<HierarchyCellItemView>(), c => c.itemNameLabel.text == servo.Name);
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
+        // The synchronization panel is up until the servo's driver, not connected, next changes status.
+        Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor();
+        Assert.True(Spawner<MotorSynchronizationPanelSpawner>().IsShown);
         Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
         ArticulationJoint joint = new ArticulationJoint();
         Opens<JointOffsetsPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = joint } }, false, joint));
