@@ -275,6 +275,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
         {
             SetSerialized(cell, "nameTextColors", new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta });
         }
+        // The driver details switch drivers halfway through their refresh clip, whose "refresh"
+        // event the relay beside the Animation passes up to them.
+        foreach (HardwareMenuDriverDetails details in templates.GetComponentsInChildren<HardwareMenuDriverDetails>(true))
+        {
+            Animation refresh = details.transform.Find("refreshAnimation").GetComponent<Animation>();
+            refresh.clip = new AnimationClip { name = "refresh", legacy = true };
+            refresh.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SendAnimationEvent", stringParameter = "refresh" });
+            refresh.gameObject.AddComponent<JalveVio.Core.CoreAnimation.AnimationEventSenderLegacy>();
+        }
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;

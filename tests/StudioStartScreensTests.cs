@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
 using UnityEngine;
 using Xunit;
@@ -24,5 +26,19 @@ public class StudioStartScreensTests : JointRig
 
         Assert.False(Spawner<MotorConfigurationPanelSpawner>().IsShown);
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void PickingASecondDriverShowsItsNameInTheDetails()
+    {
+        SerialCommsManager.Instance.CreateController("Second Driver");
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = (HardwareMenu)Spawner<HardwareMenuSpawner>().GetClone();
+
+        menu.GetComponentsInChildren<HardwareMenuDriverCell>().Last().HandleClick();
+        EngineLoop.RunFrames(40);
+
+        Assert.Equal("Second Driver", menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text);
     }
 }

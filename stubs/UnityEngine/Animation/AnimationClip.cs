@@ -1,11 +1,25 @@
-// Stand-in for the Unity engine: a recorded animation asset (its length and loop setting; no curves are played).
+// Stand-in for the Unity engine: a recorded animation asset (its length, loop setting and events; no curves are played).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class AnimationClip : Object
     {
+        private readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
+
         public float frameRate = 60f;
         public bool legacy;
         public WrapMode wrapMode = WrapMode.Default;
         public float length { get; set; } = 1f;
+
+        public AnimationEvent[] events
+        {
+            get { return eventList.ToArray(); }
+        }
+
+        public void AddEvent(AnimationEvent animationEvent)
+        {
+            eventList.Add(animationEvent);
+        }
     }
 }

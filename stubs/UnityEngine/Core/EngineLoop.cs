@@ -182,17 +182,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls the parameterless method of that name on the object if it has one (a coroutine Start is started).</summary>
-        internal static void SendMessage(Object target, string message)
+        /// <summary>Calls the method of that name taking the given arguments on the object if it has one (a coroutine Start is started).</summary>
+        internal static void SendMessage(Object target, string message, params object[] arguments)
         {
-            MethodInfo method = FindMethod(target.GetType(), message, 0);
+            MethodInfo method = FindMethod(target.GetType(), message, arguments.Length);
             if (method == null)
             {
                 return;
             }
             try
             {
-                object result = method.Invoke(target, null);
+                object result = method.Invoke(target, arguments.Length == 0 ? null : arguments);
                 if (result is IEnumerator routine && target is MonoBehaviour b)
                 {
                     b.StartCoroutine(routine);
