@@ -168,6 +168,14 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(t, "canvasRT", canvas);
         }, canvas);
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
+        // The file name, Open and Save of the tool bar are the scene's own, tinted with the tools panel's colours.
+        Create<ToolsFile>("ToolsFile", f =>
+        {
+            SetSerialized(f, "toolsPanel", templates.GetComponentInChildren<ToolsPanel>(true));
+            Wire(f);
+            f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
+            f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
+        }, canvas);
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel));
         Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
