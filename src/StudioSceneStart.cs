@@ -444,21 +444,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
 
     public void HandleEvent(BaseEvent baseEvent)
     {
+        // Each line, its level written in it, is a plain console line: the crash panel opens only
+        // for the errors the engine reports.
         if (baseEvent is UIEvent_LogUpdated logUpdated && LogManager.Instance.consoleLog)
         {
-            LogMessage message = logUpdated.newMessage;
-            switch (message.logLevel)
-            {
-                case CalveVan.LogLevel.Error:
-                    Debug.LogError(message.ToExportString());
-                    break;
-                case CalveVan.LogLevel.Warning:
-                    Debug.LogWarning(message.ToExportString());
-                    break;
-                default:
-                    Debug.Log(message.ToExportString());
-                    break;
-            }
+            Debug.Log(logUpdated.newMessage.ToExportString());
         }
     }
 

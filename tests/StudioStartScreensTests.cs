@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using CalveVan;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
 using Xunit;
@@ -40,5 +42,25 @@ public class StudioStartScreensTests : JointRig
         EngineLoop.RunFrames(40);
 
         Assert.Equal("Second Driver", menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text);
+    }
+
+    [Fact]
+    public void ADriverErrorLogsWithoutTheCrashPanel()
+    {
+        Servo servo = Spawn(new Servo());
+        SerialController driver = SerialCommsManager.Instance.GetDefaultController();
+        EventsManager.Instance.SendEvent(new UIEvent_ShowDriverConnectionTypeModal(driver));
+        EngineLoop.RunFrames(2);
+        ((DriverConnectionTypeModal)Spawner<MenuSpawner_DriverConnectionModal>().GetClone()).GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
+        // A port number out of range, as typed in the driver's port field.
+        ((SerialCommunicationType_Networked_MetaData)SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = 70000;
+        servo.SetLive(true);
+
+        Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
+        EngineLoop.RunFrames(2);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
+        SerialCommsManager.Instance.SetLive(false);
+        RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
     }
 }
