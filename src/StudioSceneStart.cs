@@ -83,7 +83,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Create<SaveMonoBehaviour>("SaveMonoBehaviour");
         Create<DeleteBlockerHack>("DeleteBlockerHack");
-        Create<TutorialManager>("TutorialManager");
+        Create<TutorialManager>("TutorialManager", t => t.StudioTutorialSequences.Add(CreateTutorial()));
         Create<ResolutionManager>("ResolutionManager");
         Create<CanvasScaleManager>("CanvasScaleManager");
         Create<TooltipManager>("TooltipManager", t => Wire(t), cameraControl.canvasScaleAdjuster.transform);
@@ -360,6 +360,27 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 template.gameObject.SetActive(false);
             }
         }
+    }
+
+    /// <summary>
+    /// The studio's tutorial the help modal lists: its name, completion key, starting mode and two
+    /// steps of text.
+    /// </summary>
+    private static TutorialSequence CreateTutorial()
+    {
+        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
+        tutorial.sequenceName = "Getting Started";
+        tutorial.sequenceCompletionKey = "StudioGettingStarted";
+        tutorial.startingMode = EventsDispatcherManager.Mode.Configure;
+        foreach ((string header, string body) in new[] { ("Add a part", "Click Create in the part list and pick a part to add it to your project."),
+            ("Animate it", "Open the Animate tab and move your part to key its movement on the timeline.") })
+        {
+            TutorialSequenceStep step = ScriptableObject.CreateInstance<TutorialSequenceStep>();
+            step.Header = header;
+            step.Body = body;
+            tutorial.steps.Add(step);
+        }
+        return tutorial;
     }
 
     /// <summary>

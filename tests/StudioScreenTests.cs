@@ -77,10 +77,7 @@ public class StudioScreenTests : SceneTest
         Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
-        // The help modal lists the scene's tutorials; a cell starts its tutorial.
-        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
-        tutorial.steps.Add(new TutorialSequenceStep());
-        TutorialManager.Instance.StudioTutorialSequences.Add(tutorial);
+        // The help modal lists the scene's tutorial; its cell starts it.
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
         Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
