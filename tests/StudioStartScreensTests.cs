@@ -5,28 +5,22 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.UI;
 using UnityEngine;
 using Xunit;
 
 public class StudioStartScreensTests : JointRig
 {
-    private static T Spawner<T>() where T : BaseMenuSpawner
-    {
-        return Object.FindObjectOfType<T>();
-    }
-
     [Fact]
     public void ABottomPanelHidesOnDeselect()
     {
         Spawn(new Servo());
-        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
+        Assert.True(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
 
         // A click on empty space selects nothing.
         StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable>());
         EngineLoop.RunFrames(30);
 
-        Assert.False(Spawner<MotorConfigurationPanelSpawner>().IsShown);
+        Assert.False(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
         Assert.Null(EngineLoop.LastException);
     }
 
@@ -36,7 +30,7 @@ public class StudioStartScreensTests : JointRig
         SerialCommsManager.Instance.CreateController("Second Driver");
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
         EngineLoop.RunFrames(2);
-        HardwareMenu menu = (HardwareMenu)Spawner<HardwareMenuSpawner>().GetClone();
+        HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
 
         menu.GetComponentsInChildren<HardwareMenuDriverCell>().Last().HandleClick();
         EngineLoop.RunFrames(40);
@@ -51,7 +45,7 @@ public class StudioStartScreensTests : JointRig
         SerialController driver = SerialCommsManager.Instance.GetDefaultController();
         EventsManager.Instance.SendEvent(new UIEvent_ShowDriverConnectionTypeModal(driver));
         EngineLoop.RunFrames(2);
-        ((DriverConnectionTypeModal)Spawner<MenuSpawner_DriverConnectionModal>().GetClone()).GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+        ((DriverConnectionTypeModal)Object.FindObjectOfType<MenuSpawner_DriverConnectionModal>().GetClone()).GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
             .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
         // A port number out of range, as typed in the driver's port field.
         ((SerialCommunicationType_Networked_MetaData)SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = 70000;
@@ -59,7 +53,7 @@ public class StudioStartScreensTests : JointRig
 
         Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
         EngineLoop.RunFrames(2);
-        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
+        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
         SerialCommsManager.Instance.SetLive(false);
         RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
     }
