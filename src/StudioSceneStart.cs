@@ -83,7 +83,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         Create<SaveMonoBehaviour>("SaveMonoBehaviour");
         Create<DeleteBlockerHack>("DeleteBlockerHack");
-        Create<TutorialManager>("TutorialManager");
+        Create<TutorialManager>("TutorialManager", t => t.StudioTutorialSequences.Add(CreateTutorial()));
         Create<ResolutionManager>("ResolutionManager");
         Create<CanvasScaleManager>("CanvasScaleManager");
         Create<TooltipManager>("TooltipManager", t => Wire(t), cameraControl.canvasScaleAdjuster.transform);
@@ -169,7 +169,21 @@ public class StudioSceneStart : SceneStart, IEventResponder
             }
         });
         Spawner<SoloModeTabSpawner>(canvas, templates, typeof(SoloModeTab));
+        // The bottom drawer sizes itself to the bottom panel it holds and hides the panel it gives up.
+        Create<TabContents>("TabContents", t =>
+        {
+            SetSerialized(t, "layout", t.gameObject.AddComponent<LayoutElement>());
+            SetSerialized(t, "canvasRT", canvas);
+        }, canvas);
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
+        // The file name, Open and Save of the tool bar are the scene's own, tinted with the tools panel's colours.
+        Create<ToolsFile>("ToolsFile", f =>
+        {
+            SetSerialized(f, "toolsPanel", templates.GetComponentInChildren<ToolsPanel>(true));
+            Wire(f);
+            f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
+            f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
+        }, canvas);
         // Each handle, for motors and for steppers, edits its own signal.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
@@ -309,6 +323,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
         {
             SetSerialized(cell, "nameTextColors", new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta });
         }
+        // The driver details switch drivers halfway through their refresh clip, whose "refresh"
+        // event the relay beside the Animation passes up to them.
+        foreach (HardwareMenuDriverDetails details in templates.GetComponentsInChildren<HardwareMenuDriverDetails>(true))
+        {
+            Animation refresh = details.transform.Find("refreshAnimation").GetComponent<Animation>();
+            refresh.clip = new AnimationClip { name = "refresh", legacy = true };
+            refresh.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SendAnimationEvent", stringParameter = "refresh" });
+            refresh.gameObject.AddComponent<JalveVio.Core.CoreAnimation.AnimationEventSenderLegacy>();
+        }
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
@@ -394,12 +417,38 @@ public class StudioSceneStart : SceneStart, IEventResponder
     }
 
     /// <summary>
+    /// The studio's tutorial the help modal lists: its name, completion key, starting mode and two
+    /// steps of text.
+    /// </summary>
+    private static TutorialSequence CreateTutorial()
+    {
+        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
+        tutorial.sequenceName = "Getting Started";
+        tutorial.sequenceCompletionKey = "StudioGettingStarted";
+        tutorial.startingMode = EventsDispatcherManager.Mode.Configure;
+        foreach ((string header, string body) in new[] { ("Add a part", "Click Create in the part list and pick a part to add it to your project."),
+            ("Animate it", "Open the Animate tab and move your part to key its movement on the timeline.") })
+        {
+            TutorialSequenceStep step = ScriptableObject.CreateInstance<TutorialSequenceStep>();
+            step.Header = header;
+            step.Body = body;
+            tutorial.steps.Add(step);
+        }
+        return tutorial;
+    }
+
+    /// <summary>
     /// The main camera with the orbit control, its target, the simulation camera and the canvas
     /// scale the scene gizmo is sized by.
     /// </summary>
     private static CameraControl CreateCameraRig()
     {
-        CanvasScaleAdjuster scaleAdjuster = Create<CanvasScaleAdjuster>("Canvas", a => a.canvasScaler = a.GetComponent<CanvasScaler>());
+        // The canvas's rect covers the screen.
+        CanvasScaleAdjuster scaleAdjuster = Create<CanvasScaleAdjuster>("Canvas", a =>
+        {
+            a.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+            a.canvasScaler = a.GetComponent<CanvasScaler>();
+        });
         GameObject target = new GameObject("Camera Target");
         return Create<CameraControl>("Main Camera", c =>
         {
@@ -470,21 +519,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
 
     public void HandleEvent(BaseEvent baseEvent)
     {
+        // Each line, its level written in it, is a plain console line: the crash panel opens only
+        // for the errors the engine reports.
         if (baseEvent is UIEvent_LogUpdated logUpdated && LogManager.Instance.consoleLog)
         {
-            LogMessage message = logUpdated.newMessage;
-            switch (message.logLevel)
-            {
-                case CalveVan.LogLevel.Error:
-                    Debug.LogError(message.ToExportString());
-                    break;
-                case CalveVan.LogLevel.Warning:
-                    Debug.LogWarning(message.ToExportString());
-                    break;
-                default:
-                    Debug.Log(message.ToExportString());
-                    break;
-            }
+            Debug.Log(logUpdated.newMessage.ToExportString());
         }
     }
 

@@ -56,7 +56,9 @@ public class StudioScreenTests : SceneTest
         Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
         Assert.Contains(Menu<HierarchyPanelSpawner, HierarchyPanel>().GetComponentsInChildren<HierarchyCellItemView>(), c => c.itemNameLabel.text == servo.Name);
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        Opens<MotorSynchronizationPanelSpawner>(() => Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor());
+        // The synchronization panel is up until the servo's driver, not connected, next changes status.
+        Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor();
+        Assert.True(Spawner<MotorSynchronizationPanelSpawner>().IsShown);
         Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
         ArticulationJoint joint = new ArticulationJoint();
         Opens<JointOffsetsPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = joint } }, false, joint));
@@ -75,10 +77,7 @@ public class StudioScreenTests : SceneTest
         Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
-        // The help modal lists the scene's tutorials; a cell starts its tutorial.
-        TutorialSequence tutorial = ScriptableObject.CreateInstance<TutorialSequence>();
-        tutorial.steps.Add(new TutorialSequenceStep());
-        TutorialManager.Instance.StudioTutorialSequences.Add(tutorial);
+        // The help modal lists the scene's tutorial; its cell starts it.
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
         Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using CalveVan;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using Xunit;
+
+public class StudioStartScreensTests : JointRig
+{
+    [Fact]
+    public void ABottomPanelHidesOnDeselect()
+    {
+        Spawn(new Servo());
+        Assert.True(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
+
+        // A click on empty space selects nothing.
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable>());
+        EngineLoop.RunFrames(30);
+
+        Assert.False(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void PickingASecondDriverShowsItsNameInTheDetails()
+    {
+        SerialCommsManager.Instance.CreateController("Second Driver");
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
+
+        menu.GetComponentsInChildren<HardwareMenuDriverCell>().Last().HandleClick();
+        EngineLoop.RunFrames(40);
+
+        Assert.Equal("Second Driver", menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text);
+    }
+
+    [Fact]
+    public void ADriverErrorLogsWithoutTheCrashPanel()
+    {
+        Servo servo = Spawn(new Servo());
+        SerialController driver = SerialCommsManager.Instance.GetDefaultController();
+        EventsManager.Instance.SendEvent(new UIEvent_ShowDriverConnectionTypeModal(driver));
+        EngineLoop.RunFrames(2);
+        ((DriverConnectionTypeModal)Object.FindObjectOfType<MenuSpawner_DriverConnectionModal>().GetClone()).GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
+        // A port number out of range, as typed in the driver's port field.
+        ((SerialCommunicationType_Networked_MetaData)SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = 70000;
+        servo.SetLive(true);
+
+        Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
+        EngineLoop.RunFrames(2);
+        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+        SerialCommsManager.Instance.SetLive(false);
+        RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
+    }
+}
