@@ -27,15 +27,23 @@ public class StudioStartScreensTests : JointRig
     [Fact]
     public void PickingASecondDriverShowsItsNameInTheDetails()
     {
-        SerialCommsManager.Instance.CreateController("Second Driver");
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
         EngineLoop.RunFrames(2);
         HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
-
-        menu.GetComponentsInChildren<HardwareMenuDriverCell>().Last().HandleClick();
+        menu.SetConfigure();
+        // The add button selects the new driver; a click on the first row goes back to it.
+        menu.CreateController();
         EngineLoop.RunFrames(40);
+        Assert.Equal("New Driver", DetailsName(menu));
 
-        Assert.Equal("Second Driver", menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text);
+        menu.GetComponentsInChildren<HardwareMenuDriverCell>().First().HandleClick();
+        EngineLoop.RunFrames(40);
+        Assert.Equal("Default Driver", DetailsName(menu));
+    }
+
+    private static string DetailsName(HardwareMenu menu)
+    {
+        return menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text;
     }
 
     [Fact]
