@@ -31,6 +31,9 @@ public class DimensionalAnimationTrack : BotAnimationTrack
         {
             AddNewDimensionalTrack();
         }
+        // Built now, so a later lazy build (on saving or trimming) can't rebuild the dimensions
+        // from their unsaved key lists.
+        RebuildKeyframeLookup(false);
     }
 
     /// <summary>
