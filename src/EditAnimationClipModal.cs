@@ -202,7 +202,7 @@ public class EditAnimationClipModal : BaseMenu {
 
     public void Submit() {
         if (isCreateNew) {
-            editingClip.name = tempName;
+            editingClip = new BotAnimationClip(editingClip.FPS, desiredFrameCount, tempName);
             AnimationManager.Instance.AddAnimationClip(editingClip);
 
             StudioUndo.Instance.RegisterCommandState(new AnimatonClipCreatedCommandState(editingClip));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -18,5 +19,31 @@ public class AnimationFilesInputTests : JointRig
 
         BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(caster);
         Assert.Equal(Color.red, ColorDriverTargetUtil.DimensionalTargetToColor(track.GetDriverTarget(0) as DimensionalMovementDriverTarget));
+    }
+
+    /// <summary>
+    /// Types the text into the field as a user does: focus, text, focus left, a frame each.
+    /// </summary>
+    private static void Type(TMP_InputField field, string text)
+    {
+        field.ActivateInputField();
+        EngineLoop.RunFrames(1);
+        field.text = text;
+        EngineLoop.RunFrames(1);
+        field.DeactivateInputField();
+        EngineLoop.RunFrames(1);
+    }
+
+    [Fact]
+    public void ANewClipTakesItsTypedLength()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ((AnimationsMenu)Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleCreateClicked();
+        EngineLoop.RunFrames(2);
+        EditAnimationClipModal modal = (EditAnimationClipModal)Object.FindObjectOfType<EditAnimationClipModalSpawner>().GetClone();
+        Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "75");
+        modal.Submit();
+
+        Assert.Equal(75000, AnimationManager.Instance.selectedAnimationClip.DurationInMS);
     }
 }
