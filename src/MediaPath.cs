@@ -145,7 +145,7 @@ public class MediaPath
     /// </summary>
     public override bool Equals(object obj)
     {
-        return obj is MediaPath other && absolutePath == other.absolutePath && assetBundlePath == other.assetBundlePath;
+        return obj is MediaPath other && Path.GetFullPath(absolutePath) == Path.GetFullPath(other.absolutePath) && assetBundlePath == other.assetBundlePath;
     }
 
     /// <summary>

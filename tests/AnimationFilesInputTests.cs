@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -45,5 +46,23 @@ public class AnimationFilesInputTests : JointRig
         modal.Submit();
 
         Assert.Equal(75000, AnimationManager.Instance.selectedAnimationClip.DurationInMS);
+    }
+
+    [Fact]
+    public void TheSameMediaSpelledTwoWaysImportsOnce()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+        EngineLoop.RunFrames(2);
+        string media = Directory.CreateDirectory(Path.Combine(dataFolder, "media")).FullName;
+        AudioClipWavGenerator.Save(Path.Combine(media, "stereo.wav"), AudioClip.Create("stereo", 800, 2, 8000, false));
+        MediaMenu menu = (MediaMenu)Object.FindObjectOfType<MediaMenuSpawner>().GetClone();
+        foreach (string spelling in new[] { Path.Combine(media, "stereo.wav"), Path.Combine(media, ".", "stereo.wav") })
+        {
+            Crosstales.FB.FileBrowser.NextAnswer = spelling;
+            menu.AddMedia();
+            EngineLoop.RunFrames(3);
+        }
+
+        Assert.Single(MediaManager.Instance.mediaEffectors);
     }
 }
