@@ -53,7 +53,8 @@ namespace BottangoLegacy.V13toV14
                     portConnection.Add("portStrategy", (bool)useExactPath ? "Select" : "Search");
                     usbMetaData.Remove("UseExactPath");
                 }
-                if (portConnection.Count > 2)
+                // A driver saved without the old fields gets the default port settings.
+                if (usbMetaData["portConnectionMetaData"] == null)
                 {
                     usbMetaData.Add("portConnectionMetaData", portConnection);
                 }
