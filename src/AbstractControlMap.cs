@@ -276,7 +276,8 @@ public abstract class AbstractControlMap : ILiveControlMap
 
         if (allConnected)
         {
-            if (controlAxis == null)
+            bool newAxis = controlAxis == null;
+            if (newAxis)
             {
                 // The event is sent only when an axis is newly made, not on every update while
                 // connected.
@@ -286,9 +287,15 @@ public abstract class AbstractControlMap : ILiveControlMap
                     );
             }
             
-            foreach (var inputProvider in inputProviders)
+            // A new axis enables every slot, later rechecks only the slots whose connection
+            // changed, so a provider whose device did not change keeps its value.
+            for (int i = 0; i < inputProviders.Count; i++)
             {
-                inputProvider.Enable();
+                if (newAxis || cachedConnectedStates[i] != BindingConnected(i))
+                {
+                    cachedConnectedStates[i] = BindingConnected(i);
+                    inputProviders[i].Enable();
+                }
             }
         }
         else

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -83,5 +85,36 @@ public class AnimationFilesInputTests : JointRig
         SerialControllerMetaData driver = SerialCommsManager.Instance.GetMetaDataForController(Assert.Single(SerialCommsManager.Instance.GetAllControllers()));
         Assert.Equal(115200, driver.communicationTypeMetaData.portConnectionMetaData.BaudRate);
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void ARestValueIsHeldAcrossDriverStatusEvents()
+    {
+        Servo servo = Spawn(new Servo());
+        // New scheme, add control, pick the servo, the input modal's API choice, Done.
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        ControlScheme scheme = manager.CreateNewControlScheme();
+        manager.SetActiveControlScheme(scheme);
+        manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        ((Menu_ControlInputSelectionModal)Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone()).OnRestAPI();
+        EngineLoop.RunFrames(60);
+        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
+        EngineLoop.RunFrames(30);
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        ProjectDefaults.Instance.defaults.apiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        APIManager.Instance.StartServer();
+        manager.Practice();
+
+        // What a POST to /LiveControl/Input/ runs, then the next status event of the default
+        // driver, which searches for its port.
+        new ControlInputChangeRequest("myIdentifier", 0.75f).Excecute();
+        Assert.True(RunPacedUntil(() => Movement(servo) > 0.749f, 15, 200));
+        UIEvent_ControllerStatusChanged status = EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>();
+        Assert.True(RunPacedUntil(() => EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>() != status, 15, 200));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0.75f, Movement(servo));
     }
 }
