@@ -2,11 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using CalveVan;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -16,9 +12,6 @@ using UnityEngine;
 /// The local HTTP API. Listens on 127.0.0.1 at the project's API port. The listener thread only
 /// queues requests: Update hands each to the handler for its path on the main thread (handlers
 /// reply at once, reading the program's state), then runs the actions the handlers returned.
-/// The API port itself is a plain socket that hands each connection on to the listener, on a free
-/// loopback port, adding the zero length that a body-less PUT or POST leaves out (the listener
-/// would refuse such a request with 411 before the program sees it).
 /// </summary>
 public class APIManager : MonoBehaviour
 {
@@ -56,7 +49,6 @@ public class APIManager : MonoBehaviour
     private readonly Queue<IAPIRequestAction> pendingActions = new Queue<IAPIRequestAction>();
     private HttpListener listener;
     private Thread listenerThread;
-    private TcpListener front;
 
     public bool ServerLive => listener != null && listener.IsListening;
 
@@ -77,28 +69,18 @@ public class APIManager : MonoBehaviour
         }
         int port = ProjectDefaults.Instance.defaults.apiPort;
         HttpListener newListener = new HttpListener();
-        TcpListener newFront = null;
         try
         {
-            newFront = new TcpListener(IPAddress.Loopback, port);
-            newFront.Start();
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int listenerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            newListener.Prefixes.Add("http://127.0.0.1:" + listenerPort + "/");
+            newListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             newListener.Start();
-            new Thread(() => Accept(newFront, listenerPort)) { IsBackground = true, Name = "API port" }.Start();
         }
         catch (Exception e)
         {
             Utils.Log("Unable to start API server on port " + port + ": " + e.Message, LogLevel.Error);
             newListener.Close();
-            newFront?.Stop();
             return;
         }
         listener = newListener;
-        front = newFront;
         Port = port;
         listenerThread = new Thread(() => Listen(newListener)) { IsBackground = true, Name = "API server" };
         listenerThread.Start();
@@ -117,7 +99,6 @@ public class APIManager : MonoBehaviour
         listenerThread = null;
         try
         {
-            front.Stop();
             oldListener.Close();
         }
         catch (Exception e)
@@ -149,56 +130,6 @@ public class APIManager : MonoBehaviour
                 return;
             }
             pendingRequests.Enqueue(context);
-        }
-    }
-
-    private static void Accept(TcpListener activeFront, int listenerPort)
-    {
-        while (true)
-        {
-            TcpClient client;
-            try
-            {
-                client = activeFront.AcceptTcpClient();
-            }
-            catch (Exception)
-            {
-                // Stopping the socket ends the wait with an exception.
-                return;
-            }
-            Task.Run(() => Relay(client, listenerPort));
-        }
-    }
-
-    private static async Task Relay(TcpClient client, int listenerPort)
-    {
-        using (client)
-        using (TcpClient inner = new TcpClient())
-        {
-            try
-            {
-                await inner.ConnectAsync(IPAddress.Loopback, listenerPort);
-                NetworkStream from = client.GetStream();
-                NetworkStream to = inner.GetStream();
-                // The request head, up to its blank line.
-                StringBuilder head = new StringBuilder();
-                byte[] one = new byte[1];
-                while (!head.ToString().EndsWith("\r\n\r\n") && await from.ReadAsync(one, 0, 1) == 1)
-                {
-                    head.Append((char)one[0]);
-                }
-                if (!Regex.IsMatch(head.ToString(), "^(content-length|transfer-encoding):", RegexOptions.IgnoreCase | RegexOptions.Multiline))
-                {
-                    head.Insert(Math.Max(0, head.Length - 2), "Content-Length: 0\r\n");
-                }
-                byte[] bytes = Encoding.Latin1.GetBytes(head.ToString());
-                await to.WriteAsync(bytes, 0, bytes.Length);
-                await Task.WhenAny(from.CopyToAsync(to), to.CopyToAsync(from));
-            }
-            catch (Exception)
-            {
-                // A client that went away has nobody left to answer.
-            }
         }
     }
 

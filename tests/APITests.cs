@@ -71,7 +71,7 @@ public class APITests : SceneTest
         Assert.Equal(0.75f, ((MovementDriverTarget)map.GetTarget()).targetMovement);
 
         Assert.True(SerialCommsManager.Instance.live);
-        Assert.Equal(202, Send("PUT", "/Stop/").code);
+        Assert.Equal(202, Send("PUT", "/Stop/", "").code);
         Assert.False(SerialCommsManager.Instance.live);
         Assert.Equal(404, Send("GET", "/Nothing/").code);
     }
