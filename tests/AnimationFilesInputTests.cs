@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class AnimationFilesInputTests : JointRig
+{
+    [Fact]
+    public void AnAutosaveKeepsAColourKey()
+    {
+        ColorEventCaster caster = Spawn(new ColorEventCaster());
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { ColorDriverTargetUtil.ColorToDimensionalTarget(Color.red, caster.GetAnimatableDriver()) }));
+        // Past the 2 s autosave.
+        EngineLoop.RunFrames(150);
+
+        BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(caster);
+        Assert.Equal(Color.red, ColorDriverTargetUtil.DimensionalTargetToColor(track.GetDriverTarget(0) as DimensionalMovementDriverTarget));
+    }
+
+    /// <summary>
+    /// Types the text into the field as a user does: focus, text, focus left, a frame each.
+    /// </summary>
+    private static void Type(TMP_InputField field, string text)
+    {
+        field.ActivateInputField();
+        EngineLoop.RunFrames(1);
+        field.text = text;
+        EngineLoop.RunFrames(1);
+        field.DeactivateInputField();
+        EngineLoop.RunFrames(1);
+    }
+
+    [Fact]
+    public void ANewClipTakesItsTypedLength()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ((AnimationsMenu)Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleCreateClicked();
+        EngineLoop.RunFrames(2);
+        EditAnimationClipModal modal = (EditAnimationClipModal)Object.FindObjectOfType<EditAnimationClipModalSpawner>().GetClone();
+        Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "75");
+        modal.Submit();
+
+        Assert.Equal(75000, AnimationManager.Instance.selectedAnimationClip.DurationInMS);
+    }
+
+    [Fact]
+    public void TheSameMediaSpelledTwoWaysImportsOnce()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+        EngineLoop.RunFrames(2);
+        string media = Directory.CreateDirectory(Path.Combine(dataFolder, "media")).FullName;
+        AudioClipWavGenerator.Save(Path.Combine(media, "stereo.wav"), AudioClip.Create("stereo", 800, 2, 8000, false));
+        MediaMenu menu = (MediaMenu)Object.FindObjectOfType<MediaMenuSpawner>().GetClone();
+        foreach (string spelling in new[] { Path.Combine(media, "stereo.wav"), Path.Combine(media, ".", "stereo.wav") })
+        {
+            Crosstales.FB.FileBrowser.NextAnswer = spelling;
+            menu.AddMedia();
+            EngineLoop.RunFrames(3);
+        }
+
+        Assert.Single(MediaManager.Instance.mediaEffectors);
+    }
+
+    [Fact]
+    public void AVersion9USBDriverWithoutPortFieldsOpensWithDefaultPortSettings()
+    {
+        string file = Path.Combine(dataFolder, "Jaw.btngo");
+        File.WriteAllText(file, @"{""$id"":""1"",""$type"":""ProjectHolder, Assembly-CSharp"",""saveVersion"":""9"",
+            ""serialControllerMetaDatas"":{""$id"":""2"",""$type"":""System.Collections.Generic.List`1[[SerialControllerMetaData, Assembly-CSharp]], mscorlib"",""$values"":[
+                {""$id"":""3"",""$type"":""SerialControllerMetaData, Assembly-CSharp"",""Name"":""Jaw Driver"",""communicationType"":""Serial""}]}}");
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        StudioSaveLoad.OpenAProject();
+        // The hardware tab draws the driver's port settings.
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        EngineLoop.RunFrames(30);
+
+        SerialControllerMetaData driver = SerialCommsManager.Instance.GetMetaDataForController(Assert.Single(SerialCommsManager.Instance.GetAllControllers()));
+        Assert.Equal(115200, driver.communicationTypeMetaData.portConnectionMetaData.BaudRate);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void ARestValueIsHeldAcrossDriverStatusEvents()
+    {
+        Servo servo = Spawn(new Servo());
+        // New scheme, add control, pick the servo, the input modal's API choice, Done.
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        ControlScheme scheme = manager.CreateNewControlScheme();
+        manager.SetActiveControlScheme(scheme);
+        manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        ((Menu_ControlInputSelectionModal)Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone()).OnRestAPI();
+        EngineLoop.RunFrames(60);
+        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
+        EngineLoop.RunFrames(30);
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        ProjectDefaults.Instance.defaults.apiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        APIManager.Instance.StartServer();
+        manager.Practice();
+
+        // What a POST to /LiveControl/Input/ runs, then the next status event of the default
+        // driver, which searches for its port.
+        new ControlInputChangeRequest("myIdentifier", 0.75f).Excecute();
+        Assert.True(RunPacedUntil(() => Movement(servo) > 0.749f, 15, 200));
+        UIEvent_ControllerStatusChanged status = EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>();
+        Assert.True(RunPacedUntil(() => EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>() != status, 15, 200));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0.75f, Movement(servo));
+    }
+}
