@@ -91,7 +91,7 @@ public class CommandIntent_DeregisterEffector : AbstractBaseCommandIntent
                 var dynConfig = hardwareConfiguration as DynamixelHardwareConfiguration;
                 // Dynamixel gives no reply, so the command is marked received as soon as it is
                 // sent.
-                command = new ExecutableCommand_Dynamixel(NAME, this, dynConfig.Id, dynConfig.Protocol, dynConfig.ControlTable.torque, dynConfig.ControlTable.torqueDataLength, 00);
+                command = new ExecutableCommand_Dynamixel(NAME, this, dynConfig.Id, dynConfig.Protocol, dynConfig.ControlTable.torque, dynConfig.ControlTable.torqueDataLength, 00) { statusReturnLevelAddress = dynConfig.ControlTable.statusReturnLevel };
                 txComplete = true;
                 rxComplete = true;
                 break;

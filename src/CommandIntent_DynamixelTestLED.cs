@@ -19,6 +19,6 @@ public class CommandIntent_DynamixelTestLED : AbstractBaseDynamixelOnlyCommandIn
     {
         txComplete = true;
         // Writes 1 or 0 to the LED register of the configured servo; sent once.
-        return new ExecutableCommand_Dynamixel(NAME, this, hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.led, hardwareConfiguration.ControlTable.ledDataLength, on ? (uint)1 : (uint)0);
+        return new ExecutableCommand_Dynamixel(NAME, this, hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.led, hardwareConfiguration.ControlTable.ledDataLength, on ? (uint)1 : (uint)0) { statusReturnLevelAddress = hardwareConfiguration.ControlTable.statusReturnLevel };
     }
 }

@@ -48,7 +48,7 @@ public class CommandIntent_PollPosition :
                         // Each entry is expected to be a DynamixelHardwareConfiguration. Any other
                         // type becomes null and throws on config.Id.
                         DynamixelHardwareConfiguration config = hardware as DynamixelHardwareConfiguration;
-                        IExecutableCommand drive = new ExecutableCommand_Dynamixel(NAME, this, config.Id, config.Protocol, config.ControlTable.presentPosition, config.ControlTable.presentPositonDataLength);
+                        IExecutableCommand drive = new ExecutableCommand_Dynamixel(NAME, this, config.Id, config.Protocol, config.ControlTable.presentPosition, config.ControlTable.presentPositonDataLength) { statusReturnLevelAddress = config.ControlTable.statusReturnLevel };
                         drives.AddCommand(drive);
                     }
                     txComplete = true;

@@ -34,10 +34,10 @@ public class CommandIntent_RegisterDynamixel :
         {
             commandStages = new List<IExecutableCommand>();
             commandStages.Add(new ExecutableCommand_Dynamixel(NAME, this, 
-                hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.torque, hardwareConfiguration.ControlTable.torqueDataLength, 1u));
+                hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.torque, hardwareConfiguration.ControlTable.torqueDataLength, 1u) { statusReturnLevelAddress = hardwareConfiguration.ControlTable.statusReturnLevel });
 
             commandStages.Add(new ExecutableCommand_Dynamixel(NAME, this,
-                hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.presentPosition, hardwareConfiguration.ControlTable.presentPositonDataLength));
+                hardwareConfiguration.Id, hardwareConfiguration.Protocol, hardwareConfiguration.ControlTable.presentPosition, hardwareConfiguration.ControlTable.presentPositonDataLength) { statusReturnLevelAddress = hardwareConfiguration.ControlTable.statusReturnLevel });
         }
 
         IExecutableCommand nextCommand = null;

@@ -28,6 +28,12 @@ public class DynamixelControlTable
     public ushort presentPosition;
     public ExecutableCommand_Dynamixel.DataLength presentPositonDataLength;
 
+    /// <summary>
+    /// Address of the one-byte status return level: 0 answers only a ping, 1 reads too, 2 every
+    /// instruction sent to the one servo.
+    /// </summary>
+    public ushort statusReturnLevel;
+
     public int defaultProtocol;
     public int maxGoalPosition;
 
@@ -49,6 +55,7 @@ public class DynamixelControlTable
             goalPositionDataLength = goalPositionDataLength,
             presentPosition = presentPosition,
             presentPositonDataLength = presentPositonDataLength,
+            statusReturnLevel = statusReturnLevel,
             defaultProtocol = defaultProtocol,
             maxGoalPosition = maxGoalPosition
         };

@@ -42,6 +42,9 @@ public class ExecutableCommand_Dynamixel : IExecutableCommand
 
     // bool to signal if this command is read or write. read = true, write = false
     public bool read;
+    // where the servo's control table holds its status return level, which tells the bridge
+    // the instructions that get a status packet
+    public ushort statusReturnLevelAddress;
     public CommandIntent_PassCommandToPeer PassThroughIntent => null;
     public SerialController PassThroughBridge => null;
     public SerialController PassThroughPeer => null;

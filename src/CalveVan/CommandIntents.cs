@@ -416,7 +416,7 @@ namespace CalveVan
                                 ((DynamixelHardwareConfiguration)hardwareConfiguration).ControlTable.goalPosition,
                                 ((DynamixelHardwareConfiguration)hardwareConfiguration).ControlTable
                                     .goalPositionDataLength,
-                                (uint)signal);
+                                (uint)signal) { statusReturnLevelAddress = dynamixelHW.ControlTable.statusReturnLevel };
                             lastSignalExpressedTime = timeInMS;
 
                             // Marking the shared wrapper lets the other curves paced by it see
@@ -1116,7 +1116,7 @@ namespace CalveVan
                     hw.Protocol,
                     hw.ControlTable.torque,
                     hw.ControlTable.torqueDataLength,
-                        (uint)(on ? 1 : 0));
+                        (uint)(on ? 1 : 0)) { statusReturnLevelAddress = hw.ControlTable.statusReturnLevel };
                 return command;
             }
             return null;

@@ -8,13 +8,15 @@ namespace CalveVan
 {
     /// <summary>
     /// Bridge that drives DYNAMIXEL servos directly over a serial port, in packet protocol 1.0 or
-    /// 2.0 as each command asks. Writes get no reply. A single read answers with an int, a
-    /// synchronized group of reads with an int[] in the order the reads were added.
+    /// 2.0 as each command asks. Each servo's status packets are taken as its status return level
+    /// says, read once from its control table. A single read answers with an int, a synchronized
+    /// group of reads with an int[] in the order the reads were added.
     /// </summary>
     public class DynamixelBridge : ISerialBridge
     {
         private const int DefaultBaudRate = 57600;
-        private const int StatusTimeoutMS = 50;
+        // A status crosses the adapter's latency timer and the serial stack's reader: tens of ms.
+        private const int StatusTimeoutMS = 100;
         private const int IdleWaitMS = 1;
         private const byte BroadcastId = 0xFE;
         private const byte InstRead = 0x02;
@@ -25,6 +27,7 @@ namespace CalveVan
         private readonly string controllerName;
         private readonly bool verbose;
         private readonly ConcurrentQueue<object> responses = new ConcurrentQueue<object>();
+        private readonly Dictionary<byte, int> statusReturnLevels = new Dictionary<byte, int>();
 
         public DynamixelBridge(BridgeStartArguments_Dynamixel startArguments, string controllerName)
         {
@@ -96,7 +99,7 @@ namespace CalveVan
                 }
                 else
                 {
-                    WriteRegister(single.protocol_version, single.id, single.mem_address, single.dataLength, single.outData);
+                    WriteRegister(single);
                 }
                 return true;
             }
@@ -139,7 +142,7 @@ namespace CalveVan
                 }
                 if (writes.Count == 1)
                 {
-                    WriteRegister(writes[0].protocol_version, writes[0].id, writes[0].mem_address, writes[0].dataLength, writes[0].outData);
+                    WriteRegister(writes[0]);
                 }
                 else if (writes.Count > 1)
                 {
@@ -189,16 +192,20 @@ namespace CalveVan
 
         private int? ReadRegister(ExecutableCommand_Dynamixel command)
         {
-            ushort length = ExecutableCommand_Dynamixel.DataLengthToShort(command.dataLength);
-            byte[] parameters = command.protocol_version == 1
-                ? new byte[] { (byte)command.mem_address, (byte)length }
-                : new byte[] { (byte)(command.mem_address & 0xFF), (byte)(command.mem_address >> 8), (byte)(length & 0xFF), (byte)(length >> 8) };
-            port.DiscardInBuffer();
-            WritePacket(command.protocol_version, command.id, InstRead, parameters);
-            byte[] data = ReadStatus(command.protocol_version, command.id, length);
+            return ReadRegister(command.protocol_version, command.id, command.mem_address, command.dataLength);
+        }
+
+        private int? ReadRegister(int protocol, byte id, ushort address, ExecutableCommand_Dynamixel.DataLength dataLength)
+        {
+            ushort length = ExecutableCommand_Dynamixel.DataLengthToShort(dataLength);
+            byte[] parameters = protocol == 1
+                ? new byte[] { (byte)address, (byte)length }
+                : new byte[] { (byte)(address & 0xFF), (byte)(address >> 8), (byte)(length & 0xFF), (byte)(length >> 8) };
+            WritePacket(protocol, id, InstRead, parameters);
+            byte[] data = ReadStatus(protocol, id, length);
             if (data == null)
             {
-                Utils.Log("No status from DYNAMIXEL " + command.id + " reading address " + command.mem_address, LogLevel.Warning);
+                Utils.Log("No status from DYNAMIXEL " + id + " reading address " + address, LogLevel.Warning);
                 return null;
             }
             int value = 0;
@@ -209,12 +216,31 @@ namespace CalveVan
             return value;
         }
 
-        private void WriteRegister(int protocol, byte id, ushort address, ExecutableCommand_Dynamixel.DataLength dataLength, uint value)
+        private void WriteRegister(ExecutableCommand_Dynamixel command)
         {
+            int level = StatusReturnLevel(command);
             List<byte> parameters = new List<byte>();
-            AddAddress(parameters, protocol, address);
-            AddValue(parameters, dataLength, value);
-            WritePacket(protocol, id, InstWrite, parameters.ToArray());
+            AddAddress(parameters, command.protocol_version, command.mem_address);
+            AddValue(parameters, command.dataLength, command.outData);
+            WritePacket(command.protocol_version, command.id, InstWrite, parameters.ToArray());
+            if (level == 2 && ReadStatus(command.protocol_version, command.id, 0) == null)
+            {
+                Utils.Log("No status from DYNAMIXEL " + command.id + " writing address " + command.mem_address, LogLevel.Warning);
+            }
+        }
+
+        /// <summary>
+        /// The servo's status return level, read from its control table the first time the servo
+        /// is addressed; a servo that does not answer that read is taken as answering nothing.
+        /// </summary>
+        private int StatusReturnLevel(ExecutableCommand_Dynamixel command)
+        {
+            if (!statusReturnLevels.TryGetValue(command.id, out int level))
+            {
+                level = ReadRegister(command.protocol_version, command.id, command.statusReturnLevelAddress, ExecutableCommand_Dynamixel.DataLength.len1) ?? 0;
+                statusReturnLevels.Add(command.id, level);
+            }
+            return level;
         }
 
         private void SyncWrite(List<ExecutableCommand_Dynamixel> writes)
@@ -320,36 +346,52 @@ namespace CalveVan
         }
 
         /// <summary>
-        /// Reads one status packet from the servo and returns its data bytes, or null on timeout,
-        /// a bad checksum or an error reported by the servo.
+        /// Reads status packets until the one from the servo with the data length asked for, and
+        /// returns its data bytes, or null on timeout, a bad checksum or an error reported by the
+        /// servo. Protocol 1.0: FF FF id length error data checksum, length counting error, data
+        /// and checksum; 2.0: FF FF FD 00 id length(2) 55 error data crc(2), length counting all
+        /// after it.
         /// </summary>
         private byte[] ReadStatus(int protocol, byte id, int dataLength)
         {
-            byte[] header = protocol == 1 ? new byte[] { 0xFF, 0xFF, id } : new byte[] { 0xFF, 0xFF, 0xFD, 0x00, id };
-            int total = (protocol == 1 ? 5 : 9) + dataLength + (protocol == 1 ? 1 : 2);
+            byte[] header = protocol == 1 ? new byte[] { 0xFF, 0xFF } : new byte[] { 0xFF, 0xFF, 0xFD, 0x00 };
+            int lengthEnd = header.Length + (protocol == 1 ? 2 : 3);
+            int statusLength = dataLength + (protocol == 1 ? 2 : 4);
             List<byte> received = new List<byte>();
             DateTime deadline = DateTime.UtcNow.AddMilliseconds(StatusTimeoutMS);
             try
             {
-                while (received.Count < total)
+                while (DateTime.UtcNow <= deadline)
                 {
-                    if (DateTime.UtcNow > deadline)
-                    {
-                        return null;
-                    }
                     received.Add((byte)port.ReadByte());
                     // Bytes before the header, such as the echo of a half-duplex line, are dropped.
                     while (received.Count > 0 && !StartsWithHeader(received, header))
                     {
                         received.RemoveAt(0);
                     }
+                    int length = received.Count < lengthEnd ? -1 : protocol == 1 ? received[3] : received[5] | (received[6] << 8);
+                    if (length < 0 || received.Count < lengthEnd + length)
+                    {
+                        continue;
+                    }
+                    byte[] packet = received.ToArray();
+                    received.Clear();
+                    // Another servo's packet, or the status of an earlier instruction, is passed over.
+                    if (packet[header.Length] == id && length == statusLength && (protocol == 1 || packet[7] == 0x55))
+                    {
+                        return StatusData(protocol, packet, dataLength);
+                    }
                 }
             }
             catch (TimeoutException)
             {
-                return null;
             }
-            byte[] packet = received.ToArray();
+            return null;
+        }
+
+        private static byte[] StatusData(int protocol, byte[] packet, int dataLength)
+        {
+            int total = packet.Length;
             byte[] data = new byte[dataLength];
             if (protocol == 1)
             {
@@ -358,7 +400,7 @@ namespace CalveVan
                 {
                     sum += packet[i];
                 }
-                if (packet[2] != id || (byte)(~sum & 0xFF) != packet[total - 1] || packet[4] != 0)
+                if ((byte)(~sum & 0xFF) != packet[total - 1] || packet[4] != 0)
                 {
                     return null;
                 }
@@ -367,7 +409,7 @@ namespace CalveVan
             else
             {
                 ushort crc = Crc16(packet, total - 2);
-                if (packet[4] != id || packet[7] != 0x55 || packet[8] != 0 || (crc & 0xFF) != packet[total - 2] || (crc >> 8) != packet[total - 1])
+                if (packet[8] != 0 || (crc & 0xFF) != packet[total - 2] || (crc >> 8) != packet[total - 1])
                 {
                     return null;
                 }
