@@ -154,4 +154,21 @@ public class NetworkedPlaybackTests : SceneTest
         Assert.True(RunUntil(() => !SerialCommsManager.Instance.live && received.Contains("STOP")), string.Join(" | ", received));
         Assert.False(player.PrePlayJogging || player.Playing);
     }
+
+    [Fact]
+    public void ADeviceThatRebootsIsHandshakenAgainOnTheConnectionItMadeAfterTheReboot()
+    {
+        StartWithNetworkedServo(out SerialController driver, out int port);
+        SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+
+        // The restarted device connects while its old connection still stands, and says BOOT.
+        using TcpClient beforeReboot = device;
+        received.Clear();
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        byte[] boot = Encoding.ASCII.GetBytes("BOOT\n");
+        device.GetStream().Write(boot, 0, boot.Length);
+        Assert.True(RunUntil(() => received.Any(c => c.StartsWith("hRQ,")) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
+    }
 }

@@ -25,6 +25,7 @@ namespace CalveVan
         private readonly SerialController _controller;
 
         private ISerialBridge _bridge;
+        private ISerialBridge _rebootedNetworkBridge;
         private PendingExecutalbeCommand _pendingExecutableCommand;
         private bool _handshakeSuccess = false;
         private SerialControllerLoopConfiguration _loopConfig;
@@ -154,8 +155,16 @@ namespace CalveVan
                         (_bridge as RealSerialBridge).SetDTR(false);
                     }
                     // Closing may hang on some ports, so teardown proceeds after the timeout
-                    // rather than blocking the controller.
-                    CloseBridgeWithTimeout(_bridge);
+                    // rather than blocking the controller. A rebooted network device has already
+                    // connected again, so its bridge and that connection are kept for the next run.
+                    if (_rebootInProgress && _bridge is NetworkedSerialBridge)
+                    {
+                        _rebootedNetworkBridge = _bridge;
+                    }
+                    else
+                    {
+                        CloseBridgeWithTimeout(_bridge);
+                    }
                     _bridge = null;
 
                     _handshakeSuccess = false;
@@ -210,7 +219,8 @@ namespace CalveVan
 
         private void OpenSerialBridge()
         {
-            // An open bridge is only logged, not reused; a new bridge is always created below.
+            // An open bridge is only logged, not reused; a new bridge is created below, but for
+            // the one kept from a network device's reboot.
             if (_bridge != null && _bridge.IsOpen)
             {
                 Utils.Log("Existing Bridge is already open on port " + _loopConfig.portDisplayName + ".", LogLevel.Info);
@@ -218,6 +228,16 @@ namespace CalveVan
 
             Utils.Log("Opening Bridge on port " + _loopConfig.portDisplayName, LogLevel.Info);
             _openingPortName = _loopConfig.portDisplayName;
+
+            // The bridge kept from a network device's reboot serves a start on its port; any other
+            // start closes it.
+            ISerialBridge rebootedBridge = _rebootedNetworkBridge;
+            _rebootedNetworkBridge = null;
+            if (rebootedBridge != null && (_loopConfig.serialCommunicationType != SerialCommunicationType.NetworkedSockets || rebootedBridge.PortName != _loopConfig.portDisplayName))
+            {
+                CloseBridgeWithTimeout(rebootedBridge);
+                rebootedBridge = null;
+            }
 
             // LogOnly mode ignores the configured communication type entirely.
             if (Config.SerialMode == SerialMode.JUST_LOG)
@@ -232,7 +252,7 @@ namespace CalveVan
                         _bridge = new RealSerialBridge(_loopConfig.BridgeStartArguments as BridgeStartArguments_Serial, _controller.Name);
                         break;
                     case SerialCommunicationType.NetworkedSockets:
-                        _bridge = new NetworkedSerialBridge(_loopConfig.BridgeStartArguments as BridgeStartArguments_Networked, _controller.Name);
+                        _bridge = rebootedBridge ?? new NetworkedSerialBridge(_loopConfig.BridgeStartArguments as BridgeStartArguments_Networked, _controller.Name);
                         break;
                     case SerialCommunicationType.Dynamixel:
                         _bridge = new DynamixelBridge(_loopConfig.BridgeStartArguments as BridgeStartArguments_Dynamixel, _controller.Name);
