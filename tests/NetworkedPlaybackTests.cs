@@ -171,4 +171,18 @@ public class NetworkedPlaybackTests : SceneTest
         device.GetStream().Write(boot, 0, boot.Length);
         Assert.True(RunUntil(() => received.Any(c => c.StartsWith("hRQ,")) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
     }
+
+    [Fact]
+    public void ADeviceThatHangsUpIsWaitedForAndConnectedAgainWhenItReconnects()
+    {
+        StartWithNetworkedServo(out SerialController driver, out int port);
+        SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+
+        device.Close();
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.WaitingForNetworkConnection && driver._loop.HasOpenBridge), metaData.Status.ToString());
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+    }
 }

@@ -10,8 +10,8 @@ namespace CalveVan
     /// Bridge to a device on the network. It listens on the local port given in its start
     /// arguments and talks to the device that connects there, with the same line framing as a
     /// serial port. Until a device is connected the bridge is blocked; when the device drops, the
-    /// bridge is blocked again until a device connects, and a device that reconnects replaces the
-    /// old connection.
+    /// bridge is blocked and reads as not open until a device connects, and a device that
+    /// reconnects replaces the old connection.
     /// </summary>
     public class NetworkedSerialBridge : ISerialBridge
     {
@@ -26,6 +26,7 @@ namespace CalveVan
         private TcpClient client;
         private NetworkStream stream;
         private volatile bool closed;
+        private volatile bool hungUp;
 
         public NetworkedSerialBridge(BridgeStartArguments_Networked startArguments, string controllerName)
         {
@@ -42,7 +43,7 @@ namespace CalveVan
 
         public string PortName => port.ToString();
 
-        public bool IsOpen => !closed;
+        public bool IsOpen => !closed && !hungUp;
 
         public bool Blocked
         {
@@ -142,6 +143,7 @@ namespace CalveVan
             stream = client.GetStream();
             stream.WriteTimeout = WriteTimeoutMS;
             lines.Clear();
+            hungUp = false;
             Utils.Log("Network device connected from " + client.Client.RemoteEndPoint + " for " + controllerName, LogLevel.Info);
         }
 
@@ -149,6 +151,7 @@ namespace CalveVan
         {
             Utils.Log("Network device disconnected from port " + port + "; waiting for it to connect again", LogLevel.Warning);
             DropClient();
+            hungUp = true;
         }
 
         private void DropClient()

@@ -1017,7 +1017,8 @@ namespace JalveVio.Bottango
 
         /// <summary>
         /// For serial drivers, this stops the driver when its last successful port is no longer
-        /// listed. For relay peers, it stops the peer when the bridge is missing or not Connected.
+        /// listed, and for network drivers when the device hung up; the next start waits for it
+        /// again. For relay peers, it stops the peer when the bridge is missing or not Connected.
         /// </summary>
         public void ConfirmControllerOpen(SerialController controller)
         {
@@ -1048,6 +1049,11 @@ namespace JalveVio.Bottango
                     return;
                 }
 
+            }
+            else if (metaData.communicationType == SerialCommunicationType.NetworkedSockets && !controller.IsPortOpen)
+            {
+                StopController(controller);
+                UpdateStatus(controller, SerialControllerStatus.WaitingForNetworkConnection);
             }
             else if (metaData.IsRelayPeer())
             {
