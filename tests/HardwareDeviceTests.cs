@@ -82,7 +82,7 @@ public class HardwareDeviceTests : SceneTest
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
                 // The port was closed.
             }

@@ -155,13 +155,22 @@ public class NetworkedPlaybackTests : SceneTest
         Assert.False(player.PrePlayJogging || player.Playing);
     }
 
-    [Fact]
-    public void ADeviceThatRebootsIsHandshakenAgainOnTheConnectionItMadeAfterTheReboot()
+    /// <summary>
+    /// The networked servo's driver with its device connected and handshaken.
+    /// </summary>
+    private SerialControllerMetaData StartConnected(out SerialController driver, out int port)
     {
-        StartWithNetworkedServo(out SerialController driver, out int port);
+        StartWithNetworkedServo(out driver, out port);
         SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
         RunDevice(port, SerialCommsManager.DRIVER_VERSION);
         Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+        return metaData;
+    }
+
+    [Fact]
+    public void ADeviceThatRebootsIsHandshakenAgainOnTheConnectionItMadeAfterTheReboot()
+    {
+        SerialControllerMetaData metaData = StartConnected(out _, out int port);
 
         // The restarted device connects while its old connection still stands, and says BOOT.
         using TcpClient beforeReboot = device;
@@ -175,12 +184,11 @@ public class NetworkedPlaybackTests : SceneTest
     [Fact]
     public void ADeviceThatHangsUpIsWaitedForAndConnectedAgainWhenItReconnects()
     {
-        StartWithNetworkedServo(out SerialController driver, out int port);
-        SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
-        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
-        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+        SerialControllerMetaData metaData = StartConnected(out SerialController driver, out int port);
 
-        device.Close();
+        // The device's end reads the hang-up and stops before its connection goes.
+        using TcpClient hungUp = device;
+        hungUp.Client.Shutdown(SocketShutdown.Both);
         Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.WaitingForNetworkConnection && driver._loop.HasOpenBridge), metaData.Status.ToString());
         RunDevice(port, SerialCommsManager.DRIVER_VERSION);
         Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
