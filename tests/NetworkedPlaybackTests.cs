@@ -154,4 +154,43 @@ public class NetworkedPlaybackTests : SceneTest
         Assert.True(RunUntil(() => !SerialCommsManager.Instance.live && received.Contains("STOP")), string.Join(" | ", received));
         Assert.False(player.PrePlayJogging || player.Playing);
     }
+
+    /// <summary>
+    /// The networked servo's driver with its device connected and handshaken.
+    /// </summary>
+    private SerialControllerMetaData StartConnected(out SerialController driver, out int port)
+    {
+        StartWithNetworkedServo(out driver, out port);
+        SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+        return metaData;
+    }
+
+    [Fact]
+    public void ADeviceThatRebootsIsHandshakenAgainOnTheConnectionItMadeAfterTheReboot()
+    {
+        SerialControllerMetaData metaData = StartConnected(out _, out int port);
+
+        // The restarted device connects while its old connection still stands, and says BOOT.
+        using TcpClient beforeReboot = device;
+        received.Clear();
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        byte[] boot = Encoding.ASCII.GetBytes("BOOT\n");
+        device.GetStream().Write(boot, 0, boot.Length);
+        Assert.True(RunUntil(() => received.Any(c => c.StartsWith("hRQ,")) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
+    }
+
+    [Fact]
+    public void ADeviceThatHangsUpIsWaitedForAndConnectedAgainWhenItReconnects()
+    {
+        SerialControllerMetaData metaData = StartConnected(out SerialController driver, out int port);
+
+        // The device's end reads the hang-up and stops before its connection goes.
+        using TcpClient hungUp = device;
+        hungUp.Client.Shutdown(SocketShutdown.Both);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.WaitingForNetworkConnection && driver._loop.HasOpenBridge), metaData.Status.ToString());
+        RunDevice(port, SerialCommsManager.DRIVER_VERSION);
+        Assert.True(RunUntil(() => metaData.Status == SerialControllerStatus.Connected));
+    }
 }
