@@ -1,6 +1,4 @@
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using JalveVio.Bottango;
@@ -39,7 +37,7 @@ public class APITests : SceneTest
     [Fact]
     public void TheLocalApiAnswersAndActsDuringFrames()
     {
-        Servo servo = SmallProject.StartWithServoClip();
+        Servo servo = StartWithServoClip();
         // A REST API binding on the servo, as the control map settings make it.
         ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
         ILiveControlMap map = servo.CreateNewControlMap();
@@ -50,10 +48,7 @@ public class APITests : SceneTest
         ControlSchemeManager.Instance.SetActiveControlScheme(scheme);
 
         // A free loopback port as the project's API port, then the API menu's live switch.
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        ProjectDefaults.Instance.defaults.apiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        ProjectDefaults.Instance.defaults.apiPort = FreePort();
         APIManager.Instance.StartServer();
         Assert.True(APIManager.Instance.ServerLive);
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -92,21 +90,13 @@ public class AnimationFilesInputTests : JointRig
     {
         Servo servo = Spawn(new Servo());
         // New scheme, add control, pick the servo, the input modal's API choice, Done.
-        ControlSchemeManager manager = ControlSchemeManager.Instance;
-        ControlScheme scheme = manager.CreateNewControlScheme();
-        manager.SetActiveControlScheme(scheme);
-        manager.BeginAddControl(scheme);
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        ((Menu_ControlInputSelectionModal)Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone()).OnRestAPI();
+        AddControl(servo, out ControlScheme scheme).OnRestAPI();
         EngineLoop.RunFrames(60);
         ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
         EngineLoop.RunFrames(30);
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        ProjectDefaults.Instance.defaults.apiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        ProjectDefaults.Instance.defaults.apiPort = FreePort();
         APIManager.Instance.StartServer();
-        manager.Practice();
+        ControlSchemeManager.Instance.Practice();
 
         // What a POST to /LiveControl/Input/ runs, then the next status event of the default
         // driver, which searches for its port.

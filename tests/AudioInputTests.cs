@@ -8,23 +8,14 @@ using JalveVio.Core.Events;
 using UnityEngine;
 using Xunit;
 
-public class AudioInputTests : SceneTest, IEventResponder
+public class AudioInputTests : SceneTest
 {
     private const int RATE = 44100;
-    private HintData hint;
 
     public override void Dispose()
     {
         base.Dispose();
         Microphone.DeviceFiles = null;
-    }
-
-    void IEventResponder.HandleEvent(BaseEvent baseEvent)
-    {
-        if (baseEvent is UIEvent_ShowHint showHint)
-        {
-            hint = showHint.hintData;
-        }
     }
 
     // A 16-bit mono WAV file as the studio's only capture device.
@@ -47,7 +38,6 @@ public class AudioInputTests : SceneTest, IEventResponder
         }
         Microphone.DeviceFiles = new[] { file };
         StartStudio();
-        EventsManager.Instance.RegisterResponder(this, true);
     }
 
     [Fact]
@@ -97,16 +87,10 @@ public class AudioInputTests : SceneTest, IEventResponder
             tone.Add((short)(10000 * (Math.Sin(2 * Math.PI * 190 * i / RATE) + Math.Sin(2 * Math.PI * 440 * i / RATE) + Math.Sin(2 * Math.PI * 1000 * i / RATE))));
         }
         StartStudioWithDevice("tone.wav", tone);
-        Servo servo = new Servo();
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+        Servo servo = Spawn(new Servo());
 
         // New scheme, add control, pick the servo, pick the microphone in the input modal's list, Done.
-        ControlSchemeManager manager = ControlSchemeManager.Instance;
-        ControlScheme scheme = manager.CreateNewControlScheme();
-        manager.SetActiveControlScheme(scheme);
-        manager.BeginAddControl(scheme);
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        Menu_ControlInputSelectionModal inputs = (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        Menu_ControlInputSelectionModal inputs = AddControl(servo, out ControlScheme scheme);
         inputs.OnMicrophone();
         inputs.GetComponentInChildren<ControlMapSelectionMicrophoneSubcell>().Select();
         EngineLoop.RunFrames(60);
@@ -116,8 +100,8 @@ public class AudioInputTests : SceneTest, IEventResponder
         Assert.Null(EngineLoop.LastException);
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
-        manager.Practice();
+        ControlSchemeManager.Instance.Practice();
         Assert.True(RunPacedUntil(() => ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement > 0.8f, 15, 300), "the tone moved nothing");
-        hint.onButton1();
+        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
     }
 }

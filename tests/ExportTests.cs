@@ -11,9 +11,8 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-public class ExportTests : SceneTest, IEventResponder
+public class ExportTests : SceneTest
 {
-    private GenericModalData shownModal;
 
     // The servo (pin 0, 1000-2000 us, home at the clip's start pose 0.2) and its one curve: 0.2 to
     // 0.9 of 8192 from 0 to 1000 ms.
@@ -31,7 +30,7 @@ public class ExportTests : SceneTest, IEventResponder
     [Fact]
     public void AClipExportsAsCodeJsonAndCardFiles()
     {
-        SmallProject.StartWithServoClip();
+        StartWithServoClip();
         // What the export menu starts from when nothing was exported before.
         StudioExportConfig config = new StudioExportConfig();
         config.AddClips(AnimationManager.Instance.animationClips);
@@ -92,28 +91,19 @@ public class ExportTests : SceneTest, IEventResponder
         Assert.Null(EngineLoop.LastException);
     }
 
-    public void HandleEvent(BaseEvent baseEvent)
-    {
-        if (baseEvent is UIEvent_ShowGenericModal show)
-        {
-            shownModal = show.modalData;
-        }
-    }
-
     [Fact]
     public void ExportingOverAnEarlierExportWaitsForTheUsersOk()
     {
-        SmallProject.StartWithServoClip();
-        EventsManager.Instance.RegisterResponder(this);
+        StartWithServoClip();
         StudioExportConfig config = new StudioExportConfig();
         config.AddClips(AnimationManager.Instance.animationClips);
         string file = Path.Combine(Export(config, StudioExportConfig.Format.code), "GeneratedCodeAnimations.cpp");
-        Assert.Null(shownModal);
+        Assert.Null(EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>());
 
         config.playOnStart = false;
         Export(config, StudioExportConfig.Format.code);
         Assert.Contains("ANIM_0_CONFIG[] = {1, 1,", File.ReadAllText(file));
-        shownModal.onButtonRightAction();
+        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
         Assert.Contains("ANIM_0_CONFIG[] = {0, 0,", File.ReadAllText(file));
     }
 }

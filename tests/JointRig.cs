@@ -16,13 +16,6 @@ public abstract class JointRig : SceneTest
         StartStudio();
     }
 
-    protected static T Spawn<T>(T part) where T : Part
-    {
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = part } }, false, part);
-        EngineLoop.RunFrames(2);
-        return part;
-    }
-
     /// <summary>
     /// A joint over an arm, driven by a servo, with the studio in Animate mode.
     /// </summary>

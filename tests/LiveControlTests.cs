@@ -7,23 +7,14 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-public class LiveControlTests : SceneTest, IEventResponder
+public class LiveControlTests : SceneTest
 {
-    private HintData hint;
     private Gamepad pad;
 
     public override void Dispose()
     {
         InputSystem.RemoveDevice(pad);
         base.Dispose();
-    }
-
-    void IEventResponder.HandleEvent(BaseEvent baseEvent)
-    {
-        if (baseEvent is UIEvent_ShowHint showHint)
-        {
-            hint = showHint.hintData;
-        }
     }
 
     private float Movement(Servo servo)
@@ -42,22 +33,16 @@ public class LiveControlTests : SceneTest, IEventResponder
     public void AStickBoundThroughTheSchemeModalMovesTheServoWhilePracticing()
     {
         StartStudio();
-        EventsManager.Instance.RegisterResponder(this, true);
         pad = InputSystem.AddDevice<Gamepad>();
-        Servo servo = new Servo();
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+        Servo servo = Spawn(new Servo());
 
         // New scheme, add control, pick the servo, auto detect the moved stick, Done.
+        AddControl(servo, out ControlScheme scheme);
         ControlSchemeManager manager = ControlSchemeManager.Instance;
-        ControlScheme scheme = manager.CreateNewControlScheme();
-        manager.SetActiveControlScheme(scheme);
-        manager.BeginAddControl(scheme);
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        Assert.NotEmpty(UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone().GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>());
         manager.editInstance.RunAutoDetect(null);
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, 1f);
         Assert.Equal("/Gamepad/leftStick/y", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
-        hint.onButton1();
+        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
         EngineLoop.RunFrames(30);
         ILiveControlMap map = Assert.Single(scheme.GetControlMaps());
         Assert.Same(servo, map.animatable);
@@ -67,6 +52,6 @@ public class LiveControlTests : SceneTest, IEventResponder
         // The whole stick spans the servo's range: full up is 1, half down is 0.25.
         Assert.True(StickUntil(1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
         Assert.True(StickUntil(-0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));
-        hint.onButton1();
+        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
     }
 }

@@ -4,34 +4,24 @@ using JalveVio.Core.Events;
 using UnityEngine;
 using Xunit;
 
-public class MediaImportTests : SceneTest, IEventResponder
+public class MediaImportTests : SceneTest
 {
-    private GenericModalData shownModal;
-
-    public void HandleEvent(BaseEvent baseEvent)
-    {
-        if (baseEvent is UIEvent_ShowGenericModal show)
-        {
-            shownModal = show.modalData;
-        }
-    }
 
     [Fact]
     public void TheSameWavAddedTwiceIsRefused()
     {
         StartStudio();
-        EventsManager.Instance.RegisterResponder(this);
         string wav = Path.Combine(dataFolder, "Hello.wav");
         AudioClipWavGenerator.Save(wav, AudioClip.Create("Hello", 800, 1, 8000, false));
 
         // What the media menu's add button does with each path the file dialog returns.
         MediaManager.Instance.AddMediaFromPath(new MediaPath(wav), null);
         EngineLoop.RunFrames(3);
-        Assert.Null(shownModal);
+        Assert.Null(EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>());
         MediaManager.Instance.AddMediaFromPath(new MediaPath(wav), null);
         EngineLoop.RunFrames(3);
 
         Assert.Single(MediaManager.Instance.mediaEffectors);
-        Assert.Equal("Media Already Exists", shownModal.titleText);
+        Assert.Equal("Media Already Exists", EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.titleText);
     }
 }

@@ -7,15 +7,6 @@ using Xunit;
 
 public class NetworkedBridgeTests
 {
-    private static int FreePort()
-    {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     private static string ReadWhole(ISerialBridge bridge)
     {
         for (int i = 0; i < 2000; i++)
@@ -32,7 +23,7 @@ public class NetworkedBridgeTests
     [Fact]
     public void CommandsGoOutWithTheirChecksumAndRepliesComeBackAsWholeLines()
     {
-        int port = FreePort();
+        int port = SceneTest.FreePort();
         NetworkedSerialBridge bridge = new NetworkedSerialBridge(new BridgeStartArguments_Networked() { port = port }, "test driver");
         try
         {

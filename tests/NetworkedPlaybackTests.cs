@@ -31,15 +31,6 @@ public class NetworkedPlaybackTests : SceneTest
         base.Dispose();
     }
 
-    private static int FreePort()
-    {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     /// <summary>
     /// The device end: checks each line's checksum, answers a handshake request by echoing its
     /// code with the driver version, and acknowledges everything else with OK.

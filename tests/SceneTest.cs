@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -46,5 +52,62 @@ public abstract class SceneTest : IDisposable
         SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
         StudioSceneStart.Load(file);
         EngineLoop.RunFrames(3);
+    }
+
+    /// <summary>
+    /// Starts the studio with a new project and builds a small one the way a user does: a servo on
+    /// the default driver, and in Animate mode two keyframes of the default clip (0.2 at frame 0,
+    /// 0.9 at frame 30, i.e. 1000 ms), each set by moving the playhead and typing the servo's
+    /// movement.
+    /// </summary>
+    protected static Servo StartWithServoClip()
+    {
+        StartStudio();
+        Servo servo = Spawn(new Servo());
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        foreach (var (frame, movement) in new[] { (0, 0.2f), (30, 0.9f) })
+        {
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(frame, false));
+            EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), movement) }));
+            EngineLoop.RunFrames(2);
+        }
+        return servo;
+    }
+
+    /// <summary>
+    /// A new part, as a create cell spawns it.
+    /// </summary>
+    protected static T Spawn<T>(T part) where T : Part
+    {
+        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = part } }, false, part);
+        EngineLoop.RunFrames(2);
+        return part;
+    }
+
+    /// <summary>
+    /// New control scheme, made active, add control, pick the part: answers the input selection
+    /// modal the pick opens.
+    /// </summary>
+    protected static Menu_ControlInputSelectionModal AddControl(Part part, out ControlScheme scheme)
+    {
+        ControlSchemeManager manager = ControlSchemeManager.Instance;
+        scheme = manager.CreateNewControlScheme();
+        manager.SetActiveControlScheme(scheme);
+        manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(part);
+        EngineLoop.RunFrames(2);
+        return (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+    }
+
+    /// <summary>
+    /// A loopback port nothing listens on.
+    /// </summary>
+    public static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 }

@@ -50,14 +50,9 @@ public class StudioTemplateTests : JointRig
     {
         pad = InputSystem.AddDevice<Gamepad>();
         Servo servo = Spawn(new Servo());
-        ControlSchemeManager manager = ControlSchemeManager.Instance;
-        manager.BeginAddControl(manager.CreateNewControlScheme());
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        EngineLoop.RunFrames(2);
-
-        BaseMenu modal = Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        BaseMenu modal = AddControl(servo, out _);
         Assert.Single(modal.GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>()).Select();
         modal.GetComponentsInChildren<ControlMapUsbSelectionInputSubcell>().Single(c => c.transform.Find("nameText").GetComponent<TextMeshProUGUI>().text == "Button South").Select();
-        Assert.Equal("/Gamepad/buttonSouth", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
+        Assert.Equal("/Gamepad/buttonSouth", ((ControlMapInputProvider_InputSystem)ControlSchemeManager.Instance.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
     }
 }
