@@ -7,10 +7,11 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
-public class StudioScreenTests : SceneTest
+public class StudioScreenTests : JointRig
 {
     private static T Spawner<T>() where T : BaseMenuSpawner
     {
@@ -41,87 +42,223 @@ public class StudioScreenTests : SceneTest
         EventsManager.Instance.SendEvent(baseEvent);
     }
 
-    [Fact]
-    public void EveryScreenOpensFromWhatItsSenderSends()
+    /// <summary>
+    /// The text a screen's label at the path shows.
+    /// </summary>
+    private static string Text(Component screen, string path)
     {
-        StartStudio();
-        Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
-        Assert.True(Spawner<ModeTabsSpawner>().IsShown);
-        Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
+        return screen.transform.Find(path).GetComponent<TMP_Text>().text;
+    }
 
-        Menu<HierarchyPanelSpawner, HierarchyPanel>().HandleCreateClicked();
-        Assert.Equal(typeof(CreatePanel), EventsManager.Instance.GetLastSentEvent<UIEvent_MenuBecameActive>().menuToSetActive);
+    private static bool Active(Component screen, string path)
+    {
+        return screen.transform.Find(path).gameObject.activeSelf;
+    }
 
+    [Fact]
+    public void ASpawnedPartShowsInTheInspectorAndTheHierarchy()
+    {
         Servo servo = new Servo();
-        Opens<InspectorPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo));
+        Opens<InspectorPanelSpawner>(() => Spawn(servo));
+
+        Assert.Equal("Servo Motor", Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>().GetComponentInChildren<TMP_InputField>().text);
         Assert.Contains(Menu<HierarchyPanelSpawner, HierarchyPanel>().GetComponentsInChildren<HierarchyCellItemView>(), c => c.itemNameLabel.text == servo.Name);
-        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        // The synchronization panel is up until the servo's driver, not connected, next changes status.
+    }
+
+    [Fact]
+    public void AJointsOffsetsAndAStepperSynchronizationShowTheirPart()
+    {
+        Opens<JointOffsetsPanelSpawner>(() => Spawn(new ArticulationJoint()));
+        Assert.Contains("Rotation", Text(Menu<JointOffsetsPanelSpawner, JointOffsetsPanel>(), "homeGizmo/jointTitleLabel"));
+
+        // A stepper that can home only clockwise offers only that auto home.
+        Spawn(new Stepper { validAutoSync = Stepper.ValidAutoSync.Clockwise });
+        // The panel is up until the stepper's driver, not connected, next changes status.
         Menu<MotorStatusPanelSpawner, MotorStatusPanel>().SynchronizeMotor();
         Assert.True(Spawner<MotorSynchronizationPanelSpawner>().IsShown);
-        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
-        ArticulationJoint joint = new ArticulationJoint();
-        Opens<JointOffsetsPanelSpawner>(() => PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = joint } }, false, joint));
-        // The animate tab opens the timeline, whose dope sheet draws the servo's track once a jog keys it.
+        MotorSynchronizationPanel panel = Menu<MotorSynchronizationPanelSpawner, MotorSynchronizationPanel>();
+        Assert.True(panel.transform.Find("clockwiseAutoButton").GetComponent<JalveVioButton>().desiredInteractableState);
+        Assert.False(panel.transform.Find("counterClockwiseAutoButton").GetComponent<JalveVioButton>().desiredInteractableState);
+    }
+
+    [Fact]
+    public void TheAnimateTabsTimelineDrawsAJoggedKey()
+    {
+        Servo servo = Spawn(new Servo());
         ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
         Opens<AnimationPanelSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Animate)));
         Send(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), 0.5f) }));
         EngineLoop.RunFrames(2);
-        Assert.NotNull(Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<ConsolidatedTrackKeyframesView>().keyframes[0]);
 
-        // Closing the changed project asks first; Don't Save goes home.
+        Assert.NotNull(Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<ConsolidatedTrackKeyframesView>().keyframes[0]);
+    }
+
+    [Fact]
+    public void ClosingAChangedProjectAsksThenGoesHomeWhoseScreensShowTheVersion()
+    {
+        Spawn(new Servo());
         Opens<GenericModalSpawner>(() => Menu<ModeTabsSpawner, ModeTabs>().HandleClose());
+        Assert.Equal("Unsaved Changes", Text(Menu<GenericModalSpawner, Menu_GenericModal>(), "titleText"));
         Opens<MenuSpawner_NewHome>(() => Menu<GenericModalSpawner, Menu_GenericModal>().OnButtonLeft());
+        Assert.Equal("Version " + Application.version, Text(Menu<MenuSpawner_NewHome, Menu_NewHome>(), "appUpdateCell/versionLabel"));
         Opens<MenuSpawner_WhatsNew>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowWhatsNew());
+        WhatsNewMenu whatsNew = Menu<MenuSpawner_WhatsNew, WhatsNewMenu>();
+        Assert.Equal("What's new in version " + Application.version, Text(whatsNew, "versionText"));
+        Assert.Single(whatsNew.GetComponentsInChildren<TMP_Text>(), t => t.name == "template(Clone)");
+        // The supporters list has no source here: every tier is hidden.
         Opens<MenuSpawner_About>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().ShowAbout());
+        Assert.All(new[] { "t0Parent", "t1Parent", "t2Parent" }, tier => Assert.False(Active(Spawner<MenuSpawner_About>().GetClone(), "Supporters/" + tier)));
+
         Opens<ModeTabsSpawner>(() => Menu<MenuSpawner_NewHome, Menu_NewHome>().NewProject());
         Assert.False(Spawner<MenuSpawner_NewHome>().IsShown);
+        Assert.Empty(PartDepot.Instance.GetAllParts());
         Assert.Equal(EventsDispatcherManager.Mode.Configure, EventsDispatcherManager.Instance.GetCurrentMode());
-        // The help modal lists the scene's tutorial; its cell starts it.
+    }
+
+    [Fact]
+    public void HelpListsTheTutorialWhoseCellStartsItsFirstStep()
+    {
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
-        Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
+        HelpModalTutorialCell cell = Assert.Single(Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentsInChildren<HelpModalTutorialCell>());
+        Assert.Equal("Getting Started", Text(cell, "headerText"));
+
+        Opens<MenuSpawner_TutorialOverlay>(() => cell.BeginSequence());
+        Menu_TutorialOverlay overlay = Menu<MenuSpawner_TutorialOverlay, Menu_TutorialOverlay>();
+        Assert.Equal("Add a part", Text(overlay, "textWindow/headerText"));
+        Assert.Equal("1 / 2", Text(overlay, "textWindow/countText"));
+    }
+
+    [Fact]
+    public void TheLogOverlayListsTheLogsLines()
+    {
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
-        Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia>())));
-        Opens<MenuSpawner_ExternalTimeSettings>(() => Send(new UIEvent_ShowExternalTimeSettingsModal()));
-        Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
-        Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
-        Opens<MenuSpawner_DriverConnectionModal>(() => Send(new UIEvent_ShowDriverConnectionTypeModal(SerialCommsManager.Instance.GetDefaultController())));
-        Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
-            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Serial).HandleClick();
+
+        Assert.Contains(Menu<MenuSpawner_LogOverlay, Menu_LogOverlay>().GetComponentsInChildren<HardwareLogCell>(), c => Text(c, "logText") == "Create controller with name: Default Driver");
+    }
+
+    [Fact]
+    public void TheHintAndLoadingModalsShowWhatTheirEventsCarry()
+    {
+        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
+        Assert.Equal("Body", Text(Menu<HintPanelSpawner, Hint>(), "bodyText"));
+
+        CustomModelMedia media = new CustomModelMedia { mediaPath = new MediaPath(Path.Combine(dataFolder, "Arm.obj")) };
+        Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia> { media })));
+        Send(new UIEvent_CustomModelLoadProgressed(media, 0.5f));
+        Assert.EndsWith("Arm.obj 50%", Text(Menu<MenuSpawner_LoadingModel, Menu_LoadingModel>(), "modelText"));
+    }
+
+    [Fact]
+    public void TheHardwareStatusOpensTheDriversModals()
+    {
+        ProjectDefaults.Instance.defaults.ltcSettings.jogTime = 1500;
+        Opens<HardwareMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware));
+        HardwareMenu hardware = Menu<HardwareMenuSpawner, HardwareMenu>();
+
+        Opens<MenuSpawner_ExternalTimeSettings>(() => hardware.GetComponentInChildren<LTCEnableMenu>().ShowSettings());
+        Assert.Equal("1500", Menu<MenuSpawner_ExternalTimeSettings, UIMenu_ExternalTimeSettings>().transform.Find("jogDurationInput").GetComponent<StudioIntInputField>().inputField.text);
+
+        // The driver is on USB: its cell is marked current, and the bridge needs a USB check first.
+        Opens<MenuSpawner_DriverConnectionModal>(() => hardware.GetComponentInChildren<HardwareStatusMenuDriverConfigConnection>().OnShowConnectionModalClicked());
+        DriverConnectionTypeModal_ConnectionTypeCell[] cells = Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>();
+        DriverConnectionTypeModal_ConnectionTypeCell serial = cells.Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Serial);
+        Assert.True(Active(serial, "currentTextHint"));
+        Assert.True(Active(cells.Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Bridge), "disabledTextHintGO"));
+        serial.HandleClick();
         EngineLoop.RunFrames(20);
         Assert.False(Spawner<MenuSpawner_DriverConnectionModal>().IsShown);
-        Opens<MenuSpawner_UploadStrategy>(() => Send(new UIEvent_BeginSelectArduinoUploadType(SerialCommsManager.Instance.GetDefaultController())));
 
+        // A board that names no model gets no recommendation.
+        Opens<MenuSpawner_UploadStrategy>(() => hardware.GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>().HandleUpload());
+        Assert.False(Active(Menu<MenuSpawner_UploadStrategy, Menu_UploadStrategy>(), "recommendedGroup"));
+    }
+
+    [Fact]
+    public void TheWirelessSetUpStartsAtItsFirstStageAndThePortModalListsEachPort()
+    {
+        Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
+        Assert.True(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage0GO"));
+        Assert.False(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage1GO"));
+
+        Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
+        Assert.Equal(System.IO.Ports.SerialPort.GetPortNames(), Menu<MenuSpawner_SelectBoltPort, Menu_SelectBoltPortModal>().GetComponentsInChildren<SelectBoltPortModalCell>().Select(c => Text(c, "text")));
+    }
+
+    [Fact]
+    public void AClipsRowOpensItsModalOnItsClip()
+    {
         Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
-        Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked());
-        Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>().Submit();
-        Assert.Equal(2, AnimationManager.Instance.animationClips.Count);
-        // A clip's row opens the modal on its clip, whose Delete removes it.
-        Opens<EditAnimationClipModalSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>().Last().HandleSettings());
-        Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>().Delete();
-        Assert.Single(AnimationManager.Instance.animationClips);
+        AnimationsMenuCell row = Assert.Single(Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>());
+        Assert.Equal("Default Animation", Text(row, "animationName"));
+
+        Opens<EditAnimationClipModalSpawner>(() => row.HandleSettings());
+        EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
+        Assert.Equal("Edit Animation Clip", Text(modal, "headerText"));
+        Assert.Equal("Default Animation", modal.transform.Find("nameField").GetComponentInChildren<TMP_InputField>().text);
+    }
+
+    [Fact]
+    public void TheExportWizardsLastStageListsEachDriversCodeSize()
+    {
+        Servo servo = Spawn(new Servo());
+        Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        foreach ((int frame, float movement) in new[] { (0, 0.2f), (30, 0.9f) })
+        {
+            SetFrame(frame);
+            Send(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), movement) }));
+        }
         Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
-        // The wizard's last stage lists each driver's code size.
         AnimationExportMenu export = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
         export.GoNext();
         export.GoNext();
         export.GoNext();
+        EngineLoop.RunFrames(2);
+
+        ExportAnimationStage_ExportDriverCell driver = Assert.Single(export.GetComponentsInChildren<ExportAnimationStage_ExportDriverCell>());
+        Assert.Equal("Default Driver", Text(driver, "driverName"));
+        Assert.Equal("0.1k", Text(driver, "memSize"));
+    }
+
+    [Fact]
+    public void TheSchemeModalAddsASchemeAndTheTrackModalSaysNoMediaIsLeft()
+    {
+        Opens<ControlSchemeSelectionPanelSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
         Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
-        Opens<MenuSpawner_MediaSelectModal>(() => Send(new UIEvent_CreateAnimationTrackClicked()));
-        servo = new Servo();
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+        ControlSchemeModal modal = Menu<ControlSchemeModalSpawner, ControlSchemeModal>();
+        TMP_Dropdown schemes = modal.transform.Find("selectedSchemeDropdown").GetComponent<TMP_Dropdown>();
+        Assert.Equal("No Input Schemes", Assert.Single(schemes.options).text);
+        modal.CreatControlScheme();
+        Assert.Equal(Assert.Single(ControlSchemeManager.Instance.controlSchemes).name, Assert.Single(schemes.options).text);
+
+        Opens<MenuSpawner_MediaSelectModal>(() => Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationTracksView>().CreateNewTrackClicked());
+        Assert.Equal("No Media Without a Track", Text(Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>(), "titleText"));
+    }
+
+    [Fact]
+    public void AnApiInputPickedForAServoShowsInTheMapPanel()
+    {
+        Servo servo = Spawn(new Servo());
         ControlSchemeManager.Instance.BeginAddControl(ControlSchemeManager.Instance.CreateNewControlScheme());
-        Opens<MenuSpawner_ControlInputSelectionModal>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
         Opens<ControlSchemeMapConfigurationPanelSpawner>(() => Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>().OnRestAPI());
-        Opens<HardwareMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware));
+
+        ControlSchemeMapConfigurationPanel panel = Menu<ControlSchemeMapConfigurationPanelSpawner, ControlSchemeMapConfigurationPanel>();
+        ControlMapConfiguration_PartAndMappingCell cell = Assert.Single(panel.GetComponentsInChildren<ControlMapConfiguration_PartAndMappingCell>());
+        Assert.Equal("Servo Motor", Text(cell, "animatableLabel"));
+        Assert.Equal("API: myIdentifier", Text(cell.GetComponentInChildren<ControlMapConfiguration_PartAndMappingBindingSubscell>(), "bindingPath"));
+    }
+
+    [Fact]
+    public void ACustomModelImportedSolosThenListsInTheMediaMenu()
+    {
         Opens<MediaMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media));
         File.WriteAllText(Path.Combine(dataFolder, "Triangle.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
         Crosstales.FB.FileBrowser.NextAnswer = Path.Combine(dataFolder, "Triangle.obj");
         Opens<ModelSoloCompleteSpawner>(() => Menu<MediaMenuSpawner, MediaMenu>().AddCustomModel());
-        Assert.True(Spawner<SoloModeTabSpawner>().IsShown);
-        Menu<ModelSoloCompleteSpawner, ModelSoloComplete>().HandleClick();
-        EngineLoop.RunFrames(2);
+        Assert.Equal("Triangle.obj", Text(Menu<SoloModeTabSpawner, SoloModeTab>(), "modelName"));
+
+        Opens<MediaMenuSpawner>(() => Menu<ModelSoloCompleteSpawner, ModelSoloComplete>().HandleClick());
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
-        Assert.Null(EngineLoop.LastException);
+        Assert.Equal("Triangle.obj", Text(Assert.Single(Menu<MediaMenuSpawner, MediaMenu>().GetComponentsInChildren<MediaSubcellEditableModel>()), "titleText"));
     }
 }
