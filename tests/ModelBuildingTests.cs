@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.UI;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class ModelBuildingTests : JointRig, IEventResponder
@@ -31,14 +30,11 @@ public class ModelBuildingTests : JointRig, IEventResponder
     {
         StructureCube arm = Spawn(new StructureCube());
         Servo servo = Spawn(new Servo());
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(arm);
-        GameObject cellObject = new GameObject("Insert Joint");
-        cellObject.SetActive(false);
-        CreateCellInsertJoint cell = cellObject.AddComponent<CreateCellInsertJoint>();
-        typeof(CreateCellInsertJoint).GetField("spawnButton", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cell, cellObject.AddComponent<JalveVioButton>());
-        cellObject.SetActive(true);
-
-        cell.DoCreate(false);
+        Select(arm);
+        // The part list's Create opens the create tab, whose insert joint cell is clicked.
+        ((HierarchyPanel)Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).HandleCreateClicked();
+        EngineLoop.RunFrames(2);
+        Object.FindObjectOfType<CreatePanel>().GetComponentInChildren<CreateCellInsertJoint>().OnPointerClick(new PointerEventData(EventSystem.current));
         EngineLoop.RunFrames(2);
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
@@ -185,8 +181,9 @@ public class ModelBuildingTests : JointRig, IEventResponder
     {
         TargetPose pose = Spawn(new TargetPose());
         PoseBlend blend = Spawn(new PoseBlend());
-        PoseBlend.PoseBlendWeightPoint point = blend.AddTargetPose(pose);
-        EventsManager.Instance.SendEvent(new UIEvent_PoseBlendTargetPoseAdded(blend, point, 0));
+        // The new blend's inspector cell adds the pose the user then picks.
+        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PoseBlendCell>().AddTargetPose();
+        Select(pose);
         EngineLoop.RunFrames(2);
 
         Select(blend);
