@@ -37,7 +37,8 @@ public class APITests : SceneTest
     [Fact]
     public void TheLocalApiAnswersAndActsDuringFrames()
     {
-        Servo servo = StartWithServoClip();
+        StartStudio();
+        Servo servo = ServoClip();
         // A REST API binding on the servo, as the control map settings make it.
         ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
         ILiveControlMap map = servo.CreateNewControlMap();

@@ -30,7 +30,8 @@ public class ExportTests : SceneTest
     [Fact]
     public void AClipExportsAsCodeJsonAndCardFiles()
     {
-        StartWithServoClip();
+        StartStudio();
+        ServoClip();
         // What the export menu starts from when nothing was exported before.
         StudioExportConfig config = new StudioExportConfig();
         config.AddClips(AnimationManager.Instance.animationClips);
@@ -94,7 +95,8 @@ public class ExportTests : SceneTest
     [Fact]
     public void ExportingOverAnEarlierExportWaitsForTheUsersOk()
     {
-        StartWithServoClip();
+        StartStudio();
+        ServoClip();
         StudioExportConfig config = new StudioExportConfig();
         config.AddClips(AnimationManager.Instance.animationClips);
         string file = Path.Combine(Export(config, StudioExportConfig.Format.code), "GeneratedCodeAnimations.cpp");

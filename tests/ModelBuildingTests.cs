@@ -8,18 +8,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-public class ModelBuildingTests : JointRig, IEventResponder
+public class ModelBuildingTests : JointRig
 {
-    private GenericModalData shownModal;
-
-    public void HandleEvent(BaseEvent baseEvent)
-    {
-        if (baseEvent is UIEvent_ShowGenericModal show)
-        {
-            shownModal = show.modalData;
-        }
-    }
-
     private static void Select(params Part[] parts)
     {
         StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part>(parts)));
@@ -68,10 +58,9 @@ public class ModelBuildingTests : JointRig, IEventResponder
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
         Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
-        EventsManager.Instance.RegisterResponder(this);
         Select(joint);
         PartDepot.Instance.DeleteAllSelectedParts();
-        shownModal.onButtonRightAction();
+        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
         EngineLoop.RunFrames(2);
         Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
 

@@ -55,14 +55,12 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
-    /// Starts the studio with a new project and builds a small one the way a user does: a servo on
-    /// the default driver, and in Animate mode two keyframes of the default clip (0.2 at frame 0,
-    /// 0.9 at frame 30, i.e. 1000 ms), each set by moving the playhead and typing the servo's
-    /// movement.
+    /// Builds a small project on the new one the way a user does: a servo on the default driver,
+    /// and in Animate mode two keyframes of the default clip (0.2 at frame 0, 0.9 at frame 30,
+    /// i.e. 1000 ms), each set by moving the playhead and typing the servo's movement.
     /// </summary>
-    protected static Servo StartWithServoClip()
+    protected static Servo ServoClip()
     {
-        StartStudio();
         Servo servo = Spawn(new Servo());
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
         foreach (var (frame, movement) in new[] { (0, 0.2f), (30, 0.9f) })

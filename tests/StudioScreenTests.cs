@@ -195,18 +195,19 @@ public class StudioScreenTests : JointRig
         EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
         Assert.Equal("Edit Animation Clip", Text(modal, "headerText"));
         Assert.Equal("Default Animation", modal.transform.Find("nameField").GetComponentInChildren<TMP_InputField>().text);
+
+        // Its Delete removes the clip; undo brings it back.
+        BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
+        modal.Delete();
+        Assert.DoesNotContain(clip, AnimationManager.Instance.animationClips);
+        StudioUndo.Instance.Undo();
+        Assert.Contains(clip, AnimationManager.Instance.animationClips);
     }
 
     [Fact]
     public void TheExportWizardsLastStageListsEachDriversCodeSize()
     {
-        Servo servo = Spawn(new Servo());
-        Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
-        foreach ((int frame, float movement) in new[] { (0, 0.2f), (30, 0.9f) })
-        {
-            SetFrame(frame);
-            Send(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), movement) }));
-        }
+        ServoClip();
         Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
         AnimationExportMenu export = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
         export.GoNext();
@@ -238,9 +239,7 @@ public class StudioScreenTests : JointRig
     public void AnApiInputPickedForAServoShowsInTheMapPanel()
     {
         Servo servo = Spawn(new Servo());
-        ControlSchemeManager.Instance.BeginAddControl(ControlSchemeManager.Instance.CreateNewControlScheme());
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
-        Opens<ControlSchemeMapConfigurationPanelSpawner>(() => Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>().OnRestAPI());
+        Opens<ControlSchemeMapConfigurationPanelSpawner>(() => AddControl(servo, out _).OnRestAPI());
 
         ControlSchemeMapConfigurationPanel panel = Menu<ControlSchemeMapConfigurationPanelSpawner, ControlSchemeMapConfigurationPanel>();
         ControlMapConfiguration_PartAndMappingCell cell = Assert.Single(panel.GetComponentsInChildren<ControlMapConfiguration_PartAndMappingCell>());
