@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -16,10 +15,9 @@ public class ModelBuildingTests : JointRig
     }
 
     [Fact]
-    public void AJointInsertedAboveAPartUndoesAndReopensWithItsMotor()
+    public void AJointInsertedAboveAPartUndoesAndRedoes()
     {
         StructureCube arm = Spawn(new StructureCube());
-        Servo servo = Spawn(new Servo());
         Select(arm);
         // The part list's Create opens the create tab, whose insert joint cell is clicked.
         ((HierarchyPanel)Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).HandleCreateClicked();
@@ -38,18 +36,6 @@ public class ModelBuildingTests : JointRig
         EngineLoop.RunFrames(2);
         joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
-
-        new MotorJointLink(joint, servo).RegisterWithJointAndMotor();
-        string file = Path.Combine(dataFolder, "Arm.btngo");
-        Crosstales.FB.FileBrowser.NextAnswer = file;
-        StudioSaveLoad.SerializeProject(true);
-        EngineLoop.Shutdown();
-        StartStudio(file);
-
-        joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
-        Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
-        Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
-        Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);
     }
 
     [Fact]

@@ -27,6 +27,11 @@ public class SceneStartTests : SceneTest
     public void SavedProjectOpensThroughTheStart()
     {
         StartStudio();
+        // A joint over an arm, driven by a servo.
+        StructureCube arm = Spawn(new StructureCube());
+        ArticulationJoint joint = Spawn(new ArticulationJoint());
+        PartDepot.Instance.ReparentPart(arm, joint);
+        new MotorJointLink(joint, Spawn(new Servo())).RegisterWithJointAndMotor();
         SerialCommsManager.Instance.CreateController("Second Driver");
         AnimationManager.Instance.selectedAnimationClip.name = "Walk";
         string file = Path.Combine(dataFolder, "Saved.btngo");
@@ -40,5 +45,9 @@ public class SceneStartTests : SceneTest
         Assert.Equal(file, StudioSaveLoad.FilePath);
         Assert.Equal(new[] { "Default Driver", "Second Driver" }, DriverNames());
         Assert.Equal("Walk", Assert.Single(AnimationManager.Instance.animationClips).name);
+        joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
+        Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
+        Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);
     }
 }
