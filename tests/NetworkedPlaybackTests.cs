@@ -62,8 +62,9 @@ public class NetworkedPlaybackTests : SceneTest
                     stream.Write(data, 0, data.Length);
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
+                // The connection was closed, or the test closed the device's end.
             }
         }) { IsBackground = true }.Start();
     }
@@ -111,8 +112,10 @@ public class NetworkedPlaybackTests : SceneTest
         Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { servo.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
         float home = (servo.HomePWM - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
         int multiplier = metaData.communicationTypeMetaData.sharedSerialAPIMetadata.compressedIntMax;
-        string move = "sCI," + servo.Pins[0] + "," + Mathf.RoundToInt(home * multiplier);
-        Assert.True(RunUntil(() => received.Contains(move)), string.Join(" | ", received));
+        string signal = Mathf.RoundToInt(home * multiplier).ToString();
+        // A loop that takes the jog up later than the wiggle room of now sends it as a curve of no
+        // duration to the same end.
+        Assert.True(RunUntil(() => received.Any(c => c == "sCI," + servo.Pins[0] + "," + signal || c.StartsWith("sC," + servo.Pins[0] + ",") && c.Split(',')[3] == "0" && c.Split(',')[7] == signal)), string.Join(" | ", received));
     }
 
     [Fact]
