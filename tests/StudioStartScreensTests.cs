@@ -65,4 +65,21 @@ public class StudioStartScreensTests : JointRig
         SerialCommsManager.Instance.SetLive(false);
         RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
     }
+
+    [Fact]
+    public void ABoardPickedInTheStatusMenuStartsOneUploadWhoseFailureOpensNoCrashPanel()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        EngineLoop.RunFrames(2);
+        ((HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone()).GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>().HandleUpload();
+        EngineLoop.RunFrames(2);
+        // The data folder holds no driver sketch, so the upload fails.
+        ((Menu_UploadStrategy)Object.FindObjectOfType<MenuSpawner_UploadStrategy>().GetClone()).OnUno();
+        Assert.True(EngineLoop.RunUntil(() => HardwareArduinoLoader.Instance.uploadConfig == null, 600));
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(SerialControllerStatus.UploadFailed, SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status);
+        Assert.DoesNotContain(LogManager.Instance.logMessages, m => m.ToExportString().Contains("already in progress"));
+        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+    }
 }

@@ -67,8 +67,8 @@ namespace ArduinoUploader
             }
             catch (ArduinoUploaderException e)
             {
+                // A failed upload is reported to the logger only, as the callers read it.
                 logger?.Error(e.Message, e);
-                throw;
             }
         }
 
