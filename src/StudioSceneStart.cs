@@ -97,12 +97,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
     }
 
     /// <summary>
-    /// The mode dispatchers the manager switches between; animate mode has no handling of its own.
+    /// The mode dispatchers the manager switches between.
     /// </summary>
     private static void CreateModes(EventsDispatcherManager manager)
     {
         SetSerialized(manager, "configureDispatcher", Child(manager.gameObject, "Configure").AddComponent<UIEventsDispatcher_Configure>());
-        SetSerialized(manager, "animateDispatcher", Child(manager.gameObject, "Animate").AddComponent<UIEventsDispatcher>());
+        SetSerialized(manager, "animateDispatcher", Child(manager.gameObject, "Animate").AddComponent<UIEventsDispatcher_Animate>());
         SetSerialized(manager, "hardwareDispatcher", Child(manager.gameObject, "Hardware").AddComponent<UIEventsDispatcher_Hardware>());
         SetSerialized(manager, "mediaDispatcher", Child(manager.gameObject, "Media").AddComponent<UIEventsDispatcher_Media>());
         SetSerialized(manager, "modelSoloDispatcher", Child(manager.gameObject, "Model Solo").AddComponent<UIEventsDispatcher_ModelSolo>());

@@ -260,4 +260,24 @@ public class StudioScreenTests : JointRig
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
         Assert.Equal("Triangle.obj", Text(Assert.Single(Menu<MediaMenuSpawner, MediaMenu>().GetComponentsInChildren<MediaSubcellEditableModel>()), "titleText"));
     }
+
+    [Fact]
+    public void AColourEventInAnimateShowsTheColourPanelWhosePickKeysItsTrackUntilAServoIsSelected()
+    {
+        Servo servo = Spawn(new Servo());
+        // A new part is selected: the mode opens with the colour event selected.
+        ColorEventCaster light = Spawn(new ColorEventCaster());
+        Opens<AnimationColorPanelSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        Assert.False(Spawner<ControlSchemeSelectionPanelSpawner>().IsShown);
+        Menu<AnimationColorPanelSpawner, AnimationColorPanel>().OnColorChanged(new Color(1f, 0f, 0.25f));
+        Menu<AnimationColorPanelSpawner, AnimationColorPanel>().OnColorDragEnded();
+        EngineLoop.RunFrames(2);
+        BotAnimationTrack track = Assert.Single(AnimationManager.Instance.selectedAnimationClip.animationTracks);
+        Assert.Same(light, track.animatable);
+        Assert.Equal(new Color(1f, 0f, 0.25f), ColorDriverTargetUtil.DimensionalTargetToColor((DimensionalMovementDriverTarget)track.GetDriverTarget(0)));
+
+        Opens<ControlSchemeSelectionPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+        Assert.False(Spawner<AnimationColorPanelSpawner>().IsShown);
+        Opens<AnimationColorPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(light));
+    }
 }
