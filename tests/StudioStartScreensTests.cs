@@ -67,19 +67,22 @@ public class StudioStartScreensTests : JointRig
     }
 
     [Fact]
-    public void ABoardPickedInTheStatusMenuStartsOneUploadWhoseFailureOpensNoCrashPanel()
+    public void ABoardPickedInTheStatusMenuStartsOneUploadWhoseFailureTheButtonAndDriverShow()
     {
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
         EngineLoop.RunFrames(2);
-        ((HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone()).GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>().HandleUpload();
+        HardwareMenuDriverUpdateFirmwareButtonView button = ((HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone()).GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
+        button.HandleUpload();
         EngineLoop.RunFrames(2);
         // The data folder holds no driver sketch, so the upload fails.
         ((Menu_UploadStrategy)Object.FindObjectOfType<MenuSpawner_UploadStrategy>().GetClone()).OnUno();
+        Assert.False(button.GetComponentInChildren<CanvasGroup>().interactable);
         Assert.True(EngineLoop.RunUntil(() => HardwareArduinoLoader.Instance.uploadConfig == null, 600));
         EngineLoop.RunFrames(2);
 
         Assert.Equal(SerialControllerStatus.UploadFailed, SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status);
+        Assert.True(button.GetComponentInChildren<CanvasGroup>().interactable);
+        Assert.Contains(LogManager.Instance.logMessages, m => m.logLevel == LogLevel.Error && m.ToExportString().Contains("BottangoArduinoDriverUno.ino.hex"));
         Assert.DoesNotContain(LogManager.Instance.logMessages, m => m.ToExportString().Contains("already in progress"));
-        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
     }
 }

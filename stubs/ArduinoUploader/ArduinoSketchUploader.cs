@@ -1,4 +1,4 @@
-// Stand-in for ArduinoUploader: a board to flash is a device that is not here; the uploader reads and checks the Intel HEX sketch, opens the port, reports the states and page progress of sending it, and records what it was sent.
+// Stand-in for ArduinoUploader: a board to flash is a device that is not here; the uploader reads and checks the Intel HEX sketch, opens the port, and reports the states and page progress of sending it; a failed upload is logged to its logger and thrown on.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,10 +13,6 @@ namespace ArduinoUploader
         private readonly ArduinoSketchUploaderOptions options;
         private readonly IArduinoUploaderLogger logger;
         private readonly IProgress<double> progress;
-
-        /// <summary>The program bytes of the last sketch sent, and where it went (for checking).</summary>
-        public static byte[] LastSentProgram { get; private set; }
-        public static string LastSentPort { get; private set; }
 
         public ArduinoSketchUploader(ArduinoSketchUploaderOptions options, IArduinoUploaderLogger logger = null, IProgress<double> progress = null)
         {
@@ -60,15 +56,13 @@ namespace ArduinoUploader
                     logger?.Trace("Writing page " + page + " of " + pages);
                     progress?.Report((double)page / pages);
                 }
-                LastSentProgram = program;
-                LastSentPort = options.PortName;
                 logger?.SetState(State.ResetWithInitialDataBaud);
                 logger?.SetState(State.Completed);
             }
             catch (ArduinoUploaderException e)
             {
-                // A failed upload is reported to the logger only, as the callers read it.
                 logger?.Error(e.Message, e);
+                throw;
             }
         }
 
