@@ -34,8 +34,6 @@ namespace UnityEngine
 
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get => m_PreWrapMode; set => m_PreWrapMode = value; }
-        public WrapMode postWrapMode { get => m_PostWrapMode; set => m_PostWrapMode = value; }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {

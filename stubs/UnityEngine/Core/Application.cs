@@ -12,13 +12,10 @@ namespace UnityEngine
         private static readonly System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)> queuedLogs = new System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)>();
         private static int mainThreadId = Environment.CurrentManagedThreadId;
         private static string dataFolderOverride;
-        private static bool quittingRaised;
 
         public static event LogCallback logMessageReceived;
 
         public static event Func<bool> wantsToQuit;
-
-        public static event Action quitting;
 
         /// <summary>The root folder of every path below: set by the host/tests, else STUDIO_DATA_DIR, else a folder in the user's local app data (or the temp folder).</summary>
         public static string DataFolder
@@ -85,9 +82,6 @@ namespace UnityEngine
         /// <summary>True once Quit was called and no wantsToQuit handler refused (the host then stops its loop).</summary>
         public static bool QuitRequested { get; private set; }
 
-        /// <summary>The URLs passed to OpenURL, in order (nothing is opened).</summary>
-        public static System.Collections.Generic.List<string> OpenedUrls { get; } = new System.Collections.Generic.List<string>();
-
         public static void Quit()
         {
             Quit(0);
@@ -107,29 +101,16 @@ namespace UnityEngine
                 }
             }
             QuitRequested = true;
-            RaiseQuitting();
         }
 
         public static void OpenURL(string url)
         {
-            OpenedUrls.Add(url);
             Debug.Log("OpenURL: " + url);
-        }
-
-        internal static void RaiseQuitting()
-        {
-            if (quittingRaised)
-            {
-                return;
-            }
-            quittingRaised = true;
-            quitting?.Invoke();
         }
 
         /// <summary>Clears the quit state (EngineLoop.Shutdown ends a run).</summary>
         internal static void ResetQuit()
         {
-            quittingRaised = false;
             QuitRequested = false;
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -26,59 +25,45 @@ namespace UnityEngine
         /// <summary>Raised once per frame between the coroutines and LateUpdate (tweening runs here).</summary>
         public static event Action OnFrameUpdate;
 
-        /// <summary>When true, an exception thrown by a message, coroutine or frame handler is rethrown after being logged.</summary>
-        public static bool RethrowExceptions { get; set; }
-
         /// <summary>The last exception thrown by a message, coroutine or frame handler (null if none since the last Shutdown).</summary>
         public static Exception LastException { get; private set; }
-
-        /// <summary>True while RunFrame is running.</summary>
-        public static bool InFrame { get; private set; }
 
         /// <summary>Runs one frame of the engine, advancing Time by deltaTime seconds (scaled by Time.timeScale).</summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
-            InFrame = true;
-            try
+            Time.Advance(deltaTime);
+            Application.BeginFrameOnMainThread();
+            SceneManager.ProcessPendingLoad();
+            foreach (MonoBehaviour b in behaviours.ToArray())
             {
-                Time.Advance(deltaTime);
-                Application.BeginFrameOnMainThread();
-                SceneManager.ProcessPendingLoad();
-                foreach (MonoBehaviour b in behaviours.ToArray())
+                if (!b.started && b.awoken && b.isActiveAndEnabled)
                 {
-                    if (!b.started && b.awoken && b.isActiveAndEnabled)
+                    b.started = true;
+                    SendMessage(b, "Start");
+                }
+            }
+            RunMessage("FixedUpdate");
+            RunMessage("Update");
+            Coroutine.RunPhase(false);
+            Action frameUpdate = OnFrameUpdate;
+            if (frameUpdate != null)
+            {
+                foreach (Action handler in frameUpdate.GetInvocationList())
+                {
+                    try
                     {
-                        b.started = true;
-                        SendMessage(b, "Start");
+                        handler();
+                    }
+                    catch (Exception e)
+                    {
+                        ReportException(e);
                     }
                 }
-                RunMessage("FixedUpdate");
-                RunMessage("Update");
-                Coroutine.RunPhase(false);
-                Action frameUpdate = OnFrameUpdate;
-                if (frameUpdate != null)
-                {
-                    foreach (Action handler in frameUpdate.GetInvocationList())
-                    {
-                        try
-                        {
-                            handler();
-                        }
-                        catch (Exception e)
-                        {
-                            ReportException(e);
-                        }
-                    }
-                }
-                RunMessage("LateUpdate");
-                Coroutine.RunPhase(true);
-                ProcessDestroyQueue(false);
-                Input.EndFrame();
             }
-            finally
-            {
-                InFrame = false;
-            }
+            RunMessage("LateUpdate");
+            Coroutine.RunPhase(true);
+            ProcessDestroyQueue(false);
+            Input.EndFrame();
         }
 
         /// <summary>Runs count frames of deltaTime seconds each.</summary>
@@ -107,7 +92,6 @@ namespace UnityEngine
         /// <summary>Destroys every live object (OnDisable/OnDestroy run) and resets time, scenes and input for a new start.</summary>
         public static void Shutdown()
         {
-            Application.RaiseQuitting();
             // Newest first, so an object goes before the managers made ahead of it that its
             // OnDestroy may still reach.
             GameObject[] live = gameObjects.ToArray();
@@ -208,10 +192,6 @@ namespace UnityEngine
         {
             LastException = e;
             Debug.LogException(e);
-            if (RethrowExceptions)
-            {
-                ExceptionDispatchInfo.Capture(e).Throw();
-            }
         }
 
         // ---- registry ----

@@ -43,9 +43,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>Host setting: called when a requested scene is loaded, to create that scene's objects.</summary>
         public static Action<Scene, LoadSceneMode> SceneLoader { get; set; }
 
-        /// <summary>The name of the last scene that LoadScene/LoadSceneAsync asked for (null if none).</summary>
-        public static string LastRequestedScene { get; private set; }
-
         public static int sceneCount
         {
             get { return scenes.Count; }
@@ -149,7 +146,6 @@ namespace UnityEngine.SceneManagement
         {
             LoadRequest request = new LoadRequest { name = name, buildIndex = buildIndex, mode = mode, operation = new AsyncOperation() };
             pending.Add(request);
-            LastRequestedScene = name;
             Debug.Log("Scene load requested: " + name + " (" + mode + ")");
             return request;
         }
@@ -204,7 +200,6 @@ namespace UnityEngine.SceneManagement
         {
             pending.Clear();
             scenes.Clear();
-            LastRequestedScene = null;
             SceneInfo first = new SceneInfo { handle = nextHandle++, name = BuildSceneNames.Length > 0 ? BuildSceneNames[0] : "Main", buildIndex = 0 };
             scenes.Add(first);
             activeHandle = first.handle;
