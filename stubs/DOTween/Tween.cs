@@ -6,12 +6,9 @@ namespace DG.Tweening
 {
     public abstract class Tween
     {
-        public TweenCallback onStart;
-        public TweenCallback onPlay;
         public TweenCallback onUpdate;
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
-        public TweenCallback onKill;
         public object id;
         public object target;
         public float timeScale = 1f;
@@ -77,7 +74,6 @@ namespace DG.Tweening
             {
                 started = true;
                 Startup();
-                onStart?.Invoke();
             }
             if (to < 0f) to = 0f;
             bool infinite = IsInfinite;
@@ -131,7 +127,6 @@ namespace DG.Tweening
             playing = false;
             if (this is Sequence sequence) sequence.KillChildren();
             TweenManager.Remove(this);
-            onKill?.Invoke();
         }
 
         internal bool TargetIsGone()

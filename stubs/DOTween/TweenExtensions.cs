@@ -20,7 +20,6 @@ namespace DG.Tweening
             if (t != null && t.active && !t.playing)
             {
                 t.playing = true;
-                t.onPlay?.Invoke();
             }
             return t;
         }

@@ -6,7 +6,6 @@ namespace RTG
 {
     public delegate void GizmoPostDragBeginHandler(Gizmo gizmo, int handleId);
     public delegate void GizmoPostDragEndHandler(Gizmo gizmo, int handleId);
-    public delegate void GizmoPostDragUpdateHandler(Gizmo gizmo, int handleId);
 
     public class GizmoTransform
     {
@@ -34,8 +33,7 @@ namespace RTG
         public Quaternion RelativeDragRotation { get; internal set; } = Quaternion.identity;
         /// <summary>Degrees turned about the handle's axis since the drag began.</summary>
         public float RelativeUnrotatedRotation { get; internal set; }
-        public Vector3 RelativeDragScale { get; internal set; } = Vector3.one;
-        /// <summary>What the last drag step did: 0 move, 1 rotate, 2 scale.</summary>
+        /// <summary>What the last drag step did: 0 move, 1 rotate.</summary>
         internal int StepKind { get; set; }
 
         internal void Reset()
@@ -43,7 +41,6 @@ namespace RTG
             RelativeDragOffset = TotalDragOffset = Vector3.zero;
             RelativeUnrotatedOffset = RelativeUnrotatedRotation = 0f;
             RelativeDragRotation = Quaternion.identity;
-            RelativeDragScale = Vector3.one;
         }
     }
 
@@ -53,7 +50,6 @@ namespace RTG
 
         public event GizmoPostDragBeginHandler PostDragBegin;
         public event GizmoPostDragEndHandler PostDragEnd;
-        public event GizmoPostDragUpdateHandler PostDragUpdate;
 
         public GizmoTransform Transform { get; } = new GizmoTransform();
         public GizmoDragInfo DragInfo { get; } = new GizmoDragInfo();
@@ -146,7 +142,6 @@ namespace RTG
         private void DragUpdate()
         {
             foreach (IGizmoBehaviour b in behaviours.ToArray()) b.OnGizmoDragUpdate(DragHandleId);
-            PostDragUpdate?.Invoke(this, DragHandleId);
         }
 
         public void EndDrag()

@@ -50,9 +50,7 @@ namespace RTG
     {
         public const int PXSlider = 1;
         public const int NXSlider = 2;
-        public const int PYSlider = 3;
         public const int NYSlider = 4;
-        public const int PZSlider = 5;
         public const int NZSlider = 6;
         public const int XRotationSlider = 7;
         public const int YRotationSlider = 8;

@@ -1,4 +1,4 @@
-// Stand-in for Runtime Transform Gizmos: moves, rotates and scales its target objects as its gizmo is dragged.
+// Stand-in for Runtime Transform Gizmos: moves and rotates its target objects as its gizmo is dragged.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -114,10 +114,6 @@ namespace RTG
                     if ((TransformChannelFlags & Channels.Rotation) == 0) return;
                     foreach (GameObject go in roots) RotateObject(go, info.RelativeDragRotation, PivotFor(go));
                     RefreshRotation();
-                    break;
-                default:
-                    if ((TransformChannelFlags & Channels.Scale) == 0) return;
-                    foreach (GameObject go in roots) ScaleObject(go, info.RelativeDragScale, PivotFor(go));
                     break;
             }
         }

@@ -36,7 +36,6 @@ namespace TMPro
         public RectTransform template;
         public TMP_Text captionText;
         public Image captionImage;
-        public string placeholderText;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
         // Captions shown in multi-select mode when no option, every option, or several options are chosen.
@@ -100,7 +99,7 @@ namespace TMPro
             }
             if (captionText != null)
             {
-                captionText.text = shown != null && shown.text != null ? shown.text : (placeholderText ?? string.Empty);
+                captionText.text = shown != null && shown.text != null ? shown.text : string.Empty;
             }
             if (captionImage != null)
             {

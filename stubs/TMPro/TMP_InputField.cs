@@ -27,13 +27,10 @@ namespace TMPro
         public Graphic placeholder;
         public LineType lineType = LineType.SingleLine;
         public bool richText = true;
-        public bool onFocusSelectAll = true;
-        public bool restoreOriginalTextOnEscape = true;
 
         public SubmitEvent onEndEdit = new SubmitEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
         public SelectionEvent onSelect = new SelectionEvent();
-        public SelectionEvent onDeselect = new SelectionEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         public bool isFocused { get { return m_HasFocus; } }
@@ -99,11 +96,8 @@ namespace TMPro
             m_HasFocus = true;
             m_WasCanceled = false;
             m_OriginalText = m_Text;
-            if (onFocusSelectAll)
-            {
-                m_SelectionAnchor = 0;
-                m_CaretPosition = m_Text.Length;
-            }
+            m_SelectionAnchor = 0;
+            m_CaretPosition = m_Text.Length;
         }
 
         public void DeactivateInputField(bool clearSelection = false)
@@ -113,7 +107,7 @@ namespace TMPro
                 return;
             }
             m_HasFocus = false;
-            if (m_WasCanceled && restoreOriginalTextOnEscape)
+            if (m_WasCanceled)
             {
                 SetText(m_OriginalText, true);
             }
@@ -141,7 +135,6 @@ namespace TMPro
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
-            onDeselect.Invoke(m_Text);
         }
 
         public virtual void OnSubmit(BaseEventData eventData)

@@ -21,8 +21,6 @@ namespace TMPro
         public bool enableWordWrapping = true;
         public bool richText = true;
         public Vector4 margin;
-        public float characterSpacing;
-        public float lineSpacing;
 
         public virtual string text
         {
@@ -51,8 +49,8 @@ namespace TMPro
         }
 
         // Rough metrics: each character half the font size wide, each line 1.2 times the font size high.
-        private float CharWidth { get { return fontSize * 0.5f + characterSpacing; } }
-        private float LineHeight { get { return fontSize * 1.2f + lineSpacing; } }
+        private float CharWidth { get { return fontSize * 0.5f; } }
+        private float LineHeight { get { return fontSize * 1.2f; } }
 
         private Vector2 Measure(string source, float width)
         {

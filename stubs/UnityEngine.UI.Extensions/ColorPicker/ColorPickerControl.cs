@@ -7,9 +7,6 @@ namespace UnityEngine.UI.Extensions.ColorPicker
     [Serializable]
     public class ColorChangedEvent : UnityEvent<Color> { }
 
-    [Serializable]
-    public class HSVChangedEvent : UnityEvent<float, float, float> { }
-
     public class ColorPickerControl : MonoBehaviour
     {
         private float _hue;
@@ -18,7 +15,6 @@ namespace UnityEngine.UI.Extensions.ColorPicker
         private float _alpha = 1f;
 
         public ColorChangedEvent onValueChanged = new ColorChangedEvent();
-        public HSVChangedEvent onHSVChanged = new HSVChangedEvent();
 
         public Color CurrentColor
         {
@@ -61,7 +57,6 @@ namespace UnityEngine.UI.Extensions.ColorPicker
         private void SendChangedEvent()
         {
             onValueChanged.Invoke(CurrentColor);
-            onHSVChanged.Invoke(_hue, _saturation, _brightness);
         }
 
         // Hue in 0..1.
