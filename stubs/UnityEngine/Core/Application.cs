@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        private static readonly System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)> queuedLogs = new System.Collections.Concurrent.ConcurrentQueue<(string, string, LogType)>();
         private static int mainThreadId = Environment.CurrentManagedThreadId;
         private static string dataFolderOverride;
 
@@ -114,21 +113,18 @@ namespace UnityEngine
             QuitRequested = false;
         }
 
-        /// <summary>Called at the start of each frame on the frame loop's thread: delivers logs made on other threads.</summary>
+        /// <summary>Called at the start of each frame on the frame loop's thread, the main thread.</summary>
         internal static void BeginFrameOnMainThread()
         {
             mainThreadId = Environment.CurrentManagedThreadId;
-            while (queuedLogs.TryDequeue(out var log))
-            {
-                DeliverLog(log.Item1, log.Item2, log.Item3);
-            }
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
+            // logMessageReceived is raised on the main thread only: a log made on another thread
+            // goes to the console alone.
             if (Environment.CurrentManagedThreadId != mainThreadId)
             {
-                queuedLogs.Enqueue((condition, stackTrace, type));
                 return;
             }
             DeliverLog(condition, stackTrace, type);
