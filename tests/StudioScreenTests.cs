@@ -280,4 +280,19 @@ public class StudioScreenTests : JointRig
         Assert.False(Spawner<AnimationColorPanelSpawner>().IsShown);
         Opens<AnimationColorPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(light));
     }
+
+    [Fact]
+    public void OpeningAProjectWithAServoSelectedShowsNoCrashPanel()
+    {
+        Servo servo = Spawn(new Servo());
+        string file = Path.Combine(dataFolder, "Saved.btngo");
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        StudioSaveLoad.SerializeProject(true);
+        Opens<MotorStatusPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+
+        // The cleared selection hides the motor status panel while the open restores the drivers.
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        Opens<ModeTabsSpawner>(() => UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleOpenClicked());
+        Assert.Single(PartDepot.Instance.GetParts<Servo>());
+    }
 }

@@ -7,7 +7,7 @@ namespace JalveVio.Core.UI
 {
     /// <summary>
     /// Base of every menu, panel and inspector cell. It takes events from the moment it wakes
-    /// until it is destroyed. A spawner configures it, shows it through its transition, and hides
+    /// until it begins to hide. A spawner configures it, shows it through its transition, and hides
     /// it; a hidden menu is never reused: once its hide completes it destroys itself.
     /// </summary>
     public class BaseMenu : MonoBehaviour, IEventResponder
@@ -93,6 +93,7 @@ namespace JalveVio.Core.UI
 
         public virtual void Hide(bool animated, Action onComplete)
         {
+            EventsManager.Instance.RegisterResponder(this, false);
             Action onCompleteLocal = () =>
             {
                 // The caller's callback runs before OnHideComplete destroys this GameObject.
