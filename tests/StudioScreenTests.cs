@@ -295,4 +295,15 @@ public class StudioScreenTests : JointRig
         Opens<ModeTabsSpawner>(() => UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleOpenClicked());
         Assert.Single(PartDepot.Instance.GetParts<Servo>());
     }
+
+    [Fact]
+    public void AHintsCancelEndsIt()
+    {
+        Spawn(new Servo());
+        Spawn(new ArticulationJoint());
+        Opens<HintPanelSpawner>(() => Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<MotorLinkCell>().SelectMotor());
+        Menu<HintPanelSpawner, Hint>().OnButton1();
+        EngineLoop.RunFrames(20);
+        Assert.False(Spawner<HintPanelSpawner>().IsShown);
+    }
 }

@@ -64,8 +64,8 @@ namespace JalveVio.Bottango.UI
         }
 
         /// <summary>
-        /// Button 1 only closes the hint when the hint data sets hideOnCancel; otherwise the hint
-        /// stays open after its action runs.
+        /// Button 1 closes the hint after its action runs, unless the hint data clears
+        /// hideOnCancel.
         /// </summary>
         public void OnButton1()
         {

@@ -15,8 +15,8 @@ namespace JalveVio.Bottango.UI
         public Action onButton1;
         public string button2Text;
         public Action onButton2;
-        // When set, button 1 also closes the hint after its action; otherwise the action closes it.
-        public bool hideOnCancel;
+        // Button 1 also closes the hint after its action unless this is cleared.
+        public bool hideOnCancel = true;
 
         public HintData(string headerTitle, string bodyText, string button1Text = null, Action onButton1 = null,
             string button2Text = null, Action onButton2 = null, Sprite headerImage = null)
