@@ -332,6 +332,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             refresh.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SendAnimationEvent", stringParameter = "refresh" });
             refresh.gameObject.AddComponent<JalveVio.Core.CoreAnimation.AnimationEventSenderLegacy>();
         }
+        // The port section's query field is part of its search row, which only the Search strategy
+        // shows.
+        foreach (HardwareMenuDriverDetails_Port port in templates.GetComponentsInChildren<HardwareMenuDriverDetails_Port>(true))
+        {
+            port.transform.Find("queryInput").SetParent(port.transform.Find("searchConnectParent"), false);
+        }
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;

@@ -4,7 +4,6 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -21,19 +20,6 @@ public class AnimationFilesInputTests : JointRig
 
         BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(caster);
         Assert.Equal(Color.red, ColorDriverTargetUtil.DimensionalTargetToColor(track.GetDriverTarget(0) as DimensionalMovementDriverTarget));
-    }
-
-    /// <summary>
-    /// Types the text into the field as a user does: focus, text, focus left, a frame each.
-    /// </summary>
-    private static void Type(TMP_InputField field, string text)
-    {
-        field.ActivateInputField();
-        EngineLoop.RunFrames(1);
-        field.text = text;
-        EngineLoop.RunFrames(1);
-        field.DeactivateInputField();
-        EngineLoop.RunFrames(1);
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -70,6 +71,19 @@ public abstract class SceneTest : IDisposable
             EngineLoop.RunFrames(2);
         }
         return servo;
+    }
+
+    /// <summary>
+    /// Types the text into the field as a user does: focus, text, focus left, a frame each.
+    /// </summary>
+    protected static void Type(TMP_InputField field, string text)
+    {
+        field.ActivateInputField();
+        EngineLoop.RunFrames(1);
+        field.text = text;
+        EngineLoop.RunFrames(1);
+        field.DeactivateInputField();
+        EngineLoop.RunFrames(1);
     }
 
     /// <summary>

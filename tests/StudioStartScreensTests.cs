@@ -27,10 +27,7 @@ public class StudioStartScreensTests : JointRig
     [Fact]
     public void PickingASecondDriverShowsItsNameInTheDetails()
     {
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
-        EngineLoop.RunFrames(2);
-        HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
-        menu.SetConfigure();
+        HardwareMenu menu = ConfigureDrivers();
         // The add button selects the new driver; a click on the first row goes back to it.
         menu.CreateController();
         EngineLoop.RunFrames(40);
@@ -39,6 +36,18 @@ public class StudioStartScreensTests : JointRig
         menu.GetComponentsInChildren<HardwareMenuDriverCell>().First().HandleClick();
         EngineLoop.RunFrames(40);
         Assert.Equal("Default Driver", DetailsName(menu));
+    }
+
+    /// <summary>
+    /// The hardware tab opened at its driver configuration, as its tab and Configure do.
+    /// </summary>
+    private static HardwareMenu ConfigureDrivers()
+    {
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
+        menu.SetConfigure();
+        return menu;
     }
 
     private static string DetailsName(HardwareMenu menu)
@@ -80,6 +89,26 @@ public class StudioStartScreensTests : JointRig
 
         Assert.Equal(SerialControllerStatus.UploadFailed, SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status);
         Assert.DoesNotContain(LogManager.Instance.logMessages, m => m.ToExportString().Contains("already in progress"));
+        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+    }
+
+    [Fact]
+    public void APortQueryTypedInTheDetailsIsTheShownDriversOnly()
+    {
+        HardwareMenu menu = ConfigureDrivers();
+        HardwareMenuDriverDetails_Port port = menu.GetComponentInChildren<HardwareMenuDriverDetails_Port>();
+        TMPro.TMP_InputField query = port.GetComponentInChildren<StudioStringInputField>(true).inputField;
+        // The default driver searches by query; the new driver, shown, selects its port: the query
+        // field is hidden, until it searches too.
+        port.HandleToggleGroupChanged(1);
+        menu.CreateController();
+        EngineLoop.RunFrames(40);
+        Type(query, "COM9");
+        port.HandleToggleGroupChanged(1);
+        Type(query, "COM9");
+
+        string Query(SerialController driver) => SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData.portConnectionMetaData.SearchQuery;
+        Assert.Equal(new[] { "", "COM9" }, SerialCommsManager.Instance.GetAllControllers().Select(Query));
         Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
     }
 }
