@@ -184,13 +184,20 @@ public class StudioSceneStart : SceneStart, IEventResponder
             f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
             f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
         }, canvas);
-        // Each handle, for motors and for steppers, edits its own signal.
+        // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
+        // so its home handle has no field to type it in.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
             foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
             {
                 SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
                 SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
+            }
+            MotorConfigurationGizmo stepperHome = menu.transform.Find("stepperHomeGizmo").GetComponent<MotorConfigurationGizmo>();
+            foreach (string field in new[] { "signalInput", "movementInput" })
+            {
+                DestroyImmediate(stepperHome.transform.Find(field).gameObject);
+                SetSerialized(stepperHome, field, null);
             }
         });
         Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
