@@ -200,7 +200,15 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 SetSerialized(stepperHome, field, null);
             }
         });
-        Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
+        // The drawer opens at the panel's height, grown by the home conflict panel's when the joint's
+        // motor has a home conflict.
+        Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel), setup: (s, menu) =>
+        {
+            float height = ((RectTransform)menu.transform).rect.height;
+            SetSerialized(s, "noMotorSize", height);
+            SetSerialized(s, "hasMotorSize", height);
+            SetSerialized(s, "hasConflictSize", height + ((RectTransform)menu.transform.Find("conflictPanel")).rect.height);
+        });
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<MotorSynchronizationPanelSpawner>(canvas, templates, typeof(MotorSynchronizationPanel));

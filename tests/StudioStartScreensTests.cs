@@ -111,4 +111,14 @@ public class StudioStartScreensTests : JointRig
         Assert.Equal(new[] { "", "COM9" }, SerialCommsManager.Instance.GetAllControllers().Select(Query));
         Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
     }
+
+    [Fact]
+    public void AJointsOffsetsOpenTheDrawerAtTheirHeight()
+    {
+        Spawn(new ArticulationJoint());
+        EngineLoop.RunFrames(30);
+
+        Assert.True(Object.FindObjectOfType<JointOffsetsPanelSpawner>().IsShown);
+        Assert.True(Object.FindObjectOfType<TabContents>().GetComponent<UnityEngine.UI.LayoutElement>().preferredHeight > 0);
+    }
 }
