@@ -422,6 +422,14 @@ public class StudioSceneStart : SceneStart, IEventResponder
         graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
         graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
+        // The time line's viewport spans the window. A tangent handle is grabbed within its hit
+        // square, and dragged in the time line's content, which starts the graph offset
+        // (TimeStampView's 55 px) left of where the handles are drawn.
+        RectTransform viewPort = (RectTransform)time.transform.Find("viewPort");
+        viewPort.sizeDelta = new Vector2(Screen.width, viewPort.sizeDelta.y);
+        GraphTrackHandlesView handles = graph.GetComponentInChildren<GraphTrackHandlesView>(true);
+        SetSerialized(handles, "handleSize", 12f);
+        handles.transform.Find("dragContainer").localPosition = new Vector3(-55, 0, 0);
         SetSerialized(panel, "dopeView", dope);
         SetSerialized(panel, "graphView", graph);
         Fit(panel, "simulationView", typeof(AnimationSimulationView), panel, tracks, time, colors);

@@ -1,4 +1,8 @@
+using System.Linq;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class KeyframeAnimationTests : JointRig
@@ -26,5 +30,29 @@ public class KeyframeAnimationTests : JointRig
 
         StudioUndo.Instance.Undo();
         Assert.Null(track.GetKeyframeFromFrame(15));
+    }
+
+    [Fact]
+    public void ATangentDraggedOnTheGraphTakesTheTimeItIsDraggedTo()
+    {
+        Servo servo = ServoClip();
+        AnimationPanel panel = (AnimationPanel)Object.FindObjectOfType<AnimationPanelSpawner>().GetClone();
+        panel.GetComponentInChildren<AnimationToolsPanel>().SetGraph(true);
+        MovementKeyframe first = (MovementKeyframe)AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo).GetKeyframeFromFrame(0);
+        StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(first);
+        EngineLoop.RunFrames(2);
+
+        // Pressed 3 px off the first keyframe's out handle, dragged to the place of frame 15.
+        GraphTrackHandlesView handles = panel.GetComponentInChildren<GraphTrackHandlesView>();
+        Transform drawn = handles.transform.Find("selectionContainer");
+        Vector2 handle = handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value;
+        float to = panel.GetComponentInChildren<TimeStampView>().GetRectTransformPositionFromFrame(15);
+        handles.OnPointerDown(new PointerEventData(null) { position = drawn.TransformPoint(handle + new Vector2(3, 3)) });
+        handles.OnBeginDrag(new PointerEventData(null));
+        handles.OnDrag(new PointerEventData(null) { position = drawn.TransformPoint(new Vector2(to, handle.y)) });
+        handles.OnEndDrag(new PointerEventData(null));
+
+        Assert.Equal(500, first.OutTangent.X);
+        Assert.Null(EngineLoop.LastException);
     }
 }
