@@ -447,7 +447,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
 
     /// <summary>
     /// The studio's tutorial the help modal lists: its name, completion key, starting mode and two
-    /// steps of text.
+    /// steps of text, the last ending at the Animate tab.
     /// </summary>
     private static TutorialSequence CreateTutorial()
     {
@@ -463,6 +463,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
             step.Body = body;
             tutorial.steps.Add(step);
         }
+        // Opening the Animate tab completes the last step, and with it the tutorial.
+        tutorial.steps[1].stepTrigger = TutorialSequenceStep.TutorialSequenceStepTrigger.GoToAnimate;
+        tutorial.steps[1].requireTrigger = true;
         return tutorial;
     }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// Step completes on entering Animate mode. It also selects the Bolt's demo clip, or adds a default
-/// clip if the demo clip is missing.
+/// clip if the demo clip is missing and the project has one.
 /// </summary>
 public class TutorialTriggerMonitor_Animate : ITutorialTriggerMonitor, IEventResponder
 {
@@ -46,10 +46,11 @@ public class TutorialTriggerMonitor_Animate : ITutorialTriggerMonitor, IEventRes
                     }
                 }
             }
-            if (!foundClip)
+            if (!foundClip && ProjectDefaults.Instance.defaults.defaultClips.Count > 0)
             {
-                // Needs at least one default clip. The clip added to the project is a copy, not
-                // the default itself, and it is registered for undo.
+                // Only a project with default clips (a Bolt kit's) gets one; a studio project has
+                // none. The clip added to the project is a copy, not the default itself, and it is
+                // registered for undo.
                 BotAnimationClip defaultClip = ProjectDefaults.Instance.defaults.defaultClips[0].Duplicate(false);
                 AnimationManager.Instance.AddAnimationClip(defaultClip);
                 StudioUndo.Instance.RegisterCommandState(new AnimatonClipCreatedCommandState(defaultClip));

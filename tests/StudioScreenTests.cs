@@ -260,4 +260,20 @@ public class StudioScreenTests : JointRig
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
         Assert.Equal("Triangle.obj", Text(Assert.Single(Menu<MediaMenuSpawner, MediaMenu>().GetComponentsInChildren<MediaSubcellEditableModel>()), "titleText"));
     }
+
+    [Fact]
+    public void TheTutorialCompletesAtTheAnimateTab()
+    {
+        Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
+        Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
+        TutorialOverlay_TextWindow window = Menu<MenuSpawner_TutorialOverlay, Menu_TutorialOverlay>().GetComponentInChildren<TutorialOverlay_TextWindow>();
+        window.NextStep();
+        Assert.Equal("2 / 2", Text(window, "countText"));
+
+        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
+        Opens<AnimationPanelSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Animate)));
+        Assert.Equal("Getting Started", EventsManager.Instance.GetLastSentEvent<UIEvent_TutorialSequenceCompleted>().sequence.sequenceName);
+        Assert.Contains("StudioGettingStarted", PlayerPrefsHelper.GetTagsForKey("completedTutorials"));
+        Assert.False(Spawner<MenuSpawner_TutorialOverlay>().IsShown);
+    }
 }
