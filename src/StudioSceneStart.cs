@@ -184,7 +184,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
             f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
             f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
         }, canvas);
-        // Each handle, for motors and for steppers, edits its own signal.
+        // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
+        // so its home handle has no field to type it in.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
             foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
@@ -192,8 +193,22 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
                 SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
             }
+            MotorConfigurationGizmo stepperHome = menu.transform.Find("stepperHomeGizmo").GetComponent<MotorConfigurationGizmo>();
+            foreach (string field in new[] { "signalInput", "movementInput" })
+            {
+                DestroyImmediate(stepperHome.transform.Find(field).gameObject);
+                SetSerialized(stepperHome, field, null);
+            }
         });
-        Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel));
+        // The drawer opens at the panel's height, grown by the home conflict panel's when the joint's
+        // motor has a home conflict.
+        Spawner<JointOffsetsPanelSpawner>(canvas, templates, typeof(JointOffsetsPanel), setup: (s, menu) =>
+        {
+            float height = ((RectTransform)menu.transform).rect.height;
+            SetSerialized(s, "noMotorSize", height);
+            SetSerialized(s, "hasMotorSize", height);
+            SetSerialized(s, "hasConflictSize", height + ((RectTransform)menu.transform.Find("conflictPanel")).rect.height);
+        });
         Spawner<MotorStatusPanelSpawner>(canvas, templates, typeof(MotorStatusPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<JointHomeConflictPanelSpawner>(canvas, templates, typeof(JointHomeConflictPanel), setup: (s, menu) => SetSerialized(s, "hierarchySpawner", hierarchy));
         Spawner<MotorSynchronizationPanelSpawner>(canvas, templates, typeof(MotorSynchronizationPanel));
@@ -332,6 +347,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             refresh.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SendAnimationEvent", stringParameter = "refresh" });
             refresh.gameObject.AddComponent<JalveVio.Core.CoreAnimation.AnimationEventSenderLegacy>();
         }
+        // The port section's query field is part of its search row, which only the Search strategy
+        // shows.
+        foreach (HardwareMenuDriverDetails_Port port in templates.GetComponentsInChildren<HardwareMenuDriverDetails_Port>(true))
+        {
+            port.transform.Find("queryInput").SetParent(port.transform.Find("searchConnectParent"), false);
+        }
         foreach (HardwareLogMenu log in templates.GetComponentsInChildren<HardwareLogMenu>(true))
         {
             log.transform.Find("dropdownFilter").GetComponent<TMP_Dropdown>().MultiSelect = true;
@@ -401,6 +422,14 @@ public class StudioSceneStart : SceneStart, IEventResponder
         graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
         graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
+        // The time line's viewport spans the window. A tangent handle is grabbed within its hit
+        // square, and dragged in the time line's content, which starts the graph offset
+        // (TimeStampView's 55 px) left of where the handles are drawn.
+        RectTransform viewPort = (RectTransform)time.transform.Find("viewPort");
+        viewPort.sizeDelta = new Vector2(Screen.width, viewPort.sizeDelta.y);
+        GraphTrackHandlesView handles = graph.GetComponentInChildren<GraphTrackHandlesView>(true);
+        SetSerialized(handles, "handleSize", 12f);
+        handles.transform.Find("dragContainer").localPosition = new Vector3(-55, 0, 0);
         SetSerialized(panel, "dopeView", dope);
         SetSerialized(panel, "graphView", graph);
         Fit(panel, "simulationView", typeof(AnimationSimulationView), panel, tracks, time, colors);
@@ -418,7 +447,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
 
     /// <summary>
     /// The studio's tutorial the help modal lists: its name, completion key, starting mode and two
-    /// steps of text.
+    /// steps of text, the last ending at the Animate tab.
     /// </summary>
     private static TutorialSequence CreateTutorial()
     {
@@ -434,6 +463,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
             step.Body = body;
             tutorial.steps.Add(step);
         }
+        // Opening the Animate tab completes the last step, and with it the tutorial.
+        tutorial.steps[1].stepTrigger = TutorialSequenceStep.TutorialSequenceStepTrigger.GoToAnimate;
+        tutorial.steps[1].requireTrigger = true;
         return tutorial;
     }
 
