@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -22,20 +21,7 @@ public class AudioInputTests : SceneTest
     private void StartStudioWithDevice(string name, List<short> samples)
     {
         string file = Path.Combine(dataFolder, name);
-        using (BinaryWriter w = new BinaryWriter(File.Create(file)))
-        {
-            w.Write("RIFF"u8);
-            w.Write(36 + samples.Count * 2);
-            w.Write("WAVEfmt "u8);
-            w.Write(16);
-            w.Write(0x10001); // PCM, mono
-            w.Write(RATE);
-            w.Write(RATE * 2);
-            w.Write(0x100002); // 2 bytes a frame, 16 bits
-            w.Write("data"u8);
-            w.Write(samples.Count * 2);
-            samples.ForEach(w.Write);
-        }
+        WriteWav(file, RATE, samples);
         Microphone.DeviceFiles = new[] { file };
         StartStudio();
     }
@@ -63,12 +49,10 @@ public class AudioInputTests : SceneTest
         StartStudioWithDevice("ltc.wav", ltc);
 
         // The driver tab, the hardware menu's external-time switch, then the animate tab.
-        ModeTabs tabs = (ModeTabs)UnityEngine.Object.FindObjectOfType<ModeTabsSpawner>().GetClone();
-        Action<ModeTabs.ModeType> click = mode => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
-        click(ModeTabs.ModeType.Driver);
+        ClickModeTab(ModeTabs.ModeType.Driver);
         EngineLoop.RunFrames(20);
         UnityEngine.Object.FindObjectOfType<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
-        click(ModeTabs.ModeType.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
         Assert.True(LTCManager.Instance.externalTimeTrackingEnabled);
@@ -101,7 +85,7 @@ public class AudioInputTests : SceneTest
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
         ControlSchemeManager.Instance.Practice();
-        Assert.True(RunPacedUntil(() => ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement > 0.8f, 15, 300), "the tone moved nothing");
+        Assert.True(RunPacedUntil(() => Movement(servo) > 0.8f, 15, 300), "the tone moved nothing");
         EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
     }
 }

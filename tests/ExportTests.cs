@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -58,19 +57,7 @@ public class ExportTests : SceneTest
         StartStudio();
         // Half a second of a tone at 8 kHz, 16-bit mono, added as the media menu's Add Media does.
         string wav = Path.Combine(dataFolder, "tone.wav");
-        using (BinaryWriter writer = new BinaryWriter(File.Create(wav)))
-        {
-            writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-            writer.Write(36 + 8000);
-            writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            writer.Write(new int[] { 16, 0x10001, 8000, 16000, 0x100002 }.SelectMany(BitConverter.GetBytes).ToArray());
-            writer.Write(Encoding.ASCII.GetBytes("data"));
-            writer.Write(8000);
-            for (int i = 0; i < 4000; i++)
-            {
-                writer.Write((short)(Math.Sin(i * 0.05) * 12000));
-            }
-        }
+        WriteWav(wav, 8000, Enumerable.Range(0, 4000).Select(i => (short)(Math.Sin(i * 0.05) * 12000)).ToList());
         MediaManager.Instance.AddMediaFromPath(new MediaPath(wav), null);
         Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));
         BotAudioEffector audio = (BotAudioEffector)MediaManager.Instance.mediaEffectors[0];
@@ -105,7 +92,7 @@ public class ExportTests : SceneTest
         config.playOnStart = false;
         Export(config, StudioExportConfig.Format.code);
         Assert.Contains("ANIM_0_CONFIG[] = {1, 1,", File.ReadAllText(file));
-        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
+        Confirm();
         Assert.Contains("ANIM_0_CONFIG[] = {0, 0,", File.ReadAllText(file));
     }
 }

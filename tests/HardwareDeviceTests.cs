@@ -138,8 +138,7 @@ public class HardwareDeviceTests : SceneTest
         SerialCommsManager comms = SerialCommsManager.Instance;
         SerialController driver = comms.GetDefaultController();
         new SerialControllerCommunicationSwitcherUtil(null).SetDynamixel(driver);
-        Dynamixel dynamixel = new Dynamixel();
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = dynamixel } }, false, dynamixel);
+        Dynamixel dynamixel = Spawn(new Dynamixel());
         SerialControllerMetaData metaData = comms.GetMetaDataForController(driver);
         string port = RunServoOnBus();
         ((SerialCommunicationType_Dynamixel_MetaData)metaData.communicationTypeMetaData).desiredPort = port;

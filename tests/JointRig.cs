@@ -43,9 +43,4 @@ public abstract class JointRig : SceneTest
         EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(targets));
         EngineLoop.RunFrames(2);
     }
-
-    protected static float Movement(IAnimatable animatable)
-    {
-        return (animatable.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement;
-    }
 }

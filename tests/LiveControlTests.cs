@@ -17,11 +17,6 @@ public class LiveControlTests : SceneTest
         base.Dispose();
     }
 
-    private float Movement(Servo servo)
-    {
-        return ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
-    }
-
     // Movements run on the serial clock, which is real time.
     private bool StickUntil(float y, Func<bool> reached)
     {

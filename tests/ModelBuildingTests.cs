@@ -1,29 +1,17 @@
-using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
-using JalveVio.Core.Events;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class ModelBuildingTests : JointRig
 {
-    private static void Select(params Part[] parts)
-    {
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part>(parts)));
-    }
-
     [Fact]
     public void AJointInsertedAboveAPartUndoesAndRedoes()
     {
         StructureCube arm = Spawn(new StructureCube());
         Select(arm);
-        // The part list's Create opens the create tab, whose insert joint cell is clicked.
-        ((HierarchyPanel)Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).HandleCreateClicked();
-        EngineLoop.RunFrames(2);
-        Object.FindObjectOfType<CreatePanel>().GetComponentInChildren<CreateCellInsertJoint>().OnPointerClick(new PointerEventData(EventSystem.current));
-        EngineLoop.RunFrames(2);
+        ClickCreateCell<CreateCellInsertJoint>();
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
         Assert.Same(joint.partView.transform, arm.partView.transform.parent);
@@ -46,8 +34,7 @@ public class ModelBuildingTests : JointRig
         Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
         Select(joint);
         PartDepot.Instance.DeleteAllSelectedParts();
-        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
-        EngineLoop.RunFrames(2);
+        Confirm();
         Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
 
         StudioUndo.Instance.Undo();

@@ -82,8 +82,7 @@ public class NetworkedPlaybackTests : SceneTest
     private Servo StartWithNetworkedServo(out SerialController driver, out int port)
     {
         StartStudio();
-        Servo servo = new Servo();
-        PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo } }, false, servo);
+        Servo servo = Spawn(new Servo());
 
         SerialCommsManager comms = SerialCommsManager.Instance;
         SerialController networked = driver = comms.GetDefaultController();

@@ -2,25 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
-using JalveVio.Core.Events;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class PartCreationTests : JointRig
 {
-    /// <summary>
-    /// Opens the create tab and clicks the cell of the given type (and kind, for a part's cell).
-    /// </summary>
-    private static void ClickCreateCell<T>(System.Func<T, bool> which = null) where T : CreateCell
-    {
-        EventsManager.Instance.SendEvent(new UIEvent_PartCreateButtonClicked());
-        EngineLoop.RunFrames(2);
-        T cell = Object.FindObjectOfType<CreatePanel>().GetComponentsInChildren<T>().Single(c => which == null || which(c));
-        cell.OnPointerClick(new PointerEventData(EventSystem.current));
-        EngineLoop.RunFrames(2);
-    }
-
     [Fact]
     public void AServoCreatedThroughItsCellDrivesAnInsertedJoint()
     {
@@ -34,7 +20,7 @@ public class PartCreationTests : JointRig
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
 
         Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+        Select(servo);
         EngineLoop.RunFrames(2);
         Assert.Same(servo, joint.motorLink.motor);
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
@@ -72,7 +58,7 @@ public class PartCreationTests : JointRig
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(new List<Part> { joint, servo }));
+        Select(joint, servo);
         PartDepot.Instance.HandleDuplicateSelectedParts();
         EngineLoop.RunFrames(2);
         ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
@@ -97,13 +83,12 @@ public class PartCreationTests : JointRig
             ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.Cube);
         }
         List<Part> cubes = PartDepot.Instance.GetAllParts();
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(SelectionUtil.PartsToSelectables(cubes));
+        Select(cubes.ToArray());
         ClickCreateCell<CreateCellInsertJoint>();
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cubes[1]);
+        Select(cubes[1]);
         PartDepot.Instance.DeleteAllSelectedParts();
-        ((Menu_GenericModal)Object.FindObjectOfType<GenericModalSpawner>().GetClone()).OnButtonRight();
-        EngineLoop.RunFrames(2);
+        Confirm();
 
         StudioUndo.Instance.Undo();
         EngineLoop.RunFrames(2);

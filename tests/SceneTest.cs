@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -9,6 +10,7 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -106,9 +108,74 @@ public abstract class SceneTest : IDisposable
         scheme = manager.CreateNewControlScheme();
         manager.SetActiveControlScheme(scheme);
         manager.BeginAddControl(scheme);
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(part);
+        Select(part);
         EngineLoop.RunFrames(2);
         return (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+    }
+
+    /// <summary>
+    /// The selection set to the parts (to none, as a click on empty space does).
+    /// </summary>
+    protected static void Select(params Part[] parts)
+    {
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(parts);
+    }
+
+    /// <summary>
+    /// The part list's Create opens the create tab, whose cell of the given type (and kind, for a
+    /// part's cell) is clicked.
+    /// </summary>
+    protected static void ClickCreateCell<T>(Func<T, bool> which = null) where T : CreateCell
+    {
+        ((HierarchyPanel)UnityEngine.Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).HandleCreateClicked();
+        EngineLoop.RunFrames(2);
+        T cell = UnityEngine.Object.FindObjectOfType<CreatePanel>().GetComponentsInChildren<T>().Single(c => which == null || which(c));
+        cell.OnPointerClick(new PointerEventData(EventSystem.current));
+        EngineLoop.RunFrames(2);
+    }
+
+    /// <summary>
+    /// The mode's tab in the tab row clicked.
+    /// </summary>
+    protected static void ClickModeTab(ModeTabs.ModeType mode)
+    {
+        ModeTabs tabs = (ModeTabs)UnityEngine.Object.FindObjectOfType<ModeTabsSpawner>().GetClone();
+        tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
+    }
+
+    /// <summary>
+    /// The confirmation modal's right button clicked.
+    /// </summary>
+    protected static void Confirm()
+    {
+        ((Menu_GenericModal)UnityEngine.Object.FindObjectOfType<GenericModalSpawner>().GetClone()).OnButtonRight();
+        EngineLoop.RunFrames(2);
+    }
+
+    protected static float Movement(IAnimatable animatable)
+    {
+        return ((MovementDriverTarget)animatable.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
+    }
+
+    /// <summary>
+    /// A 16-bit mono PCM WAV file of the samples.
+    /// </summary>
+    protected static void WriteWav(string file, int rate, List<short> samples)
+    {
+        using (BinaryWriter w = new BinaryWriter(File.Create(file)))
+        {
+            w.Write("RIFF"u8);
+            w.Write(36 + samples.Count * 2);
+            w.Write("WAVEfmt "u8);
+            w.Write(16);
+            w.Write(0x10001); // PCM, mono
+            w.Write(rate);
+            w.Write(rate * 2);
+            w.Write(0x100002); // 2 bytes a frame, 16 bits
+            w.Write("data"u8);
+            w.Write(samples.Count * 2);
+            samples.ForEach(w.Write);
+        }
     }
 
     /// <summary>

@@ -85,8 +85,7 @@ public class StudioScreenTests : JointRig
     public void TheAnimateTabsTimelineDrawsAJoggedKey()
     {
         Servo servo = Spawn(new Servo());
-        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
-        Opens<AnimationPanelSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Animate)));
+        Opens<AnimationPanelSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
         Send(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), 0.5f) }));
         EngineLoop.RunFrames(2);
 
@@ -276,9 +275,9 @@ public class StudioScreenTests : JointRig
         Assert.Same(light, track.animatable);
         Assert.Equal(new Color(1f, 0f, 0.25f), ColorDriverTargetUtil.DimensionalTargetToColor((DimensionalMovementDriverTarget)track.GetDriverTarget(0)));
 
-        Opens<ControlSchemeSelectionPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+        Opens<ControlSchemeSelectionPanelSpawner>(() => Select(servo));
         Assert.False(Spawner<AnimationColorPanelSpawner>().IsShown);
-        Opens<AnimationColorPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(light));
+        Opens<AnimationColorPanelSpawner>(() => Select(light));
     }
 
     [Fact]
@@ -288,7 +287,7 @@ public class StudioScreenTests : JointRig
         string file = Path.Combine(dataFolder, "Saved.btngo");
         Crosstales.FB.FileBrowser.NextAnswer = file;
         StudioSaveLoad.SerializeProject(true);
-        Opens<MotorStatusPanelSpawner>(() => StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo));
+        Opens<MotorStatusPanelSpawner>(() => Select(servo));
 
         // The cleared selection hides the motor status panel while the open restores the drivers.
         Crosstales.FB.FileBrowser.NextAnswer = file;
@@ -316,8 +315,7 @@ public class StudioScreenTests : JointRig
         window.NextStep();
         Assert.Equal("2 / 2", Text(window, "countText"));
 
-        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
-        Opens<AnimationPanelSpawner>(() => tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == ModeTabs.ModeType.Animate)));
+        Opens<AnimationPanelSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
         Assert.Equal("Getting Started", EventsManager.Instance.GetLastSentEvent<UIEvent_TutorialSequenceCompleted>().sequence.sequenceName);
         Assert.Contains("StudioGettingStarted", PlayerPrefsHelper.GetTagsForKey("completedTutorials"));
         Assert.False(Spawner<MenuSpawner_TutorialOverlay>().IsShown);

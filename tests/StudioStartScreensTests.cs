@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using CalveVan;
 using JalveVio.Bottango;
@@ -17,7 +16,7 @@ public class StudioStartScreensTests : JointRig
         Assert.True(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
 
         // A click on empty space selects nothing.
-        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable>());
+        Select();
         EngineLoop.RunFrames(30);
 
         Assert.False(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
