@@ -51,6 +51,7 @@ public class AnimationFilesInputTests : JointRig
         }
 
         Assert.Single(MediaManager.Instance.mediaEffectors);
+        Assert.Equal("Media Already Exists", EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.titleText);
     }
 
     [Fact]

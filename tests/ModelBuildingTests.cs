@@ -54,22 +54,6 @@ public class ModelBuildingTests : JointRig
     }
 
     [Fact]
-    public void AJointDuplicatedWithItsMotorDrivesTheCopy()
-    {
-        ArticulationJoint joint = AnimatedJoint(out Servo servo);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
-        Select(joint, servo);
-
-        PartDepot.Instance.HandleDuplicateSelectedParts();
-        EngineLoop.RunFrames(2);
-        ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
-        Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
-        Assert.Same(copiedServo, copy.motorLink.motor);
-        Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
-        Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
-    }
-
-    [Fact]
     public void AMotorPickedThroughTheJointsMotorCellBesideADynamixel()
     {
         ArticulationJoint joint = Spawn(new ArticulationJoint());

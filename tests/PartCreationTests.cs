@@ -54,7 +54,7 @@ public class PartCreationTests : JointRig
     }
 
     [Fact]
-    public void ARedoneDuplicateKeepsTheCopiedJointsMotor()
+    public void AJointDuplicatedWithItsMotorDrivesTheCopyAlsoOnceRedone()
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
@@ -63,6 +63,8 @@ public class PartCreationTests : JointRig
         EngineLoop.RunFrames(2);
         ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
         Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
+        Assert.Same(copiedServo, copy.motorLink.motor);
+        Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
 
         StudioUndo.Instance.Undo();
         EngineLoop.RunFrames(2);
