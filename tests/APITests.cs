@@ -3,6 +3,8 @@ using System.Text;
 using System.Threading.Tasks;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -34,23 +36,27 @@ public class APITests : SceneTest
         return ((int)answer.Result.StatusCode, text.Length > 0 ? JObject.Parse(text) : null);
     }
 
+    /// <summary>
+    /// A REST API control on the part (new scheme, add control, pick the part, the input modal's
+    /// API choice, the hint's Done), then the API menu's live switch on a free loopback port as
+    /// the project's API port.
+    /// </summary>
+    private static ILiveControlMap RestControl(Part part)
+    {
+        AddControl(part, out ControlScheme scheme).OnRestAPI();
+        EngineLoop.RunFrames(60);
+        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
+        EngineLoop.RunFrames(30);
+        ProjectDefaults.Instance.defaults.apiPort = FreePort();
+        APIManager.Instance.StartServer();
+        return Assert.Single(scheme.GetControlMaps());
+    }
+
     [Fact]
     public void TheLocalApiAnswersAndActsDuringFrames()
     {
         StartStudio();
-        Servo servo = ServoClip();
-        // A REST API binding on the servo, as the control map settings make it.
-        ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
-        ILiveControlMap map = servo.CreateNewControlMap();
-        ControlMapInputProvider_RestAPI input = new ControlMapInputProvider_RestAPI { inputIdentifier = "jaw" };
-        input.Initialize();
-        map.RecieveInputProvider(input, 0);
-        scheme.RegisterControlMap(map);
-        ControlSchemeManager.Instance.SetActiveControlScheme(scheme);
-
-        // A free loopback port as the project's API port, then the API menu's live switch.
-        ProjectDefaults.Instance.defaults.apiPort = FreePort();
-        APIManager.Instance.StartServer();
+        ILiveControlMap map = RestControl(ServoClip());
         Assert.True(APIManager.Instance.ServerLive);
 
         Assert.Equal("Default Animation", (string)Send("GET", "/Animations").body["animations"][0]);
@@ -63,12 +69,30 @@ public class APITests : SceneTest
         Assert.Contains("rSVPin,0,1000,2000,3000,1200", (string)export.body["animation commands"]);
         Assert.Equal(422, Send("POST", "/Animations/Export/", "{\"animationIdexes\": [3]}").code);
 
-        Assert.Equal(202, Send("POST", "/LiveControl/Input/", "{\"identifier\": \"jaw\", \"value\": 0.75}").code);
+        Assert.Equal(202, Send("POST", "/LiveControl/Input/", "{\"identifier\": \"myIdentifier\", \"value\": 0.75}").code);
         Assert.Equal(0.75f, ((MovementDriverTarget)map.GetTarget()).targetMovement);
 
         Assert.True(SerialCommsManager.Instance.live);
         Assert.Equal(202, Send("PUT", "/Stop/", "").code);
         Assert.False(SerialCommsManager.Instance.live);
         Assert.Equal(404, Send("GET", "/Nothing/").code);
+    }
+
+    [Fact]
+    public void ARestValueIsHeldAcrossDriverStatusEvents()
+    {
+        StartStudio();
+        Servo servo = Spawn(new Servo());
+        RestControl(servo);
+        ControlSchemeManager.Instance.Practice();
+
+        // The POSTed value, then the next status event of the default driver, which searches for
+        // its port.
+        Assert.Equal(202, Send("POST", "/LiveControl/Input/", "{\"identifier\": \"myIdentifier\", \"value\": 0.75}").code);
+        Assert.True(RunPacedUntil(() => Movement(servo) > 0.749f, 15, 200));
+        UIEvent_ControllerStatusChanged status = EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>();
+        Assert.True(RunPacedUntil(() => EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>() != status, 15, 200));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0.75f, Movement(servo));
     }
 }

@@ -71,27 +71,4 @@ public class AnimationFilesInputTests : JointRig
         Assert.Equal(115200, driver.communicationTypeMetaData.portConnectionMetaData.BaudRate);
         Assert.Null(EngineLoop.LastException);
     }
-
-    [Fact]
-    public void ARestValueIsHeldAcrossDriverStatusEvents()
-    {
-        Servo servo = Spawn(new Servo());
-        // New scheme, add control, pick the servo, the input modal's API choice, Done.
-        AddControl(servo, out ControlScheme scheme).OnRestAPI();
-        EngineLoop.RunFrames(60);
-        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
-        EngineLoop.RunFrames(30);
-        ProjectDefaults.Instance.defaults.apiPort = FreePort();
-        APIManager.Instance.StartServer();
-        ControlSchemeManager.Instance.Practice();
-
-        // What a POST to /LiveControl/Input/ runs, then the next status event of the default
-        // driver, which searches for its port.
-        new ControlInputChangeRequest("myIdentifier", 0.75f).Excecute();
-        Assert.True(RunPacedUntil(() => Movement(servo) > 0.749f, 15, 200));
-        UIEvent_ControllerStatusChanged status = EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>();
-        Assert.True(RunPacedUntil(() => EventsManager.Instance.GetLastSentEvent<UIEvent_ControllerStatusChanged>() != status, 15, 200));
-        EngineLoop.RunFrames(2);
-        Assert.Equal(0.75f, Movement(servo));
-    }
 }

@@ -3,10 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using JalveVio.Bottango;
-using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using Newtonsoft.Json.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -18,11 +18,32 @@ public class ExportTests : SceneTest
     private const string Register = "rSVPin,0,1000,2000,3000,1200";
     private const string Curve = "sC,0,0,1000,1638,250,0,7373,-250,0";
 
-    private string Export(StudioExportConfig config, StudioExportConfig.Format format)
+    /// <summary>
+    /// The clips menu's Export opens the wizard, whose Next goes through its stages (the settings
+    /// stage as given) to the last, the format's stage.
+    /// </summary>
+    private static ExportAnimationStage_Export LastStage(Action<ExportAnimationStage_Settings> settings = null)
     {
-        config.format = format;
-        string folder = Directory.CreateDirectory(Path.Combine(dataFolder, format.ToString())).FullName;
-        StudioExport.Build(config).Save(folder);
+        ((AnimationsMenu)UnityEngine.Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleExportClicked();
+        EngineLoop.RunFrames(2);
+        AnimationExportMenu wizard = (AnimationExportMenu)UnityEngine.Object.FindObjectOfType<AnimationExportMenuSpawner>().GetClone();
+        wizard.GoNext();
+        wizard.GoNext();
+        settings?.Invoke(wizard.GetComponentInChildren<ExportAnimationStage_Settings>());
+        wizard.GoNext();
+        EngineLoop.RunFrames(2);
+        return wizard.GetComponentInChildren<ExportAnimationStage_Export>();
+    }
+
+    /// <summary>
+    /// The last stage's Export, its folder dialog answered with a new folder of the name.
+    /// </summary>
+    private string Export(ExportAnimationStage_Export stage, string name)
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(dataFolder, name)).FullName;
+        Crosstales.FB.FileBrowser.NextAnswer = folder;
+        stage.Export();
+        EngineLoop.RunFrames(2);
         return folder;
     }
 
@@ -31,20 +52,25 @@ public class ExportTests : SceneTest
     {
         StartStudio();
         ServoClip();
-        // What the export menu starts from when nothing was exported before.
-        StudioExportConfig config = new StudioExportConfig();
-        config.AddClips(AnimationManager.Instance.animationClips);
+        // The wizard starts at the code format, listing each driver's code size.
+        ExportAnimationStage_Export stage = LastStage();
+        ExportAnimationStage_ExportDriverCell driver = Assert.Single(stage.GetComponentsInChildren<ExportAnimationStage_ExportDriverCell>());
+        Assert.Equal(new[] { "Default Driver", "0.1k" }, new[] { "driverName", "memSize" }.Select(label => driver.transform.Find(label).GetComponent<TMP_Text>().text));
 
-        string code = File.ReadAllText(Path.Combine(Export(config, StudioExportConfig.Format.code), "GeneratedCodeAnimations.cpp"));
+        string code = File.ReadAllText(Path.Combine(Export(stage, "code"), "GeneratedCodeAnimations.cpp"));
         Assert.Contains("SETUP_DATA[] PROGMEM = \"" + Register + "\\n\";", code);
         Assert.Contains("ANIM_0_DATA0[] PROGMEM = \"" + Curve + "\\n", code);
-        Assert.Contains("ANIM_0_CONFIG[] = {1, 1, 0, 0, 0, 0, 0, 0};", code);
+        Assert.Contains("ANIM_0_CONFIG[] = {0, 0, 0, 0, 0, 0, 0, 0};", code);
 
-        JToken driver = JArray.Parse(File.ReadAllText(Path.Combine(Export(config, StudioExportConfig.Format.json), "AnimationCommands.json")))[0];
-        Assert.Equal("Default Driver", (string)driver["Controller Name"]);
-        Assert.Equal(Curve + "\n", (string)driver["Animations"][0]["Animation Commands"]);
+        stage = LastStage();
+        stage.SetFormatJSON(true);
+        JToken json = JArray.Parse(File.ReadAllText(Path.Combine(Export(stage, "json"), "AnimationCommands.json")))[0];
+        Assert.Equal("Default Driver", (string)json["Controller Name"]);
+        Assert.Equal(Curve + "\n", (string)json["Animations"][0]["Animation Commands"]);
 
-        string card = Path.Combine(Export(config, StudioExportConfig.Format.sd), "anim");
+        stage = LastStage(settings => settings.HandlePlayOnStartToggle(true));
+        stage.SetFormatSD(true);
+        string card = Path.Combine(Export(stage, "sd"), "anim");
         Assert.StartsWith(Register + "\n", File.ReadAllText(Path.Combine(card, "setup", "data.txt")));
         Assert.StartsWith(Curve + "\n", File.ReadAllText(Path.Combine(card, "0", "data.txt")));
         Assert.StartsWith("name=Default Animation\nplayOnStart=1\n", File.ReadAllText(Path.Combine(card, "0", "config.txt")));
@@ -55,10 +81,14 @@ public class ExportTests : SceneTest
     public void HardwareAudioExportsToTheCardWithTheHashOfItsWav()
     {
         StartStudio();
-        // Half a second of a tone at 8 kHz, 16-bit mono, added as the media menu's Add Media does.
+        // Half a second of a tone at 8 kHz, 16-bit mono, added through the media menu's Add Media.
         string wav = Path.Combine(dataFolder, "tone.wav");
         WriteWav(wav, 8000, Enumerable.Range(0, 4000).Select(i => (short)(Math.Sin(i * 0.05) * 12000)).ToList());
-        MediaManager.Instance.AddMediaFromPath(new MediaPath(wav), null);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+        EngineLoop.RunFrames(2);
+        MediaMenu menu = (MediaMenu)UnityEngine.Object.FindObjectOfType<MediaMenuSpawner>().GetClone();
+        Crosstales.FB.FileBrowser.NextAnswer = wav;
+        menu.AddMedia();
         Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));
         BotAudioEffector audio = (BotAudioEffector)MediaManager.Instance.mediaEffectors[0];
         // Played on the default driver, which reported an I2S audio module when it connected.
@@ -66,7 +96,7 @@ public class ExportTests : SceneTest
         SerialCommsManager.Instance.GetMetaDataForController(audio.serialController).communicationTypeMetaData.sharedSerialAPIMetadata.audioKeyframeType = SharedCalveVanAPIMetaData.AudioKeyframeType.is2Audio;
 
         // The media menu's export button, then the modal's export to the card folder the user picks.
-        EventsManager.Instance.SendEvent(new UIEvent_ShowExportAudioModal());
+        menu.ExportAudioToHardware();
         EngineLoop.RunFrames(2);
         Crosstales.FB.FileBrowser.NextAnswer = dataFolder;
         UnityEngine.Object.FindObjectOfType<MenuSpawner_ExportAudioModal>().GetComponentInChildren<ExportAudioModal>().Export();
@@ -84,15 +114,12 @@ public class ExportTests : SceneTest
     {
         StartStudio();
         ServoClip();
-        StudioExportConfig config = new StudioExportConfig();
-        config.AddClips(AnimationManager.Instance.animationClips);
-        string file = Path.Combine(Export(config, StudioExportConfig.Format.code), "GeneratedCodeAnimations.cpp");
+        string file = Path.Combine(Export(LastStage(), "code"), "GeneratedCodeAnimations.cpp");
         Assert.Null(EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>());
 
-        config.playOnStart = false;
-        Export(config, StudioExportConfig.Format.code);
-        Assert.Contains("ANIM_0_CONFIG[] = {1, 1,", File.ReadAllText(file));
-        Confirm();
+        Export(LastStage(settings => settings.HandlePlayOnStartToggle(true)), "code");
         Assert.Contains("ANIM_0_CONFIG[] = {0, 0,", File.ReadAllText(file));
+        Confirm();
+        Assert.Contains("ANIM_0_CONFIG[] = {1, 0,", File.ReadAllText(file));
     }
 }

@@ -47,8 +47,17 @@ public class PlaybackTests : JointRig
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
         StructureCube stand = Spawn(new StructureCube());
         PartDepot.Instance.ReparentPart(joint, stand);
-        // The chain the physics chain cell and its Add Joints make: the stand its root, the joint a node.
-        new PhysicsChain(stand, new List<ArticulationJoint> { joint });
+        // The create tab's Physics Chain cell roots a chain at the picked stand; once the stand is
+        // selected again, its chain cell's Add Joints makes the picked joint a node.
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        ClickCreateCell<CreateCellPhysicsChain>();
+        Select(stand);
+        Select();
+        Select(stand);
+        EngineLoop.RunFrames(2);
+        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>().AddJoints();
+        Select(joint);
+        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
         Jog(joint, 0f);
         SetFrame(30);
         Jog(joint, 1f);

@@ -35,8 +35,7 @@ public class SceneStartTests : SceneTest
         SerialCommsManager.Instance.CreateController("Second Driver");
         AnimationManager.Instance.selectedAnimationClip.name = "Walk";
         string file = Path.Combine(dataFolder, "Saved.btngo");
-        Crosstales.FB.FileBrowser.NextAnswer = file;
-        StudioSaveLoad.SerializeProject(true);
+        Save(file);
         Assert.True(File.Exists(file));
         EngineLoop.Shutdown();
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -52,6 +53,8 @@ public abstract class SceneTest : IDisposable
 
     protected static void StartStudio(string file = null)
     {
+        // A launched program has no project file open yet; the open file's path is kept per process.
+        typeof(StudioSaveLoad).GetField("openedFilePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
         SceneManager.SetActiveScene(StudioSceneStart.SCENE_NAME, StudioSceneStart.BUILD_INDEX);
         StudioSceneStart.Load(file);
         EngineLoop.RunFrames(3);
@@ -150,6 +153,15 @@ public abstract class SceneTest : IDisposable
     {
         ((Menu_GenericModal)UnityEngine.Object.FindObjectOfType<GenericModalSpawner>().GetClone()).OnButtonRight();
         EngineLoop.RunFrames(2);
+    }
+
+    /// <summary>
+    /// The tool bar's Save, its file dialog answered with the file.
+    /// </summary>
+    protected static void Save(string file)
+    {
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleSaveClicked();
     }
 
     protected static float Movement(IAnimatable animatable)

@@ -204,22 +204,6 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void TheExportWizardsLastStageListsEachDriversCodeSize()
-    {
-        ServoClip();
-        Opens<AnimationExportMenuSpawner>(() => Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked());
-        AnimationExportMenu export = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
-        export.GoNext();
-        export.GoNext();
-        export.GoNext();
-        EngineLoop.RunFrames(2);
-
-        ExportAnimationStage_ExportDriverCell driver = Assert.Single(export.GetComponentsInChildren<ExportAnimationStage_ExportDriverCell>());
-        Assert.Equal("Default Driver", Text(driver, "driverName"));
-        Assert.Equal("0.1k", Text(driver, "memSize"));
-    }
-
-    [Fact]
     public void TheSchemeModalAddsASchemeAndTheTrackModalSaysNoMediaIsLeft()
     {
         Opens<ControlSchemeSelectionPanelSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
@@ -285,8 +269,7 @@ public class StudioScreenTests : JointRig
     {
         Servo servo = Spawn(new Servo());
         string file = Path.Combine(dataFolder, "Saved.btngo");
-        Crosstales.FB.FileBrowser.NextAnswer = file;
-        StudioSaveLoad.SerializeProject(true);
+        Save(file);
         Opens<MotorStatusPanelSpawner>(() => Select(servo));
 
         // The cleared selection hides the motor status panel while the open restores the drivers.
