@@ -115,19 +115,6 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void HelpListsTheTutorialWhoseCellStartsItsFirstStep()
-    {
-        Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
-        HelpModalTutorialCell cell = Assert.Single(Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentsInChildren<HelpModalTutorialCell>());
-        Assert.Equal("Getting Started", Text(cell, "headerText"));
-
-        Opens<MenuSpawner_TutorialOverlay>(() => cell.BeginSequence());
-        Menu_TutorialOverlay overlay = Menu<MenuSpawner_TutorialOverlay, Menu_TutorialOverlay>();
-        Assert.Equal("Add a part", Text(overlay, "textWindow/headerText"));
-        Assert.Equal("1 / 2", Text(overlay, "textWindow/countText"));
-    }
-
-    [Fact]
     public void TheLogOverlayListsTheLogsLines()
     {
         Opens<MenuSpawner_LogOverlay>(() => Menu<ModeTabsSpawner, ModeTabs>().Log());
@@ -290,11 +277,15 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void TheTutorialCompletesAtTheAnimateTab()
+    public void HelpListsTheTutorialWhoseCellStartsItsStepsCompletingAtTheAnimateTab()
     {
         Opens<MenuSpawner_HelpMenu>(() => Menu<ModeTabsSpawner, ModeTabs>().ShowHelp());
-        Opens<MenuSpawner_TutorialOverlay>(() => Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentInChildren<HelpModalTutorialCell>().BeginSequence());
+        HelpModalTutorialCell cell = Assert.Single(Menu<MenuSpawner_HelpMenu, Menu_HelpModal>().GetComponentsInChildren<HelpModalTutorialCell>());
+        Assert.Equal("Getting Started", Text(cell, "headerText"));
+        Opens<MenuSpawner_TutorialOverlay>(() => cell.BeginSequence());
         TutorialOverlay_TextWindow window = Menu<MenuSpawner_TutorialOverlay, Menu_TutorialOverlay>().GetComponentInChildren<TutorialOverlay_TextWindow>();
+        Assert.Equal("Add a part", Text(window, "headerText"));
+        Assert.Equal("1 / 2", Text(window, "countText"));
         window.NextStep();
         Assert.Equal("2 / 2", Text(window, "countText"));
 
