@@ -45,7 +45,7 @@ public class APITests : SceneTest
     {
         AddControl(part, out ControlScheme scheme).OnRestAPI();
         EngineLoop.RunFrames(60);
-        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
+        Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
         ProjectDefaults.Instance.defaults.apiPort = FreePort();
         APIManager.Instance.StartServer();

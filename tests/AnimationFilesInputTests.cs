@@ -26,9 +26,9 @@ public class AnimationFilesInputTests : JointRig
     public void ANewClipTakesItsTypedLength()
     {
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
-        ((AnimationsMenu)Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleCreateClicked();
+        Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked();
         EngineLoop.RunFrames(2);
-        EditAnimationClipModal modal = (EditAnimationClipModal)Object.FindObjectOfType<EditAnimationClipModalSpawner>().GetClone();
+        EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
         Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "75");
         modal.Submit();
 
@@ -42,7 +42,7 @@ public class AnimationFilesInputTests : JointRig
         EngineLoop.RunFrames(2);
         string media = Directory.CreateDirectory(Path.Combine(dataFolder, "media")).FullName;
         AudioClipWavGenerator.Save(Path.Combine(media, "stereo.wav"), AudioClip.Create("stereo", 800, 2, 8000, false));
-        MediaMenu menu = (MediaMenu)Object.FindObjectOfType<MediaMenuSpawner>().GetClone();
+        MediaMenu menu = Menu<MediaMenuSpawner, MediaMenu>();
         foreach (string spelling in new[] { Path.Combine(media, "stereo.wav"), Path.Combine(media, ".", "stereo.wav") })
         {
             Crosstales.FB.FileBrowser.NextAnswer = spelling;

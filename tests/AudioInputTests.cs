@@ -51,7 +51,7 @@ public class AudioInputTests : SceneTest
         // The driver tab, the hardware menu's external-time switch, then the animate tab.
         ClickModeTab(ModeTabs.ModeType.Driver);
         EngineLoop.RunFrames(20);
-        UnityEngine.Object.FindObjectOfType<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
+        Spawner<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
         ClickModeTab(ModeTabs.ModeType.Animate);
 
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
@@ -78,7 +78,7 @@ public class AudioInputTests : SceneTest
         inputs.OnMicrophone();
         inputs.GetComponentInChildren<ControlMapSelectionMicrophoneSubcell>().Select();
         EngineLoop.RunFrames(60);
-        ((Hint)UnityEngine.Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton1();
+        Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
         Assert.True(Assert.Single(scheme.GetControlMaps()).DeviceConnected);
         Assert.Null(EngineLoop.LastException);
@@ -86,6 +86,6 @@ public class AudioInputTests : SceneTest
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
         ControlSchemeManager.Instance.Practice();
         Assert.True(RunPacedUntil(() => Movement(servo) > 0.8f, 15, 300), "the tone moved nothing");
-        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
+        Menu<HintPanelSpawner, Hint>().OnButton1();
     }
 }

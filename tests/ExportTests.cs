@@ -24,9 +24,9 @@ public class ExportTests : SceneTest
     /// </summary>
     private static ExportAnimationStage_Export LastStage(Action<ExportAnimationStage_Settings> settings = null)
     {
-        ((AnimationsMenu)UnityEngine.Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleExportClicked();
+        Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked();
         EngineLoop.RunFrames(2);
-        AnimationExportMenu wizard = (AnimationExportMenu)UnityEngine.Object.FindObjectOfType<AnimationExportMenuSpawner>().GetClone();
+        AnimationExportMenu wizard = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
         wizard.GoNext();
         wizard.GoNext();
         settings?.Invoke(wizard.GetComponentInChildren<ExportAnimationStage_Settings>());
@@ -86,7 +86,7 @@ public class ExportTests : SceneTest
         WriteWav(wav, 8000, Enumerable.Range(0, 4000).Select(i => (short)(Math.Sin(i * 0.05) * 12000)).ToList());
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
         EngineLoop.RunFrames(2);
-        MediaMenu menu = (MediaMenu)UnityEngine.Object.FindObjectOfType<MediaMenuSpawner>().GetClone();
+        MediaMenu menu = Menu<MediaMenuSpawner, MediaMenu>();
         Crosstales.FB.FileBrowser.NextAnswer = wav;
         menu.AddMedia();
         Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));

@@ -36,7 +36,7 @@ public class KeyframeAnimationTests : JointRig
     public void ATangentDraggedOnTheGraphTakesTheTimeItIsDraggedTo()
     {
         Servo servo = ServoClip();
-        AnimationPanel panel = (AnimationPanel)Object.FindObjectOfType<AnimationPanelSpawner>().GetClone();
+        AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
         panel.GetComponentInChildren<AnimationToolsPanel>().SetGraph(true);
         MovementKeyframe first = (MovementKeyframe)AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo).GetKeyframeFromFrame(0);
         StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(first);

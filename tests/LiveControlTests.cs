@@ -37,7 +37,9 @@ public class LiveControlTests : SceneTest
         manager.editInstance.RunAutoDetect(null);
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, 1f);
         Assert.Equal("/Gamepad/leftStick/y", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
-        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
+        // The hint swaps in its next text half a second into its transition.
+        EngineLoop.RunFrames(40);
+        Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
         ILiveControlMap map = Assert.Single(scheme.GetControlMaps());
         Assert.Same(servo, map.animatable);
@@ -47,6 +49,6 @@ public class LiveControlTests : SceneTest
         // The whole stick spans the servo's range: full up is 1, half down is 0.25.
         Assert.True(StickUntil(1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
         Assert.True(StickUntil(-0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));
-        EventsManager.Instance.GetLastSentEvent<UIEvent_ShowHint>().hintData.onButton1();
+        Menu<HintPanelSpawner, Hint>().OnButton1();
     }
 }

@@ -62,7 +62,7 @@ public class ModelBuildingTests : JointRig
         Select(joint);
         EngineLoop.RunFrames(2);
 
-        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
         Select(servo);
         EngineLoop.RunFrames(2);
         Assert.Same(servo, joint.motorLink.motor);
@@ -77,11 +77,11 @@ public class ModelBuildingTests : JointRig
         // Undo takes the driver's change to the hardware mode, which the motor status panel leaves.
         StudioUndo.Instance.Undo();
         EngineLoop.RunFrames(2);
-        Assert.False(Object.FindObjectOfType<MotorStatusPanelSpawner>().IsShown);
+        Assert.False(Spawner<MotorStatusPanelSpawner>().IsShown);
         StudioUndo.Instance.Redo();
         EngineLoop.RunFrames(2);
         Assert.Contains(dynamixel, PartDepot.Instance.GetAllParts());
-        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public class ModelBuildingTests : JointRig
     {
         Part[] parts = { Spawn(new StructureCube()), Spawn(new Servo()) };
         Select(parts);
-        ToolsHandlesGroup tools = ((ToolsPanel)Object.FindObjectOfType<ToolsPanelSpawner>().GetClone()).handlesGroup;
+        ToolsHandlesGroup tools = Menu<ToolsPanelSpawner, ToolsPanel>().handlesGroup;
 
         Drag(tools.moveToggle, RTG.GizmoHandleId.PXSlider, g => g.DragMove(Vector3.right));
         Drag(tools.rotateToggle, RTG.GizmoHandleId.YRotationSlider, g => g.DragRotate(90));
@@ -128,7 +128,7 @@ public class ModelBuildingTests : JointRig
         TargetPose pose = Spawn(new TargetPose());
         PoseBlend blend = Spawn(new PoseBlend());
         // The new blend's inspector cell adds the pose the user then picks.
-        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PoseBlendCell>().AddTargetPose();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PoseBlendCell>().AddTargetPose();
         Select(pose);
         EngineLoop.RunFrames(2);
 

@@ -19,7 +19,7 @@ public class PartCreationTests : JointRig
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
 
-        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
         Select(servo);
         EngineLoop.RunFrames(2);
         Assert.Same(servo, joint.motorLink.motor);
@@ -34,13 +34,13 @@ public class PartCreationTests : JointRig
         CurvedEventCaster caster = Assert.Single(PartDepot.Instance.GetParts<CurvedEventCaster>());
         ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.TargetPose);
         TargetPose pose = Assert.Single(PartDepot.Instance.GetParts<TargetPose>());
-        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<TargetPoseCell>().SetPose();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<TargetPoseCell>().SetPose();
         EngineLoop.RunFrames(2);
         EventCasterViewPrefab slider = caster.partView.GetComponentInChildren<EventCasterViewPrefab>();
         slider.OnSlideBegin();
         slider.OnSliderAdjusted(0.7f);
         slider.OnSliderMouseUp();
-        ((Hint)Object.FindObjectOfType<HintPanelSpawner>().GetClone()).OnButton2();
+        Menu<HintPanelSpawner, Hint>().OnButton2();
         EngineLoop.RunFrames(2);
         Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
 
@@ -95,7 +95,7 @@ public class PartCreationTests : JointRig
         StudioUndo.Instance.Undo();
         EngineLoop.RunFrames(2);
         Assert.Equal(cubes, PartDepot.Instance.GetAllChildParts(joint));
-        TonicTreeView tree = ((HierarchyPanel)Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).treeView;
+        TonicTreeView tree = Menu<HierarchyPanelSpawner, HierarchyPanel>().treeView;
         Assert.Equal(cubes, tree.GetItem(new HierarchyCellItemData(joint)).children.Select(row => ((HierarchyCellItemData)row.data).target));
         Assert.Null(EngineLoop.LastException);
     }

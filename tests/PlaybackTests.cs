@@ -55,7 +55,7 @@ public class PlaybackTests : JointRig
         Select();
         Select(stand);
         EngineLoop.RunFrames(2);
-        Object.FindObjectOfType<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>().AddJoints();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>().AddJoints();
         Select(joint);
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
         Jog(joint, 0f);

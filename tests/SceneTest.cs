@@ -9,6 +9,7 @@ using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Core.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -113,7 +114,7 @@ public abstract class SceneTest : IDisposable
         manager.BeginAddControl(scheme);
         Select(part);
         EngineLoop.RunFrames(2);
-        return (Menu_ControlInputSelectionModal)UnityEngine.Object.FindObjectOfType<MenuSpawner_ControlInputSelectionModal>().GetClone();
+        return Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>();
     }
 
     /// <summary>
@@ -130,11 +131,24 @@ public abstract class SceneTest : IDisposable
     /// </summary>
     protected static void ClickCreateCell<T>(Func<T, bool> which = null) where T : CreateCell
     {
-        ((HierarchyPanel)UnityEngine.Object.FindObjectOfType<HierarchyPanelSpawner>().GetClone()).HandleCreateClicked();
+        Menu<HierarchyPanelSpawner, HierarchyPanel>().HandleCreateClicked();
         EngineLoop.RunFrames(2);
         T cell = UnityEngine.Object.FindObjectOfType<CreatePanel>().GetComponentsInChildren<T>().Single(c => which == null || which(c));
         cell.OnPointerClick(new PointerEventData(EventSystem.current));
         EngineLoop.RunFrames(2);
+    }
+
+    protected static T Spawner<T>() where T : BaseMenuSpawner
+    {
+        return UnityEngine.Object.FindObjectOfType<T>();
+    }
+
+    /// <summary>
+    /// The menu the spawner shows.
+    /// </summary>
+    protected static M Menu<T, M>() where T : BaseMenuSpawner where M : BaseMenu
+    {
+        return (M)Spawner<T>().GetClone();
     }
 
     /// <summary>
@@ -142,7 +156,7 @@ public abstract class SceneTest : IDisposable
     /// </summary>
     protected static void ClickModeTab(ModeTabs.ModeType mode)
     {
-        ModeTabs tabs = (ModeTabs)UnityEngine.Object.FindObjectOfType<ModeTabsSpawner>().GetClone();
+        ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
         tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
     }
 
@@ -151,7 +165,7 @@ public abstract class SceneTest : IDisposable
     /// </summary>
     protected static void Confirm()
     {
-        ((Menu_GenericModal)UnityEngine.Object.FindObjectOfType<GenericModalSpawner>().GetClone()).OnButtonRight();
+        Menu<GenericModalSpawner, Menu_GenericModal>().OnButtonRight();
         EngineLoop.RunFrames(2);
     }
 

@@ -13,16 +13,6 @@ using Xunit;
 
 public class StudioScreenTests : JointRig
 {
-    private static T Spawner<T>() where T : BaseMenuSpawner
-    {
-        return UnityEngine.Object.FindObjectOfType<T>();
-    }
-
-    private static M Menu<T, M>() where T : BaseMenuSpawner where M : BaseMenu
-    {
-        return (M)Spawner<T>().GetClone();
-    }
-
     /// <summary>
     /// What the sender does opens the spawner's screen, and nothing throws, not even inside an
     /// event (the crash panel would be up).

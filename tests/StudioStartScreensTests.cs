@@ -13,13 +13,13 @@ public class StudioStartScreensTests : JointRig
     public void ABottomPanelHidesOnDeselect()
     {
         Spawn(new Servo());
-        Assert.True(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
+        Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
 
         // A click on empty space selects nothing.
         Select();
         EngineLoop.RunFrames(30);
 
-        Assert.False(Object.FindObjectOfType<MotorConfigurationPanelSpawner>().IsShown);
+        Assert.False(Spawner<MotorConfigurationPanelSpawner>().IsShown);
         Assert.Null(EngineLoop.LastException);
     }
 
@@ -44,7 +44,7 @@ public class StudioStartScreensTests : JointRig
     {
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
         EngineLoop.RunFrames(2);
-        HardwareMenu menu = (HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone();
+        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
         menu.SetConfigure();
         return menu;
     }
@@ -61,7 +61,7 @@ public class StudioStartScreensTests : JointRig
         SerialController driver = SerialCommsManager.Instance.GetDefaultController();
         EventsManager.Instance.SendEvent(new UIEvent_ShowDriverConnectionTypeModal(driver));
         EngineLoop.RunFrames(2);
-        ((DriverConnectionTypeModal)Object.FindObjectOfType<MenuSpawner_DriverConnectionModal>().GetClone()).GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+        Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
             .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
         // A port number out of range, as typed in the driver's port field.
         ((SerialCommunicationType_Networked_MetaData)SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = 70000;
@@ -69,7 +69,7 @@ public class StudioStartScreensTests : JointRig
 
         Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
         EngineLoop.RunFrames(2);
-        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
         SerialCommsManager.Instance.SetLive(false);
         RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
     }
@@ -79,11 +79,11 @@ public class StudioStartScreensTests : JointRig
     {
         EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
         EngineLoop.RunFrames(2);
-        HardwareMenuDriverUpdateFirmwareButtonView button = ((HardwareMenu)Object.FindObjectOfType<HardwareMenuSpawner>().GetClone()).GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
+        HardwareMenuDriverUpdateFirmwareButtonView button = Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
         button.HandleUpload();
         EngineLoop.RunFrames(2);
         // The data folder holds no driver sketch, so the upload fails.
-        ((Menu_UploadStrategy)Object.FindObjectOfType<MenuSpawner_UploadStrategy>().GetClone()).OnUno();
+        Menu<MenuSpawner_UploadStrategy, Menu_UploadStrategy>().OnUno();
         Assert.False(button.GetComponentInChildren<CanvasGroup>().interactable);
         Assert.True(EngineLoop.RunUntil(() => HardwareArduinoLoader.Instance.uploadConfig == null, 600));
         EngineLoop.RunFrames(2);
@@ -111,7 +111,7 @@ public class StudioStartScreensTests : JointRig
 
         string Query(SerialController driver) => SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData.portConnectionMetaData.SearchQuery;
         Assert.Equal(new[] { "", "COM9" }, SerialCommsManager.Instance.GetAllControllers().Select(Query));
-        Assert.False(Object.FindObjectOfType<ExceptionPanelSpawner>().IsShown);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class StudioStartScreensTests : JointRig
         Spawn(new ArticulationJoint());
         EngineLoop.RunFrames(30);
 
-        Assert.True(Object.FindObjectOfType<JointOffsetsPanelSpawner>().IsShown);
+        Assert.True(Spawner<JointOffsetsPanelSpawner>().IsShown);
         Assert.True(Object.FindObjectOfType<TabContents>().GetComponent<UnityEngine.UI.LayoutElement>().preferredHeight > 0);
     }
 }

@@ -32,9 +32,9 @@ public class StudioTemplateTests : JointRig
         EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new OnOffDriverTarget(caster.GetAnimatableDriver(), true) }));
         EngineLoop.RunFrames(2);
 
-        ((AnimationsMenu)Object.FindObjectOfType<AnimationsMenuSpawner>().GetClone()).HandleExportClicked();
+        Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleExportClicked();
         EngineLoop.RunFrames(20);
-        AnimationExportMenu export = (AnimationExportMenu)Object.FindObjectOfType<AnimationExportMenuSpawner>().GetClone();
+        AnimationExportMenu export = Menu<AnimationExportMenuSpawner, AnimationExportMenu>();
         JalveVioButton next = export.transform.Find("nextButton").GetComponent<JalveVioButton>();
         export.GoNext();
         EngineLoop.RunFrames(2);
