@@ -37,14 +37,17 @@ public class APITests : SceneTest
     }
 
     /// <summary>
-    /// A REST API control on the part (new scheme, add control, pick the part, the input modal's
-    /// API choice, the hint's Done), then the API menu's live switch on a free loopback port as
-    /// the project's API port.
+    /// A REST API control on the servo (new scheme, add control, pick the servo, the input modal's
+    /// API choice, which the map panel shows, the hint's Done), then the API menu's live switch on
+    /// a free loopback port as the project's API port.
     /// </summary>
-    private static ILiveControlMap RestControl(Part part)
+    private static ILiveControlMap RestControl(Servo servo)
     {
-        AddControl(part, out ControlScheme scheme).OnRestAPI();
+        AddControl(servo, out ControlScheme scheme).OnRestAPI();
         EngineLoop.RunFrames(60);
+        ControlMapConfiguration_PartAndMappingCell cell = Assert.Single(Menu<ControlSchemeMapConfigurationPanelSpawner, ControlSchemeMapConfigurationPanel>().GetComponentsInChildren<ControlMapConfiguration_PartAndMappingCell>());
+        Assert.Equal("Servo Motor", Text(cell, "animatableLabel"));
+        Assert.Equal("API: myIdentifier", Text(cell.GetComponentInChildren<ControlMapConfiguration_PartAndMappingBindingSubscell>(), "bindingPath"));
         Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
         ProjectDefaults.Instance.defaults.apiPort = FreePort();

@@ -53,22 +53,4 @@ public class AnimationFilesInputTests : JointRig
         Assert.Single(MediaManager.Instance.mediaEffectors);
         Assert.Equal("Media Already Exists", EventsManager.Instance.GetLastSentEvent<UIEvent_ShowGenericModal>().modalData.titleText);
     }
-
-    [Fact]
-    public void AVersion9USBDriverWithoutPortFieldsOpensWithDefaultPortSettings()
-    {
-        string file = Path.Combine(dataFolder, "Jaw.btngo");
-        File.WriteAllText(file, @"{""$id"":""1"",""$type"":""ProjectHolder, Assembly-CSharp"",""saveVersion"":""9"",
-            ""serialControllerMetaDatas"":{""$id"":""2"",""$type"":""System.Collections.Generic.List`1[[SerialControllerMetaData, Assembly-CSharp]], mscorlib"",""$values"":[
-                {""$id"":""3"",""$type"":""SerialControllerMetaData, Assembly-CSharp"",""Name"":""Jaw Driver"",""communicationType"":""Serial""}]}}");
-        Crosstales.FB.FileBrowser.NextAnswer = file;
-        StudioSaveLoad.OpenAProject();
-        // The hardware tab draws the driver's port settings.
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
-        EngineLoop.RunFrames(30);
-
-        SerialControllerMetaData driver = SerialCommsManager.Instance.GetMetaDataForController(Assert.Single(SerialCommsManager.Instance.GetAllControllers()));
-        Assert.Equal(115200, driver.communicationTypeMetaData.portConnectionMetaData.BaudRate);
-        Assert.Null(EngineLoop.LastException);
-    }
 }

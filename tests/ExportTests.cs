@@ -6,7 +6,6 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using Newtonsoft.Json.Linq;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -55,7 +54,7 @@ public class ExportTests : SceneTest
         // The wizard starts at the code format, listing each driver's code size.
         ExportAnimationStage_Export stage = LastStage();
         ExportAnimationStage_ExportDriverCell driver = Assert.Single(stage.GetComponentsInChildren<ExportAnimationStage_ExportDriverCell>());
-        Assert.Equal(new[] { "Default Driver", "0.1k" }, new[] { "driverName", "memSize" }.Select(label => driver.transform.Find(label).GetComponent<TMP_Text>().text));
+        Assert.Equal(new[] { "Default Driver", "0.1k" }, new[] { "driverName", "memSize" }.Select(label => Text(driver, label)));
 
         string code = File.ReadAllText(Path.Combine(Export(stage, "code"), "GeneratedCodeAnimations.cpp"));
         Assert.Contains("SETUP_DATA[] PROGMEM = \"" + Register + "\\n\";", code);

@@ -54,22 +54,6 @@ public class ModelBuildingTests : JointRig
     }
 
     [Fact]
-    public void AMotorPickedThroughTheJointsMotorCellBesideADynamixel()
-    {
-        ArticulationJoint joint = Spawn(new ArticulationJoint());
-        Spawn(new Dynamixel());
-        Servo servo = Spawn(new Servo());
-        Select(joint);
-        EngineLoop.RunFrames(2);
-
-        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
-        Select(servo);
-        EngineLoop.RunFrames(2);
-        Assert.Same(servo, joint.motorLink.motor);
-        Assert.Null(EngineLoop.LastException);
-    }
-
-    [Fact]
     public void ADynamixelCreatedUndoneAndRedoneShowsNoError()
     {
         Dynamixel dynamixel = Spawn(new Dynamixel());

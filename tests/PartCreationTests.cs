@@ -19,6 +19,10 @@ public class PartCreationTests : JointRig
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
 
+        // The motor is picked beside a DYNAMIXEL, whose model has meshes.
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.Dynamixel);
+        Select(joint);
+        EngineLoop.RunFrames(2);
         Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
         Select(servo);
         EngineLoop.RunFrames(2);

@@ -178,6 +178,23 @@ public abstract class SceneTest : IDisposable
         UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleSaveClicked();
     }
 
+    /// <summary>
+    /// The tool bar's Open, its file dialog answered with the file.
+    /// </summary>
+    protected static void Open(string file)
+    {
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleOpenClicked();
+    }
+
+    /// <summary>
+    /// The text a screen's label at the path shows.
+    /// </summary>
+    protected static string Text(Component screen, string path)
+    {
+        return screen.transform.Find(path).GetComponent<TMP_Text>().text;
+    }
+
     protected static float Movement(IAnimatable animatable)
     {
         return ((MovementDriverTarget)animatable.GetAnimatableDriver().GetCurrentTarget()).targetMovement;

@@ -32,14 +32,6 @@ public class StudioScreenTests : JointRig
         EventsManager.Instance.SendEvent(baseEvent);
     }
 
-    /// <summary>
-    /// The text a screen's label at the path shows.
-    /// </summary>
-    private static string Text(Component screen, string path)
-    {
-        return screen.transform.Find(path).GetComponent<TMP_Text>().text;
-    }
-
     private static bool Active(Component screen, string path)
     {
         return screen.transform.Find(path).gameObject.activeSelf;
@@ -60,6 +52,8 @@ public class StudioScreenTests : JointRig
     {
         Opens<JointOffsetsPanelSpawner>(() => Spawn(new ArticulationJoint()));
         Assert.Contains("Rotation", Text(Menu<JointOffsetsPanelSpawner, JointOffsetsPanel>(), "homeGizmo/jointTitleLabel"));
+        // The drawer opens at the panel's height.
+        Assert.True(UnityEngine.Object.FindObjectOfType<TabContents>().GetComponent<UnityEngine.UI.LayoutElement>().preferredHeight > 0);
 
         // A stepper that can home only clockwise offers only that auto home.
         Spawn(new Stepper { validAutoSync = Stepper.ValidAutoSync.Clockwise });
@@ -196,18 +190,6 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void AnApiInputPickedForAServoShowsInTheMapPanel()
-    {
-        Servo servo = Spawn(new Servo());
-        Opens<ControlSchemeMapConfigurationPanelSpawner>(() => AddControl(servo, out _).OnRestAPI());
-
-        ControlSchemeMapConfigurationPanel panel = Menu<ControlSchemeMapConfigurationPanelSpawner, ControlSchemeMapConfigurationPanel>();
-        ControlMapConfiguration_PartAndMappingCell cell = Assert.Single(panel.GetComponentsInChildren<ControlMapConfiguration_PartAndMappingCell>());
-        Assert.Equal("Servo Motor", Text(cell, "animatableLabel"));
-        Assert.Equal("API: myIdentifier", Text(cell.GetComponentInChildren<ControlMapConfiguration_PartAndMappingBindingSubscell>(), "bindingPath"));
-    }
-
-    [Fact]
     public void ACustomModelImportedSolosThenListsInTheMediaMenu()
     {
         Opens<MediaMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media));
@@ -250,8 +232,7 @@ public class StudioScreenTests : JointRig
         Opens<MotorStatusPanelSpawner>(() => Select(servo));
 
         // The cleared selection hides the motor status panel while the open restores the drivers.
-        Crosstales.FB.FileBrowser.NextAnswer = file;
-        Opens<ModeTabsSpawner>(() => UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleOpenClicked());
+        Opens<ModeTabsSpawner>(() => Open(file));
         Assert.Single(PartDepot.Instance.GetParts<Servo>());
     }
 

@@ -113,14 +113,4 @@ public class StudioStartScreensTests : JointRig
         Assert.Equal(new[] { "", "COM9" }, SerialCommsManager.Instance.GetAllControllers().Select(Query));
         Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
     }
-
-    [Fact]
-    public void AJointsOffsetsOpenTheDrawerAtTheirHeight()
-    {
-        Spawn(new ArticulationJoint());
-        EngineLoop.RunFrames(30);
-
-        Assert.True(Spawner<JointOffsetsPanelSpawner>().IsShown);
-        Assert.True(Object.FindObjectOfType<TabContents>().GetComponent<UnityEngine.UI.LayoutElement>().preferredHeight > 0);
-    }
 }

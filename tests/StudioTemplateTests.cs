@@ -4,7 +4,6 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -52,7 +51,7 @@ public class StudioTemplateTests : JointRig
         Servo servo = Spawn(new Servo());
         BaseMenu modal = AddControl(servo, out _);
         Assert.Single(modal.GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>()).Select();
-        modal.GetComponentsInChildren<ControlMapUsbSelectionInputSubcell>().Single(c => c.transform.Find("nameText").GetComponent<TextMeshProUGUI>().text == "Button South").Select();
+        modal.GetComponentsInChildren<ControlMapUsbSelectionInputSubcell>().Single(c => Text(c, "nameText") == "Button South").Select();
         Assert.Equal("/Gamepad/buttonSouth", ((ControlMapInputProvider_InputSystem)ControlSchemeManager.Instance.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
     }
 }
