@@ -5,9 +5,9 @@ using JalveVio.Core.Events;
 using UnityEngine;
 
 /// <summary>
-/// A studio started on a temp data folder, and the steps a user takes on a joint: spawning parts
-/// as the create cells do, linking a motor as the joint's motor cell does, moving the playhead and
-/// jogging the joint in Animate mode as the joint's track cell does.
+/// A studio started on a temp data folder, and the steps a user takes on a joint: a joint with its
+/// arm and motor, moving the playhead and jogging the joint in Animate mode as the joint's track
+/// cell does.
 /// </summary>
 public abstract class JointRig : SceneTest
 {
@@ -17,17 +17,20 @@ public abstract class JointRig : SceneTest
     }
 
     /// <summary>
-    /// A joint over an arm, driven by a servo, with the studio in Animate mode.
+    /// A joint inserted over an arm through the create tab, driven by a servo picked through the
+    /// joint's motor cell, with the studio in Animate mode.
     /// </summary>
     protected static ArticulationJoint AnimatedJoint(out Servo servo)
     {
         StructureCube arm = Spawn(new StructureCube());
         servo = Spawn(new Servo());
-        ArticulationJoint joint = Spawn(new ArticulationJoint());
-        PartDepot.Instance.ReparentPart(arm, joint);
-        new MotorJointLink(joint, servo).RegisterWithJointAndMotor();
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
-        return joint;
+        Select(arm);
+        ClickCreateCell<CreateCellInsertJoint>();
+        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<MotorLinkCell>().SelectMotor();
+        Select(servo);
+        EngineLoop.RunFrames(2);
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        return (ArticulationJoint)PartDepot.Instance.GetPartParent(arm);
     }
 
     protected static void SetFrame(int frame)

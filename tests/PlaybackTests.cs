@@ -45,11 +45,13 @@ public class PlaybackTests : JointRig
     public void SimulatingTheClipRecordsAChainedJointFollowingItsServo()
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
+        // In Configure mode the joint's row is dragged onto a stand's; the create tab's Physics
+        // Chain cell roots a chain at the picked stand; once the stand is selected again, its
+        // chain cell's Add Joints makes the picked joint a node.
+        ClickModeTab(ModeTabs.ModeType.Configure);
         StructureCube stand = Spawn(new StructureCube());
-        PartDepot.Instance.ReparentPart(joint, stand);
-        // The create tab's Physics Chain cell roots a chain at the picked stand; once the stand is
-        // selected again, its chain cell's Add Joints makes the picked joint a node.
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        DragRow(joint, stand);
+        Assert.Same(stand, PartDepot.Instance.GetPartParent(joint));
         ClickCreateCell<CreateCellPhysicsChain>();
         Select(stand);
         Select();

@@ -2,11 +2,13 @@ using System.IO;
 using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
 [CollectionDefinition("Scene start", DisableParallelization = true)]
-public class SceneStartTests : SceneTest
+public class SceneStartTests : JointRig
 {
     private static string[] DriverNames()
     {
@@ -16,8 +18,6 @@ public class SceneStartTests : SceneTest
     [Fact]
     public void StudioStartsWithANewProject()
     {
-        StartStudio();
-
         Assert.Equal(new[] { "Default Driver" }, DriverNames());
         BotAnimationClip clip = Assert.Single(AnimationManager.Instance.animationClips);
         Assert.Same(clip, AnimationManager.Instance.selectedAnimationClip);
@@ -26,14 +26,14 @@ public class SceneStartTests : SceneTest
     [Fact]
     public void SavedProjectOpensThroughTheStart()
     {
-        StartStudio();
-        // A joint over an arm, driven by a servo.
-        StructureCube arm = Spawn(new StructureCube());
-        ArticulationJoint joint = Spawn(new ArticulationJoint());
-        PartDepot.Instance.ReparentPart(arm, joint);
-        new MotorJointLink(joint, Spawn(new Servo())).RegisterWithJointAndMotor();
-        SerialCommsManager.Instance.CreateController("Second Driver");
-        AnimationManager.Instance.selectedAnimationClip.name = "Walk";
+        AnimatedJoint(out _);
+        // The clip renamed through its row's modal; a driver added in the hardware tab.
+        Assert.Single(Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>()).HandleSettings();
+        EngineLoop.RunFrames(2);
+        EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
+        Type(modal.transform.Find("nameField").GetComponentInChildren<TMP_InputField>(), "Walk");
+        modal.Submit();
+        ConfigureDrivers().CreateController();
         string file = Path.Combine(dataFolder, "Saved.btngo");
         Save(file);
         Assert.True(File.Exists(file));
@@ -42,9 +42,9 @@ public class SceneStartTests : SceneTest
         StartStudio(file);
 
         Assert.Equal(file, StudioSaveLoad.FilePath);
-        Assert.Equal(new[] { "Default Driver", "Second Driver" }, DriverNames());
+        Assert.Equal(new[] { "Default Driver", "New Driver" }, DriverNames());
         Assert.Equal("Walk", Assert.Single(AnimationManager.Instance.animationClips).name);
-        joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.IsType<StructureCube>(Assert.Single(PartDepot.Instance.GetAllChildParts(joint)));
         Assert.Same(Assert.Single(PartDepot.Instance.GetParts<Servo>()), joint.motorLink.motor);
         Assert.Same(joint.motorLink, joint.motorLink.motor.jointLinks[0]);

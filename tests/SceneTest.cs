@@ -138,6 +138,19 @@ public abstract class SceneTest : IDisposable
         EngineLoop.RunFrames(2);
     }
 
+    /// <summary>
+    /// The part's row in the part list dragged onto the middle of the parent's row.
+    /// </summary>
+    protected static void DragRow(Part part, Part parent)
+    {
+        TonicTreeViewItemView[] rows = Menu<HierarchyPanelSpawner, HierarchyPanel>().GetComponentsInChildren<TonicTreeViewItemView>();
+        TonicTreeViewItemView Row(Part p) => rows.Single(r => ((HierarchyCellItemData)r.item.data).target == p);
+        TonicTreeViewItemView onto = Row(parent);
+        Row(part).OnBeginDrag(new PointerEventData(EventSystem.current));
+        Row(part).OnEndDrag(new PointerEventData(EventSystem.current) { pointerEnter = onto.gameObject, position = onto.transform.position });
+        EngineLoop.RunFrames(2);
+    }
+
     protected static T Spawner<T>() where T : BaseMenuSpawner
     {
         return UnityEngine.Object.FindObjectOfType<T>();
@@ -158,6 +171,18 @@ public abstract class SceneTest : IDisposable
     {
         ModeTabs tabs = Menu<ModeTabsSpawner, ModeTabs>();
         tabs.HandleClick(tabs.GetComponentsInChildren<ModeTab>().First(t => t.modeType == mode));
+    }
+
+    /// <summary>
+    /// The hardware tab opened at its driver configuration, as its tab and Configure do.
+    /// </summary>
+    protected static HardwareMenu ConfigureDrivers()
+    {
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
+        menu.SetConfigure();
+        return menu;
     }
 
     /// <summary>

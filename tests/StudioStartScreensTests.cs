@@ -37,18 +37,6 @@ public class StudioStartScreensTests : JointRig
         Assert.Equal("Default Driver", DetailsName(menu));
     }
 
-    /// <summary>
-    /// The hardware tab opened at its driver configuration, as its tab and Configure do.
-    /// </summary>
-    private static HardwareMenu ConfigureDrivers()
-    {
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
-        EngineLoop.RunFrames(2);
-        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
-        menu.SetConfigure();
-        return menu;
-    }
-
     private static string DetailsName(HardwareMenu menu)
     {
         return menu.GetComponentInChildren<HardwareMenuDriverDetails_Name>().GetComponentInChildren<StudioStringInputField>().inputField.text;
