@@ -137,7 +137,6 @@ public class HardwareDeviceTests : SceneTest
         StartStudio();
         SerialCommsManager comms = SerialCommsManager.Instance;
         SerialController driver = comms.GetDefaultController();
-        new SerialControllerCommunicationSwitcherUtil(null).SetDynamixel(driver);
         Dynamixel dynamixel = Spawn(new Dynamixel());
         SerialControllerMetaData metaData = comms.GetMetaDataForController(driver);
         string port = RunServoOnBus();

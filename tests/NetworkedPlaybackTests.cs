@@ -84,11 +84,9 @@ public class NetworkedPlaybackTests : SceneTest
         StartStudio();
         Servo servo = Spawn(new Servo());
 
-        SerialCommsManager comms = SerialCommsManager.Instance;
-        SerialController networked = driver = comms.GetDefaultController();
-        new SerialControllerCommunicationSwitcherUtil(null).SetNetwork(driver);
+        SerialController networked = driver = SerialCommsManager.Instance.GetDefaultController();
         port = FreePort();
-        ((SerialCommunicationType_Networked_MetaData)comms.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = port;
+        NetworkDriver(port);
         servo.SetLive(true);
         Assert.True(RunUntil(() => networked._loop.HasOpenBridge));
         return servo;

@@ -186,6 +186,25 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// The default driver put on the network by the hardware status's connection modal, then the
+    /// port typed in its details.
+    /// </summary>
+    protected static void NetworkDriver(int port)
+    {
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
+        menu.GetComponentInChildren<HardwareStatusMenuDriverConfigConnection>().OnShowConnectionModalClicked();
+        EngineLoop.RunFrames(2);
+        Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
+            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
+        EngineLoop.RunFrames(2);
+        menu.SetConfigure();
+        EngineLoop.RunFrames(2);
+        Type(menu.GetComponentInChildren<HardwareMenuDriverDetails_Port>().GetComponentsInChildren<StudioIntInputField>().Single(f => f.name == "networkPort").inputField, port.ToString());
+    }
+
+    /// <summary>
     /// The confirmation modal's right button clicked.
     /// </summary>
     protected static void Confirm()

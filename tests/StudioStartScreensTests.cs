@@ -47,12 +47,8 @@ public class StudioStartScreensTests : JointRig
     {
         Servo servo = Spawn(new Servo());
         SerialController driver = SerialCommsManager.Instance.GetDefaultController();
-        EventsManager.Instance.SendEvent(new UIEvent_ShowDriverConnectionTypeModal(driver));
-        EngineLoop.RunFrames(2);
-        Menu<MenuSpawner_DriverConnectionModal, DriverConnectionTypeModal>().GetComponentsInChildren<DriverConnectionTypeModal_ConnectionTypeCell>()
-            .Single(c => c.connectionType == DriverConnectionTypeModal_ConnectionTypeCell.ConnectionType.Network).HandleClick();
-        // A port number out of range, as typed in the driver's port field.
-        ((SerialCommunicationType_Networked_MetaData)SerialCommsManager.Instance.GetMetaDataForController(driver).communicationTypeMetaData).networkPort = 70000;
+        // A port number out of range.
+        NetworkDriver(70000);
         servo.SetLive(true);
 
         Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
