@@ -13,7 +13,7 @@ public class AnimationFilesInputTests : JointRig
     public void AnAutosaveKeepsAColourKey()
     {
         ColorEventCaster caster = Spawn(new ColorEventCaster());
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { ColorDriverTargetUtil.ColorToDimensionalTarget(Color.red, caster.GetAnimatableDriver()) }));
         // Past the 2 s autosave.
         EngineLoop.RunFrames(150);
@@ -25,7 +25,7 @@ public class AnimationFilesInputTests : JointRig
     [Fact]
     public void ANewClipTakesItsTypedLength()
     {
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked();
         EngineLoop.RunFrames(2);
         EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
@@ -38,7 +38,7 @@ public class AnimationFilesInputTests : JointRig
     [Fact]
     public void TheSameMediaSpelledTwoWaysImportsOnce()
     {
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+        ClickModeTab(ModeTabs.ModeType.Media);
         EngineLoop.RunFrames(2);
         string media = Directory.CreateDirectory(Path.Combine(dataFolder, "media")).FullName;
         AudioClipWavGenerator.Save(Path.Combine(media, "stereo.wav"), AudioClip.Create("stereo", 800, 2, 8000, false));

@@ -83,7 +83,7 @@ public class ExportTests : SceneTest
         // Half a second of a tone at 8 kHz, 16-bit mono, added through the media menu's Add Media.
         string wav = Path.Combine(dataFolder, "tone.wav");
         WriteWav(wav, 8000, Enumerable.Range(0, 4000).Select(i => (short)(Math.Sin(i * 0.05) * 12000)).ToList());
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+        ClickModeTab(ModeTabs.ModeType.Media);
         EngineLoop.RunFrames(2);
         MediaMenu menu = Menu<MediaMenuSpawner, MediaMenu>();
         Crosstales.FB.FileBrowser.NextAnswer = wav;

@@ -37,8 +37,7 @@ public class HardwareDeviceTests : SceneTest
         // The driver's loop closes the serial port before the scene and the device go.
         if (SerialCommsManager.Instance != null)
         {
-            SerialCommsManager.Instance.SetLive(false);
-            RunPacedUntil(() => !SerialCommsManager.Instance.GetDefaultController()._loop.IsStarted, 5, 1000);
+            StopDrivers();
         }
         master?.Dispose();
         base.Dispose();

@@ -9,16 +9,8 @@ using Xunit;
 
 public class LiveControlTests : SceneTest
 {
-    private Gamepad pad;
-
-    public override void Dispose()
-    {
-        InputSystem.RemoveDevice(pad);
-        base.Dispose();
-    }
-
     // Movements run on the serial clock, which is real time.
-    private bool StickUntil(float y, Func<bool> reached)
+    private static bool StickUntil(Gamepad pad, float y, Func<bool> reached)
     {
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, y);
         return RunPacedUntil(reached, 5, 600);
@@ -28,7 +20,7 @@ public class LiveControlTests : SceneTest
     public void AStickBoundThroughTheSchemeModalMovesTheServoWhilePracticing()
     {
         StartStudio();
-        pad = InputSystem.AddDevice<Gamepad>();
+        Gamepad pad = PlugGamepad();
         Servo servo = Spawn(new Servo());
 
         // New scheme, add control, pick the servo, auto detect the moved stick, Done.
@@ -47,8 +39,8 @@ public class LiveControlTests : SceneTest
 
         manager.Practice();
         // The whole stick spans the servo's range: full up is 1, half down is 0.25.
-        Assert.True(StickUntil(1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
-        Assert.True(StickUntil(-0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));
+        Assert.True(StickUntil(pad, 1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
+        Assert.True(StickUntil(pad, -0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));
         Menu<HintPanelSpawner, Hint>().OnButton1();
     }
 }

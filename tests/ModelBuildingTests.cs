@@ -30,7 +30,7 @@ public class ModelBuildingTests : JointRig
     public void ADeletedJointComesBackWithItsPartMotorAndSelection()
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        ClickModeTab(ModeTabs.ModeType.Configure);
         Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
         Select(joint);
         PartDepot.Instance.DeleteAllSelectedParts();

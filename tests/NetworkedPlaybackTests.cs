@@ -24,8 +24,7 @@ public class NetworkedPlaybackTests : SceneTest
         // The driver's loop thread ends before the scene and the device go.
         if (SerialCommsManager.Instance != null)
         {
-            SerialCommsManager.Instance.SetLive(false);
-            RunUntil(() => !SerialCommsManager.Instance.GetDefaultController()._loop.IsStarted);
+            StopDrivers();
         }
         device?.Close();
         base.Dispose();
@@ -133,7 +132,7 @@ public class NetworkedPlaybackTests : SceneTest
         StartWithNetworkedServo(out SerialController driver, out int port);
         RunDevice(port, SerialCommsManager.DRIVER_VERSION);
         Assert.True(RunUntil(() => received.Any(c => c.StartsWith("rSVPin"))));
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
 
         // Clip 0 from the playhead (a negative time keeps it): the player jogs to it, then plays.

@@ -61,7 +61,7 @@ public class PartCreationTests : JointRig
     public void AJointDuplicatedWithItsMotorDrivesTheCopyAlsoOnceRedone()
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+        ClickModeTab(ModeTabs.ModeType.Configure);
         Select(joint, servo);
         PartDepot.Instance.HandleDuplicateSelectedParts();
         EngineLoop.RunFrames(2);

@@ -59,7 +59,7 @@ public class PlaybackTests : JointRig
         EngineLoop.RunFrames(2);
         Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>().AddJoints();
         Select(joint);
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         Jog(joint, 0f);
         SetFrame(30);
         Jog(joint, 1f);

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -13,6 +14,7 @@ using JalveVio.Core.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -23,6 +25,7 @@ using Xunit;
 public abstract class SceneTest : IDisposable
 {
     protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "studio-test-" + Guid.NewGuid().ToString("N"));
+    private Gamepad pad;
 
     protected SceneTest()
     {
@@ -31,6 +34,10 @@ public abstract class SceneTest : IDisposable
 
     public virtual void Dispose()
     {
+        if (pad != null)
+        {
+            InputSystem.RemoveDevice(pad);
+        }
         EngineLoop.Shutdown();
         Application.DataFolder = null;
         if (Directory.Exists(dataFolder))
@@ -69,7 +76,7 @@ public abstract class SceneTest : IDisposable
     protected static Servo ServoClip()
     {
         Servo servo = Spawn(new Servo());
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         foreach (var (frame, movement) in new[] { (0, 0.2f), (30, 0.9f) })
         {
             EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(frame, false));
@@ -229,6 +236,23 @@ public abstract class SceneTest : IDisposable
     {
         Crosstales.FB.FileBrowser.NextAnswer = file;
         UnityEngine.Object.FindObjectOfType<ToolsFile>().HandleOpenClicked();
+    }
+
+    /// <summary>
+    /// A gamepad plugged in, unplugged after the test.
+    /// </summary>
+    protected Gamepad PlugGamepad()
+    {
+        return pad = InputSystem.AddDevice<Gamepad>();
+    }
+
+    /// <summary>
+    /// All output turned off, then frames run until the default driver's loop has closed its port.
+    /// </summary>
+    protected static void StopDrivers()
+    {
+        SerialCommsManager.Instance.SetLive(false);
+        RunPacedUntil(() => !SerialCommsManager.Instance.GetDefaultController()._loop.IsStarted, 5, 1000);
     }
 
     /// <summary>

@@ -122,7 +122,7 @@ public class StudioScreenTests : JointRig
     public void TheHardwareStatusOpensTheDriversModals()
     {
         ProjectDefaults.Instance.defaults.ltcSettings.jogTime = 1500;
-        Opens<HardwareMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware));
+        Opens<HardwareMenuSpawner>(() => ClickModeTab(ModeTabs.ModeType.Driver));
         HardwareMenu hardware = Menu<HardwareMenuSpawner, HardwareMenu>();
 
         Opens<MenuSpawner_ExternalTimeSettings>(() => hardware.GetComponentInChildren<LTCEnableMenu>().ShowSettings());
@@ -157,7 +157,7 @@ public class StudioScreenTests : JointRig
     [Fact]
     public void AClipsRowOpensItsModalOnItsClip()
     {
-        Opens<AnimationsMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        Opens<AnimationsMenuSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
         AnimationsMenuCell row = Assert.Single(Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>());
         Assert.Equal("Default Animation", Text(row, "animationName"));
 
@@ -177,7 +177,7 @@ public class StudioScreenTests : JointRig
     [Fact]
     public void TheSchemeModalAddsASchemeAndTheTrackModalSaysNoMediaIsLeft()
     {
-        Opens<ControlSchemeSelectionPanelSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        Opens<ControlSchemeSelectionPanelSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
         Opens<ControlSchemeModalSpawner>(() => Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes());
         ControlSchemeModal modal = Menu<ControlSchemeModalSpawner, ControlSchemeModal>();
         TMP_Dropdown schemes = modal.transform.Find("selectedSchemeDropdown").GetComponent<TMP_Dropdown>();
@@ -192,7 +192,7 @@ public class StudioScreenTests : JointRig
     [Fact]
     public void ACustomModelImportedSolosThenListsInTheMediaMenu()
     {
-        Opens<MediaMenuSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media));
+        Opens<MediaMenuSpawner>(() => ClickModeTab(ModeTabs.ModeType.Media));
         File.WriteAllText(Path.Combine(dataFolder, "Triangle.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
         Crosstales.FB.FileBrowser.NextAnswer = Path.Combine(dataFolder, "Triangle.obj");
         Opens<ModelSoloCompleteSpawner>(() => Menu<MediaMenuSpawner, MediaMenu>().AddCustomModel());
@@ -209,7 +209,7 @@ public class StudioScreenTests : JointRig
         Servo servo = Spawn(new Servo());
         // A new part is selected: the mode opens with the colour event selected.
         ColorEventCaster light = Spawn(new ColorEventCaster());
-        Opens<AnimationColorPanelSpawner>(() => EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate));
+        Opens<AnimationColorPanelSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
         Assert.False(Spawner<ControlSchemeSelectionPanelSpawner>().IsShown);
         Menu<AnimationColorPanelSpawner, AnimationColorPanel>().OnColorChanged(new Color(1f, 0f, 0.25f));
         Menu<AnimationColorPanelSpawner, AnimationColorPanel>().OnColorDragEnded();

@@ -46,7 +46,6 @@ public class StudioStartScreensTests : JointRig
     public void ADriverErrorLogsWithoutTheCrashPanel()
     {
         Servo servo = Spawn(new Servo());
-        SerialController driver = SerialCommsManager.Instance.GetDefaultController();
         // A port number out of range.
         NetworkDriver(70000);
         servo.SetLive(true);
@@ -54,14 +53,13 @@ public class StudioStartScreensTests : JointRig
         Assert.True(RunPacedUntil(() => LogManager.Instance.logMessages.Any(m => m.logLevel == LogLevel.Error), 5, 1000));
         EngineLoop.RunFrames(2);
         Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
-        SerialCommsManager.Instance.SetLive(false);
-        RunPacedUntil(() => !driver._loop.IsStarted, 5, 1000);
+        StopDrivers();
     }
 
     [Fact]
     public void ABoardPickedInTheStatusMenuStartsOneUploadWhoseFailureTheButtonAndDriverShow()
     {
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
+        ClickModeTab(ModeTabs.ModeType.Driver);
         EngineLoop.RunFrames(2);
         HardwareMenuDriverUpdateFirmwareButtonView button = Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
         button.HandleUpload();

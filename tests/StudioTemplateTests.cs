@@ -10,24 +10,13 @@ using Xunit;
 
 public class StudioTemplateTests : JointRig
 {
-    private Gamepad pad;
-
-    public override void Dispose()
-    {
-        if (pad != null)
-        {
-            InputSystem.RemoveDevice(pad);
-        }
-        base.Dispose();
-    }
-
     [Fact]
     public void TheExportWizardsNextIsBlockedByAnUnpinnedEventCasterAndBackKeepsOneRowPerClip()
     {
         // Two events with no pin share the default identifier; the keyed one can't go live.
         OnOffEventCaster caster = Spawn(new OnOffEventCaster());
         Spawn(new OnOffEventCaster());
-        EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new OnOffDriverTarget(caster.GetAnimatableDriver(), true) }));
         EngineLoop.RunFrames(2);
 
@@ -47,7 +36,7 @@ public class StudioTemplateTests : JointRig
     [Fact]
     public void AGamepadsButtonIsPickedInTheInputModal()
     {
-        pad = InputSystem.AddDevice<Gamepad>();
+        PlugGamepad();
         Servo servo = Spawn(new Servo());
         BaseMenu modal = AddControl(servo, out _);
         Assert.Single(modal.GetComponentsInChildren<ControlMapUsbSelectionDeviceSubcell>()).Select();
