@@ -38,8 +38,10 @@ public class APITests : SceneTest
 
     /// <summary>
     /// A REST API control on the servo (new scheme, add control, pick the servo, the input modal's
-    /// API choice, which the map panel shows, the hint's Done), then the API menu's live switch on
-    /// a free loopback port as the project's API port.
+    /// API choice, which the map panel shows, the hint's Done), then the hardware tab's API menu's
+    /// live switch on a free loopback port as the project's API port (set as such: the menu's port
+    /// field takes only ports from 49152, above the free ports the system gives a listener), and
+    /// back to the Animate tab.
     /// </summary>
     private static ILiveControlMap RestControl(Servo servo)
     {
@@ -51,7 +53,10 @@ public class APITests : SceneTest
         Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
         ProjectDefaults.Instance.defaults.apiPort = FreePort();
-        APIManager.Instance.StartServer();
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<APIAcessMenu>().SetServerLive(true);
+        ClickModeTab(ModeTabs.ModeType.Animate);
         return Assert.Single(scheme.GetControlMaps());
     }
 

@@ -33,7 +33,7 @@ public class ModelBuildingTests : JointRig
         ClickModeTab(ModeTabs.ModeType.Configure);
         Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
         Select(joint);
-        PartDepot.Instance.DeleteAllSelectedParts();
+        Menu<InspectorPanelSpawner, InspectorPanel>().HandleDelete();
         Confirm();
         Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
 

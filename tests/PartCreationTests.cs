@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using Xunit;
 
@@ -63,7 +64,7 @@ public class PartCreationTests : JointRig
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
         ClickModeTab(ModeTabs.ModeType.Configure);
         Select(joint, servo);
-        PartDepot.Instance.HandleDuplicateSelectedParts();
+        Menu<ToolsPanelSpawner, ToolsPanel>().duplicateGroup.HandleDuplicate();
         EngineLoop.RunFrames(2);
         ArticulationJoint copy = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>(), j => j != joint);
         Servo copiedServo = Assert.Single(PartDepot.Instance.GetParts<Servo>(), s => s != servo);
@@ -93,7 +94,7 @@ public class PartCreationTests : JointRig
         ClickCreateCell<CreateCellInsertJoint>();
         ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Select(cubes[1]);
-        PartDepot.Instance.DeleteAllSelectedParts();
+        Menu<InspectorPanelSpawner, InspectorPanel>().HandleDelete();
         Confirm();
 
         StudioUndo.Instance.Undo();

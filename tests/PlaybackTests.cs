@@ -22,7 +22,7 @@ public class PlaybackTests : JointRig
         player.WorkAreaEnd = 20;
 
         // Playback runs on the serial clock (real milliseconds), so frames are spread over time.
-        player.StartPlay();
+        Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationToolsPanel>().HandlePlayClicked();
         List<float> seen = new List<float>();
         while (player.Playing)
         {
@@ -64,7 +64,7 @@ public class PlaybackTests : JointRig
         SetFrame(30);
         Jog(joint, 1f);
 
-        SimulationManager.Instance.BeginSimulation();
+        Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationToolsPanel>().Simulate();
         PhysicsChainNodeView view = SimulationManager.Instance.GetNodeViewForArticulationJoint(joint);
         Assert.True(EngineLoop.RunUntil(() => view.frameCaptures.Count == 1000, 500));
         Assert.Equal(-45f, view.frameCaptures[0].simulatedOffset, 1);
