@@ -70,6 +70,7 @@ public class StudioStartScreensTests : JointRig
         Assert.True(EngineLoop.RunUntil(() => HardwareArduinoLoader.Instance.uploadConfig == null, 600));
         EngineLoop.RunFrames(2);
 
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
         Assert.Equal(SerialControllerStatus.UploadFailed, SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).Status);
         Assert.True(button.GetComponentInChildren<CanvasGroup>().interactable);
         Assert.Contains(LogManager.Instance.logMessages, m => m.logLevel == LogLevel.Error && m.ToExportString().Contains("BottangoArduinoDriverUno.ino.hex"));
