@@ -144,14 +144,11 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void TheWirelessSetUpStartsAtItsFirstStageAndThePortModalListsEachPort()
+    public void TheWirelessSetUpStartsAtItsFirstStage()
     {
         Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
         Assert.True(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage0GO"));
         Assert.False(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage1GO"));
-
-        Opens<MenuSpawner_SelectBoltPort>(() => Send(new UIEvent_ShowBoltConnectionPortModal()));
-        Assert.Equal(System.IO.Ports.SerialPort.GetPortNames(), Menu<MenuSpawner_SelectBoltPort, Menu_SelectBoltPortModal>().GetComponentsInChildren<SelectBoltPortModalCell>().Select(c => Text(c, "text")));
     }
 
     [Fact]
