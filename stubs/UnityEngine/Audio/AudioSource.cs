@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool playOnAwake = true;
         public float spatialBlend;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
-        private float pitchValue = 1f;
 
         public AudioClip clip
         {
@@ -30,16 +29,6 @@ namespace UnityEngine
                     Stop();
                     clipValue = value;
                 }
-            }
-        }
-
-        public float pitch
-        {
-            get { return pitchValue; }
-            set
-            {
-                Sync();
-                pitchValue = value;
             }
         }
 
@@ -142,7 +131,7 @@ namespace UnityEngine
                 markTime = now;
                 return;
             }
-            markPosition += (now - markTime) * pitchValue;
+            markPosition += now - markTime;
             markTime = now;
             double length = clipValue.length;
             if (markPosition >= length)

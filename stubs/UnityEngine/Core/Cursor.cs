@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-
         /// <summary>The texture last set (null for the system cursor).</summary>
         public static Texture2D CurrentTexture { get; private set; }
 

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { current = value; }
         }
 
-        public static Resolution[] resolutions
-        {
-            get { return new[] { current }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;

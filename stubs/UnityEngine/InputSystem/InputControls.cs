@@ -27,8 +27,6 @@ namespace UnityEngine.InputSystem
 
         public IReadOnlyList<InputControl> children { get { return m_Children; } }
 
-        public abstract Type valueType { get; }
-
         public abstract object ReadValueAsObject();
 
         internal abstract void WriteValueFromObject(object value);
@@ -123,8 +121,6 @@ namespace UnityEngine.InputSystem
     {
         private TValue m_Value;
 
-        public override Type valueType { get { return typeof(TValue); } }
-
         public virtual TValue ReadValue()
         {
             return m_Value;
@@ -175,8 +171,6 @@ namespace UnityEngine.InputSystem
         public bool added { get; internal set; }
         public bool enabled { get; internal set; } = true;
         public double lastUpdateTime { get; internal set; }
-
-        public override Type valueType { get { return typeof(byte[]); } }
 
         public override object ReadValueAsObject()
         {

@@ -40,10 +40,7 @@ namespace UnityEngine.UI
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing;
-    }
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
