@@ -12,7 +12,7 @@ public class CreateCellPart : CreateCell
         Servo, Stepper, Dynamixel, CustomMotor,
         OnOffEvent, TriggerEvent, CurvedEvent, ColorEvent,
         Cube, Cylinder, Sphere, EmptyPoint,
-        ReferenceMedia, TargetPose, PoseBlend, PoseMixer
+        ReferenceMedia, TargetPose, PoseBlend, PoseMixer, IKChain
     }
 
     public PartKind partKind;
@@ -59,6 +59,8 @@ public class CreateCellPart : CreateCell
                 return new TargetPose();
             case PartKind.PoseBlend:
                 return new PoseBlend();
+            case PartKind.IKChain:
+                return new IKChain();
             default:
                 return new PoseMixer();
         }

@@ -107,6 +107,36 @@ public class ModelBuildingTests : JointRig
     }
 
     [Fact]
+    public void AnIKChainMadeByItsCellTurnsItsJointTowardsItsMovedTarget()
+    {
+        ArticulationJoint joint = AnimatedJoint(out _);
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        EngineLoop.RunFrames(2);
+        Part arm = Assert.Single(PartDepot.Instance.GetAllChildParts(joint));
+        Select(arm);
+        ToolsHandlesGroup tools = Menu<ToolsPanelSpawner, ToolsPanel>().handlesGroup;
+        Drag(tools.moveToggle, RTG.GizmoHandleId.PXSlider, g => g.DragMove(Vector3.right));
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.IKChain);
+        IKChain chain = Assert.Single(PartDepot.Instance.GetParts<IKChain>());
+        IKConfiguration cell = Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<IKConfiguration>();
+        cell.SetRoot();
+        Select(joint);
+        cell.SetTip();
+        Select(arm);
+        EngineLoop.RunFrames(2);
+        Assert.Same(joint, chain.rootJoint);
+        Assert.Same(arm, chain.TipPoint);
+
+        // The target, on the arm, is dragged round the joint's axis: the arm turns after it.
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        EngineLoop.RunFrames(2);
+        Select(chain);
+        Drag(tools.moveToggle, RTG.GizmoHandleId.PXSlider, g => g.DragMove(new Vector3(-1, 0, 1)));
+        Assert.True(arm.partView.transform.position.z > 0.5f);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
     public void APoseBlendShowsATargetPoseAddedToIt()
     {
         TargetPose pose = Spawn(new TargetPose());
