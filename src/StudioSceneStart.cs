@@ -184,6 +184,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
             f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
             f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
         }, canvas);
+        // The master live switch sits with the live controls, which it locks while a clip plays;
+        // Escape turns output off.
+        Create<ModeMaster>("ModeMaster", m => Wire(m), canvas);
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
         // so its home handle has no field to type it in.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>

@@ -24,6 +24,15 @@ public class StudioStartScreensTests : JointRig
     }
 
     [Fact]
+    public void EscapeWhileLiveTurnsOutputOff()
+    {
+        Assert.True(SerialCommsManager.Instance.live);
+        Input.PressKey(KeyCode.Escape);
+        EngineLoop.RunFrame();
+        Assert.False(SerialCommsManager.Instance.live);
+    }
+
+    [Fact]
     public void PickingASecondDriverShowsItsNameInTheDetails()
     {
         HardwareMenu menu = ConfigureDrivers();

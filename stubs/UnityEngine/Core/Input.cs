@@ -27,6 +27,13 @@ namespace UnityEngine
             axes[axisName] = value;
         }
 
+        /// <summary>Host: a key pressed: down this frame, then held.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            held.Add(key);
+            pressedThisFrame.Add(key);
+        }
+
         public static bool GetKey(KeyCode key)
         {
             return held.Contains(key);
