@@ -389,6 +389,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         AnimationTracksView tracks = menu.GetComponentInChildren<AnimationTracksView>(true);
         Component time = Fit(panel, "timeStampView", typeof(TimeStampView));
         new[] { "template0", "templateStandard", "templateFinal", "templateSpacer" }.ToList().ForEach(t => Holds(time.gameObject, t, typeof(TimeStampMarker)));
+        // A click or drag on the ruler's content scrubs the playhead.
+        SetSerialized(time.transform.Find("scrollContent").gameObject.AddComponent<TimeStampClickHandler>(), "timeStampView", time);
         Component colors = Part(menu, "Track Colors", typeof(AnimationTrackColors));
         List<Color> palette = new List<Color> { Color.cyan, Color.green, Color.yellow, Color.magenta };
         SetSerialized(colors, "primaryColors", palette);

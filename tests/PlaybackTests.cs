@@ -4,6 +4,7 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class PlaybackTests : JointRig
@@ -39,6 +40,20 @@ public class PlaybackTests : JointRig
         Assert.Equal(1f, Movement(joint));
         Assert.Equal(20, player.selectedFrame);
         Assert.Equal(45f, joint.partView.transform.localRotation.eulerAngles.y, 2);
+    }
+
+    [Fact]
+    public void AClickOnTheRulerMovesThePlayheadToTheFrameUnderIt()
+    {
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        EngineLoop.RunFrames(2);
+        AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
+        TimeStampClickHandler ruler = panel.GetComponentInChildren<TimeStampClickHandler>();
+        Vector2 at = ruler.transform.TransformPoint(new Vector3(panel.GetComponentInChildren<TimeStampView>().GetRectTransformPositionFromFrame(20), 0, 0));
+        ruler.OnPointerDown(new PointerEventData(EventSystem.current) { position = at });
+        ruler.OnPointerUp(new PointerEventData(EventSystem.current) { position = at });
+        EngineLoop.RunFrames(2);
+        Assert.Equal(20, AnimationManager.Instance.animationPlayer.selectedFrame);
     }
 
     [Fact]
