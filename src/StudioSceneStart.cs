@@ -162,6 +162,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         // Each tab asks for its own mode, in the order of ModeTabs.ModeType.
         Spawner<ModeTabsSpawner>(canvas, templates, typeof(ModeTabs), setup: (s, menu) =>
         {
+            // The hardware tab shows its drivers and effectors counted by status colour.
+            SetSerialized(menu.GetComponent<ModeTabs>(), "hardwareTab", Part(menu, "hardwareTab", typeof(ModeTabDriver)));
             string[] tabs = { "configureTab", "animateTab", "mediaTab", "hardwareTab" };
             for (int i = 0; i < tabs.Length; i++)
             {
@@ -184,9 +186,36 @@ public class StudioSceneStart : SceneStart, IEventResponder
             f.transform.Find("fileName").GetComponent<TextMeshProUGUI>().text = "Untitled Project";
             f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
         }, canvas);
+        // So are its undo and redo, interactable as the undo stack allows.
+        Create<ToolsUndoGroup>("ToolsUndoGroup", u =>
+        {
+            SetSerialized(u, "toolsPanel", templates.GetComponentInChildren<ToolsPanel>(true));
+            Wire(u);
+            u.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
+        }, canvas);
         // The master live switch sits with the live controls, which it locks while a clip plays;
         // Escape turns output off.
         Create<ModeMaster>("ModeMaster", m => Wire(m), canvas);
+        // Beside the tab row: the API's light, on while the API is live and flashed by each request,
+        // and external time's, green while time comes in and red while none does, flashed by each
+        // change.
+        Create<APIStatusIndicator>("APIStatusIndicator", i =>
+        {
+            Wire(i);
+            SetSerialized(i, "activeColor", Color.green);
+            SetSerialized(i, "inactiveColor", Color.Lerp(Color.green, Color.black, 0.6f));
+            SetSerialized(i, "tweenTime", 0.5f);
+        }, canvas);
+        Create<ExternalTimeStatusIndicator>("ExternalTimeStatusIndicator", i =>
+        {
+            Wire(i);
+            SetSerialized(i, "hasTimeColor", Color.green);
+            SetSerialized(i, "noTimeColor", Color.red);
+            SetSerialized(i, "pingActiveColor", Color.white);
+            SetSerialized(i, "pingInactiveColor", Color.clear);
+            SetSerialized(i, "tweenTime", 0.25f);
+            SetSerialized(i, "pingTime", 0.5f);
+        }, canvas);
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
         // so its home handle has no field to type it in.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>

@@ -66,6 +66,7 @@ public class APITests : SceneTest
         StartStudio();
         ILiveControlMap map = RestControl(ServoClip());
         Assert.True(APIManager.Instance.ServerLive);
+        Assert.True(Object.FindObjectOfType<APIStatusIndicator>().transform.Find("activeParent").gameObject.activeSelf);
 
         Assert.Equal("Default Animation", (string)Send("GET", "/Animations").body["animations"][0]);
         Assert.Equal(0, (int)Send("GET", "/Animations/Selected/").body["selectedAnimationIndex"]);

@@ -57,12 +57,15 @@ public class ModelBuildingTests : JointRig
     public void ADynamixelCreatedUndoneAndRedoneShowsNoError()
     {
         Dynamixel dynamixel = Spawn(new Dynamixel());
+        ToolsUndoGroup undo = Object.FindObjectOfType<ToolsUndoGroup>();
+        Assert.True(undo.undoButton.interactable);
 
         // Undo takes the driver's change to the hardware mode, which the motor status panel leaves.
-        StudioUndo.Instance.Undo();
+        undo.HandleUndoClicked();
         EngineLoop.RunFrames(2);
         Assert.False(Spawner<MotorStatusPanelSpawner>().IsShown);
-        StudioUndo.Instance.Redo();
+        Assert.False(undo.undoButton.interactable);
+        undo.HandleRedoClicked();
         EngineLoop.RunFrames(2);
         Assert.Contains(dynamixel, PartDepot.Instance.GetAllParts());
         Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);

@@ -101,6 +101,7 @@ public class NetworkedPlaybackTests : SceneTest
         SerialControllerMetaData metaData = SerialCommsManager.Instance.GetMetaDataForController(driver);
         Assert.True(RunUntil(() => received.Contains(register) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
         Assert.StartsWith("hRQ,", received.First());
+        Assert.Contains("1 Live Driver.", Menu<ModeTabsSpawner, ModeTabs>().GetComponentInChildren<ModeTabDriver>().GetComponentInChildren<TooltipSerializedData>().descriptionText);
 
         // The signal slider's home step: a new home signal, then an instant jog to home, which
         // goes out as an instant curve to the servo's identifier in the driver's integer range.
