@@ -216,6 +216,17 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(i, "tweenTime", 0.25f);
             SetSerialized(i, "pingTime", 0.5f);
         }, canvas);
+        // Over the 3D view, the camera's iso / perspective switch.
+        Create<IsoSwitch>("IsoSwitch", i => Wire(i), canvas);
+        // The clip's video full screen during playback sits on a canvas of its own over the main
+        // canvas, which fades meanwhile.
+        Create<TakeoverVideoView>("TakeoverVideoView", v =>
+        {
+            v.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+            v.gameObject.AddComponent<Canvas>().sortingOrder = 1;
+            Wire(v);
+        });
+        SetSerialized(canvas.gameObject.AddComponent<MainCanvasVisibilityController>(), "canvasGroup", canvas.gameObject.AddComponent<CanvasGroup>());
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
         // so its home handle has no field to type it in.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
