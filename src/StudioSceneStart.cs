@@ -150,8 +150,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 ("referenceMediaDisplayTypePrefab", typeof(ReferenceMediaDisplayTypeCell)), ("dynamixelPrefab", typeof(DynamixelInspectorCell)),
                 ("eventHardwarePinPrefab", typeof(EventPinCell)), ("motorPostProcessorPrefab", typeof(MotorPostProcessorCell)),
                 ("modelSoloVisibility", typeof(ModelSoloVisibilityCell)));
-            // The pose blend's and the pose mixer's lists are rows of their own subcells, each row
-            // pointing at its owning cell.
+            // The target pose's, the pose blend's and the pose mixer's lists are rows of their own
+            // subcells, each row pointing at its owning cell.
+            TargetPoseCell pose = inspector.targetPosePrefab.GetComponent<TargetPoseCell>();
+            SetSerialized(pose, "cellTemplate", Part(inspector.targetPosePrefab, "cellTemplate", typeof(TargetPoseAnimatableSubcell), pose));
             PoseBlendCell blend = inspector.poseBlendPrefab.GetComponent<PoseBlendCell>();
             SetSerialized(blend, "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell), blend));
             PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();

@@ -39,22 +39,26 @@ public class PartCreationTests : JointRig
         CurvedEventCaster caster = Assert.Single(PartDepot.Instance.GetParts<CurvedEventCaster>());
         ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.TargetPose);
         TargetPose pose = Assert.Single(PartDepot.Instance.GetParts<TargetPose>());
-        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<TargetPoseCell>().SetPose();
+        TargetPoseCell cell = Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<TargetPoseCell>();
+        cell.SetPose();
         EngineLoop.RunFrames(2);
         EventCasterViewPrefab slider = caster.partView.GetComponentInChildren<EventCasterViewPrefab>();
         slider.OnSlideBegin();
         slider.OnSliderAdjusted(0.7f);
         slider.OnSliderMouseUp();
+        // The caster's row in the pose takes a typed value too.
+        Type(cell.GetComponentInChildren<TargetPoseAnimatableSubcell>().GetComponentInChildren<StudioFloatInputField>().inputField, "0.4");
+        Assert.True(RunPacedUntil(() => Movement(caster) < 0.401f, 15, 200));
         Menu<HintPanelSpawner, Hint>().OnButton2();
         EngineLoop.RunFrames(2);
-        Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
+        Assert.Equal(0.4f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
 
         StudioUndo.Instance.Undo();
         EngineLoop.RunFrames(2);
         Assert.False(pose.PoseHasTargets(true));
         StudioUndo.Instance.Redo();
         EngineLoop.RunFrames(2);
-        Assert.Equal(0.7f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
+        Assert.Equal(0.4f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
         Assert.Null(EngineLoop.LastException);
     }
 
