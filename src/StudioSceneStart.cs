@@ -177,6 +177,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(t, "layout", t.gameObject.AddComponent<LayoutElement>());
             SetSerialized(t, "canvasRT", canvas);
         }, canvas);
+        CreateEdgeAndSelection(canvas);
         Spawner<ToolsPanelSpawner>(canvas, templates, typeof(ToolsPanel));
         // The file name, Open and Save of the tool bar are the scene's own, tinted with the tools panel's colours.
         Create<ToolsFile>("ToolsFile", f =>
@@ -445,6 +446,25 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 template.gameObject.SetActive(false);
             }
         }
+    }
+
+    /// <summary>
+    /// The scene's own pointer and key handlers: the bottom drawer's top edge, whose drag resizes
+    /// the bottom panel down to its smallest size and up to its distance from the canvas top, the
+    /// box that selects parts in the 3D view, and Tab between fields.
+    /// </summary>
+    private static void CreateEdgeAndSelection(Transform canvas)
+    {
+        Create<AnimatePanelResizeDragHandler>("AnimatePanelResizeDragHandler", h =>
+        {
+            h.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, 8);
+            SetSerialized(h, "cursor", new Texture2D(32, 32));
+            SetSerialized(h, "hotSpot", new Vector2(16, 16));
+            SetSerialized(h, "minSize", 200f);
+            SetSerialized(h, "minDistanceFromTop", 100f);
+        }, canvas.GetComponentInChildren<TabContents>().transform);
+        Create<BoxSelection>("BoxSelection", b => Wire(b), canvas);
+        Create<UIHotkeySelect>("UIHotkeySelect");
     }
 
     /// <summary>
