@@ -425,14 +425,13 @@ public class StudioSceneStart : SceneStart, IEventResponder
         graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
         graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
-        // The time line's viewport spans the window. A tangent handle is grabbed within its hit
-        // square, and dragged in the time line's content, which starts the graph offset
-        // (TimeStampView's 55 px) left of where the handles are drawn.
-        RectTransform viewPort = (RectTransform)time.transform.Find("viewPort");
-        viewPort.sizeDelta = new Vector2(Screen.width, viewPort.sizeDelta.y);
+        // A tangent handle is grabbed within its hit square, and dragged in the time line's
+        // content, which starts the graph offset (TimeStampView's 55 px) left of where the handles
+        // are drawn.
         GraphTrackHandlesView handles = graph.GetComponentInChildren<GraphTrackHandlesView>(true);
         SetSerialized(handles, "handleSize", 12f);
         handles.transform.Find("dragContainer").localPosition = new Vector3(-55, 0, 0);
+        FollowTheRuler(time, tracks, dope, graph);
         SetSerialized(panel, "dopeView", dope);
         SetSerialized(panel, "graphView", graph);
         Fit(panel, "simulationView", typeof(AnimationSimulationView), panel, tracks, time, colors);
@@ -444,6 +443,104 @@ public class StudioSceneStart : SceneStart, IEventResponder
             foreach (Transform template in markers.transform)
             {
                 template.gameObject.SetActive(false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The time line spans the window, and its ruler is a scroll view whose content holds the
+    /// markers between the graph offset and the end spacer (TimeStampView's 55 and 30 px), as wide
+    /// as they are. The dope sheet's and the graph's scroll views span the same width and follow
+    /// the ruler's width and scroll, and the track list's height and scroll; each keyframe row
+    /// fills the content between those spacers from its left edge, so one x is one frame on the
+    /// ruler, the rows and the handles. A keyframe is dragged in the ruler's content. The keyframe
+    /// views scroll the ruler to the playhead.
+    /// </summary>
+    private static void FollowTheRuler(Component time, Component tracks, params Component[] views)
+    {
+        void Span(Component part, float left, float right)
+        {
+            RectTransform rect = (RectTransform)part.transform;
+            rect.anchorMin = new Vector2(0, rect.anchorMin.y);
+            rect.anchorMax = new Vector2(1, rect.anchorMax.y);
+            rect.pivot = new Vector2(0, rect.pivot.y);
+            rect.offsetMin = new Vector2(left, rect.offsetMin.y);
+            rect.offsetMax = new Vector2(-right, rect.offsetMax.y);
+        }
+        RectTransform TopLeft(RectTransform rect)
+        {
+            rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0, 1);
+            rect.anchoredPosition = Vector2.zero;
+            return rect;
+        }
+        ((RectTransform)time.transform).sizeDelta = new Vector2(Screen.width, ((RectTransform)time.transform).sizeDelta.y);
+        RectTransform viewPort = (RectTransform)time.transform.Find("viewPort");
+        Span(viewPort, 0, 0);
+        RectTransform content = (RectTransform)time.transform.Find("scrollContent");
+        content.SetParent(viewPort, false);
+        TopLeft(content);
+        content.gameObject.AddComponent<HorizontalLayoutGroup>();
+        content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+        DestroyImmediate(time.transform.Find("spawnParent").gameObject);
+        SetSerialized(time, "spawnParent", content);
+        foreach ((string spacer, float width) in new[] { ("graphOffsetSpacer", 55f), ("dummySpacer", 30f) })
+        {
+            Transform part = time.transform.Find(spacer);
+            part.SetParent(content, false);
+            part.gameObject.AddComponent<LayoutElement>().preferredWidth = width;
+        }
+        // The graph offset shows in the graph only, and the time line opens on the dope sheet.
+        content.Find("graphOffsetSpacer").gameObject.SetActive(false);
+        foreach (TimeStampMarker marker in time.GetComponentsInChildren<TimeStampMarker>(true))
+        {
+            DestroyImmediate(marker.transform.Find("layoutElement").gameObject);
+            SetSerialized(marker, "layoutElement", marker.gameObject.AddComponent<LayoutElement>());
+        }
+        ScrollRect ruler = time.transform.Find("scrollRect").GetComponent<ScrollRect>();
+        ruler.content = content;
+        ruler.viewport = viewPort;
+        ScrollRect trackList = tracks.transform.Find("thisScrollRect").GetComponent<ScrollRect>();
+        trackList.content = (RectTransform)tracks.transform.Find("treeView/content");
+        trackList.viewport = (RectTransform)Child(trackList.gameObject, "viewport").transform;
+        trackList.viewport.anchorMin = Vector2.zero;
+        trackList.viewport.anchorMax = Vector2.one;
+        trackList.viewport.sizeDelta = Vector2.zero;
+        // A row's keyframes are drawn 12 px wide from one atlas, unselected on its left half and
+        // selected on its right, and hit where they are drawn.
+        Texture2D atlas = new Texture2D(32, 16);
+        Sprite[] keys = { Sprite.Create(atlas, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f)), Sprite.Create(atlas, new Rect(16, 0, 16, 16), new Vector2(0.5f, 0.5f)) };
+        foreach (Component view in views)
+        {
+            float graphOffset = view is AnimationKeyframesView_Graph ? 55 : 0;
+            ScrollRect scroll = view.transform.Find("scrollRect").GetComponent<ScrollRect>();
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(Screen.width, ((RectTransform)scroll.transform).sizeDelta.y);
+            scroll.content = TopLeft((RectTransform)Child(scroll.gameObject, "content").transform);
+            foreach ((ScrollRect target, bool horizontal) in new[] { (ruler, true), (trackList, false) })
+            {
+                ScrollListMatcher matcher = scroll.gameObject.AddComponent<ScrollListMatcher>();
+                matcher.target = target;
+                matcher.matchHorizontalSize = matcher.matchHorizontalScroll = horizontal;
+                matcher.matchVerticalSize = matcher.matchVerticalScroll = !horizontal;
+            }
+            DestroyImmediate(view.transform.Find("keyframeSpawnParent").gameObject);
+            RectTransform rows = (RectTransform)Child(scroll.content.gameObject, "keyframeSpawnParent").transform;
+            rows.anchorMin = Vector2.zero;
+            rows.anchorMax = Vector2.one;
+            rows.sizeDelta = Vector2.zero;
+            Span(rows, graphOffset, 30);
+            SetSerialized(view, "keyframeSpawnParent", rows);
+            SetSerialized(view, "scrollRect", ruler);
+            foreach (ConsolidatedTrackKeyframesView row in view.GetComponentsInChildren<ConsolidatedTrackKeyframesView>(true))
+            {
+                row.transform.SetParent(rows, false);
+                Span(row, 0, 0);
+                ((RectTransform)row.transform).anchoredPosition = Vector2.zero;
+                Span(row.clickHandler, 0, 0);
+                Span(row.imageBuilderTemplate, 0, 0);
+                row.keyframeWidth = 12;
+                SetSerialized(row.imageBuilderTemplate, "unselectedSprite", keys[0]);
+                SetSerialized(row.imageBuilderTemplate, "selectedSprite", keys[1]);
+                row.clickHandler.transform.Find("dragContainer").localPosition = new Vector3(-graphOffset, 0, 0);
             }
         }
     }

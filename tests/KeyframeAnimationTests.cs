@@ -1,8 +1,10 @@
 using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class KeyframeAnimationTests : JointRig
@@ -33,26 +35,50 @@ public class KeyframeAnimationTests : JointRig
     }
 
     [Fact]
-    public void ATangentDraggedOnTheGraphTakesTheTimeItIsDraggedTo()
+    public void AKeyframeAndATangentDraggedOnTheGraphLandOnTheFrameTheyAreDroppedAt()
     {
         Servo servo = ServoClip();
         AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
         panel.GetComponentInChildren<AnimationToolsPanel>().SetGraph(true);
-        MovementKeyframe first = (MovementKeyframe)AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo).GetKeyframeFromFrame(0);
-        StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(first);
         EngineLoop.RunFrames(2);
+        BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo);
+        MovementKeyframe first = (MovementKeyframe)track.GetKeyframeFromFrame(0);
+        MovementKeyframe second = (MovementKeyframe)track.GetKeyframeFromFrame(30);
 
-        // Pressed 3 px off the first keyframe's out handle, dragged to the place of frame 15.
-        GraphTrackHandlesView handles = panel.GetComponentInChildren<GraphTrackHandlesView>();
-        Transform drawn = handles.transform.Find("selectionContainer");
-        Vector2 handle = handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value;
-        float to = panel.GetComponentInChildren<TimeStampView>().GetRectTransformPositionFromFrame(15);
-        handles.OnPointerDown(new PointerEventData(null) { position = drawn.TransformPoint(handle + new Vector2(3, 3)) });
-        handles.OnBeginDrag(new PointerEventData(null));
-        handles.OnDrag(new PointerEventData(null) { position = drawn.TransformPoint(new Vector2(to, handle.y)) });
-        handles.OnEndDrag(new PointerEventData(null));
+        // Where the row draws the keyframes of frames 0 and 30; frame 15 lies halfway, 45 half as
+        // far again.
+        ConsolidatedTrackKeyframesView row = panel.GetComponentInChildren<ConsolidatedGraphTrackKeyframesView>();
+        ConsolidatedTrackKeyframesImageBuilder keys = row.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>();
+        Vector3 Drawn(int key)
+        {
+            UIVertex corner = default, opposite = default;
+            keys.mesh.PopulateUIVertex(ref corner, key * 4);
+            keys.mesh.PopulateUIVertex(ref opposite, key * 4 + 2);
+            return keys.transform.TransformPoint((corner.position + opposite.position) / 2);
+        }
+        Vector3 at0 = Drawn(0), at30 = Drawn(1);
+        Vector3 At(int frame) => Vector3.LerpUnclamped(at0, at30, frame / 30f);
+        void Drag(Vector3 from, Vector3 to)
+        {
+            Input.mousePosition = from;
+            row.clickHandler.OnPointerDown(new PointerEventData(null) { position = from });
+            row.clickHandler.OnBeginDrag(new PointerEventData(null) { position = from });
+            row.clickHandler.OnDrag(new PointerEventData(null) { position = to });
+            row.clickHandler.OnEndDrag(new PointerEventData(null) { position = to });
+            row.clickHandler.OnPointerUp(new PointerEventData(null) { position = to });
+            EngineLoop.RunFrames(2);
+        }
 
+        // The first keyframe clicked shows its handles; its out handle, pressed 3 px off where it
+        // is drawn, is dropped at frame 15.
+        Drag(at0, at0);
+        GraphTrackHandlesView handles = row.GetComponentInChildren<GraphTrackHandlesView>();
+        Vector3 handle = handles.transform.Find("selectionContainer").TransformPoint(handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value);
+        Drag(handle + new Vector3(3, 3, 0), new Vector3(At(15).x, handle.y, 0));
         Assert.Equal(500, first.OutTangent.X);
+
+        Drag(at30, At(45));
+        Assert.Equal(45, second.Frame);
         Assert.Null(EngineLoop.LastException);
     }
 }

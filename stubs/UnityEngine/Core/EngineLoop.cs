@@ -325,6 +325,11 @@ namespace UnityEngine
             destroyQueue.Add(new PendingDestroy { target = target, time = Time.time + Math.Max(0f, delay) });
         }
 
+        internal static bool IsQueuedForDestroy(Object target)
+        {
+            return destroyQueue.Exists(pending => ReferenceEquals(pending.target, target));
+        }
+
         /// <summary>Destroys the queued objects that are due (all of them when force is true).</summary>
         internal static void ProcessDestroyQueue(bool force)
         {

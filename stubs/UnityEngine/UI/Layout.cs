@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI layout: the layout components hold their settings; LayoutRebuilder has nothing to compute here since nothing is drawn.
+// Stand-in for UnityEngine.UI layout: the layout components hold their settings; LayoutRebuilder sizes a horizontal group that fits its content, the one size the program reads (children are not placed, as nothing is drawn).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -82,10 +82,41 @@ namespace UnityEngine.UI
         }
     }
 
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+
+        public FitMode horizontalFit = FitMode.Unconstrained;
+    }
+
     public static class LayoutRebuilder
     {
+        // A horizontal group whose fitter takes its preferred width is as wide as its padding, its
+        // spacing and its laid out children's preferred widths; children destroyed this frame are
+        // gone by the layout pass.
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
+            HorizontalLayoutGroup group = layoutRoot.GetComponent<HorizontalLayoutGroup>();
+            ContentSizeFitter fitter = layoutRoot.GetComponent<ContentSizeFitter>();
+            if (group == null || fitter == null || fitter.horizontalFit != ContentSizeFitter.FitMode.PreferredSize)
+            {
+                return;
+            }
+            float width = group.padding.left + group.padding.right;
+            int count = 0;
+            for (int i = 0; i < layoutRoot.childCount; i++)
+            {
+                GameObject child = layoutRoot.GetChild(i).gameObject;
+                LayoutElement element = child.GetComponent<LayoutElement>();
+                if (!child.activeSelf || EngineLoop.IsQueuedForDestroy(child) || (element != null && element.ignoreLayout))
+                {
+                    continue;
+                }
+                width += element != null ? Mathf.Max(element.minWidth, element.preferredWidth, 0f) : 0f;
+                count++;
+            }
+            width += group.spacing * Mathf.Max(0, count - 1);
+            layoutRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         }
 
         public static void MarkLayoutForRebuild(RectTransform rect)
