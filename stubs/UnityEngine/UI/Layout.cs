@@ -100,7 +100,6 @@ namespace UnityEngine.UI
                 return;
             }
             float width = group.padding.left + group.padding.right;
-            int count = 0;
             for (int i = 0; i < layoutRoot.childCount; i++)
             {
                 GameObject child = layoutRoot.GetChild(i).gameObject;
@@ -110,9 +109,7 @@ namespace UnityEngine.UI
                     continue;
                 }
                 width += element != null ? Mathf.Max(element.minWidth, element.preferredWidth, 0f) : 0f;
-                count++;
             }
-            width += group.spacing * Mathf.Max(0, count - 1);
             layoutRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         }
 
