@@ -92,7 +92,7 @@ public class APITests : SceneTest
         StartStudio();
         Servo servo = Spawn(new Servo());
         RestControl(servo);
-        ControlSchemeManager.Instance.Practice();
+        Practice();
 
         // The POSTed value, then the next status event of the default driver, which searches for
         // its port.

@@ -84,7 +84,7 @@ public class AudioInputTests : SceneTest
         Assert.Null(EngineLoop.LastException);
 
         // A tone in each of the map's three bands (1 to 3 of 8) takes the servo from its middle to its end.
-        ControlSchemeManager.Instance.Practice();
+        Practice();
         Assert.True(RunPacedUntil(() => Movement(servo) > 0.8f, 15, 300), "the tone moved nothing");
         Menu<HintPanelSpawner, Hint>().OnButton1();
     }

@@ -24,9 +24,9 @@ public class LiveControlTests : SceneTest
         Servo servo = Spawn(new Servo());
 
         // New scheme, add control, pick the servo, auto detect the moved stick, Done.
-        AddControl(servo, out ControlScheme scheme);
+        Menu_ControlInputSelectionModal inputs = AddControl(servo, out ControlScheme scheme);
         ControlSchemeManager manager = ControlSchemeManager.Instance;
-        manager.editInstance.RunAutoDetect(null);
+        inputs.GetComponentInChildren<Menu_ControlInputSelectionModal_Devices>().OnAutoDetect();
         InputSystem.QueueDeltaStateEvent(pad.leftStick.y, 1f);
         Assert.Equal("/Gamepad/leftStick/y", ((ControlMapInputProvider_InputSystem)manager.editInstance.rebindingControlMap.GetInputProviderAtBindingIndex(0)).binding);
         // The hint swaps in its next text half a second into its transition.
@@ -37,7 +37,7 @@ public class LiveControlTests : SceneTest
         Assert.Same(servo, map.animatable);
         Assert.True(map.DeviceConnected);
 
-        manager.Practice();
+        Practice();
         // The whole stick spans the servo's range: full up is 1, half down is 0.25.
         Assert.True(StickUntil(pad, 1f, () => Movement(servo) > 0.999f), "up " + Movement(servo));
         Assert.True(StickUntil(pad, -0.5f, () => Mathf.Abs(Movement(servo) - 0.25f) < 0.001f), "down " + Movement(servo));

@@ -110,18 +110,30 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
-    /// New control scheme, made active, add control, pick the part: answers the input selection
-    /// modal the pick opens.
+    /// In Animate mode the scheme selection panel's edit, the scheme modal's create (made active)
+    /// and add control, the part picked: answers the input selection modal the pick opens.
     /// </summary>
     protected static Menu_ControlInputSelectionModal AddControl(Part part, out ControlScheme scheme)
     {
-        ControlSchemeManager manager = ControlSchemeManager.Instance;
-        scheme = manager.CreateNewControlScheme();
-        manager.SetActiveControlScheme(scheme);
-        manager.BeginAddControl(scheme);
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        EngineLoop.RunFrames(2);
+        Menu<ControlSchemeSelectionPanelSpawner, ControlSchemeSelectionPanel>().EditControlSchemes();
+        EngineLoop.RunFrames(2);
+        ControlSchemeModal modal = Menu<ControlSchemeModalSpawner, ControlSchemeModal>();
+        modal.CreatControlScheme();
+        scheme = ControlSchemeManager.Instance.activeControlScheme;
+        modal.AddControl();
         Select(part);
         EngineLoop.RunFrames(2);
         return Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>();
+    }
+
+    /// <summary>
+    /// The scheme modal's Practice.
+    /// </summary>
+    protected static void Practice()
+    {
+        Menu<ControlSchemeModalSpawner, ControlSchemeModal>().Practice();
     }
 
     /// <summary>
