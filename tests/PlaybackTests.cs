@@ -15,14 +15,17 @@ public class PlaybackTests : JointRig
         Jog(joint, 0f);
         SetFrame(15);
         Jog(joint, 1f);
+        // The work area ends where the playhead is, at frame 20.
+        AnimationToolsPanel tools = Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationToolsPanel>();
+        SetFrame(20);
+        tools.SetWorkAreaEnd();
         SetFrame(0);
         Assert.Equal(0f, Movement(joint));
         BotAnimationTrack track = Assert.Single(AnimationManager.Instance.selectedAnimationClip.animationTracks);
         AnimationPlayer player = AnimationManager.Instance.animationPlayer;
-        player.WorkAreaEnd = 20;
 
         // Playback runs on the serial clock (real milliseconds), so frames are spread over time.
-        Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationToolsPanel>().HandlePlayClicked();
+        tools.HandlePlayClicked();
         List<float> seen = new List<float>();
         while (player.Playing)
         {
