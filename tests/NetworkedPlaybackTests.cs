@@ -102,16 +102,16 @@ public class NetworkedPlaybackTests : SceneTest
         Assert.True(RunUntil(() => received.Contains(register) && metaData.Status == SerialControllerStatus.Connected), metaData.Status + ": " + string.Join(" | ", received));
         Assert.StartsWith("hRQ,", received.First());
 
-        // The signal slider's home step: a new home signal, then an instant jog to home, which
-        // goes out as an instant curve to the servo's identifier in the driver's integer range.
-        servo.SetHomeSignal(servo.GetHomeSignal() + 100);
-        Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { servo.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
-        float home = (servo.HomePWM - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
+        // A new home signal typed in the motor panel's Home handle, then a jog to home, which
+        // goes out as a curve to the servo's identifier in the driver's integer range.
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        EngineLoop.RunFrames(2);
+        int typed = servo.HomePWM + 100;
+        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, typed.ToString());
+        float home = (typed - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
         int multiplier = metaData.communicationTypeMetaData.sharedSerialAPIMetadata.compressedIntMax;
         string signal = Mathf.RoundToInt(home * multiplier).ToString();
-        // A loop that takes the jog up later than the wiggle room of now sends it as a curve of no
-        // duration to the same end.
-        Assert.True(RunUntil(() => received.Any(c => c == "sCI," + servo.Pins[0] + "," + signal || c.StartsWith("sC," + servo.Pins[0] + ",") && c.Split(',')[3] == "0" && c.Split(',')[7] == signal)), string.Join(" | ", received));
+        Assert.True(RunUntil(() => received.Any(c => c.StartsWith("sC," + servo.Pins[0] + ",") && c.Split(',')[7] == signal)), string.Join(" | ", received));
     }
 
     [Fact]
