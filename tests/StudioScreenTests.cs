@@ -107,11 +107,8 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
-    public void TheHintAndLoadingModalsShowWhatTheirEventsCarry()
+    public void TheLoadingModalShowsWhatItsEventsCarry()
     {
-        Opens<HintPanelSpawner>(() => Send(new UIEvent_ShowHint(new HintData("Hint", "Body"))));
-        Assert.Equal("Body", Text(Menu<HintPanelSpawner, Hint>(), "bodyText"));
-
         CustomModelMedia media = new CustomModelMedia { mediaPath = new MediaPath(Path.Combine(dataFolder, "Arm.obj")) };
         Opens<MenuSpawner_LoadingModel>(() => Send(new UIEvent_CustomModelLoadBegan(new List<CustomModelMedia> { media })));
         Send(new UIEvent_CustomModelLoadProgressed(media, 0.5f));
@@ -146,7 +143,11 @@ public class StudioScreenTests : JointRig
     [Fact]
     public void TheWirelessSetUpStartsAtItsFirstStage()
     {
-        Opens<MenuSpawner_ProWirelessModal>(() => Send(new UIEvent_SetUpProWireless()));
+        // Only the wireless kit's project shows the hardware tab's wireless button.
+        ProjectDefaults.Instance.defaults.projectType = ProjectDefaults.Defaults.ProjectType.Bolt;
+        ProjectDefaults.Instance.defaults.BoltKey = "Cogbrow";
+        Opens<HardwareMenuSpawner>(() => ClickModeTab(ModeTabs.ModeType.Driver));
+        Opens<MenuSpawner_ProWirelessModal>(() => Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<ProKitWirelessMenu>().HandleButtonClick());
         Assert.True(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage0GO"));
         Assert.False(Active(Menu<MenuSpawner_ProWirelessModal, Menu_ProWirelessModal>(), "stage1GO"));
     }
@@ -239,6 +240,7 @@ public class StudioScreenTests : JointRig
         Spawn(new Servo());
         Spawn(new ArticulationJoint());
         Opens<HintPanelSpawner>(() => Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<MotorLinkCell>().SelectMotor());
+        Assert.Equal("Select a motor for this joint.", Text(Menu<HintPanelSpawner, Hint>(), "bodyText"));
         Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(20);
         Assert.False(Spawner<HintPanelSpawner>().IsShown);
