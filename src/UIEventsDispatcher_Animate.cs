@@ -4,10 +4,12 @@ using JalveVio.Core.Events;
 
 /// <summary>
 /// Dispatcher for animating. It shows the colour panel while the selection is made only of
-/// colourable parts, and hides it otherwise.
+/// colourable parts, and hides it otherwise; while a control map is edited it sends nothing.
 /// </summary>
 public class UIEventsDispatcher_Animate : UIEventsDispatcher
 {
+    private bool editingControlMap = false;
+
     public override void SetThisDispatcherActive()
     {
         StudioSelectionManager.Instance.PartSelectionSet.onSelectionChanged += OnSelectionChanged;
@@ -18,12 +20,25 @@ public class UIEventsDispatcher_Animate : UIEventsDispatcher
     public override void SetThisDispatcherInactive()
     {
         StudioSelectionManager.Instance.PartSelectionSet.onSelectionChanged -= OnSelectionChanged;
+        // Only the active dispatcher hears the editing end, so a mode left mid-edit ends the span.
+        editingControlMap = false;
         base.SetThisDispatcherInactive();
+    }
+
+    public override void HandleEvent(BaseEvent baseEvent)
+    {
+        if (baseEvent is UIEvent_ControlMapEditingBegan || baseEvent is UIEvent_ControlMapEditingEnded)
+        {
+            editingControlMap = baseEvent is UIEvent_ControlMapEditingBegan;
+        }
     }
 
     protected void OnSelectionChanged(List<ISelectable> selectedItems, List<ISelectable> newlySelected, List<ISelectable> unselected)
     {
-        SendColorPanelVisibility(selectedItems);
+        if (!editingControlMap)
+        {
+            SendColorPanelVisibility(selectedItems);
+        }
     }
 
     /// <summary>

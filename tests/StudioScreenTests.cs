@@ -187,6 +187,14 @@ public class StudioScreenTests : JointRig
 
         Opens<MenuSpawner_MediaSelectModal>(() => Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationTracksView>().CreateNewTrackClicked());
         Assert.Equal("No Media Without a Track", Text(Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>(), "titleText"));
+
+        // While the scheme is practised, a part clicked leaves the scheme panel hidden.
+        Servo servo = Spawn(new Servo());
+        Select();
+        modal.Practice();
+        Select(servo);
+        EngineLoop.RunFrames(20);
+        Assert.False(Spawner<ControlSchemeSelectionPanelSpawner>().IsShown);
     }
 
     [Fact]
