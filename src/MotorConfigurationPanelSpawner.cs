@@ -37,7 +37,7 @@ public class MotorConfigurationPanelSpawner : BottomConfigurationPanelSpawner
         {
             locked = false;
         }
-        else if(baseEvent is UIEvent_EndHint)
+        else if(baseEvent is UIEvent_EndHint && EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Configure)
         {
             // When a hint ends, visibility is re-evaluated, since it may have been suppressed
             // meanwhile.

@@ -21,7 +21,8 @@ public class LiveControlTests : SceneTest
     {
         StartStudio();
         Gamepad pad = PlugGamepad();
-        Servo servo = Spawn(new Servo());
+        // In Animate, the servo's clip at the playhead (frame 30) is 0.9.
+        Servo servo = ServoClip();
 
         // New scheme, add control, pick the servo, auto detect the moved stick, Done.
         AddControl(servo, out ControlScheme scheme);
@@ -33,6 +34,9 @@ public class LiveControlTests : SceneTest
         EngineLoop.RunFrames(40);
         Menu<HintPanelSpawner, Hint>().OnButton1();
         EngineLoop.RunFrames(30);
+        // Done brings the servo back from the stick to the clip's pose.
+        Assert.True(RunPacedUntil(() => MovementManager.Instance.inProgressSequence == null, 5, 600));
+        Assert.Equal(0.9f, Movement(servo), 3);
         ILiveControlMap map = Assert.Single(scheme.GetControlMaps());
         Assert.Same(servo, map.animatable);
         Assert.True(map.DeviceConnected);

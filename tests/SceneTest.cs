@@ -111,7 +111,7 @@ public abstract class SceneTest : IDisposable
 
     /// <summary>
     /// New control scheme, made active, add control, pick the part: answers the input selection
-    /// modal the pick opens.
+    /// modal the pick opens, once the pick's hint has left (its drawer closes in a quarter second).
     /// </summary>
     protected static Menu_ControlInputSelectionModal AddControl(Part part, out ControlScheme scheme)
     {
@@ -120,7 +120,7 @@ public abstract class SceneTest : IDisposable
         manager.SetActiveControlScheme(scheme);
         manager.BeginAddControl(scheme);
         Select(part);
-        EngineLoop.RunFrames(2);
+        EngineLoop.RunFrames(20);
         return Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>();
     }
 
