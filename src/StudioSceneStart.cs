@@ -185,7 +185,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
             f.GetComponentsInChildren<Button>(true).ToList().ForEach(b => b.gameObject.AddComponent<Image>());
         }, canvas);
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
-        // so its home handle has no field to type it in.
+        // so its home handle has no field to type it in. The movement field (home as a fraction of
+        // the range) is the Home handle's alone.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
             foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
@@ -193,11 +194,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
                 SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
             }
-            MotorConfigurationGizmo stepperHome = menu.transform.Find("stepperHomeGizmo").GetComponent<MotorConfigurationGizmo>();
-            foreach (string field in new[] { "signalInput", "movementInput" })
+            foreach (string path in new[] { "stepperHomeGizmo/signalInput", "stepperHomeGizmo/movementInput", "motorMinGizmo/movementInput", "motorMaxGizmo/movementInput", "stepperMinGizmo/movementInput", "stepperMaxGizmo/movementInput" })
             {
-                DestroyImmediate(stepperHome.transform.Find(field).gameObject);
-                SetSerialized(stepperHome, field, null);
+                Transform field = menu.transform.Find(path);
+                SetSerialized(field.parent.GetComponent<MotorConfigurationGizmo>(), field.name, null);
+                DestroyImmediate(field.gameObject);
             }
         });
         // The drawer opens at the panel's height, grown by the home conflict panel's when the joint's
