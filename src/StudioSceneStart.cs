@@ -156,6 +156,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(blend, "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell), blend));
             PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
             SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
+            // The name cell's lists hold what they name: the name field, the model colour dropdown
+            // and the manual colour controls (the colour row's swatch and picker).
+            NameCell nameCell = inspector.nameCellPrefab.GetComponent<NameCell>();
+            nameCell.nameObjects.Add(nameCell.nameField.gameObject);
+            nameCell.modelColorTypeObjects.Add(nameCell.modelColorDropdown.gameObject);
+            nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject });
         });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));

@@ -209,6 +209,14 @@ public class StudioScreenTests : JointRig
         Opens<MediaMenuSpawner>(() => Menu<ModelSoloCompleteSpawner, ModelSoloComplete>().HandleClick());
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
         Assert.Equal("Triangle.obj", Text(Assert.Single(Menu<MediaMenuSpawner, MediaMenu>().GetComponentsInChildren<MediaSubcellEditableModel>()), "titleText"));
+
+        // A piece of the model placed by the create tab is locked: its name field is hidden.
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        ClickCreateCell<CreateCellCustomModel>();
+        Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Select(PartDepot.Instance.GetParts<CustomModel>().Last());
+        EngineLoop.RunFrames(2);
+        Assert.False(Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>().nameField.gameObject.activeSelf);
     }
 
     [Fact]
