@@ -16,8 +16,8 @@ public class PartCreatedCommandState : PartCommandState
     }
 
     /// <summary>
-    /// Effector parts with no controller are first attached to the default controller, so restored
-    /// hardware always has one.
+    /// Effector parts with no controller are first attached to the controller a new part of their
+    /// kind takes, so restored hardware always has one that can drive it.
     /// </summary>
     public override void Apply()
     {
@@ -27,7 +27,7 @@ public class PartCreatedCommandState : PartCommandState
         foreach (Part part in allParts)
         {
             if(part is EffectorPart && SerialCommsManager.Instance.GetControllerForHardwareEffector(part as EffectorPart) == null) {
-                SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultController()).AddEffector(part as EffectorPart);
+                SerialCommsManager.Instance.GetMetaDataForController(SerialCommsManager.Instance.GetDefaultControllerForHardwareEffector(part as EffectorPart, true)).AddEffector(part as EffectorPart);
             }
         }
 

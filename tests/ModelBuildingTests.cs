@@ -1,3 +1,4 @@
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Ixdevia.UI;
@@ -65,6 +66,14 @@ public class ModelBuildingTests : JointRig
         StudioUndo.Instance.Redo();
         EngineLoop.RunFrames(2);
         Assert.Contains(dynamixel, PartDepot.Instance.GetAllParts());
+
+        // Beside the DYNAMIXEL's driver, a servo's creation redone puts it back on the servos' driver.
+        CalveVan.SerialController servos = SerialCommsManager.Instance.GetControllerForHardwareEffector(Spawn(new Servo()));
+        Servo servo = Spawn(new Servo());
+        StudioUndo.Instance.Undo();
+        StudioUndo.Instance.Redo();
+        EngineLoop.RunFrames(2);
+        Assert.Same(servos, SerialCommsManager.Instance.GetControllerForHardwareEffector(servo));
         Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
     }
 
