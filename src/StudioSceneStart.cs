@@ -158,6 +158,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             SetSerialized(blend, "cellTemplate", Part(inspector.poseBlendPrefab, "cellTemplate", typeof(PoseBlendSubcell), blend));
             PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
             SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
+            // The name cell's lists hold what they name: the name field, the model colour dropdown
+            // and the manual colour controls (the colour row's swatch and picker).
+            NameCell nameCell = inspector.nameCellPrefab.GetComponent<NameCell>();
+            nameCell.nameObjects.Add(nameCell.nameField.gameObject);
+            nameCell.modelColorTypeObjects.Add(nameCell.modelColorDropdown.gameObject);
+            nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject });
         });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));
@@ -231,7 +237,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         });
         SetSerialized(canvas.gameObject.AddComponent<MainCanvasVisibilityController>(), "canvasGroup", canvas.gameObject.AddComponent<CanvasGroup>());
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
-        // so its home handle has no field to type it in.
+        // so its home handle has no field to type it in. The movement field (home as a fraction of
+        // the range) is the Home handle's alone.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
             foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
@@ -239,11 +246,11 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 SetSerialized(menu.transform.Find("motor" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
                 SetSerialized(menu.transform.Find("stepper" + state + "Gizmo").GetComponent<MotorConfigurationGizmo>(), "gizmoState", state);
             }
-            MotorConfigurationGizmo stepperHome = menu.transform.Find("stepperHomeGizmo").GetComponent<MotorConfigurationGizmo>();
-            foreach (string field in new[] { "signalInput", "movementInput" })
+            foreach (string path in new[] { "stepperHomeGizmo/signalInput", "stepperHomeGizmo/movementInput", "motorMinGizmo/movementInput", "motorMaxGizmo/movementInput", "stepperMinGizmo/movementInput", "stepperMaxGizmo/movementInput" })
             {
-                DestroyImmediate(stepperHome.transform.Find(field).gameObject);
-                SetSerialized(stepperHome, field, null);
+                Transform field = menu.transform.Find(path);
+                SetSerialized(field.parent.GetComponent<MotorConfigurationGizmo>(), field.name, null);
+                DestroyImmediate(field.gameObject);
             }
         });
         // The drawer opens at the panel's height, grown by the home conflict panel's when the joint's

@@ -111,7 +111,8 @@ public abstract class SceneTest : IDisposable
 
     /// <summary>
     /// In Animate mode the scheme selection panel's edit, the scheme modal's create (made active)
-    /// and add control, the part picked: answers the input selection modal the pick opens.
+    /// and add control, the part picked: answers the input selection modal the pick opens, once the
+    /// pick's hint has left (its drawer closes in a quarter second).
     /// </summary>
     protected static Menu_ControlInputSelectionModal AddControl(Part part, out ControlScheme scheme)
     {
@@ -124,7 +125,7 @@ public abstract class SceneTest : IDisposable
         scheme = ControlSchemeManager.Instance.activeControlScheme;
         modal.AddControl();
         Select(part);
-        EngineLoop.RunFrames(2);
+        EngineLoop.RunFrames(20);
         return Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>();
     }
 

@@ -185,6 +185,14 @@ public class StudioScreenTests : JointRig
 
         Opens<MenuSpawner_MediaSelectModal>(() => Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationTracksView>().CreateNewTrackClicked());
         Assert.Equal("No Media Without a Track", Text(Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>(), "titleText"));
+
+        // While the scheme is practised, a part clicked leaves the scheme panel hidden.
+        Servo servo = Spawn(new Servo());
+        Select();
+        modal.Practice();
+        Select(servo);
+        EngineLoop.RunFrames(20);
+        Assert.False(Spawner<ControlSchemeSelectionPanelSpawner>().IsShown);
     }
 
     [Fact]
@@ -199,6 +207,14 @@ public class StudioScreenTests : JointRig
         Opens<MediaMenuSpawner>(() => Menu<ModelSoloCompleteSpawner, ModelSoloComplete>().HandleClick());
         Assert.Equal(EventsDispatcherManager.Mode.Media, EventsDispatcherManager.Instance.GetCurrentMode());
         Assert.Equal("Triangle.obj", Text(Assert.Single(Menu<MediaMenuSpawner, MediaMenu>().GetComponentsInChildren<MediaSubcellEditableModel>()), "titleText"));
+
+        // A piece of the model placed by the create tab is locked: its name field is hidden.
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        ClickCreateCell<CreateCellCustomModel>();
+        Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Select(PartDepot.Instance.GetParts<CustomModel>().Last());
+        EngineLoop.RunFrames(2);
+        Assert.False(Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>().nameField.gameObject.activeSelf);
     }
 
     [Fact]
