@@ -111,8 +111,7 @@ public abstract class SceneTest : IDisposable
 
     /// <summary>
     /// In Animate mode the scheme selection panel's edit, the scheme modal's create (made active)
-    /// and add control, the part picked: answers the input selection modal the pick opens, once the
-    /// pick's hint has left (its drawer closes in a quarter second).
+    /// and add control, the part picked: answers the input selection modal the pick opens.
     /// </summary>
     protected static Menu_ControlInputSelectionModal AddControl(Part part, out ControlScheme scheme)
     {
@@ -125,7 +124,7 @@ public abstract class SceneTest : IDisposable
         scheme = ControlSchemeManager.Instance.activeControlScheme;
         modal.AddControl();
         Select(part);
-        EngineLoop.RunFrames(20);
+        EngineLoop.RunFrames(2);
         return Menu<MenuSpawner_ControlInputSelectionModal, Menu_ControlInputSelectionModal>();
     }
 

@@ -26,17 +26,19 @@ namespace JalveVio.Bottango.UI
                     if (IsShown)
                     {
                         EventsManager.Instance.SendEvent(new UIEvent_TabContentFillDeSpawned(this));
+                        shouldHideOnTabContents = true;
                     }
                     break;
             }
 
             if(baseEvent is UIEvent_ShowHint siEvent)
             {
-                // Spawn is reported only when the panel first appears; later hints reuse the space
-                // already reserved.
-                if (!IsShown)
+                // Spawn is reported when the panel first appears, or again when the last hint's end
+                // has left it to the closing drawer; later hints reuse the space already reserved.
+                if (!IsShown || shouldHideOnTabContents)
                 {
                     Show(true);
+                    shouldHideOnTabContents = false;
                     EventsManager.Instance.SendEvent(new UIEvent_TabContentFillSpawned(this, ((RectTransform)transform).rect.height));
                 }
             }

@@ -74,6 +74,11 @@ namespace JalveVio.Bottango.UI
                         activeSpawner = spawned.spawnedMenu;
                         HandleShowTab(spawned.desiredSize);
                     }
+                    else if(killTween != null)
+                    {
+                        // The active menu spawned again while the drawer closes opens it again.
+                        HandleShowTab(spawned.desiredSize);
+                    }
                     break;
 
                 case UIEvent_TabContentFillDeSpawned deSpawned:
