@@ -35,7 +35,6 @@ namespace CielaSpike
 
         public TaskState State => state;
         public Exception Exception { get; private set; }
-        public object Current => routine.Current;
 
         public void Cancel()
         {

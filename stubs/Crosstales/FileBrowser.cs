@@ -24,11 +24,6 @@ namespace Crosstales.FB
             return TakeAnswer();
         }
 
-        public static string OpenSingleFile(string title, string directory, params string[] extensions)
-        {
-            return TakeAnswer();
-        }
-
         public static string OpenSingleFolder(string title, string directory = "")
         {
             return TakeAnswer();

@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the static entry points (generic To tweens, sequences, kill).
+// Stand-in for DOTween: the static entry points (generic To tweens and sequences).
 using UnityEngine;
 
 namespace DG.Tweening
@@ -8,11 +8,6 @@ namespace DG.Tweening
         public static TweenerCore<float> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             return new TweenerCore<float>(getter, setter, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b, (a, b) => a - b);
-        }
-
-        public static TweenerCore<int> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-        {
-            return new TweenerCore<int>(getter, setter, endValue, duration, (a, b, t) => (int)System.Math.Round(a + (b - a) * t), (a, b) => a + b, (a, b) => a - b);
         }
 
         public static TweenerCore<Vector2> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
@@ -36,20 +31,5 @@ namespace DG.Tweening
         }
 
         public static Sequence Sequence() => new Sequence();
-
-        /// <summary>Kills every tween whose target or id is the given object; answers how many.</summary>
-        public static int Kill(object targetOrId, bool complete = false)
-        {
-            int count = 0;
-            foreach (Tween t in TweenManager.All)
-            {
-                if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)))
-                {
-                    t.KillTween(complete);
-                    count++;
-                }
-            }
-            return count;
-        }
     }
 }

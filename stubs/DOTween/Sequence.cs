@@ -36,7 +36,6 @@ namespace DG.Tweening
         }
 
         internal Sequence AppendTween(Tween t) => AddTween(duration, t);
-        internal Sequence JoinTween(Tween t) => AddTween(lastAppendStart, t);
 
         internal Sequence Prepend(float interval)
         {

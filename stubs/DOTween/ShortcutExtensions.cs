@@ -35,11 +35,6 @@ namespace DG.Tweening
             return DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration).SetTarget(target);
         }
 
-        public static Tweener DOScale(this Transform target, float endValue, float duration)
-        {
-            return DOScale(target, new Vector3(endValue, endValue, endValue), duration);
-        }
-
         public static Tweener DOLocalRotateQuaternion(this Transform target, Quaternion endValue, float duration)
         {
             return DOTween.ToRotation(() => target.localRotation, x => target.localRotation = x, endValue, duration).SetTarget(target);
@@ -66,19 +61,9 @@ namespace DG.Tweening
             }
         }
 
-        public static Tweener DOColor(this Material target, Color endValue, float duration)
-        {
-            return DOTween.To(() => target.color, x => target.color = x, endValue, duration).SetTarget(target);
-        }
-
         public static Tweener DOColor(this Material target, Color endValue, string property, float duration)
         {
             return DOTween.To(() => target.GetColor(property), x => target.SetColor(property, x), endValue, duration).SetTarget(target);
-        }
-
-        public static Tweener DOFade(this Material target, float endValue, float duration)
-        {
-            return DOTween.To(() => target.color.a, a => { Color c = target.color; c.a = a; target.color = c; }, endValue, duration).SetTarget(target);
         }
 
         public static Tweener DOColor(this Camera target, Color endValue, float duration)

@@ -9,7 +9,6 @@ namespace DG.Tweening
         public TweenCallback onUpdate;
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
-        public object id;
         public object target;
         public float timeScale = 1f;
 

@@ -24,8 +24,6 @@ namespace DG.Tweening
             tweens.Remove(t);
         }
 
-        internal static Tween[] All => tweens.ToArray();
-
         private static void OnFrame()
         {
             Advance(Time.deltaTime, Time.unscaledDeltaTime);

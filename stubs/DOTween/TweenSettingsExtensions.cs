@@ -18,11 +18,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetLoops<T>(this T t, int loops) where T : Tween
-        {
-            return SetLoops(t, loops, t.loopType);
-        }
-
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
         {
             if (t.started) return t;
@@ -49,12 +44,6 @@ namespace DG.Tweening
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
         {
             if (!(t is Sequence) && !t.started) t.isRelative = isRelative;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            t.isIndependentUpdate = isIndependentUpdate;
             return t;
         }
 
@@ -90,7 +79,6 @@ namespace DG.Tweening
         }
 
         public static Sequence Append(this Sequence s, Tween t) => s.AppendTween(t);
-        public static Sequence Join(this Sequence s, Tween t) => s.JoinTween(t);
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.AddTween(atPosition, t);
         public static Sequence PrependInterval(this Sequence s, float interval) => s.Prepend(interval);
         public static Sequence AppendInterval(this Sequence s, float interval) => s.AppendTime(interval);

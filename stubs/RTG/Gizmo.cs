@@ -60,7 +60,6 @@ namespace RTG
 
         public MoveGizmo MoveGizmo => GetFirstBehaviourOfType<MoveGizmo>();
         public RotationGizmo RotationGizmo => GetFirstBehaviourOfType<RotationGizmo>();
-        public ScaleGizmo ScaleGizmo => GetFirstBehaviourOfType<ScaleGizmo>();
         public ObjectTransformGizmo ObjectTransformGizmo => GetFirstBehaviourOfType<ObjectTransformGizmo>();
 
         public T AddBehaviour<T>() where T : class, IGizmoBehaviour, new()

@@ -3,7 +3,6 @@ namespace RTG
 {
     public interface IGizmoBehaviour
     {
-        Gizmo Gizmo { get; }
         void Init_SystemCall(Gizmo gizmo);
         void OnAttached();
         void OnEnabled();

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -18,8 +18,6 @@ namespace TMPro
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get { return m_Text; } set { m_Text = value; } }
             public Sprite image { get { return m_Image; } set { m_Image = value; } }
@@ -33,7 +31,6 @@ namespace TMPro
         private List<OptionData> m_Options = new List<OptionData>();
         private bool m_Expanded;
 
-        public RectTransform template;
         public TMP_Text captionText;
         public Image captionImage;
         public DropdownEvent onValueChanged = new DropdownEvent();
@@ -120,12 +117,6 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        public void AddOptions(List<Sprite> list)
-        {
-            foreach (Sprite s in list) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
         public void ClearOptions()
         {
             m_Options.Clear();
@@ -141,24 +132,9 @@ namespace TMPro
             }
         }
 
-        public void Hide()
-        {
-            m_Expanded = false;
-        }
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             Show();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Show();
-        }
-
-        public virtual void OnCancel(BaseEventData eventData)
-        {
-            Hide();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro: TMP_InputField keeps its text (limited to its character limit and line type), its focus, and calls its events.
+// Stand-in for TextMeshPro: TMP_InputField keeps its text (filtered by its line type), its focus, and calls its events.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISubmitHandler, ICancelHandler
+    public class TMP_InputField : Selectable
     {
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
@@ -16,7 +16,6 @@ namespace TMPro
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private int m_CharacterLimit;
         private bool m_HasFocus;
         private bool m_WasCanceled;
         private string m_OriginalText = string.Empty;
@@ -26,21 +25,13 @@ namespace TMPro
         public TMP_Text textComponent;
         public Graphic placeholder;
         public LineType lineType = LineType.SingleLine;
-        public bool richText = true;
 
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
         public SelectionEvent onSelect = new SelectionEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         public bool isFocused { get { return m_HasFocus; } }
         public bool wasCanceled { get { return m_WasCanceled; } }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); }
-        }
 
         public string text
         {
@@ -48,17 +39,13 @@ namespace TMPro
             set { SetText(value, true); }
         }
 
-        // A single-line field drops line breaks; the text is cut at the character limit.
+        // A single-line field drops line breaks.
         private string Filter(string value)
         {
             value = value ?? string.Empty;
             if (lineType == LineType.SingleLine)
             {
                 value = value.Replace("\n", string.Empty).Replace("\r", string.Empty);
-            }
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
-            {
-                value = value.Substring(0, m_CharacterLimit);
             }
             return value;
         }
@@ -135,23 +122,6 @@ namespace TMPro
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            if (m_HasFocus)
-            {
-                onSubmit.Invoke(m_Text);
-                DeactivateInputField();
-            }
-            else
-            {
-                ActivateInputField();
-            }
         }
 
         // Escape: the edit is cancelled and the original text comes back.

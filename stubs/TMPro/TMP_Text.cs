@@ -6,17 +6,12 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_FontAsset : UnityEngine.Object
-    {
-    }
-
     public abstract class TMP_Text : MaskableGraphic
     {
         private static readonly Regex s_Tags = new Regex("<[^<>]*>");
 
         [SerializeField] protected string m_text = string.Empty;
 
-        public TMP_FontAsset font;
         public float fontSize = 36f;
         public bool enableWordWrapping = true;
         public bool richText = true;
@@ -36,16 +31,6 @@ namespace TMPro
                 SetVerticesDirty();
                 SetLayoutDirty();
             }
-        }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, bool syncTextInputBox)
-        {
-            text = sourceText;
         }
 
         // Rough metrics: each character half the font size wide, each line 1.2 times the font size high.
@@ -79,35 +64,13 @@ namespace TMPro
             return new Vector2(widest + margin.x + margin.z, lineCount * LineHeight + margin.y + margin.w);
         }
 
-        public float preferredWidth { get { return Measure(m_text, 0f).x; } }
-        public float preferredHeight { get { return Measure(m_text, 0f).y; } }
-
         public Vector2 GetPreferredValues()
         {
             return Measure(m_text, 0f);
         }
-
-        public Vector2 GetPreferredValues(float width, float height)
-        {
-            return Measure(m_text, width);
-        }
-
-        public Vector2 GetPreferredValues(string text)
-        {
-            return Measure(text, 0f);
-        }
-
-        public Vector2 GetPreferredValues(string text, float width, float height)
-        {
-            return Measure(text, width);
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 }

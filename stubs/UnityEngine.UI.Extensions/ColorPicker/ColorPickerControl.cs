@@ -1,4 +1,4 @@
-// Stand-in for the UI Extensions colour picker: holds the current colour (also as R, G, B, A and H, S, V) and calls onValueChanged when it changes.
+// Stand-in for the UI Extensions colour picker: holds the current colour (also as R, G and B) and calls onValueChanged when it changes.
 using System;
 using UnityEngine.Events;
 
@@ -30,11 +30,6 @@ namespace UnityEngine.UI.Extensions.ColorPicker
                 SendChangedEvent();
             }
         }
-
-        public float H { get { return _hue; } set { if (_hue == value) return; _hue = value; SendChangedEvent(); } }
-        public float S { get { return _saturation; } set { if (_saturation == value) return; _saturation = value; SendChangedEvent(); } }
-        public float V { get { return _brightness; } set { if (_brightness == value) return; _brightness = value; SendChangedEvent(); } }
-        public float A { get { return _alpha; } set { if (_alpha == value) return; _alpha = value; SendChangedEvent(); } }
 
         public float R
         {

@@ -7,12 +7,6 @@ namespace UnityEngine
         private float startTime = -1f;
         private float eventsPassed;
 
-        /// <summary>True while the default clip is within its length since Play.</summary>
-        public bool isPlaying
-        {
-            get { return isActiveAndEnabled && clip != null && startTime >= 0f && Time.time - startTime < clip.length; }
-        }
-
         public bool Play()
         {
             if (clip == null)

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         private readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
 
-        public float frameRate = 60f;
         public bool legacy;
         public float length { get; set; } = 1f;
 

@@ -59,11 +59,6 @@ namespace UnityEngine
             floats[StringToHash(name)] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(StringToHash(name), out float value) ? value : 0f;
-        }
-
         public void SetTrigger(string name)
         {
             triggers.Add(StringToHash(name));
@@ -78,16 +73,6 @@ namespace UnityEngine
             {
                 this.normalizedTime = normalizedTime;
             }
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            Play(StringToHash(stateName), layer, normalizedTime);
-        }
-
-        public void Play(string stateName)
-        {
-            Play(StringToHash(stateName), 0, 0f);
         }
 
         /// <summary>Advances the current state by deltaTime seconds times speed.</summary>

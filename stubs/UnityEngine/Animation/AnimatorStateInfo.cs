@@ -7,6 +7,5 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public int fullPathHash { get; internal set; }
-        public bool loop { get; internal set; }
     }
 }

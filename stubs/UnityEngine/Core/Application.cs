@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine: application paths (under STUDIO_DATA_DIR or a per-user folder), platform, quit and log events.
+// Stand-in for the Unity engine: application paths (under STUDIO_DATA_DIR or a per-user folder), quit and log events.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -52,29 +51,6 @@ namespace UnityEngine
         {
             get { return Folder(Path.Combine("Data", "StreamingAssets")); }
         }
-
-        public static RuntimePlatform platform
-        {
-            get
-            {
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-                {
-                    return RuntimePlatform.WindowsPlayer;
-                }
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
-                {
-                    return RuntimePlatform.OSXPlayer;
-                }
-                return RuntimePlatform.LinuxPlayer;
-            }
-        }
-
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
-        public static bool isFocused { get; set; } = true;
 
         public static string version { get; set; } = "1.0.0";
 

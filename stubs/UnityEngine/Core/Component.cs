@@ -41,12 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return ownerObject.tag; }
-            set { ownerObject.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
             return ownerObject.CompareTag(tag);
@@ -101,11 +95,6 @@ namespace UnityEngine
             return ownerObject.GetComponent(type);
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            return ownerObject.TryGetComponent(out component);
-        }
-
         public T[] GetComponents<T>()
         {
             return ownerObject.GetComponents<T>();
@@ -114,11 +103,6 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results)
         {
             ownerObject.GetComponents(results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return ownerObject.GetComponents(type);
         }
 
         public T GetComponentInChildren<T>()
@@ -131,11 +115,6 @@ namespace UnityEngine
             return ownerObject.GetComponentInChildren<T>(includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return ownerObject.GetComponentInChildren(type, includeInactive);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return ownerObject.GetComponentsInChildren<T>(false);
@@ -146,21 +125,6 @@ namespace UnityEngine
             return ownerObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            ownerObject.GetComponentsInChildren(false, results);
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            ownerObject.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return ownerObject.GetComponentsInChildren(type, includeInactive);
-        }
-
         public T GetComponentInParent<T>()
         {
             return ownerObject.GetComponentInParent<T>(false);
@@ -169,16 +133,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return ownerObject.GetComponentInParent<T>(includeInactive);
-        }
-
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
-        {
-            return ownerObject.GetComponentInParent(type, includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return ownerObject.GetComponentsInParent<T>(false);
         }
 
         public T[] GetComponentsInParent<T>(bool includeInactive)

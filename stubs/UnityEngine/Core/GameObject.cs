@@ -57,11 +57,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public Scene scene
-        {
-            get { return keepOnLoad ? SceneManager.DontDestroyScene : SceneManager.SceneFromHandle(sceneHandle); }
-        }
-
         public bool CompareTag(string tag)
         {
             return this.tag == tag;
@@ -263,18 +258,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -292,19 +275,6 @@ namespace UnityEngine
                     results.Add(t);
                 }
             }
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            foreach (Component c in components)
-            {
-                if (type.IsInstanceOfType(c) && !c.isDestroyed)
-                {
-                    result.Add(c);
-                }
-            }
-            return result.ToArray();
         }
 
         private IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -336,11 +306,6 @@ namespace UnityEngine
                     yield return t.gameObject;
                 }
             }
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -381,11 +346,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -399,16 +359,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> result = new List<Component>();
-            foreach (GameObject go in SelfAndDescendants(includeInactive))
-            {
-                result.AddRange(go.GetComponents(type));
-            }
-            return result.ToArray();
         }
 
         public T GetComponentInParent<T>()
@@ -429,24 +379,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
-        {
-            foreach (GameObject go in SelfAndAncestors(includeInactive))
-            {
-                Component found = go.GetComponent(type);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             List<T> result = new List<T>();
@@ -455,41 +387,6 @@ namespace UnityEngine
                 result.AddRange(go.GetComponents<T>());
             }
             return result.ToArray();
-        }
-
-        // ---- finding ----
-
-        public static GameObject Find(string name)
-        {
-            if (name == null)
-            {
-                return null;
-            }
-            string path = name.TrimStart('/');
-            int slash = path.IndexOf('/');
-            foreach (GameObject go in EngineLoop.LiveGameObjects())
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (slash < 0)
-                {
-                    if (go.name == path)
-                    {
-                        return go;
-                    }
-                }
-                else if (go.transform.parent == null && go.name == path.Substring(0, slash))
-                {
-                    Transform t = go.transform.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy)
-                    {
-                        return t.gameObject;
-                    }
-                }
-            }
-            return null;
         }
 
         // ---- destroying ----

@@ -16,11 +16,6 @@ namespace UnityEngine
 
         public static string inputString { get; set; } = string.Empty;
 
-        public static bool anyKey
-        {
-            get { return held.Count > 0; }
-        }
-
         /// <summary>Host: sets the value GetAxis/GetAxisRaw return for an axis name ("Mouse X", "Horizontal" ...).</summary>
         public static void SetAxis(string axisName, float value)
         {

@@ -89,10 +89,5 @@ namespace UnityEngine
                 routine.Stop();
             }
         }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutine.StopMatching(this, c => ReferenceEquals(c.routine, routine));
-        }
     }
 }

@@ -73,42 +73,5 @@ namespace UnityEngine
         {
             return Load(path, typeof(T)) as T;
         }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> found = new List<Object>();
-            string directory = Path.Combine(Folder, (path ?? string.Empty).Replace('\\', '/').Trim('/'));
-            if (Directory.Exists(directory))
-            {
-                foreach (string file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
-                {
-                    if (!file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-                    {
-                        Object asset = LoadFile(file, systemTypeInstance);
-                        if (asset != null)
-                        {
-                            found.Add(asset);
-                        }
-                    }
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            List<T> found = new List<T>();
-            foreach (Object o in LoadAll(path, typeof(T)))
-            {
-                found.Add((T)o);
-            }
-            return found.ToArray();
-        }
-
     }
 }

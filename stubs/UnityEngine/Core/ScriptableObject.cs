@@ -17,21 +17,6 @@ namespace UnityEngine
             return instance;
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type t in assembly.GetTypes())
-                {
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t))
-                    {
-                        return CreateInstance(t);
-                    }
-                }
-            }
-            return null;
-        }
-
         /// <summary>Enters the object in the engine's list and sends Awake and OnEnable.</summary>
         internal void Register()
         {

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public static class Time
     {
-        private static float timeScaleValue = 1f;
-
         public static float time { get; private set; }
 
         public static float deltaTime { get; private set; }
@@ -19,12 +17,6 @@ namespace UnityEngine
 
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
-        public static float timeScale
-        {
-            get { return timeScaleValue; }
-            set { timeScaleValue = value < 0f ? 0f : value; }
-        }
-
         internal static void Advance(float delta)
         {
             if (delta < 0f)
@@ -35,7 +27,7 @@ namespace UnityEngine
             unscaledDeltaTime = delta;
             unscaledTime += delta;
             realtimeSinceStartup += delta;
-            deltaTime = (delta > maximumDeltaTime ? maximumDeltaTime : delta) * timeScaleValue;
+            deltaTime = (delta > maximumDeltaTime ? maximumDeltaTime : delta);
             time += deltaTime;
         }
 
@@ -47,7 +39,6 @@ namespace UnityEngine
             unscaledDeltaTime = 0f;
             realtimeSinceStartup = 0f;
             frameCount = 0;
-            timeScaleValue = 1f;
         }
     }
 }

@@ -1,17 +1,11 @@
 // Stand-in for UnityEngine.EventSystems: the event data passed to handlers.
-using System.Collections.Generic;
-
 namespace UnityEngine.EventSystems
 {
-    public enum MoveDirection { Left, Up, Right, Down, None }
-
     public class AbstractEventData
     {
         protected bool m_Used;
 
-        public virtual bool used { get { return m_Used; } }
         public virtual void Reset() { m_Used = false; }
-        public virtual void Use() { m_Used = true; }
     }
 
     public class BaseEventData : AbstractEventData
@@ -22,25 +16,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public EventSystem eventSystem { get { return m_EventSystem; } }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
-
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            moveDir = MoveDirection.None;
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -50,12 +25,10 @@ namespace UnityEngine.EventSystems
         public GameObject pointerEnter { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }

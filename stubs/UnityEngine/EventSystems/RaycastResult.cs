@@ -11,15 +11,7 @@ namespace UnityEngine.EventSystems
         public float index;
         public int depth;
         public int sortingOrder;
-        public Vector3 worldPosition;
         public Vector2 screenPosition;
-
-        public bool isValid { get { return module != null && gameObject != null; } }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
-        }
     }
 
     public abstract class BaseRaycaster : UIBehaviour

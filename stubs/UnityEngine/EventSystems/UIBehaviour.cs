@@ -15,11 +15,6 @@ namespace UnityEngine.EventSystems
             return isActiveAndEnabled;
         }
 
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
-
         // Called by RectTransform when the size of its rect changes.
         internal void NotifyRectTransformDimensionsChange()
         {

@@ -57,42 +57,6 @@ namespace UnityEngine.InputSystem
             return control;
         }
 
-        public InputControl this[string childPath]
-        {
-            get
-            {
-                InputControl found = TryGetChildControl(childPath);
-                if (found == null)
-                {
-                    throw new KeyNotFoundException("Cannot find control '" + childPath + "' as child of '" + this + "'");
-                }
-                return found;
-            }
-        }
-
-        public InputControl TryGetChildControl(string childPath)
-        {
-            InputControl current = this;
-            foreach (string part in childPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                InputControl next = null;
-                foreach (InputControl child in current.m_Children)
-                {
-                    if (string.Equals(child.name, part, StringComparison.OrdinalIgnoreCase))
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (next == null)
-                {
-                    return null;
-                }
-                current = next;
-            }
-            return current;
-        }
-
         internal void CollectDescendants(List<InputControl> into)
         {
             foreach (InputControl child in m_Children)
@@ -126,8 +90,6 @@ namespace UnityEngine.InputSystem
             return m_Value;
         }
 
-        public TValue value { get { return ReadValue(); } }
-
         public override object ReadValueAsObject()
         {
             return ReadValue();
@@ -146,13 +108,7 @@ namespace UnityEngine.InputSystem
 
     public struct InputDeviceDescription
     {
-        public string interfaceName { get; set; }
         public string deviceClass { get; set; }
-        public string product { get; set; }
-        public string serial { get; set; }
-        public string version { get; set; }
-
-        public bool empty { get { return string.IsNullOrEmpty(interfaceName) && string.IsNullOrEmpty(deviceClass) && string.IsNullOrEmpty(product); } }
     }
 
     public class InputDevice : InputControl
@@ -169,7 +125,6 @@ namespace UnityEngine.InputSystem
         public InputDeviceDescription description { get; set; }
         public int deviceId { get; internal set; }
         public bool added { get; internal set; }
-        public bool enabled { get; internal set; } = true;
         public double lastUpdateTime { get; internal set; }
 
         public override object ReadValueAsObject()
@@ -304,8 +259,6 @@ namespace UnityEngine.InputSystem
             description = new InputDeviceDescription { deviceClass = "Keyboard" };
             FinishSetup();
         }
-
-        public KeyControl this[Key key] { get { return m_Keys[key]; } }
 
         public IEnumerable<KeyControl> allKeys { get { return m_Keys.Values; } }
 

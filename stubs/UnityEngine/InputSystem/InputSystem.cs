@@ -187,12 +187,6 @@ namespace UnityEngine.InputSystem
             return (TValue)Convert.ChangeType(v, typeof(TValue));
         }
 
-        public object ReadValueAsObject()
-        {
-            InputControl control = enabled ? activeControl : null;
-            return control != null ? control.ReadValueAsObject() : null;
-        }
-
         public void AddBinding(string path, string interactions = null, string processors = null, string groups = null)
         {
             m_Bindings.Add(new InputBinding(path, name, groups, processors, interactions));

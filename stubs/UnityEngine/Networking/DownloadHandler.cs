@@ -5,11 +5,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; private set; }
 
-        public string text
-        {
-            get { return data != null ? System.Text.Encoding.UTF8.GetString(data) : null; }
-        }
-
         public bool isDone { get; private set; }
 
         internal virtual void Receive(byte[] bytes, string url)
@@ -17,9 +12,5 @@ namespace UnityEngine.Networking
             data = bytes;
             isDone = true;
         }
-    }
-
-    public class DownloadHandlerBuffer : DownloadHandler
-    {
     }
 }

@@ -31,11 +31,6 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public static UnityWebRequest Get(string uri)
-        {
-            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
-        }
-
         /// <summary>Runs the request at once; the operation is already done when returned.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

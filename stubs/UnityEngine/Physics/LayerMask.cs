@@ -1,27 +1,8 @@
-// Stand-in for the Unity engine: a bit mask of layers.
+// Stand-in for the Unity engine: a bit mask of layers, the type of a field the program never reads.
 namespace UnityEngine
 {
     [System.Serializable]
     public struct LayerMask
     {
-        private int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask)
-        {
-            return mask.m_Mask;
-        }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask mask = default;
-            mask.m_Mask = intVal;
-            return mask;
-        }
     }
 }

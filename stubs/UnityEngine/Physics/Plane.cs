@@ -12,24 +12,6 @@ namespace UnityEngine
             distanceValue = -Vector3.Dot(normalValue, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            normalValue = inNormal.normalized;
-            distanceValue = d;
-        }
-
-        public Vector3 normal
-        {
-            get { return normalValue; }
-            set { normalValue = value; }
-        }
-
-        public float distance
-        {
-            get { return distanceValue; }
-            set { distanceValue = value; }
-        }
-
         /// <summary>True when the ray hits the plane in front of its origin; enter is the distance along the ray (negative for a hit behind, 0 when parallel).</summary>
         public bool Raycast(Ray ray, out float enter)
         {

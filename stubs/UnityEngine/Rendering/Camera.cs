@@ -8,42 +8,9 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float depth;
         public RenderTexture targetTexture;
 
         private float aspectValue = -1f;
-
-        /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera camera in allCameras)
-                {
-                    if (camera.gameObject.tag == "MainCamera")
-                    {
-                        return camera;
-                    }
-                }
-                return null;
-            }
-        }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                System.Collections.Generic.List<Camera> cameras = new System.Collections.Generic.List<Camera>();
-                foreach (Camera camera in FindObjectsOfType<Camera>())
-                {
-                    if (camera.isActiveAndEnabled)
-                    {
-                        cameras.Add(camera);
-                    }
-                }
-                return cameras.ToArray();
-            }
-        }
 
         public int pixelWidth
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a material holding its shader's property values (colours, floats, textures).
+// Stand-in for the Unity engine: a material holding its shader's property values (colours, textures).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Shader shader;
@@ -25,7 +24,6 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
             textures = new Dictionary<string, Texture>(source.textures);
         }
 
@@ -49,16 +47,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value)
         {
             colors[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(name, out float value) ? value : 0f;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            floats[name] = value;
         }
 
         public Texture GetTexture(string name)

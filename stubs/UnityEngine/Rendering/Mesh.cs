@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: mesh data (vertices, triangles, normals, uv, colors) with real bounds.
+// Stand-in for the Unity engine: mesh data (vertices, triangles, normals, uv) with real bounds.
 namespace UnityEngine
 {
     public sealed class Mesh : Object
@@ -7,7 +7,6 @@ namespace UnityEngine
         private int[] triangleArray = new int[0];
         private Vector3[] normalArray = new Vector3[0];
         private Vector2[] uvArray = new Vector2[0];
-        private Color[] colorArray = new Color[0];
 
         public Bounds bounds { get; set; }
 
@@ -20,11 +19,6 @@ namespace UnityEngine
                 vertexArray = value != null ? (Vector3[])value.Clone() : new Vector3[0];
                 RecalculateBounds();
             }
-        }
-
-        public int vertexCount
-        {
-            get { return vertexArray.Length; }
         }
 
         public int[] triangles
@@ -43,12 +37,6 @@ namespace UnityEngine
         {
             get { return (Vector2[])uvArray.Clone(); }
             set { uvArray = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
-        public Color[] colors
-        {
-            get { return (Color[])colorArray.Clone(); }
-            set { colorArray = value != null ? (Color[])value.Clone() : new Color[0]; }
         }
 
         public void RecalculateBounds()

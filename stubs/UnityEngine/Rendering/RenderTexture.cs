@@ -12,12 +12,6 @@ namespace UnityEngine
             this.depth = depth;
         }
 
-        public bool Create()
-        {
-            created = true;
-            return true;
-        }
-
         /// <summary>Frees the GPU memory in the engine: here it only marks the texture as not created.</summary>
         public void Release()
         {

@@ -7,8 +7,6 @@ namespace UnityEngine
         [System.NonSerialized]
         private bool ownsInstances;
 
-        public bool enabled = true;
-
         public Material sharedMaterial
         {
             get { return shared.Length > 0 ? shared[0] : null; }
@@ -44,21 +42,6 @@ namespace UnityEngine
                 return (Material[])shared.Clone();
             }
             set { sharedMaterials = value; }
-        }
-
-        /// <summary>World box of the mesh drawn (from the MeshFilter), or a point at the position.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter filter = GetComponent<MeshFilter>();
-                if (filter == null || filter.sharedMesh == null)
-                {
-                    return new Bounds(transform.position, Vector3.zero);
-                }
-                Bounds local = filter.sharedMesh.bounds;
-                return Collider.TransformBounds(transform, local.center, local.extents);
-            }
         }
 
         private void MakeInstances()

@@ -13,17 +13,6 @@ namespace UnityEngine
             get { return rect; }
         }
 
-        /// <summary>The sprite's size in world units around its pivot.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = new Vector2(rect.width, rect.height) / pixelsPerUnit;
-                Vector2 center = (new Vector2(rect.width * 0.5f, rect.height * 0.5f) - pivot) / pixelsPerUnit;
-                return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             return Create(texture, rect, pivot, 100f);

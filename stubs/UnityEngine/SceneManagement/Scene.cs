@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a loaded scene (name, build index).
+// Stand-in for the Unity engine: a loaded scene (its build index).
 
 namespace UnityEngine.SceneManagement
 {
@@ -16,24 +16,9 @@ namespace UnityEngine.SceneManagement
             get { return handleValue; }
         }
 
-        public string name
-        {
-            get { return SceneManager.Info(handleValue)?.name; }
-        }
-
         public int buildIndex
         {
             get { return SceneManager.Info(handleValue)?.buildIndex ?? -1; }
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a.handleValue == b.handleValue;
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return a.handleValue != b.handleValue;
         }
 
         public override bool Equals(object other)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the open scenes; LoadScene records a request that the next frame carries out (the host builds the objects).
+// Stand-in for the Unity engine: the open scenes; LoadSceneAsync records a request that the next frame carries out (the host builds the objects).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -48,11 +48,6 @@ namespace UnityEngine.SceneManagement
             get { return scenes.Count; }
         }
 
-        internal static Scene DontDestroyScene
-        {
-            get { return new Scene(DontDestroyHandle); }
-        }
-
         internal static SceneInfo Info(int handle)
         {
             if (handle == DontDestroyHandle)
@@ -60,11 +55,6 @@ namespace UnityEngine.SceneManagement
                 return dontDestroyInfo;
             }
             return scenes.Find(s => s.handle == handle);
-        }
-
-        internal static Scene SceneFromHandle(int handle)
-        {
-            return new Scene(handle);
         }
 
         public static Scene GetActiveScene()
@@ -97,26 +87,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(scenes[index].handle);
         }
 
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Request(sceneName, Array.IndexOf(BuildSceneNames, sceneName), mode);
-        }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -125,21 +95,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Request(sceneName, Array.IndexOf(BuildSceneNames, sceneName), mode).operation;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            return Request(NameOf(sceneBuildIndex), sceneBuildIndex, mode).operation;
-        }
-
-        private static string NameOf(int buildIndex)
-        {
-            return buildIndex >= 0 && buildIndex < BuildSceneNames.Length ? BuildSceneNames[buildIndex] : "Scene" + buildIndex;
         }
 
         private static LoadRequest Request(string name, int buildIndex, LoadSceneMode mode)

@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.UI: Button calls onClick when clicked with the left button or submitted while interactable.
+// Stand-in for UnityEngine.UI: Button calls onClick when clicked with the left button while interactable.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -33,11 +33,6 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
             Press();
         }
     }

@@ -74,18 +74,13 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         private Color m_Color = new Color(1f, 1f, 1f, 1f);
-        private float m_Alpha = 1f;
 
         public Material material { get; private set; }
         public Texture texture { get; private set; }
         public int vertexCount { get; private set; }
 
         public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() { return m_Color; }
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
         public void SetMaterial(Material m, Texture t) { material = m; texture = t; }
-        public void SetTexture(Texture t) { texture = t; }
         public void SetVertexCount(int count) { vertexCount = count; }
-        public void Clear() { vertexCount = 0; }
     }
 }

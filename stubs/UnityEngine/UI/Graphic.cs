@@ -6,21 +6,12 @@ namespace UnityEngine.UI
 {
     public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
 
-    public interface ICanvasElement
-    {
-        Transform transform { get; }
-        void Rebuild(CanvasUpdate executing);
-        void LayoutComplete();
-        void GraphicUpdateComplete();
-        bool IsDestroyed();
-    }
-
     public interface ICanvasRaycastFilter
     {
         bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour
     {
         protected static Material s_DefaultUI;
 
@@ -89,8 +80,6 @@ namespace UnityEngine.UI
                 return rt;
             }
         }
-
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
         public CanvasRenderer canvasRenderer
         {
@@ -176,9 +165,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-
         protected virtual void UpdateGeometry()
         {
             OnPopulateMesh(m_VertexHelper);
@@ -239,20 +225,9 @@ namespace UnityEngine.UI
         {
             canvasRenderer.SetColor(targetColor);
         }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            canvasRenderer.SetAlpha(alpha);
-        }
     }
 
-    public interface IMaskable
+    public abstract class MaskableGraphic : Graphic
     {
-        void RecalculateMasking();
-    }
-
-    public abstract class MaskableGraphic : Graphic, IMaskable
-    {
-        public virtual void RecalculateMasking() { }
     }
 }

@@ -35,12 +35,6 @@ namespace UnityEngine.UI
             set { m_OverrideSprite = value; SetAllDirty(); }
         }
 
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; SetVerticesDirty(); }
-        }
-
         public float fillAmount
         {
             get { return m_FillAmount; }
@@ -68,9 +62,6 @@ namespace UnityEngine.UI
                 return s.texture;
             }
         }
-
-        public float preferredWidth { get { Sprite s = overrideSprite; return s != null ? s.rect.width : 0f; } }
-        public float preferredHeight { get { Sprite s = overrideSprite; return s != null ? s.rect.height : 0f; } }
 
         public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
         {
@@ -106,7 +97,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {

@@ -3,32 +3,14 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
-    {
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
-        int layoutPriority { get; }
-    }
-
-    public interface ILayoutIgnorer
-    {
-        bool ignoreLayout { get; }
-    }
-
-    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    public class LayoutElement : UIBehaviour
     {
         public virtual bool ignoreLayout { get; set; }
         public virtual float minWidth { get; set; } = -1f;
         public virtual float minHeight { get; set; } = -1f;
         public virtual float preferredWidth { get; set; } = -1f;
         public virtual float preferredHeight { get; set; } = -1f;
-        public virtual float flexibleWidth { get; set; } = -1f;
         public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -36,15 +18,11 @@ namespace UnityEngine.UI
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
 
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-
-        protected RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : LayoutGroup { }
 
     public class AspectRatioFitter : UIBehaviour
     {

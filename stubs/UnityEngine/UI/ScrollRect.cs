@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
 
@@ -16,7 +16,6 @@ namespace UnityEngine.UI
         public bool horizontal = true;
         public bool vertical = true;
         public MovementType movementType = MovementType.Elastic;
-        public bool inertia = true;
         public float scrollSensitivity = 1f;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         public Vector2 velocity;
@@ -237,11 +236,6 @@ namespace UnityEngine.UI
             }
             Vector2 position = content.anchoredPosition;
             SetContentAnchoredPosition(new Vector2(position.x + dx * scrollSensitivity, position.y + dy * scrollSensitivity));
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            velocity = Vector2.zero;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)

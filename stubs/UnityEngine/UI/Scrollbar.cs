@@ -16,7 +16,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Size = 0.2f;
 
         public Direction direction = Direction.LeftToRight;
-        public RectTransform handleRect;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }

@@ -43,11 +43,6 @@ namespace UnityEngine.UI
             m_Verts.Add(v);
         }
 
-        public void AddVert(UIVertex v)
-        {
-            m_Verts.Add(v);
-        }
-
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
             m_Indices.Add(idx0);

@@ -3,7 +3,6 @@ namespace UnityEngine.Video
 {
     public sealed class VideoClip : Object
     {
-        public string originalPath { get; internal set; }
         public ulong frameCount { get; internal set; }
         public double frameRate { get; internal set; }
         public uint width { get; internal set; }
