@@ -30,7 +30,7 @@ public class KeyframeAnimationTests : JointRig
         Assert.InRange(Target(100), 0.01f, Target(250));
         Assert.Equal(1f, Target(2000));
 
-        StudioUndo.Instance.Undo();
+        Undo();
         Assert.Null(track.GetKeyframeFromFrame(15));
     }
 

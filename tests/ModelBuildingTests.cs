@@ -16,11 +16,11 @@ public class ModelBuildingTests : JointRig
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
         Assert.Same(joint.partView.transform, arm.partView.transform.parent);
 
-        StudioUndo.Instance.Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.Empty(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Null(PartDepot.Instance.GetPartParent(arm));
-        StudioUndo.Instance.Redo();
+        Redo();
         EngineLoop.RunFrames(2);
         joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
@@ -37,13 +37,13 @@ public class ModelBuildingTests : JointRig
         Confirm();
         Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
 
-        StudioUndo.Instance.Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.Same(joint, PartDepot.Instance.GetPartParent(arm));
         Assert.Same(servo, joint.motorLink.motor);
         Assert.Same(joint.motorLink, Assert.Single(servo.jointLinks));
         Assert.Equal(new ISelectable[] { joint }, StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
-        StudioUndo.Instance.Redo();
+        Redo();
         EngineLoop.RunFrames(2);
         Assert.Equal(new Part[] { servo }, PartDepot.Instance.GetAllParts());
         Assert.Empty(servo.jointLinks);
@@ -96,13 +96,13 @@ public class ModelBuildingTests : JointRig
         Drag(tools.rotateToggle, RTG.GizmoHandleId.YRotationSlider, g => g.DragRotate(90));
         Assert.All(parts, p => Assert.Equal(new Vector3(1, 0, 0), p.HomeLocalPosition));
         Assert.All(parts, p => Assert.Equal(90, p.HomeLocalRotation.eulerAngles.y, 0.01f));
-        StudioUndo.Instance.Undo();
-        StudioUndo.Instance.Undo();
+        Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.All(parts, p => Assert.Equal(Vector3.zero, p.partView.transform.localPosition));
         Assert.All(parts, p => Assert.Equal(0, Quaternion.Angle(Quaternion.identity, p.HomeLocalRotation), 0.01f));
-        StudioUndo.Instance.Redo();
-        StudioUndo.Instance.Redo();
+        Redo();
+        Redo();
         EngineLoop.RunFrames(2);
         Assert.All(parts, p => Assert.Equal(new Vector3(1, 0, 0), p.partView.transform.localPosition));
         Assert.All(parts, p => Assert.Equal(90, p.HomeLocalRotation.eulerAngles.y, 0.01f));

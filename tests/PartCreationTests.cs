@@ -53,10 +53,10 @@ public class PartCreationTests : JointRig
         EngineLoop.RunFrames(2);
         Assert.Equal(0.4f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
 
-        StudioUndo.Instance.Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.False(pose.PoseHasTargets(true));
-        StudioUndo.Instance.Redo();
+        Redo();
         EngineLoop.RunFrames(2);
         Assert.Equal(0.4f, ((MovementDriverTarget)pose.GetTargetForAnimatable(caster)).targetMovement);
         Assert.Null(EngineLoop.LastException);
@@ -75,10 +75,10 @@ public class PartCreationTests : JointRig
         Assert.Same(copiedServo, copy.motorLink.motor);
         Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
 
-        StudioUndo.Instance.Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.Null(copy.motorLink);
-        StudioUndo.Instance.Redo();
+        Redo();
         EngineLoop.RunFrames(2);
         Assert.Same(copiedServo, copy.motorLink.motor);
         Assert.Same(copy.motorLink, Assert.Single(copiedServo.jointLinks));
@@ -101,7 +101,7 @@ public class PartCreationTests : JointRig
         Menu<InspectorPanelSpawner, InspectorPanel>().HandleDelete();
         Confirm();
 
-        StudioUndo.Instance.Undo();
+        Undo();
         EngineLoop.RunFrames(2);
         Assert.Equal(cubes, PartDepot.Instance.GetAllChildParts(joint));
         TonicTreeView tree = Menu<HierarchyPanelSpawner, HierarchyPanel>().treeView;

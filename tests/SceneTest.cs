@@ -233,6 +233,22 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// The tool bar's Undo.
+    /// </summary>
+    protected static void Undo()
+    {
+        UnityEngine.Object.FindObjectOfType<ToolsUndoGroup>().HandleUndoClicked();
+    }
+
+    /// <summary>
+    /// The tool bar's Redo.
+    /// </summary>
+    protected static void Redo()
+    {
+        UnityEngine.Object.FindObjectOfType<ToolsUndoGroup>().HandleRedoClicked();
+    }
+
+    /// <summary>
     /// The tool bar's Save, its file dialog answered with the file.
     /// </summary>
     protected static void Save(string file)

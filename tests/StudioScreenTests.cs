@@ -168,7 +168,7 @@ public class StudioScreenTests : JointRig
         BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
         modal.Delete();
         Assert.DoesNotContain(clip, AnimationManager.Instance.animationClips);
-        StudioUndo.Instance.Undo();
+        Undo();
         Assert.Contains(clip, AnimationManager.Instance.animationClips);
     }
 
