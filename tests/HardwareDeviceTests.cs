@@ -150,7 +150,8 @@ public class HardwareDeviceTests : SceneTest
         // Registration: the torque on, then the present position read as the part's signal.
         Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((64, 1u)) && dynamixel.GetAnimatableDriver().GetCurrentTarget() is MovementDriverTarget target && Math.Abs(target.targetMovement - 0.75f) < 0.01f; }, 5, 1000));
 
-        Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { new MovementDriverTarget(dynamixel.GetAnimatableDriver(), 0.25f) }) { instant = true });
+        // A new home typed in the motor panel's Home handle: the jog to it writes its goal position.
+        TypeHome(1024);
         Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((116, 1024u)); }, 5, 1000), string.Join(" | ", written));
         Assert.Equal(SerialControllerStatus.Connected, metaData.Status);
     }

@@ -105,10 +105,8 @@ public class NetworkedPlaybackTests : SceneTest
 
         // A new home signal typed in the motor panel's Home handle, then a jog to home, which
         // goes out as a curve to the servo's identifier in the driver's integer range.
-        ClickModeTab(ModeTabs.ModeType.Configure);
-        EngineLoop.RunFrames(2);
         int typed = servo.HomePWM + 100;
-        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, typed.ToString());
+        TypeHome(typed);
         float home = (typed - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
         int multiplier = metaData.communicationTypeMetaData.sharedSerialAPIMetadata.compressedIntMax;
         string signal = Mathf.RoundToInt(home * multiplier).ToString();

@@ -233,6 +233,16 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// In Configure mode the signal typed in the motor panel's Home handle.
+    /// </summary>
+    protected static void TypeHome(int signal)
+    {
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        EngineLoop.RunFrames(2);
+        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
+    }
+
+    /// <summary>
     /// The tool bar's Undo.
     /// </summary>
     protected static void Undo()
