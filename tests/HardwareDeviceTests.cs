@@ -143,7 +143,7 @@ public class HardwareDeviceTests : SceneTest
 
         // The driver starts on its port as the manager starts a listed one: a pseudo-terminal is
         // not in the system's list of serial ports.
-        dynamixel.SetLive(true);
+        SwitchMotorLive();
         SerialCallbacksHandler callbacks = new SerialCallbacksHandler();
         driver.Start(metaData.GenerateLoopConfiguration(new BridgeStartArguments_Dynamixel { portName = port, baudRate = 57600 }), metaData.GenerateCommandConfiguration(driver, false), callbacks);
 

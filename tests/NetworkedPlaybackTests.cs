@@ -86,7 +86,7 @@ public class NetworkedPlaybackTests : SceneTest
         SerialController networked = driver = SerialCommsManager.Instance.GetDefaultController();
         port = FreePort();
         NetworkDriver(port);
-        servo.SetLive(true);
+        SwitchMotorLive();
         Assert.True(RunUntil(() => networked._loop.HasOpenBridge));
         return servo;
     }

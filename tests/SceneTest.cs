@@ -224,6 +224,19 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// The hardware tab's status view, where the one motor's live switch is turned on.
+    /// </summary>
+    protected static void SwitchMotorLive()
+    {
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
+        menu.SetStatus();
+        EngineLoop.RunFrames(2);
+        Assert.Single(menu.GetComponentsInChildren<HardwareStatusMenuMotorCell>()).SetLive(true);
+    }
+
+    /// <summary>
     /// The confirmation modal's right button clicked.
     /// </summary>
     protected static void Confirm()
