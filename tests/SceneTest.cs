@@ -224,12 +224,51 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// The hardware tab's status view, where the one motor's live switch is turned on.
+    /// </summary>
+    protected static void SwitchMotorLive()
+    {
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        HardwareMenu menu = Menu<HardwareMenuSpawner, HardwareMenu>();
+        menu.SetStatus();
+        EngineLoop.RunFrames(2);
+        Assert.Single(menu.GetComponentsInChildren<HardwareStatusMenuMotorCell>()).SetLive(true);
+    }
+
+    /// <summary>
     /// The confirmation modal's right button clicked.
     /// </summary>
     protected static void Confirm()
     {
         Menu<GenericModalSpawner, Menu_GenericModal>().OnButtonRight();
         EngineLoop.RunFrames(2);
+    }
+
+    /// <summary>
+    /// In Configure mode the signal typed in the motor panel's Home handle.
+    /// </summary>
+    protected static void TypeHome(int signal)
+    {
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        EngineLoop.RunFrames(2);
+        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
+    }
+
+    /// <summary>
+    /// The tool bar's Undo.
+    /// </summary>
+    protected static void Undo()
+    {
+        UnityEngine.Object.FindObjectOfType<ToolsUndoGroup>().HandleUndoClicked();
+    }
+
+    /// <summary>
+    /// The tool bar's Redo.
+    /// </summary>
+    protected static void Redo()
+    {
+        UnityEngine.Object.FindObjectOfType<ToolsUndoGroup>().HandleRedoClicked();
     }
 
     /// <summary>
