@@ -27,9 +27,15 @@ public class UIEventsDispatcher_Animate : UIEventsDispatcher
 
     public override void HandleEvent(BaseEvent baseEvent)
     {
-        if (baseEvent is UIEvent_ControlMapEditingBegan || baseEvent is UIEvent_ControlMapEditingEnded)
+        base.HandleEvent(baseEvent);
+
+        if (baseEvent is UIEvent_ControlMapEditingBegan)
         {
-            editingControlMap = baseEvent is UIEvent_ControlMapEditingBegan;
+            editingControlMap = true;
+        }
+        else if (baseEvent is UIEvent_ControlMapEditingEnded)
+        {
+            editingControlMap = false;
         }
     }
 

@@ -73,8 +73,8 @@ public class ModelBuildingTests : JointRig
         // Beside the DYNAMIXEL's driver, a servo's creation redone puts it back on the servos' driver.
         CalveVan.SerialController servos = SerialCommsManager.Instance.GetControllerForHardwareEffector(Spawn(new Servo()));
         Servo servo = Spawn(new Servo());
-        StudioUndo.Instance.Undo();
-        StudioUndo.Instance.Redo();
+        Undo();
+        Redo();
         EngineLoop.RunFrames(2);
         Assert.Same(servos, SerialCommsManager.Instance.GetControllerForHardwareEffector(servo));
         Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);

@@ -66,8 +66,8 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        // A horizontal group whose fitter takes its preferred width is as wide as its padding, its
-        // spacing and its laid out children's preferred widths; children destroyed this frame are
+        // A horizontal group whose fitter takes its preferred width is as wide as its padding and
+        // its laid out children's preferred widths; children destroyed this frame are
         // gone by the layout pass.
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
