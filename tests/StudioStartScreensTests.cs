@@ -38,6 +38,29 @@ public class StudioStartScreensTests : JointRig
     }
 
     [Fact]
+    public void ABoxDraggedOverTwoOfThreeCubesSelectsThoseTwo()
+    {
+        StructureCube[] cubes = { Spawn(new StructureCube()), Spawn(new StructureCube()), Spawn(new StructureCube()) };
+        for (int i = 0; i < cubes.Length; i++)
+        {
+            cubes[i].SetHomeLocalPosition(new Vector3(i * 2f, 0f, 0f), true);
+        }
+        Select();
+        EngineLoop.RunFrame();
+        // Pressed below left of the first cube, released above right of the second.
+        Camera camera = CameraControl.Instance.GetCamera();
+        Input.mousePosition = camera.WorldToScreenPoint(cubes[0].partView.transform.position) - new Vector3(10f, 10f, 0f);
+        Input.PressKey(KeyCode.Mouse0);
+        EngineLoop.RunFrame();
+        Input.mousePosition = camera.WorldToScreenPoint(cubes[1].partView.transform.position) + new Vector3(10f, 10f, 0f);
+        EngineLoop.RunFrame();
+        Input.ReleaseKey(KeyCode.Mouse0);
+        EngineLoop.RunFrame();
+
+        Assert.Equal(cubes.Take(2), StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection);
+    }
+
+    [Fact]
     public void PickingASecondDriverShowsItsNameInTheDetails()
     {
         HardwareMenu menu = ConfigureDrivers();

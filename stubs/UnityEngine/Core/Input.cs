@@ -12,10 +12,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
 
-        public static Vector2 mouseScrollDelta { get; set; }
-
-        public static string inputString { get; set; } = string.Empty;
-
         /// <summary>Host: sets the value GetAxis/GetAxisRaw return for an axis name ("Mouse X", "Horizontal" ...).</summary>
         public static void SetAxis(string axisName, float value)
         {
@@ -27,6 +23,13 @@ namespace UnityEngine
         {
             held.Add(key);
             pressedThisFrame.Add(key);
+        }
+
+        /// <summary>Host: a key released: up this frame, no longer held.</summary>
+        public static void ReleaseKey(KeyCode key)
+        {
+            held.Remove(key);
+            releasedThisFrame.Add(key);
         }
 
         public static bool GetKey(KeyCode key)
@@ -64,13 +67,11 @@ namespace UnityEngine
             return axes.TryGetValue(axisName, out float value) ? value : 0f;
         }
 
-        /// <summary>Ends the frame: the Down/Up states, the scroll delta and the typed text last one frame; mouse axes go back to 0.</summary>
+        /// <summary>Ends the frame: the Down/Up states last one frame; mouse axes go back to 0.</summary>
         internal static void EndFrame()
         {
             pressedThisFrame.Clear();
             releasedThisFrame.Clear();
-            mouseScrollDelta = Vector2.zero;
-            inputString = string.Empty;
             axes.Remove("Mouse X");
             axes.Remove("Mouse Y");
             axes.Remove("Mouse ScrollWheel");
