@@ -238,7 +238,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         SetSerialized(canvas.gameObject.AddComponent<MainCanvasVisibilityController>(), "canvasGroup", canvas.gameObject.AddComponent<CanvasGroup>());
         // Each handle, for motors and for steppers, edits its own signal; a stepper's home is step 0,
         // so its home handle has no field to type it in. The movement field (home as a fraction of
-        // the range) is the Home handle's alone.
+        // the range) is the Home handle's alone. Each set of handles sits in its parent, which the
+        // panel shows for its motor's kind.
         Spawner<MotorConfigurationPanelSpawner>(canvas, templates, typeof(MotorConfigurationPanel), setup: (s, menu) =>
         {
             foreach (MotorConfigurationPanel.GizmoState state in Enum.GetValues<MotorConfigurationPanel.GizmoState>())
@@ -251,6 +252,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 Transform field = menu.transform.Find(path);
                 SetSerialized(field.parent.GetComponent<MotorConfigurationGizmo>(), field.name, null);
                 DestroyImmediate(field.gameObject);
+            }
+            foreach (MotorConfigurationGizmo gizmo in menu.GetComponentsInChildren<MotorConfigurationGizmo>(true))
+            {
+                gizmo.transform.SetParent(menu.transform.Find(gizmo.name.StartsWith("motor") ? "motorParent" : "stepperParent"), false);
             }
         });
         // The drawer opens at the panel's height, grown by the home conflict panel's when the joint's

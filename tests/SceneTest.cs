@@ -252,7 +252,7 @@ public abstract class SceneTest : IDisposable
     {
         ClickModeTab(ModeTabs.ModeType.Configure);
         EngineLoop.RunFrames(2);
-        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
+        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorParent/motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
     }
 
     /// <summary>

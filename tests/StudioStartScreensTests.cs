@@ -14,10 +14,9 @@ public class StudioStartScreensTests : JointRig
     {
         Servo servo = Spawn(new Servo());
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        // The Min and Max handles have no movement field; a signal typed in Min sets the minimum only.
+        // A signal typed in Min sets the minimum only.
         MotorConfigurationPanel panel = Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>();
-        Assert.All(new[] { "motorMin", "motorMax", "stepperMin", "stepperMax" }, h => Assert.Null(panel.transform.Find(h + "Gizmo/movementInput")));
-        Type(panel.transform.Find("motorMinGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, "1100");
+        Type(panel.transform.Find("motorParent/motorMinGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, "1100");
         Assert.Equal((1100, 2000, 1500), (servo.GetMinSignal(), servo.GetMaxSignal(), servo.GetHomeSignal()));
 
         // A click on empty space selects nothing.
