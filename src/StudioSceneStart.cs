@@ -159,8 +159,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
             PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
             SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
             // The name cell's lists hold what they name: the name field, the model colour dropdown
-            // and the manual colour controls (the colour row's swatch and picker).
+            // and the manual colour controls (the colour row's swatch and picker). The dropdown
+            // lists the imported material, then the custom colour, as the cell reads its index.
             NameCell nameCell = inspector.nameCellPrefab.GetComponent<NameCell>();
+            nameCell.modelColorDropdown.AddOptions(new List<string> { "Imported Material", "Custom Color" });
             nameCell.nameObjects.Add(nameCell.nameField.gameObject);
             nameCell.modelColorTypeObjects.Add(nameCell.modelColorDropdown.gameObject);
             nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject });

@@ -214,7 +214,16 @@ public class StudioScreenTests : JointRig
         Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         Select(PartDepot.Instance.GetParts<CustomModel>().Last());
         EngineLoop.RunFrames(2);
-        Assert.False(Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>().nameField.gameObject.activeSelf);
+        NameCell cell = Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>();
+        Assert.False(cell.nameField.gameObject.activeSelf);
+
+        // Its colour picked as a custom colour shows the manual colour controls; the imported
+        // material hides them.
+        TMP_Dropdown colour = cell.modelColorDropdown;
+        colour.value = colour.options.FindIndex(o => o.text == "Custom Color");
+        Assert.True(cell.colorPicker.gameObject.activeSelf);
+        colour.value = colour.options.FindIndex(o => o.text == "Imported Material");
+        Assert.False(cell.colorPicker.gameObject.activeSelf);
     }
 
     [Fact]
