@@ -1,10 +1,16 @@
+using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class PlaybackTests : JointRig
@@ -46,17 +52,62 @@ public class PlaybackTests : JointRig
     }
 
     [Fact]
-    public void AClickOnTheRulerMovesThePlayheadToTheFrameUnderIt()
+    public void AClickOnTheRulerMovesThePlayheadToTheNearestFrame()
     {
         ClickModeTab(ModeTabs.ModeType.Animate);
         EngineLoop.RunFrames(2);
         AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
         TimeStampClickHandler ruler = panel.GetComponentInChildren<TimeStampClickHandler>();
-        Vector2 at = ruler.transform.TransformPoint(new Vector3(panel.GetComponentInChildren<TimeStampView>().GetRectTransformPositionFromFrame(20), 0, 0));
+        // Seven tenths of the way from frame 20's x to frame 21's.
+        TimeStampView view = panel.GetComponentInChildren<TimeStampView>();
+        Vector2 at = ruler.transform.TransformPoint(new Vector3(Mathf.Lerp(view.GetRectTransformPositionFromFrame(20), view.GetRectTransformPositionFromFrame(21), 0.7f), 0, 0));
         ruler.OnPointerDown(new PointerEventData(EventSystem.current) { position = at });
         ruler.OnPointerUp(new PointerEventData(EventSystem.current) { position = at });
         EngineLoop.RunFrames(2);
-        Assert.Equal(20, AnimationManager.Instance.animationPlayer.selectedFrame);
+        Assert.Equal(21, AnimationManager.Instance.animationPlayer.selectedFrame);
+    }
+
+    [Fact]
+    public void WithFullScreenVideoOnPlayingAClipWithAVideoTrackShowsTheVideoUntilStopped()
+    {
+        // A 320x240 video of 60 frames over 2 s (its header boxes only), added through the media
+        // menu's Add Media and made a track of the clip through the track modal.
+        string file = Path.Combine(dataFolder, "clip.mp4");
+        File.WriteAllBytes(file, Box("moov", Box("trak", Box("tkhd", Words(new int[19].Concat(new[] { 320 << 16, 240 << 16 }).ToArray())),
+            Box("mdia", Box("mdhd", Words(0, 0, 0, 30, 60)), Box("hdlr", Words(0, 0), Encoding.ASCII.GetBytes("vide")),
+                Box("minf", Box("stbl", Box("stts", Words(0, 1, 60, 1))))))));
+        ClickModeTab(ModeTabs.ModeType.Media);
+        EngineLoop.RunFrames(2);
+        Crosstales.FB.FileBrowser.NextAnswer = file;
+        Menu<MediaMenuSpawner, MediaMenu>().AddMedia();
+        Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        EngineLoop.RunFrames(2);
+        AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
+        panel.GetComponentInChildren<AnimationTracksView>().CreateNewTrackClicked();
+        EngineLoop.RunFrames(2);
+        Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>().GetComponentInChildren<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+
+        // The tool panel's full-screen switch, then its play button, which stops when pressed again.
+        AnimationToolsPanel tools = panel.GetComponentInChildren<AnimationToolsPanel>();
+        tools.HandleToggleLockFullscreen(true);
+        GameObject video = UnityEngine.Object.FindObjectOfType<TakeoverVideoView>().transform.Find("viewParent").gameObject;
+        tools.HandlePlayClicked();
+        Assert.True(EngineLoop.RunUntil(() => video.activeSelf, 100));
+        tools.HandlePlayClicked();
+        Assert.True(EngineLoop.RunUntil(() => !video.activeSelf, 100));
+    }
+
+    // An MP4 box: its size, its type, then its body.
+    private static byte[] Box(string type, params byte[][] body)
+    {
+        return Words(body.Sum(b => b.Length) + 8).Concat(Encoding.ASCII.GetBytes(type)).Concat(body.SelectMany(b => b)).ToArray();
+    }
+
+    private static byte[] Words(params int[] words)
+    {
+        return words.SelectMany(w => BitConverter.GetBytes(BinaryPrimitives.ReverseEndianness(w))).ToArray();
     }
 
     [Fact]
