@@ -75,7 +75,7 @@ public class BuilderSceneStart : SceneStart
 
     /// <summary>
     /// The kit the scene holds. Chapters are the project's children and steps the chapters'
-    /// children, in the order the user builds them.
+    /// children, in the order the user builds them; a step holds its text.
     /// </summary>
     private static InstructionProject CreateSampleKit()
     {
@@ -84,23 +84,42 @@ public class BuilderSceneStart : SceneStart
             p.projectProgressKey = "SampleKit";
             p.SplashSceneName = StudioSceneStart.SCENE_NAME;
         });
-        Chapter(project, "Base", "base", "Lay out the base parts", "Screw the servo to the base", "Fit the servo horn");
-        Chapter(project, "Head", "head", "Fit the head shell", "Connect the servo cable");
+        InstructionChapter baseChapter = Chapter(project, "Base", "base");
+        Step(baseChapter, "Lay out the base parts", "Lay out the base plate, the servo and its two screws.");
+        Step(baseChapter, "Screw the servo to the base", "Screw the servo to the base plate with the two screws.");
+        Step(baseChapter, "Fit the servo horn", "Push the servo horn onto the servo's shaft.");
+
+        InstructionChapter head = Chapter(project, "Head", "head");
+        Step(head, "Fit the head shell", "Fit the head shell onto the servo horn.");
+        Step(head, "Connect the servo cable", "Plug the servo cable into the servo.");
         return project;
     }
 
-    private static void Chapter(InstructionProject project, string name, string progressKey, params string[] stepNames)
+    private static InstructionChapter Chapter(InstructionProject project, string name, string progressKey)
     {
-        InstructionChapter chapter = Create<InstructionChapter>(name, c =>
+        return Create<InstructionChapter>(name, c =>
         {
             c.chapterName = name;
             c.chapterProgressKey = progressKey;
             c.partsWithQuantity = new InstructionChapter.ChapterPartWithQuantity[0];
         }, project.transform);
-        foreach (string stepName in stepNames)
+    }
+
+    /// <summary>
+    /// A step of the chapter holding the sub-beat its desiredSubbeat picks, with its text.
+    /// </summary>
+    private static InstructionStepSubBeat Step(InstructionChapter chapter, string name, string text)
+    {
+        BaseInstructionStep step = Create<BaseInstructionStep>(name, s =>
         {
-            Create<BaseInstructionStep>(stepName, s => s.stepName = stepName, chapter.transform);
-        }
+            s.stepName = name;
+            s.desiredSubbeat = 0;
+        }, chapter.transform);
+        return Create<InstructionStepSubBeat>("Sub-beat", b =>
+        {
+            b.hasText = true;
+            b.stepText = text;
+        }, step.transform);
     }
 
     private void Start()

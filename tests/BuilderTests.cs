@@ -8,32 +8,65 @@ public class BuilderTests : SceneTest
     [Fact]
     public void AChapterPickedFromChapterSelectionRunsStepByStepToCompletion()
     {
-        SceneManager.SetActiveScene(BuilderSceneStart.SCENE_NAME, BuilderSceneStart.BUILD_INDEX);
-        BuilderSceneStart.Load();
-        EngineLoop.RunFrames(3);
+        InstructionChapter chapter = PickChapter(0);
         MenuSpawner_ChapterSelection chapterSelection = UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterSelection>();
-        Assert.True(chapterSelection.IsShown);
-
-        chapterSelection.GetClone().GetComponentsInChildren<ChapterSelectionCell>()[0].Press();
-        EngineLoop.RunFrames(2);
         Assert.False(chapterSelection.IsShown);
-        InstructionChapter chapter = ProjectLoader.Instance.SelectedProject.GetCurrentChapter();
         Assert.Equal("Lay out the base parts", chapter.GetCurrentStep().stepName);
 
         // The next step button plays the wipe, which changes the step halfway through.
-        MenuSpawner_NextStepButton nextStep = UnityEngine.Object.FindObjectOfType<MenuSpawner_NextStepButton>();
-        ((Menu_NextStepButton)nextStep.GetClone()).HandleClick();
-        EngineLoop.RunFrames(90);
+        NextStep();
         Assert.Equal("Screw the servo to the base", chapter.GetCurrentStep().stepName);
         Assert.Empty(ProjectProgressHelper.GetProjectProgress("SampleKit").completedChapters);
 
-        for (int i = 0; i < 2; i++)
-        {
-            ((Menu_NextStepButton)nextStep.GetClone()).HandleClick();
-            EngineLoop.RunFrames(90);
-        }
+        NextStep();
+        NextStep();
         Assert.Equal(new[] { "base" }, ProjectProgressHelper.GetProjectProgress("SampleKit").completedChapters);
         Assert.True(chapterSelection.IsShown);
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void EachStepShowsItsTextInTheStepTextMenu()
+    {
+        PickChapter(0);
+        MenuSpawner_StepText stepText = UnityEngine.Object.FindObjectOfType<MenuSpawner_StepText>();
+        Assert.Equal("Lay out the base plate, the servo and its two screws.", Text(stepText.GetClone(), "stepText"));
+
+        NextStep();
+        Assert.Equal("Screw the servo to the base plate with the two screws.", Text(stepText.GetClone(), "stepText"));
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    /// <summary>
+    /// A chapter still running is left by its back button, as a user leaves it, so its step
+    /// handler doesn't outlive the scene into the next test's.
+    /// </summary>
+    public override void Dispose()
+    {
+        ((Menu_ChapterBack)UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterBack>()?.GetClone())?.Back();
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// The builder started as the player starts it, the chapter's cell pressed in chapter selection
+    /// and its first step begun.
+    /// </summary>
+    private static InstructionChapter PickChapter(int index)
+    {
+        SceneManager.SetActiveScene(BuilderSceneStart.SCENE_NAME, BuilderSceneStart.BUILD_INDEX);
+        BuilderSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterSelection>().GetClone().GetComponentsInChildren<ChapterSelectionCell>()[index].Press();
+        EngineLoop.RunFrames(2);
+        return ProjectLoader.Instance.SelectedProject.GetCurrentChapter();
+    }
+
+    /// <summary>
+    /// The next step button clicked, and its wipe played through.
+    /// </summary>
+    private static void NextStep()
+    {
+        ((Menu_NextStepButton)UnityEngine.Object.FindObjectOfType<MenuSpawner_NextStepButton>().GetClone()).HandleClick();
+        EngineLoop.RunFrames(90);
     }
 }
