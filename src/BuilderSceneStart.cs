@@ -1,3 +1,4 @@
+using System.Linq;
 using Ixdevia.Builder;
 using JalveVio.Core.Events;
 using UnityEngine;
@@ -75,7 +76,8 @@ public class BuilderSceneStart : SceneStart
 
     /// <summary>
     /// The kit the scene holds. Chapters are the project's children and steps the chapters'
-    /// children, in the order the user builds them; a step holds its text.
+    /// children, in the order the user builds them; a step holds the parts it uses and its text.
+    /// The base's second step selects the screws.
     /// </summary>
     private static InstructionProject CreateSampleKit()
     {
@@ -84,37 +86,68 @@ public class BuilderSceneStart : SceneStart
             p.projectProgressKey = "SampleKit";
             p.SplashSceneName = StudioSceneStart.SCENE_NAME;
         });
-        InstructionChapter baseChapter = Chapter(project, "Base", "base");
-        Step(baseChapter, "Lay out the base parts", "Lay out the base plate, the servo and its two screws.");
-        Step(baseChapter, "Screw the servo to the base", "Screw the servo to the base plate with the two screws.");
-        Step(baseChapter, "Fit the servo horn", "Push the servo horn onto the servo's shaft.");
+        SelectableComponentDetails plate = Details("Base plate", "Under the kit", "The plate the servo stands on.");
+        SelectableComponentDetails servo = Details("Servo", "On the base plate", "The motor that turns the head.");
+        SelectableComponentDetails screw = Details("Screw", "Through the servo's tabs", "An M2 screw that holds the servo to the plate.");
+        SelectableComponentDetails horn = Details("Servo horn", "On the servo's shaft", "The arm the head sits on.");
+        SelectableComponentDetails shell = Details("Head shell", "On the servo horn", "The cover of the head.");
+        SelectableComponentDetails cable = Details("Servo cable", "From the servo to the board", "The servo's three wire lead.");
 
-        InstructionChapter head = Chapter(project, "Head", "head");
-        Step(head, "Fit the head shell", "Fit the head shell onto the servo horn.");
-        Step(head, "Connect the servo cable", "Plug the servo cable into the servo.");
+        InstructionChapter baseChapter = Chapter(project, "Base", "base", (plate, 1), (servo, 1), (screw, 2), (horn, 1));
+        Step(baseChapter, "Lay out the base parts", "Lay out the base plate, the servo and its two screws.", plate, servo, screw, screw);
+        InstructionStepSubBeat screwing = Step(baseChapter, "Screw the servo to the base", "Screw the servo to the base plate with the two screws.", plate, servo, screw, screw);
+        screwing.hasSelection = true;
+        screwing.components = screwing.transform.parent.GetComponentsInChildren<SelectableComponent>().Where(c => c.ComponentDetails == screw).ToList();
+        Step(baseChapter, "Fit the servo horn", "Push the servo horn onto the servo's shaft.", servo, horn);
+
+        InstructionChapter head = Chapter(project, "Head", "head", (shell, 1), (cable, 1));
+        Step(head, "Fit the head shell", "Fit the head shell onto the servo horn.", shell);
+        Step(head, "Connect the servo cable", "Plug the servo cable into the servo.", cable);
         return project;
     }
 
-    private static InstructionChapter Chapter(InstructionProject project, string name, string progressKey)
+    private static SelectableComponentDetails Details(string name, string location, string description)
+    {
+        SelectableComponentDetails details = ScriptableObject.CreateInstance<SelectableComponentDetails>();
+        details.componentName = name;
+        details.locationDescription = location;
+        details.componentDescription = description;
+        return details;
+    }
+
+    /// <summary>
+    /// A chapter with the parts its list shows, each kind with its quantity.
+    /// </summary>
+    private static InstructionChapter Chapter(InstructionProject project, string name, string progressKey, params (SelectableComponentDetails details, int quantity)[] parts)
     {
         return Create<InstructionChapter>(name, c =>
         {
             c.chapterName = name;
             c.chapterProgressKey = progressKey;
-            c.partsWithQuantity = new InstructionChapter.ChapterPartWithQuantity[0];
+            c.partsWithQuantity = parts.Select(p => new InstructionChapter.ChapterPartWithQuantity { componentDetails = p.details, quantity = p.quantity }).ToArray();
         }, project.transform);
     }
 
     /// <summary>
-    /// A step of the chapter holding the sub-beat its desiredSubbeat picks, with its text.
+    /// A step of the chapter holding its parts, each a cube the user clicks (its collider), side by
+    /// side, and the sub-beat its desiredSubbeat picks, with its text.
     /// </summary>
-    private static InstructionStepSubBeat Step(InstructionChapter chapter, string name, string text)
+    private static InstructionStepSubBeat Step(InstructionChapter chapter, string name, string text, params SelectableComponentDetails[] parts)
     {
         BaseInstructionStep step = Create<BaseInstructionStep>(name, s =>
         {
             s.stepName = name;
             s.desiredSubbeat = 0;
         }, chapter.transform);
+        for (int i = 0; i < parts.Length; i++)
+        {
+            Create<SelectableComponent>(parts[i].componentName, c =>
+            {
+                c.ComponentDetails = parts[i];
+                c.gameObject.AddComponent<BoxCollider>();
+                c.transform.localPosition = new Vector3(i * 1.5f, 0.5f, 0);
+            }, step.transform);
+        }
         return Create<InstructionStepSubBeat>("Sub-beat", b =>
         {
             b.hasText = true;

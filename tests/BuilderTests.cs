@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Reflection;
 using Ixdevia.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -34,6 +36,25 @@ public class BuilderTests : SceneTest
 
         NextStep();
         Assert.Equal("Screw the servo to the base plate with the two screws.", Text(stepText.GetClone(), "stepText"));
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void APartClickedShowsItsDetailsAsItsCellInTheChaptersListDoes()
+    {
+        InstructionChapter chapter = PickChapter(0);
+        SelectableComponent servo = chapter.GetCurrentStep().GetComponentsInChildren<SelectableComponent>().First(c => c.ComponentDetails.componentName == "Servo");
+        // The engine's call for a click on the part's collider.
+        typeof(SelectableComponent).GetMethod("OnMouseUpAsButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(servo, null);
+        EngineLoop.RunFrames(2);
+        MenuSpawner_ComponentInfo info = UnityEngine.Object.FindObjectOfType<MenuSpawner_ComponentInfo>();
+        Assert.Equal("On the base plate", Text(info.GetClone(), "locationText"));
+
+        Menu_ChapterPartsCell screws = UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterParts>().GetClone().GetComponentsInChildren<Menu_ChapterPartsCell>()[2];
+        Assert.Equal("2x Screw", Text(screws, "partNameText"));
+        screws.HandleClick();
+        EngineLoop.RunFrames(60);
+        Assert.Equal("Screw", Text(info.GetClone(), "nameText"));
         Assert.Null(EngineLoop.LastException);
     }
 
