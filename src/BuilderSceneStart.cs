@@ -47,8 +47,26 @@ public class BuilderSceneStart : SceneStart
         Spawner<MenuSpawner_ProceduralSubbeats>(canvas, templates, typeof(Menu_ProceduralSubbeats));
         Spawner<MenuSpawner_VideoPlayer>(canvas, templates, typeof(Menu_VideoPlayer));
         Spawner<MenuSpawner_Wipe>(canvas, templates, typeof(Menu_Wipe), setup: (s, menu) => Animate(menu.GetComponent<Menu_Wipe>(), "Wipe", "swap", "forward", "back"));
+        CreateYouPanel(canvas);
         Spawner<UIMenuSpawner_BuilderVeil>(canvas, templates, typeof(UIMenu_VeilBuilder));
         Spawner<ExceptionPanelSpawner_Builder>(canvas, templates, typeof(ExceptionPanel_Builder), isModal: true);
+    }
+
+    /// <summary>
+    /// The guide, shown by a step or sub-beat that shows "you": its canvas group fades in and out,
+    /// the flash group over it pulses; both start hidden.
+    /// </summary>
+    private static BuilderYouPanel CreateYouPanel(Transform canvas)
+    {
+        return Create<BuilderYouPanel>("BuilderYouPanel", p =>
+        {
+            p.gameObject.AddComponent<RectTransform>();
+            CanvasGroup group = p.gameObject.AddComponent<CanvasGroup>();
+            CanvasGroup flash = Child(p.gameObject, "Flash").AddComponent<CanvasGroup>();
+            group.alpha = flash.alpha = 0;
+            SetSerialized(p, "canvasGroup", group);
+            SetSerialized(p, "flashCanvasGroup", flash);
+        }, canvas);
     }
 
     /// <summary>
@@ -77,7 +95,8 @@ public class BuilderSceneStart : SceneStart
     /// <summary>
     /// The kit the scene holds. Chapters are the project's children and steps the chapters'
     /// children, in the order the user builds them; a step holds the parts it uses and its text.
-    /// The base's second step selects the screws.
+    /// The base's steps show the guide, select the screws from a camera start of their own, and
+    /// move the camera to the servo's shaft.
     /// </summary>
     private static InstructionProject CreateSampleKit()
     {
@@ -94,11 +113,17 @@ public class BuilderSceneStart : SceneStart
         SelectableComponentDetails cable = Details("Servo cable", "From the servo to the board", "The servo's three wire lead.");
 
         InstructionChapter baseChapter = Chapter(project, "Base", "base", (plate, 1), (servo, 1), (screw, 2), (horn, 1));
-        Step(baseChapter, "Lay out the base parts", "Lay out the base plate, the servo and its two screws.", plate, servo, screw, screw);
+        Step(baseChapter, "Lay out the base parts", "Lay out the base plate, the servo and its two screws.", plate, servo, screw, screw).showYou = true;
         InstructionStepSubBeat screwing = Step(baseChapter, "Screw the servo to the base", "Screw the servo to the base plate with the two screws.", plate, servo, screw, screw);
         screwing.hasSelection = true;
         screwing.components = screwing.transform.parent.GetComponentsInChildren<SelectableComponent>().Where(c => c.ComponentDetails == screw).ToList();
-        Step(baseChapter, "Fit the servo horn", "Push the servo horn onto the servo's shaft.", servo, horn);
+        BaseInstructionStep screwingStep = screwing.transform.parent.GetComponent<BaseInstructionStep>();
+        screwingStep.hasCameraStartOverride = true;
+        screwingStep.cameraStartOverride = new Vector3(0, 60, 3);
+        InstructionStepSubBeat fitting = Step(baseChapter, "Fit the servo horn", "Push the servo horn onto the servo's shaft.", servo, horn);
+        fitting.hasCamera = true;
+        fitting.desiredPosition = new Vector3(30, 20, 2);
+        fitting.desiredYPosition = 0.5f;
 
         InstructionChapter head = Chapter(project, "Head", "head", (shell, 1), (cable, 1));
         Step(head, "Fit the head shell", "Fit the head shell onto the servo horn.", shell);
