@@ -472,10 +472,6 @@ public class StudioSceneStart : SceneStart, IEventResponder
             }
         }
         Component graph = Part(menu.transform.Find("graphParent").gameObject, "graphView", typeof(AnimationKeyframesView_Graph), panel, tracks, time, colors);
-        // The graph's markers of movement 0 and 1 sit at the bottom and the top of its y container.
-        Rect yRange = ((RectTransform)graph.transform.Find("yContainter")).rect;
-        graph.transform.Find("yMin").localPosition = new Vector3(0, yRange.yMin, 0);
-        graph.transform.Find("yMax").localPosition = new Vector3(0, yRange.yMax, 0);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
         // A tangent handle is grabbed within its hit square, and dragged in the time line's
         // content, which starts the graph offset (TimeStampView's 55 px) left of where the handles
@@ -563,7 +559,8 @@ public class StudioSceneStart : SceneStart, IEventResponder
         Sprite[] keys = { Sprite.Create(atlas, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f)), Sprite.Create(atlas, new Rect(16, 0, 16, 16), new Vector2(0.5f, 0.5f)) };
         foreach (Component view in views)
         {
-            float graphOffset = view is AnimationKeyframesView_Graph ? 55 : 0;
+            bool graph = view is AnimationKeyframesView_Graph;
+            float graphOffset = graph ? 55 : 0;
             ScrollRect scroll = view.transform.Find("scrollRect").GetComponent<ScrollRect>();
             ((RectTransform)scroll.transform).sizeDelta = new Vector2(Screen.width, ((RectTransform)scroll.transform).sizeDelta.y);
             scroll.content = TopLeft((RectTransform)Child(scroll.gameObject, "content").transform);
@@ -579,6 +576,10 @@ public class StudioSceneStart : SceneStart, IEventResponder
             rows.anchorMin = Vector2.zero;
             rows.anchorMax = Vector2.one;
             rows.sizeDelta = Vector2.zero;
+            if (graph)
+            {
+                Fill(rows);
+            }
             Span(rows, graphOffset, 30);
             SetSerialized(view, "keyframeSpawnParent", rows);
             SetSerialized(view, "scrollRect", ruler);
@@ -593,8 +594,46 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 SetSerialized(row.imageBuilderTemplate, "unselectedSprite", keys[0]);
                 SetSerialized(row.imageBuilderTemplate, "selectedSprite", keys[1]);
                 row.clickHandler.transform.Find("dragContainer").localPosition = new Vector3(-graphOffset, 0, 0);
+                if (graph)
+                {
+                    GraphRow(row, view);
+                }
             }
         }
+    }
+
+    /// <summary>
+    /// A graph row draws its keyframes at their values' height and hits and drags them there,
+    /// measured from its bottom-left corner: the row and its parts fill the graph's rows from
+    /// there, and the graph's y container, whose bottom and top mark the values 0 and 1, spans the
+    /// row's height from there.
+    /// </summary>
+    private static void GraphRow(ConsolidatedTrackKeyframesView row, Component graph)
+    {
+        SetSerialized(row.imageBuilderTemplate, "evaluateY", true);
+        SetSerialized(row.clickHandler, "evaluateYForClick", true);
+        foreach (Transform part in new[] { row.transform, row.clickHandler.transform, row.imageBuilderTemplate.transform })
+        {
+            Fill(part);
+        }
+        RectTransform rect = (RectTransform)row.transform;
+        RectTransform yRange = (RectTransform)graph.transform.Find("yContainter");
+        yRange.pivot = new Vector2(yRange.pivot.x, 0);
+        yRange.position = new Vector3(yRange.position.x, rect.position.y, 0);
+        yRange.sizeDelta = new Vector2(yRange.sizeDelta.x, rect.rect.height);
+        graph.transform.Find("yMin").position = yRange.TransformPoint(Vector3.zero);
+        graph.transform.Find("yMax").position = yRange.TransformPoint(new Vector3(0, rect.rect.height, 0));
+    }
+
+    /// <summary>
+    /// The part fills its parent, its pivot at the bottom-left corner.
+    /// </summary>
+    private static void Fill(Transform part)
+    {
+        RectTransform rect = (RectTransform)part;
+        rect.anchorMin = rect.pivot = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.sizeDelta = rect.anchoredPosition = Vector2.zero;
     }
 
     /// <summary>

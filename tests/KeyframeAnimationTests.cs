@@ -45,20 +45,23 @@ public class KeyframeAnimationTests : JointRig
         MovementKeyframe first = (MovementKeyframe)track.GetKeyframeFromFrame(0);
         MovementKeyframe second = (MovementKeyframe)track.GetKeyframeFromFrame(30);
 
-        // Where the row draws the keyframes of frames 0 and 30; frame 15 lies halfway, 45 half as
-        // far again.
+        // Where the row draws the keyframes of frames 0 and 30, at their values' height between
+        // the graph's marks of 0 and 1; frame 15 lies halfway across, 45 half as far again.
         ConsolidatedTrackKeyframesView row = panel.GetComponentInChildren<ConsolidatedGraphTrackKeyframesView>();
         ConsolidatedTrackKeyframesImageBuilder keys = row.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>();
-        Vector3 Drawn(int key)
+        (Vector2 middle, float width) Drawn(Graphic graphic, int quad)
         {
             UIVertex corner = default, opposite = default;
-            keys.mesh.PopulateUIVertex(ref corner, key * 4);
-            keys.mesh.PopulateUIVertex(ref opposite, key * 4 + 2);
-            return keys.transform.TransformPoint((corner.position + opposite.position) / 2);
+            graphic.mesh.PopulateUIVertex(ref corner, quad * 4);
+            graphic.mesh.PopulateUIVertex(ref opposite, quad * 4 + 2);
+            Vector2 min = graphic.transform.TransformPoint(corner.position), max = graphic.transform.TransformPoint(opposite.position);
+            return ((min + max) / 2, max.x - min.x);
         }
-        Vector3 at0 = Drawn(0), at30 = Drawn(1);
-        Vector3 At(int frame) => Vector3.LerpUnclamped(at0, at30, frame / 30f);
-        void Drag(Vector3 from, Vector3 to)
+        Vector2 at0 = Drawn(keys, 0).middle, at30 = Drawn(keys, 1).middle;
+        float At(int frame) => Mathf.LerpUnclamped(at0.x, at30.x, frame / 30f);
+        Transform axis = panel.GetComponentInChildren<AnimationKeyframesView_Graph>().transform;
+        Assert.Equal(0.9f, Mathf.InverseLerp(axis.Find("yMin").position.y, axis.Find("yMax").position.y, at30.y), 3);
+        void Drag(Vector2 from, Vector2 to)
         {
             Input.mousePosition = from;
             row.clickHandler.OnPointerDown(new PointerEventData(null) { position = from });
@@ -73,12 +76,14 @@ public class KeyframeAnimationTests : JointRig
         // is drawn, is dropped at frame 15.
         Drag(at0, at0);
         GraphTrackHandlesView handles = row.GetComponentInChildren<GraphTrackHandlesView>();
-        Vector3 handle = handles.transform.Find("selectionContainer").TransformPoint(handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value);
-        Drag(handle + new Vector3(3, 3, 0), new Vector3(At(15).x, handle.y, 0));
+        Vector2 handle = handles.transform.Find("selectionContainer").TransformPoint(handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value);
+        Drag(handle + new Vector2(3, 3), new Vector2(At(15), handle.y));
         Assert.Equal(500, first.OutTangent.X);
 
-        Drag(at30, At(45));
+        // The second, dropped at frame 45 at the height it is drawn at, keeps its value.
+        Drag(at30, new Vector2(At(45), at30.y));
         Assert.Equal(45, second.Frame);
+        Assert.Equal(0.9f, second.Movement, 3);
         Assert.Null(EngineLoop.LastException);
     }
 }
