@@ -473,11 +473,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
         }
         Component graph = Part(menu.transform.Find("graphParent").gameObject, "graphView", typeof(AnimationKeyframesView_Graph), panel, tracks, time, colors);
         Fit(graph, "viewTemplate", typeof(ConsolidatedGraphTrackKeyframesView), graph, graph.transform.Find("boxSelection").GetComponent<UIBoxSelection>(), time, colors).gameObject.SetActive(false);
-        // A tangent handle is grabbed within its hit square, and dragged in the time line's
+        // A tangent handle is drawn and grabbed on its square, and dragged in the time line's
         // content, which starts the graph offset (TimeStampView's 55 px) left of where the handles
         // are drawn.
         GraphTrackHandlesView handles = graph.GetComponentInChildren<GraphTrackHandlesView>(true);
         SetSerialized(handles, "handleSize", 12f);
+        SetSerialized(handles, "handleSizeVisual", 12f);
         handles.transform.Find("dragContainer").localPosition = new Vector3(-55, 0, 0);
         FollowTheRuler(time, tracks, dope, graph);
         SetSerialized(panel, "dopeView", dope);
@@ -596,7 +597,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 row.clickHandler.transform.Find("dragContainer").localPosition = new Vector3(-graphOffset, 0, 0);
                 if (graph)
                 {
-                    GraphRow(row, view);
+                    GraphRow(row, view, keys[0]);
                 }
             }
         }
@@ -604,17 +605,26 @@ public class StudioSceneStart : SceneStart, IEventResponder
 
     /// <summary>
     /// A graph row draws its keyframes at their values' height and hits and drags them there,
-    /// measured from its bottom-left corner: the row and its parts fill the graph's rows from
-    /// there, and the graph's y container, whose bottom and top mark the values 0 and 1, spans the
-    /// row's height from there.
+    /// measured, as its curve lines and tangent handles are, from its bottom-left corner: the row
+    /// and its parts fill the graph's rows from there, and the graph's y container, whose bottom
+    /// and top mark the values 0 and 1, spans the row's height from there. The handles and lines
+    /// are drawn from the keyframes' atlas.
     /// </summary>
-    private static void GraphRow(ConsolidatedTrackKeyframesView row, Component graph)
+    private static void GraphRow(ConsolidatedTrackKeyframesView row, Component graph, Sprite sprite)
     {
         SetSerialized(row.imageBuilderTemplate, "evaluateY", true);
         SetSerialized(row.clickHandler, "evaluateYForClick", true);
-        foreach (Transform part in new[] { row.transform, row.clickHandler.transform, row.imageBuilderTemplate.transform })
+        Transform handles = row.GetComponentInChildren<GraphTrackHandlesView>(true).transform;
+        Transform lines = row.GetComponentInChildren<GraphTrackLinesView>(true).transform;
+        foreach (Transform part in new[] { row.transform, row.clickHandler.transform, row.imageBuilderTemplate.transform, handles, handles.Find("selectionContainer"),
+            handles.Find("handlesCellView"), handles.Find("lineListRenderer"), lines, lines.Find("lineTemplate") })
         {
             Fill(part);
+        }
+        foreach (Graphic drawn in new Graphic[] { handles.GetComponentInChildren<ConsolidatedTrackHandleCellsView>(true),
+            handles.GetComponentInChildren<OptimizedLineListRenderer>(true), lines.GetComponentInChildren<TrackLineImageBuilder>(true) })
+        {
+            SetSerialized(drawn, "sprite", sprite);
         }
         RectTransform rect = (RectTransform)row.transform;
         RectTransform yRange = (RectTransform)graph.transform.Find("yContainter");

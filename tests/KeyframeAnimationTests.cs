@@ -1,4 +1,3 @@
-using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Ixdevia.UI;
@@ -72,11 +71,11 @@ public class KeyframeAnimationTests : JointRig
             EngineLoop.RunFrames(2);
         }
 
-        // The first keyframe clicked shows its handles; its out handle, pressed 3 px off where it
-        // is drawn, is dropped at frame 15.
+        // The first keyframe clicked shows its handles; its out handle, drawn as large as it is
+        // hit and pressed 3 px off where it is drawn, is dropped at frame 15.
         Drag(at0, at0);
-        GraphTrackHandlesView handles = row.GetComponentInChildren<GraphTrackHandlesView>();
-        Vector2 handle = handles.transform.Find("selectionContainer").TransformPoint(handles.GetAllCurrentHandleView().Single().GetHandlePositions(true, false).Item2.Value);
+        (Vector2 handle, float width) = Drawn(row.GetComponentInChildren<ConsolidatedTrackHandleCellsView>(), 0);
+        Assert.Equal(12, width, 3);
         Drag(handle + new Vector2(3, 3), new Vector2(At(15), handle.y));
         Assert.Equal(500, first.OutTangent.X);
 
