@@ -89,6 +89,8 @@ public class BuilderSceneStart : SceneStart
             c.groundPlane = groundPlane;
             c.transform.position = new Vector3(0, 2.5f, -5);
             c.transform.rotation = Quaternion.Euler(25, 0, 0);
+            // Awake keeps this pitch as the pose a step without a camera start of its own returns to.
+            c.m_y = 25;
         });
     }
 
