@@ -51,9 +51,9 @@ namespace Ixdevia.Builder
         public virtual void Configure(InstructionChapter parentChapter)
         {
             this.parentChapter = parentChapter;
-            // Sub-beats are gathered in hierarchy order. Without includeInactive, inactive
-            // children are skipped.
-            subBeatContainers = this.gameObject.GetComponentsInChildren<InstructionStepSubBeat>().ToList();
+            // Sub-beats are gathered in hierarchy order, inactive ones too: a step is configured
+            // before StartStep activates it.
+            subBeatContainers = this.gameObject.GetComponentsInChildren<InstructionStepSubBeat>(true).ToList();
         }
 
         public virtual void Dispose()
