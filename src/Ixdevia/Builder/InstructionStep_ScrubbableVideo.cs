@@ -51,11 +51,13 @@ namespace Ixdevia.Builder
         private void Pause(Event_BeatPauseArguments arguments)
         {
             videoPlayer.Pause();
+            paused = true;
         }
 
         private void Resume(Event_BeatResumeArguments arguments)
         {
             videoPlayer.Play();
+            paused = false;
         }
     }
 }
