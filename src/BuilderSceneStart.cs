@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using Ixdevia.Builder;
+using JalveVio.Core.CoreAnimation;
 using JalveVio.Core.Events;
 using UnityEngine;
+using UnityEngine.Video;
 
 /// <summary>
 /// Starts the builder scene (build index 1): creates its managers, its camera rig, the instruction
@@ -46,8 +50,25 @@ public class BuilderSceneStart : SceneStart
         Spawner<MenuSpawner_ProceduralSubbeats>(canvas, templates, typeof(Menu_ProceduralSubbeats));
         Spawner<MenuSpawner_VideoPlayer>(canvas, templates, typeof(Menu_VideoPlayer));
         Spawner<MenuSpawner_Wipe>(canvas, templates, typeof(Menu_Wipe), setup: (s, menu) => Animate(menu.GetComponent<Menu_Wipe>(), "Wipe", "swap", "forward", "back"));
+        CreateYouPanel(canvas);
         Spawner<UIMenuSpawner_BuilderVeil>(canvas, templates, typeof(UIMenu_VeilBuilder));
         Spawner<ExceptionPanelSpawner_Builder>(canvas, templates, typeof(ExceptionPanel_Builder), isModal: true);
+    }
+
+    /// <summary>
+    /// The guide's highlight, hidden until a guide event fades it in (with its flash).
+    /// </summary>
+    private static void CreateYouPanel(Transform canvas)
+    {
+        Create<BuilderYouPanel>("BuilderYouPanel", p =>
+        {
+            p.gameObject.AddComponent<RectTransform>();
+            Wire(p);
+            foreach (CanvasGroup group in p.GetComponentsInChildren<CanvasGroup>(true))
+            {
+                group.alpha = 0;
+            }
+        }, canvas);
     }
 
     /// <summary>
@@ -86,6 +107,7 @@ public class BuilderSceneStart : SceneStart
         });
         Chapter(project, "Base", "base", "Lay out the base parts", "Screw the servo to the base", "Fit the servo horn");
         Chapter(project, "Head", "head", "Fit the head shell", "Connect the servo cable");
+        StepKindsChapter(project);
         return project;
     }
 
@@ -101,6 +123,159 @@ public class BuilderSceneStart : SceneStart
         {
             Create<BaseInstructionStep>(stepName, s => s.stepName = stepName, chapter.transform);
         }
+    }
+
+    /// <summary>
+    /// A chapter with a step of each kind the builder offers, in its plainest form: cubes for
+    /// parts, clips of a second or two. It is hidden from the start, so its steps' monitors watch
+    /// only in a running copy.
+    /// </summary>
+    private static void StepKindsChapter(InstructionProject project)
+    {
+        SelectableComponentDetails horn = ScriptableObject.CreateInstance<SelectableComponentDetails>();
+        horn.componentName = "Servo horn";
+        horn.locationDescription = "On the servo's shaft";
+        InstructionChapter chapter = Create<InstructionChapter>("Step Kinds", c =>
+        {
+            c.chapterName = "Step Kinds";
+            c.chapterProgressKey = "stepKinds";
+            c.partsWithQuantity = new[] { new InstructionChapter.ChapterPartWithQuantity { quantity = 1, componentDetails = horn } };
+        }, project.transform);
+        chapter.gameObject.SetActive(false);
+
+        // The clip moves desiredSubbeat from 0 to 2 over its 2 seconds: beat 1, which pauses,
+        // starts at 1 s.
+        AnimationClip fitHorn = new AnimationClip { name = "Fit Horn", length = 2 };
+        fitHorn.SetCurve("", typeof(InstructionStep_ScrubbableAnimation), "desiredSubbeat", AnimationCurve.Linear(0, 0, 2, 2));
+        Step<InstructionStep_ScrubbableAnimation>(chapter, "Watch the horn go on", s =>
+        {
+            s.animator = Animated(s, fitHorn);
+            SetSerialized(s, "contentClip", fitHorn);
+            s.frameCount = 120;
+            s.subBeats = new List<int> { 0, 60 };
+        }, "The horn slides onto the shaft", "Press it down until it clicks");
+        AnimationClip turn = new AnimationClip { name = "Servo Turn", length = 1 };
+        Step<InstructionStep_LoopingAnimation>(chapter, "Watch the servo turn", s =>
+        {
+            s.desiredSubbeat = 0;
+            SetSerialized(s, "animator", Animated(s, turn, new AnimationEventSenderMecanim.ClipEvent { normalizedTime = 0.5f, name = "ready" }));
+        }, "The servo turns the horn back and forth");
+
+        ProceduralAnimConfigScriptableObject buildIn = AnimConfig(ProceduralAnimConfigScriptableObject.AnimType.BuildIn, 1, false);
+        ProceduralAnimConfigScriptableObject explode = AnimConfig(ProceduralAnimConfigScriptableObject.AnimType.Explode, 0.3f, true);
+        ProceduralAnimConfigScriptableObject bounce = AnimConfig(ProceduralAnimConfigScriptableObject.AnimType.PartsListBounce, 0.2f, false);
+        Step<InstructionStep_LoopingProceduralAnimation>(chapter, "See the parts come apart", s =>
+        {
+            SetSerialized(s, "startingAnimType", buildIn.animType);
+            SetSerialized(s, "loopingAnimType", explode.animType);
+            foreach (GameObject part in new[] { Cube(s.transform, "Servo", Vector3.zero), Cube(s.transform, "Horn", Vector3.up) })
+            {
+                SubAnim(part, buildIn, 0);
+                SubAnim(part, explode, 0);
+            }
+        }, "The parts come apart and go back together");
+        Step<InstructionStep_ProceduralSubbeats>(chapter, "Screw the horn on", s =>
+        {
+            SetSerialized(s, "startingAnimType", bounce.animType);
+            SetSerialized(s, "subBeatAnimType", buildIn.animType);
+            SubAnim(Cube(s.transform, "Servo", Vector3.zero), bounce, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                SetSerialized(SubAnim(Cube(s.transform, "Screw " + (i + 1), new Vector3(i - 1, 1, 0)), buildIn, i), "isScrew", true);
+            }
+        }, "Drive the first screw", "Then the second", "And the last one");
+
+        Step<InstructionStep_ScrubbableVideo>(chapter, "Watch the wiring", s =>
+        {
+            s.videoPlayer = s.gameObject.AddComponent<VideoPlayer>();
+            s.videoPlayer.clip = new VideoClip(120, 60);
+            s.videoPlayer.targetTexture = new RenderTexture(640, 360, 0);
+        });
+        // A camera step's copy goes at the end of the frame the next step starts in, and its
+        // monitor's end stops the camera's watch, so the camera steps are kept apart. The guide,
+        // which stays up until a step starts, isn't last.
+        Tutorial<TutorialStepMonitor_CameraDrag>(chapter, "Turn the view", "Drag to turn the view around the kit");
+        Tutorial<TutorialStepMonitor_You>(chapter, "Meet your guide", "Your guide shows you where to look");
+        Tutorial<TutorialStepMonitor_CameraZoom>(chapter, "Zoom in", "Scroll to zoom in and out");
+        TutorialInstructionStep find = Tutorial<TutorialStepMonitor_PartClick>(chapter, "Find the horn", "Click the servo horn in the parts list");
+        Cube(find.transform, "Servo Horn", Vector3.up).AddComponent<SelectableComponent>().ComponentDetails = horn;
+    }
+
+    /// <summary>
+    /// A step of the chapter, with a beat for each text.
+    /// </summary>
+    private static T Step<T>(InstructionChapter chapter, string name, Action<T> setup, params string[] texts) where T : BaseInstructionStep
+    {
+        return Create<T>(name, s =>
+        {
+            s.stepName = name;
+            setup(s);
+            foreach (string text in texts)
+            {
+                Create<InstructionStepSubBeat>("Beat", b =>
+                {
+                    b.hasText = true;
+                    b.stepText = text;
+                }, s.transform);
+            }
+        }, chapter.transform);
+    }
+
+    /// <summary>
+    /// A step that is ready once its monitor has seen the user's action.
+    /// </summary>
+    private static TutorialInstructionStep Tutorial<T>(InstructionChapter chapter, string name, string text) where T : MonoBehaviour
+    {
+        return Step<TutorialInstructionStep>(chapter, name, s =>
+        {
+            s.desiredSubbeat = 0;
+            SetSerialized(s.gameObject.AddComponent<T>(), "step", s);
+        }, text);
+    }
+
+    /// <summary>
+    /// The step's animator playing the clip, and the sender that tells the step the clip's start,
+    /// its named events and its end.
+    /// </summary>
+    private static Animator Animated(Component step, AnimationClip clip, params AnimationEventSenderMecanim.ClipEvent[] events)
+    {
+        Animator animator = step.gameObject.AddComponent<Animator>();
+        animator.clip = clip;
+        AnimationEventSenderMecanim sender = step.gameObject.AddComponent<AnimationEventSenderMecanim>();
+        SetSerialized(sender, "animator", animator);
+        SetSerialized(sender, "clip", clip);
+        SetSerialized(sender, "events", new List<AnimationEventSenderMecanim.ClipEvent>(events));
+        return animator;
+    }
+
+    /// <summary>
+    /// A move of the given length upwards, looping, or else into place from below.
+    /// </summary>
+    private static ProceduralAnimConfigScriptableObject AnimConfig(ProceduralAnimConfigScriptableObject.AnimType type, float distance, bool loop)
+    {
+        ProceduralAnimConfigScriptableObject config = ScriptableObject.CreateInstance<ProceduralAnimConfigScriptableObject>();
+        config.animType = type;
+        config.moveDirection = Vector3.up;
+        config.moveDistance = distance;
+        config.loop = loop;
+        config.offsetBeforeMove = !loop;
+        return config;
+    }
+
+    private static ProceduralBuilderAnimSubAnim SubAnim(GameObject part, ProceduralAnimConfigScriptableObject config, int group)
+    {
+        ProceduralBuilderAnimSubAnim subAnim = part.AddComponent<ProceduralBuilderAnimSubAnim>();
+        SetSerialized(subAnim, "config", config);
+        subAnim.group = group;
+        return subAnim;
+    }
+
+    private static GameObject Cube(Transform parent, string name, Vector3 position)
+    {
+        GameObject cube = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+        cube.transform.SetParent(parent, false);
+        cube.transform.localPosition = position;
+        return cube;
     }
 
     private void Start()

@@ -1,6 +1,7 @@
 using Ixdevia.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class BuilderTests : SceneTest
@@ -35,5 +36,119 @@ public class BuilderTests : SceneTest
         Assert.Equal(new[] { "base" }, ProjectProgressHelper.GetProjectProgress("SampleKit").completedChapters);
         Assert.True(chapterSelection.IsShown);
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void TheScrubbableAnimationPausesAtItsBeatAndTheNextButtonPlaysItToItsEnd()
+    {
+        InstructionChapter chapter = StartStepKindsStep(0);
+        InstructionStep_ScrubbableAnimation step = (InstructionStep_ScrubbableAnimation)chapter.GetCurrentStep();
+        Assert.True(EngineLoop.RunUntil(() => step.paused, 90));
+        // Held at 1 s of its 2: a second later it would have played through.
+        EngineLoop.RunFrames(60);
+        ResumeToTheEnd(chapter, step, 70, "Watch the servo turn");
+    }
+
+    [Fact]
+    public void TheProceduralBeatsStepPlaysItsNextGroupOnResume()
+    {
+        InstructionChapter chapter = StartStepKindsStep(3);
+        InstructionStep_ProceduralSubbeats step = (InstructionStep_ProceduralSubbeats)chapter.GetCurrentStep();
+        MenuSpawner_ProceduralSubbeats beats = UnityEngine.Object.FindObjectOfType<MenuSpawner_ProceduralSubbeats>();
+        Assert.True(EngineLoop.RunUntil(() => beats.IsShown, 60));
+        Assert.Equal(3, beats.GetClone().GetComponentsInChildren<ProceduralSubbeatCell>().Length);
+        EngineLoop.RunFrames(40);
+        Transform second = step.transform.Find("Screw 2");
+        Vector3 rest = second.localPosition;
+
+        ClickNextStep();
+        EngineLoop.RunFrame();
+        Assert.Equal(1, step.desiredSubbeat);
+        Assert.True(second.localPosition != rest);
+        Assert.True(step.transform.Find("Screw 3").localPosition == rest + Vector3.right);
+        EngineLoop.RunFrames(40);
+        Assert.True(second.localPosition == rest);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void TheVideoStepShowsItsVideoPausesResumesAndCompletesAtItsEnd()
+    {
+        InstructionChapter chapter = StartStepKindsStep(4);
+        InstructionStep_ScrubbableVideo step = (InstructionStep_ScrubbableVideo)chapter.GetCurrentStep();
+        MenuSpawner_VideoPlayer videoMenu = UnityEngine.Object.FindObjectOfType<MenuSpawner_VideoPlayer>();
+        Assert.Same(step.videoPlayer.targetTexture, videoMenu.GetClone().GetComponentInChildren<RawImage>(true).texture);
+
+        ClickNextStep();
+        EngineLoop.RunFrames(150);
+        ResumeToTheEnd(chapter, step, 150, "Turn the view");
+    }
+
+    [Fact]
+    public void ATutorialStepBecomesReadyOnACameraDrag()
+    {
+        BaseInstructionStep step = StartStepKindsStep(5).GetCurrentStep();
+        EngineLoop.RunFrames(5);
+        Assert.False(step.Ready);
+
+        Input.PressKey(KeyCode.Mouse0);
+        Input.SetAxis("Mouse X", 0.5f);
+        EngineLoop.RunFrame();
+        Assert.True(step.Ready);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    /// <summary>
+    /// A chapter still running is left by its back button, the way a user leaves the builder (from
+    /// chapter selection), so its handlers go with it.
+    /// </summary>
+    public override void Dispose()
+    {
+        MenuSpawner_ChapterBack back = UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterBack>();
+        if (back != null && back.IsShown)
+        {
+            ((Menu_ChapterBack)back.GetClone()).Back();
+        }
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// The builder started, its step kinds chapter picked from chapter selection and, past the
+    /// first, the step picked from the step list; returns the running chapter.
+    /// </summary>
+    private static InstructionChapter StartStepKindsStep(int step)
+    {
+        SceneManager.SetActiveScene(BuilderSceneStart.SCENE_NAME, BuilderSceneStart.BUILD_INDEX);
+        BuilderSceneStart.Load();
+        EngineLoop.RunFrames(3);
+        UnityEngine.Object.FindObjectOfType<MenuSpawner_ChapterSelection>().GetClone().GetComponentsInChildren<ChapterSelectionCell>()[2].Press();
+        EngineLoop.RunFrames(2);
+        InstructionChapter chapter = ProjectLoader.Instance.SelectedProject.GetCurrentChapter();
+        if (step > 0)
+        {
+            ((Menu_StepSelection)UnityEngine.Object.FindObjectOfType<MenuSpawner_StepSelection>().GetClone()).SetStep(step);
+            Assert.True(EngineLoop.RunUntil(() => chapter.GetCurrentStepIndex() == step, 60));
+        }
+        return chapter;
+    }
+
+    /// <summary>
+    /// The held step is resumed by the next step button, becomes ready within the frames, and the
+    /// button then completes it: the named step follows.
+    /// </summary>
+    private static void ResumeToTheEnd(InstructionChapter chapter, BaseInstructionStep step, int frames, string nextStepName)
+    {
+        Assert.False(step.Ready);
+        ClickNextStep();
+        Assert.True(EngineLoop.RunUntil(() => step.Ready, frames));
+        ClickNextStep();
+        EngineLoop.RunFrames(40);
+        Assert.Equal(nextStepName, chapter.GetCurrentStep().stepName);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    private static void ClickNextStep()
+    {
+        ((Menu_NextStepButton)UnityEngine.Object.FindObjectOfType<MenuSpawner_NextStepButton>().GetClone()).HandleClick();
     }
 }

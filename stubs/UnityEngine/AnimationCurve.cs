@@ -17,6 +17,16 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd), held beyond its ends.</summary>
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
+            AnimationCurve curve = new AnimationCurve();
+            curve.m_Keys.Add(new Keyframe { time = timeStart, value = valueStart, inTangent = tangent, outTangent = tangent });
+            curve.m_Keys.Add(new Keyframe { time = timeEnd, value = valueEnd, inTangent = tangent, outTangent = tangent });
+            return curve;
+        }
+
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: a state machine driver. It holds its parameters (bool, int, float,
-// triggers) and a current state whose normalized time runs with Time.deltaTime (or Update) and speed;
-// with no controller graph here, states don't change on their own and nothing is posed.
+// triggers) and a current state playing its clip, whose normalized time runs from activation with
+// Time.deltaTime (or Update) and speed; each frame, in the engine's animation step, the clip's curves
+// set the fields they animate. With no controller graph here, states don't change on their own.
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -13,13 +15,15 @@ namespace UnityEngine
         private readonly HashSet<int> triggers = new HashSet<int>();
         private float speedValue = 1f;
         private int stateHash;
+        [System.NonSerialized]
         private float normalizedTime;
+        [System.NonSerialized]
         private float markTime = Time.time;
 
         public bool keepAnimatorStateOnDisable;
 
-        /// <summary>Seconds one pass of the current state takes.</summary>
-        public float stateLength = 1f;
+        /// <summary>The clip of the controller's state (the scene's controller asset); without one a pass takes a second.</summary>
+        public AnimationClip clip;
 
         public float speed
         {
@@ -75,27 +79,87 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Advances the current state by deltaTime seconds times speed.</summary>
+        /// <summary>Advances the current state by deltaTime seconds times speed and applies the clip's curves there.</summary>
         public void Update(float deltaTime)
         {
             Sync();
             Advance(deltaTime);
+            ApplyCurves();
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Sync();
-            return new AnimatorStateInfo { normalizedTime = normalizedTime, length = stateLength, speed = speedValue, fullPathHash = stateHash };
+            return new AnimatorStateInfo { normalizedTime = normalizedTime, length = Length, speed = speedValue, fullPathHash = stateHash };
+        }
+
+        internal override void EngineActivate()
+        {
+            base.EngineActivate();
+            if (enabled)
+            {
+                Run(true);
+            }
+        }
+
+        internal override void EngineDeactivate(bool destroying)
+        {
+            base.EngineDeactivate(destroying);
+            if (enabled)
+            {
+                Run(false);
+            }
         }
 
         internal override void OnEnabledChanged(bool value)
         {
             base.OnEnabledChanged(value);
-            Sync();
-            if (!value && !keepAnimatorStateOnDisable)
+            Run(value);
+        }
+
+        private float Length
+        {
+            get { return clip != null ? clip.length : 1f; }
+        }
+
+        // Starts the state's time from now, or stops it (rewound unless the state is kept).
+        private void Run(bool running)
+        {
+            EngineLoop.OnFrameUpdate -= ApplyCurves;
+            if (running)
+            {
+                markTime = Time.time;
+                EngineLoop.OnFrameUpdate += ApplyCurves;
+                return;
+            }
+            Advance(Time.time - markTime);
+            markTime = Time.time;
+            if (!keepAnimatorStateOnDisable)
             {
                 normalizedTime = 0f;
                 triggers.Clear();
+            }
+        }
+
+        // Sets each field the clip animates to its curve's value at the state's time, held at the
+        // clip's end once it has played through.
+        private void ApplyCurves()
+        {
+            if (clip == null)
+            {
+                return;
+            }
+            Sync();
+            float time = Mathf.Clamp01(normalizedTime) * clip.length;
+            foreach (AnimationClip.Binding binding in clip.curves)
+            {
+                Transform target = binding.relativePath.Length == 0 ? transform : transform.Find(binding.relativePath);
+                Component component = target != null ? target.GetComponent(binding.type) : null;
+                FieldInfo field = binding.type.GetField(binding.propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (component != null && field != null)
+                {
+                    field.SetValue(component, binding.curve.Evaluate(time));
+                }
             }
         }
 
@@ -112,9 +176,9 @@ namespace UnityEngine
 
         private void Advance(float seconds)
         {
-            if (seconds > 0f && stateLength > 0f)
+            if (seconds > 0f && Length > 0f)
             {
-                normalizedTime += seconds * speedValue / stateLength;
+                normalizedTime += seconds * speedValue / Length;
             }
         }
     }

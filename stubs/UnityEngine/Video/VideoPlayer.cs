@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plays a video clip or file on a clock that follows Time.unscaledTime.
+// Stand-in for the Unity engine: plays a video clip or file on a clock that follows Time.unscaledTime, frame by frame.
 // Size, frame count and length come from the clip or the file's MP4/QuickTime header; no frame is drawn.
 // As in the engine, preparing and seeking finish later: their events are raised on the next frame.
 using System;
@@ -172,6 +172,8 @@ namespace UnityEngine.Video
             Sync();
             Prepare();
             playing = true;
+            EngineLoop.OnFrameUpdate -= PlayOn;
+            EngineLoop.OnFrameUpdate += PlayOn;
         }
 
         public void Pause()
@@ -228,6 +230,16 @@ namespace UnityEngine.Video
             playing = false;
             markPosition = 0;
             state = PrepareState.None;
+        }
+
+        // Each frame while playing, as the engine's decoder runs on its own: the end is reached in time.
+        private void PlayOn()
+        {
+            Sync();
+            if (!playing)
+            {
+                EngineLoop.OnFrameUpdate -= PlayOn;
+            }
         }
 
         /// <summary>Brings the position up to now while playing a prepared video, looping or stopping at the end.</summary>
