@@ -1,3 +1,4 @@
+using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Ixdevia.UI;
@@ -76,6 +77,10 @@ public class KeyframeAnimationTests : JointRig
         Drag(at0, at0);
         (Vector2 handle, float width) = Drawn(row.GetComponentInChildren<ConsolidatedTrackHandleCellsView>(), 0);
         Assert.Equal(12, width, 3);
+        // Its line runs from the keyframe to the handle, and the curve (drawn by the copy after the
+        // lines' template) from the keyframe.
+        Assert.InRange(Vector2.Distance(Drawn(row.GetComponentInChildren<OptimizedLineListRenderer>(), 0).middle, (at0 + handle) / 2), 0, 0.01f);
+        Assert.InRange(Vector2.Distance(Drawn(row.GetComponentsInChildren<TrackLineImageBuilder>().Last(), 0).middle, at0), 0, 3);
         Drag(handle + new Vector2(3, 3), new Vector2(At(15), handle.y));
         Assert.Equal(500, first.OutTangent.X);
 
