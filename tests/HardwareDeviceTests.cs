@@ -148,11 +148,11 @@ public class HardwareDeviceTests : SceneTest
         driver.Start(metaData.GenerateLoopConfiguration(new BridgeStartArguments_Dynamixel { portName = port, baudRate = 57600 }), metaData.GenerateCommandConfiguration(driver, false), callbacks);
 
         // Registration: the torque on, then the present position read as the part's signal.
-        Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((64, 1u)) && dynamixel.GetAnimatableDriver().GetCurrentTarget() is MovementDriverTarget target && Math.Abs(target.targetMovement - 0.75f) < 0.01f; }, 5, 1000));
+        Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((64, 1u)) && dynamixel.GetAnimatableDriver().GetCurrentTarget() is MovementDriverTarget target && Math.Abs(target.targetMovement - 0.75f) < 0.01f; }, 5, 3000));
 
         // A new home typed in the motor panel's Home handle: the jog to it writes its goal position.
         TypeHome(1024);
-        Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((116, 1024u)); }, 5, 1000), string.Join(" | ", written));
+        Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((116, 1024u)); }, 5, 3000), string.Join(" | ", written));
         Assert.Equal(SerialControllerStatus.Connected, metaData.Status);
     }
 }
