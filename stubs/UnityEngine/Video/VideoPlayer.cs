@@ -187,6 +187,7 @@ namespace UnityEngine.Video
         public void Stop()
         {
             playing = false;
+            EngineLoop.OnFrameUpdate -= PlayOn;
             markPosition = 0;
             state = PrepareState.None;
         }
