@@ -100,6 +100,9 @@ public class BuilderTests : SceneTest
         MenuSpawner_VideoPlayer videoMenu = UnityEngine.Object.FindObjectOfType<MenuSpawner_VideoPlayer>();
         Assert.Same(step.videoPlayer.targetTexture, videoMenu.GetClone().GetComponentInChildren<RawImage>(true).texture);
 
+        // Paused, resumed and paused again: held past its end, the resume plays it out.
+        ClickNextStep();
+        ClickNextStep();
         ClickNextStep();
         EngineLoop.RunFrames(150);
         ResumeToTheEnd(chapter, step, 150, "Turn the view");
