@@ -14,7 +14,6 @@ namespace UnityEngine
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         private readonly HashSet<int> triggers = new HashSet<int>();
         private float speedValue = 1f;
-        private int stateHash;
         [System.NonSerialized]
         private float normalizedTime;
         [System.NonSerialized]
@@ -68,11 +67,10 @@ namespace UnityEngine
             triggers.Add(StringToHash(name));
         }
 
-        /// <summary>Jumps to a state (by hash) at a normalized time; a negative time keeps the current one.</summary>
+        /// <summary>Jumps to a normalized time of the state (there is one state here); a negative time keeps the current one.</summary>
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             Sync();
-            stateHash = stateNameHash;
             if (normalizedTime >= 0f && !float.IsNegativeInfinity(normalizedTime))
             {
                 this.normalizedTime = normalizedTime;
@@ -90,7 +88,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Sync();
-            return new AnimatorStateInfo { normalizedTime = normalizedTime, length = Length, speed = speedValue, fullPathHash = stateHash };
+            return new AnimatorStateInfo { normalizedTime = normalizedTime };
         }
 
         internal override void EngineActivate()

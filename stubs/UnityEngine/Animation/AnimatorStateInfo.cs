@@ -4,8 +4,5 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public int fullPathHash { get; internal set; }
     }
 }
