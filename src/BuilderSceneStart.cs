@@ -173,12 +173,7 @@ public class BuilderSceneStart : SceneStart
         }, chapter.transform);
         for (int i = 0; i < parts.Length; i++)
         {
-            Create<SelectableComponent>(parts[i].componentName, c =>
-            {
-                c.ComponentDetails = parts[i];
-                c.gameObject.AddComponent<BoxCollider>();
-                c.transform.localPosition = new Vector3(i * 1.5f, 0.5f, 0);
-            }, step.transform);
+            Cube(step.transform, parts[i].componentName, new Vector3(i * 1.5f, 0.5f, 0)).AddComponent<SelectableComponent>().ComponentDetails = parts[i];
         }
         return Create<InstructionStepSubBeat>("Sub-beat", b =>
         {
