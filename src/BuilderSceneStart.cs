@@ -166,20 +166,15 @@ public class BuilderSceneStart : SceneStart
     /// </summary>
     private static InstructionStepSubBeat Step(InstructionChapter chapter, string name, string text, params SelectableComponentDetails[] parts)
     {
-        BaseInstructionStep step = Create<BaseInstructionStep>(name, s =>
+        BaseInstructionStep step = Step<BaseInstructionStep>(chapter, name, s =>
         {
-            s.stepName = name;
             s.desiredSubbeat = 0;
-        }, chapter.transform);
-        for (int i = 0; i < parts.Length; i++)
-        {
-            Cube(step.transform, parts[i].componentName, new Vector3(i * 1.5f, 0.5f, 0)).AddComponent<SelectableComponent>().ComponentDetails = parts[i];
-        }
-        return Create<InstructionStepSubBeat>("Sub-beat", b =>
-        {
-            b.hasText = true;
-            b.stepText = text;
-        }, step.transform);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                Cube(s.transform, parts[i].componentName, new Vector3(i * 1.5f, 0.5f, 0)).AddComponent<SelectableComponent>().ComponentDetails = parts[i];
+            }
+        }, text);
+        return step.GetComponentInChildren<InstructionStepSubBeat>(true);
     }
 
     /// <summary>
