@@ -196,8 +196,6 @@ public class BuilderSceneStart : SceneStart
         {
             s.animator = Animated(s, fitHorn);
             SetSerialized(s, "contentClip", fitHorn);
-            s.frameCount = 120;
-            s.subBeats = new List<int> { 0, 60 };
         }, "The horn slides onto the shaft", "Press it down until it clicks");
         AnimationClip turn = new AnimationClip { name = "Servo Turn", length = 1 };
         Step<InstructionStep_LoopingAnimation>(chapter, "Watch the servo turn", s =>
