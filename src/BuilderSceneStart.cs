@@ -189,13 +189,24 @@ public class BuilderSceneStart : SceneStart
         chapter.gameObject.SetActive(false);
 
         // The clip moves desiredSubbeat from 0 to 2 over its 2 seconds: beat 1, which pauses,
-        // starts at 1 s.
+        // starts at 1 s. It moves the screw's bouncer and rotation from 0 to 1: the screw drops
+        // from a unit above into its place, turning two and a half times (whole turns would end
+        // unturned).
         AnimationClip fitHorn = new AnimationClip { name = "Fit Horn", length = 2 };
         fitHorn.SetCurve("", typeof(InstructionStep_ScrubbableAnimation), "desiredSubbeat", AnimationCurve.Linear(0, 0, 2, 2));
+        fitHorn.SetCurve("Screw", typeof(AnimationBouncer), "animatorValue", AnimationCurve.Linear(0, 0, 2, 1));
+        fitHorn.SetCurve("Screw", typeof(AnimationScrewRotate), "animatorValue", AnimationCurve.Linear(0, 0, 2, 1));
         Step<InstructionStep_ScrubbableAnimation>(chapter, "Watch the horn go on", s =>
         {
             s.animator = Animated(s, fitHorn);
             SetSerialized(s, "contentClip", fitHorn);
+            GameObject screw = Cube(s.transform, "Screw", Vector3.up);
+            AnimationBouncer bouncer = screw.AddComponent<AnimationBouncer>();
+            bouncer.sequenceType = ProceduralBuilderAnimationSequencer.SequenceType.Bounce;
+            bouncer.screwRotate = screw.AddComponent<AnimationScrewRotate>();
+            bouncer.screwRotate.useRotationsOverride = true;
+            bouncer.screwRotate.rotationsOverride = 2.5f;
+            bouncer.CacheStart();
         }, "The horn slides onto the shaft", "Press it down until it clicks");
         AnimationClip turn = new AnimationClip { name = "Servo Turn", length = 1 };
         Step<InstructionStep_LoopingAnimation>(chapter, "Watch the servo turn", s =>

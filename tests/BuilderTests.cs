@@ -45,10 +45,13 @@ public class BuilderTests : SceneTest
     {
         InstructionChapter chapter = StartStepKindsStep(0);
         InstructionStep_ScrubbableAnimation step = (InstructionStep_ScrubbableAnimation)chapter.GetCurrentStep();
+        Transform screw = step.transform.Find("Screw");
         Assert.True(EngineLoop.RunUntil(() => step.paused, 90));
         // Held at 1 s of its 2: a second later it would have played through.
         EngineLoop.RunFrames(60);
-        ResumeToTheEnd(chapter, step, 70, "Watch the servo turn");
+        // The screw, at rest one unit up, is held on its way down.
+        Assert.True(screw.localPosition != Vector3.up);
+        ResumeToTheEnd(chapter, step, 70, "Watch the servo turn", () => Assert.True(screw.localPosition == Vector3.up && screw.localRotation != Quaternion.identity));
     }
 
     [Fact]
@@ -181,13 +184,14 @@ public class BuilderTests : SceneTest
 
     /// <summary>
     /// The held step is resumed by the next step button, becomes ready within the frames, and the
-    /// button then completes it: the named step follows.
+    /// button then completes it: the named step follows. The check, if any, is made once it is ready.
     /// </summary>
-    private static void ResumeToTheEnd(InstructionChapter chapter, BaseInstructionStep step, int frames, string nextStepName)
+    private static void ResumeToTheEnd(InstructionChapter chapter, BaseInstructionStep step, int frames, string nextStepName, System.Action ready = null)
     {
         Assert.False(step.Ready);
         ClickNextStep();
         Assert.True(EngineLoop.RunUntil(() => step.Ready, frames));
+        ready?.Invoke();
         ClickNextStep();
         EngineLoop.RunFrames(40);
         Assert.Equal(nextStepName, chapter.GetCurrentStep().stepName);
