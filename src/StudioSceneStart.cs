@@ -589,15 +589,25 @@ public class StudioSceneStart : SceneStart, IEventResponder
                 Fill(rows);
             }
             Span(rows, graphOffset, 30);
+            // The box fills the rows and measures from their top-left corner, where a dope row is
+            // anchored (at its track's offset) and a graph row's height above its values' bottom.
+            Transform box = view.transform.Find("boxSelection");
+            box.SetParent(rows, false);
+            Fill(box);
+            ((RectTransform)box).pivot = new Vector2(0, 1);
             SetSerialized(view, "keyframeSpawnParent", rows);
             SetSerialized(view, "scrollRect", ruler);
             foreach (ConsolidatedTrackKeyframesView row in view.GetComponentsInChildren<ConsolidatedTrackKeyframesView>(true))
             {
                 row.transform.SetParent(rows, false);
+                ((RectTransform)row.transform).anchorMin = ((RectTransform)row.transform).anchorMax = new Vector2(0, 1);
                 Span(row, 0, 0);
                 ((RectTransform)row.transform).anchoredPosition = Vector2.zero;
                 Span(row.clickHandler, 0, 0);
                 Span(row.imageBuilderTemplate, 0, 0);
+                // A dope row's keys are drawn, and boxed, in a key's height about its anchored y.
+                ((RectTransform)row.imageBuilderTemplate.transform).sizeDelta = new Vector2(0, 12);
+                SetSerialized(row.clickHandler, "boundsPositionReference", row.transform);
                 row.keyframeWidth = 12;
                 SetSerialized(row.imageBuilderTemplate, "unselectedSprite", keys[0]);
                 SetSerialized(row.imageBuilderTemplate, "selectedSprite", keys[1]);

@@ -9,6 +9,32 @@ using Xunit;
 
 public class KeyframeAnimationTests : JointRig
 {
+    /// <summary>
+    /// Where the graphic draws the quad: its middle and its width.
+    /// </summary>
+    private static (Vector2 middle, float width) Drawn(Graphic graphic, int quad)
+    {
+        UIVertex corner = default, opposite = default;
+        graphic.mesh.PopulateUIVertex(ref corner, quad * 4);
+        graphic.mesh.PopulateUIVertex(ref opposite, quad * 4 + 2);
+        Vector2 min = graphic.transform.TransformPoint(corner.position), max = graphic.transform.TransformPoint(opposite.position);
+        return ((min + max) / 2, max.x - min.x);
+    }
+
+    /// <summary>
+    /// The events the event system sends the row for a press at one point released at another.
+    /// </summary>
+    private static void Drag(ConsolidatedTrackKeyframesView row, Vector2 from, Vector2 to)
+    {
+        Input.mousePosition = from;
+        row.clickHandler.OnPointerDown(new PointerEventData(null) { position = from, pressPosition = from });
+        row.clickHandler.OnBeginDrag(new PointerEventData(null) { position = from, pressPosition = from });
+        row.clickHandler.OnDrag(new PointerEventData(null) { position = to, pressPosition = from });
+        row.clickHandler.OnEndDrag(new PointerEventData(null) { position = to, pressPosition = from });
+        row.clickHandler.OnPointerUp(new PointerEventData(null) { position = to, pressPosition = from });
+        EngineLoop.RunFrames(2);
+    }
+
     [Fact]
     public void JoggingAJointInAnimateModeKeysItsTrackAtThePlayhead()
     {
@@ -49,43 +75,30 @@ public class KeyframeAnimationTests : JointRig
         // the graph's marks of 0 and 1; frame 15 lies halfway across, 45 half as far again.
         ConsolidatedTrackKeyframesView row = panel.GetComponentInChildren<ConsolidatedGraphTrackKeyframesView>();
         ConsolidatedTrackKeyframesImageBuilder keys = row.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>();
-        (Vector2 middle, float width) Drawn(Graphic graphic, int quad)
-        {
-            UIVertex corner = default, opposite = default;
-            graphic.mesh.PopulateUIVertex(ref corner, quad * 4);
-            graphic.mesh.PopulateUIVertex(ref opposite, quad * 4 + 2);
-            Vector2 min = graphic.transform.TransformPoint(corner.position), max = graphic.transform.TransformPoint(opposite.position);
-            return ((min + max) / 2, max.x - min.x);
-        }
         Vector2 at0 = Drawn(keys, 0).middle, at30 = Drawn(keys, 1).middle;
         float At(int frame) => Mathf.LerpUnclamped(at0.x, at30.x, frame / 30f);
         Transform axis = panel.GetComponentInChildren<AnimationKeyframesView_Graph>().transform;
         Assert.Equal(0.9f, Mathf.InverseLerp(axis.Find("yMin").position.y, axis.Find("yMax").position.y, at30.y), 3);
-        void Drag(Vector2 from, Vector2 to)
-        {
-            Input.mousePosition = from;
-            row.clickHandler.OnPointerDown(new PointerEventData(null) { position = from });
-            row.clickHandler.OnBeginDrag(new PointerEventData(null) { position = from });
-            row.clickHandler.OnDrag(new PointerEventData(null) { position = to });
-            row.clickHandler.OnEndDrag(new PointerEventData(null) { position = to });
-            row.clickHandler.OnPointerUp(new PointerEventData(null) { position = to });
-            EngineLoop.RunFrames(2);
-        }
+
+        // A box over the band of values about 0.9, from before frame 0 to past frame 30, selects
+        // the keyframe in it alone.
+        Drag(row, new Vector2(at0.x - 20, at30.y + 10), new Vector2(At(45), at30.y - 10));
+        Assert.Same(second, Assert.Single(StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection));
 
         // The first keyframe clicked shows its handles; its out handle, drawn as large as it is
         // hit and pressed 3 px off where it is drawn, is dropped at frame 15.
-        Drag(at0, at0);
+        Drag(row, at0, at0);
         (Vector2 handle, float width) = Drawn(row.GetComponentInChildren<ConsolidatedTrackHandleCellsView>(), 0);
         Assert.Equal(12, width, 3);
         // Its line runs from the keyframe to the handle, and the curve (drawn by the copy after the
         // lines' template) from the keyframe.
         Assert.InRange(Vector2.Distance(Drawn(row.GetComponentInChildren<OptimizedLineListRenderer>(), 0).middle, (at0 + handle) / 2), 0, 0.01f);
         Assert.InRange(Vector2.Distance(Drawn(row.GetComponentsInChildren<TrackLineImageBuilder>().Last(), 0).middle, at0), 0, 3);
-        Drag(handle + new Vector2(3, 3), new Vector2(At(15), handle.y));
+        Drag(row, handle + new Vector2(3, 3), new Vector2(At(15), handle.y));
         Assert.Equal(500, first.OutTangent.X);
 
         // The second, dropped at frame 45 at the height it is drawn at, keeps its value.
-        Drag(at30, new Vector2(At(45), at30.y));
+        Drag(row, at30, new Vector2(At(45), at30.y));
         Assert.Equal(45, second.Frame);
         Assert.Equal(0.9f, second.Movement, 3);
         Assert.Null(EngineLoop.LastException);
