@@ -557,6 +557,9 @@ public class StudioSceneStart : SceneStart, IEventResponder
         ruler.viewport = viewPort;
         ScrollRect trackList = tracks.transform.Find("thisScrollRect").GetComponent<ScrollRect>();
         trackList.content = (RectTransform)tracks.transform.Find("treeView/content");
+        // The track list's cells stand one under another, laid out again as the tracks view asks.
+        trackList.content.gameObject.AddComponent<VerticalLayoutGroup>();
+        SetSerialized(tracks, "transformToRebuild", trackList.content);
         trackList.viewport = (RectTransform)Child(trackList.gameObject, "viewport").transform;
         trackList.viewport.anchorMin = Vector2.zero;
         trackList.viewport.anchorMax = Vector2.one;

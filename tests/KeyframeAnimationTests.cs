@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -101,6 +103,26 @@ public class KeyframeAnimationTests : JointRig
         Drag(row, at30, new Vector2(At(45), at30.y));
         Assert.Equal(45, second.Frame);
         Assert.Equal(0.9f, second.Movement, 3);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void ABoxOverTwoOfATracksThreeKeysOnTheDopeSheetSelectsThoseTwo()
+    {
+        // Two servos keyed at frames 0 and 30, then both at 60.
+        Servo servo = ServoClip(), other = ServoClip();
+        SetFrame(60);
+        EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), 0.5f), new MovementDriverTarget(other.GetAnimatableDriver(), 0.5f) }));
+        EngineLoop.RunFrames(2);
+        BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo);
+        ConsolidatedTrackKeyframesView row = Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentsInChildren<ConsolidatedTrackKeyframesView>().Single(r => ((BotKeyframe)r.keyframes[0]).animationTrack == track);
+
+        // A box from between the servo's keys of frames 0 and 30, over their height, to just past
+        // its key of frame 60.
+        ConsolidatedTrackKeyframesImageBuilder keys = row.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>();
+        Vector2 at0 = Drawn(keys, 0).middle, at60 = Drawn(keys, 2).middle;
+        Drag(row, new Vector2(Mathf.Lerp(at0.x, at60.x, 0.25f), at0.y + 4), at60 + new Vector2(8, -4));
+        Assert.Equal(new[] { track.GetKeyframeFromFrame(30), track.GetKeyframeFromFrame(60) }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection.OrderBy(k => ((BotKeyframe)k).Frame));
         Assert.Null(EngineLoop.LastException);
     }
 }

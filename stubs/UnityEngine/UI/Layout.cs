@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI layout: the layout components hold their settings; LayoutRebuilder sizes a horizontal group that fits its content, the one size the program reads (children are not placed, as nothing is drawn).
+// Stand-in for UnityEngine.UI layout: the layout components hold their settings; LayoutRebuilder places a vertical group's children top to bottom, where the program reads them, and sizes a horizontal group that fits its content, the one size the program reads of it (its children are not placed, as nothing is drawn).
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -66,11 +67,24 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        // A horizontal group whose fitter takes its preferred width is as wide as its padding and
-        // its laid out children's preferred widths; children destroyed this frame are
-        // gone by the layout pass.
+        // A vertical group's laid out children are placed from its top, below its padding, each
+        // its height below the one before. A horizontal group whose fitter takes its preferred
+        // width is as wide as its padding and its laid out children's preferred widths; children
+        // destroyed this frame are gone by the layout pass.
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
+            VerticalLayoutGroup column = layoutRoot.GetComponent<VerticalLayoutGroup>();
+            if (column != null)
+            {
+                float y = column.padding.top;
+                foreach (RectTransform child in LaidOut(layoutRoot))
+                {
+                    child.anchorMin = new Vector2(child.anchorMin.x, 1f);
+                    child.anchorMax = new Vector2(child.anchorMax.x, 1f);
+                    child.anchoredPosition = new Vector2(child.anchoredPosition.x, -y - child.rect.height * (1f - child.pivot.y));
+                    y += child.rect.height;
+                }
+            }
             HorizontalLayoutGroup group = layoutRoot.GetComponent<HorizontalLayoutGroup>();
             ContentSizeFitter fitter = layoutRoot.GetComponent<ContentSizeFitter>();
             if (group == null || fitter == null || fitter.horizontalFit != ContentSizeFitter.FitMode.PreferredSize)
@@ -78,17 +92,26 @@ namespace UnityEngine.UI
                 return;
             }
             float width = group.padding.left + group.padding.right;
-            for (int i = 0; i < layoutRoot.childCount; i++)
+            foreach (RectTransform child in LaidOut(layoutRoot))
             {
-                GameObject child = layoutRoot.GetChild(i).gameObject;
                 LayoutElement element = child.GetComponent<LayoutElement>();
-                if (!child.activeSelf || EngineLoop.IsQueuedForDestroy(child) || (element != null && element.ignoreLayout))
-                {
-                    continue;
-                }
                 width += element != null ? Mathf.Max(element.minWidth, element.preferredWidth, 0f) : 0f;
             }
             layoutRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+        }
+
+        // The children a layout pass lays out: active, not destroyed this frame, not ignoring layout.
+        private static IEnumerable<RectTransform> LaidOut(RectTransform layoutRoot)
+        {
+            for (int i = 0; i < layoutRoot.childCount; i++)
+            {
+                RectTransform child = (RectTransform)layoutRoot.GetChild(i);
+                LayoutElement element = child.GetComponent<LayoutElement>();
+                if (child.gameObject.activeSelf && !EngineLoop.IsQueuedForDestroy(child.gameObject) && (element == null || !element.ignoreLayout))
+                {
+                    yield return child;
+                }
+            }
         }
 
         public static void MarkLayoutForRebuild(RectTransform rect)
