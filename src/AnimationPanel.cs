@@ -86,10 +86,11 @@ public class AnimationPanel : BaseMenu
                 SetView(ActiveAnimationView.Simulate);
                 break;
             case UIEvent_BotAnimationClipSelected _:
-                // A different clip: the rows and the keyframes are drawn again from scratch.
+                // A different clip: the time line, rows and keyframes are drawn again from scratch.
                 if (configured)
                 {
                     DeactivateView(activeAnimationView);
+                    timeStampView.Redraw();
                     tracksView.ClearAllItems();
                     tracksView.DrawAllTracks();
                     EnterTracksView();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -29,10 +30,13 @@ public class AnimationFilesInputTests : JointRig
         Menu<AnimationsMenuSpawner, AnimationsMenu>().HandleCreateClicked();
         EngineLoop.RunFrames(2);
         EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
-        Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "75");
+        Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "4");
         modal.Submit();
 
-        Assert.Equal(75000, AnimationManager.Instance.selectedAnimationClip.DurationInMS);
+        Assert.Equal(4000, AnimationManager.Instance.selectedAnimationClip.DurationInMS);
+        // The ruler ends at the new clip's end, not the default clip's 10 s.
+        TimeStampView ruler = Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<TimeStampView>();
+        Assert.Equal("4:00", ruler.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Last(t => t.text != "").text);
     }
 
     [Fact]
