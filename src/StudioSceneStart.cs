@@ -166,6 +166,12 @@ public class StudioSceneStart : SceneStart, IEventResponder
             nameCell.nameObjects.Add(nameCell.nameField.gameObject);
             nameCell.modelColorTypeObjects.Add(nameCell.modelColorDropdown.gameObject);
             nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject });
+            // Its colour presets keep the cell's picker's colour; a preset is a swatch image, whose
+            // template sits first in their layout.
+            Transform presets = nameCell.colorPresets.transform;
+            DestroyImmediate(presets.Find("picker").gameObject);
+            SetSerialized(nameCell.colorPresets, "picker", nameCell.colorPicker);
+            Holds(presets.gameObject, "presetPrefab", typeof(Image)).transform.SetParent(presets.Find("layout"), false);
         });
         // A hint shown over another swaps its text halfway through its transition clip.
         Spawner<HintPanelSpawner>(canvas, templates, typeof(Hint), setup: (s, menu) => Animate(menu.GetComponent<Hint>(), "transition", "transition", "transition"));

@@ -227,6 +227,31 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
+    public void APartsColourPresetBringsItsColourBack()
+    {
+        StructureCube cube = Spawn(new StructureCube());
+        Select(cube);
+        EngineLoop.RunFrames(2);
+        NameCell cell = Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>();
+        // The scene's listener, which the engine stand-in's copy of the cell doesn't carry: a pick
+        // is the cell's handler.
+        cell.colorPicker.onValueChanged.AddListener(cell.HandleColorChange);
+        cell.colorPicker.CurrentColor = Color.red;
+        cell.colorPresets.HandleCreatePresetClicked();
+        cell.colorPicker.CurrentColor = Color.blue;
+        Transform swatches = cell.colorPresets.transform.Find("layout");
+        Assert.Equal(Color.red, Assert.Single(swatches.GetComponentsInChildren<UnityEngine.UI.Image>()).color);
+        Assert.True(cell.colorPresets.transform.Find("clearAllButton").gameObject.activeSelf);
+
+        cell.colorPresets.HandleColorPresetClicked(swatches.GetChild(1).gameObject);
+        Assert.Equal(Color.red, cube.Color);
+        cell.colorPresets.ClearAll();
+        EngineLoop.RunFrames(1);
+        Assert.Empty(swatches.GetComponentsInChildren<UnityEngine.UI.Image>());
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
     public void AColourEventInAnimateShowsTheColourPanelWhosePickKeysItsTrackUntilAServoIsSelected()
     {
         Servo servo = Spawn(new Servo());
