@@ -14,8 +14,10 @@ public class StudioStartScreensTests : JointRig
     {
         Servo servo = Spawn(new Servo());
         Assert.True(Spawner<MotorConfigurationPanelSpawner>().IsShown);
-        // A signal typed in Min sets the minimum only.
+        // The Min and Max handles, in their parents, have no movement field; a signal typed in Min
+        // sets the minimum only.
         MotorConfigurationPanel panel = Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>();
+        Assert.All(new[] { "motorParent/motorMin", "motorParent/motorMax", "stepperParent/stepperMin", "stepperParent/stepperMax" }, h => Assert.Null(panel.transform.Find(h + "Gizmo").Find("movementInput")));
         Type(panel.transform.Find("motorParent/motorMinGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, "1100");
         Assert.Equal((1100, 2000, 1500), (servo.GetMinSignal(), servo.GetMaxSignal(), servo.GetHomeSignal()));
 
