@@ -108,7 +108,7 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
                         // the physical position.
                         if (motor is Dynamixel)
                         {
-                            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget>() { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f) }) { forceIfAlreadyAtTarget = true });
+                            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget>() { new MovementDriverTarget(motor.GetAnimatableDriver(), 0f) }) { forceIfAlreadyAtTarget = true });
                         }
                     }
                 }

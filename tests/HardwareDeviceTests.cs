@@ -151,8 +151,11 @@ public class HardwareDeviceTests : SceneTest
         Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((64, 1u)) && dynamixel.GetAnimatableDriver().GetCurrentTarget() is MovementDriverTarget target && Math.Abs(target.targetMovement - 0.75f) < 0.01f; }, 5, 3000));
 
         // A new home typed in the motor panel's Home handle: the jog to it writes its goal position.
-        TypeHome(1024);
+        TypeSignal("Home", 1024);
         Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((116, 1024u)); }, 5, 3000), string.Join(" | ", written));
+        // A new Min: the jog goes to it.
+        TypeSignal("Min", 600);
+        Assert.True(RunPacedUntil(() => { callbacks.Update(); return written.Contains((116, 600u)); }, 5, 3000), string.Join(" | ", written));
         Assert.Equal(SerialControllerStatus.Connected, metaData.Status);
     }
 }

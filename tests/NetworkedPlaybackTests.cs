@@ -106,7 +106,7 @@ public class NetworkedPlaybackTests : SceneTest
         // A new home signal typed in the motor panel's Home handle, then a jog to home, which
         // goes out as a curve to the servo's identifier in the driver's integer range.
         int typed = servo.HomePWM + 100;
-        TypeHome(typed);
+        TypeSignal("Home", typed);
         float home = (typed - servo.MinimumPWM) / (float)(servo.MaximumPWM - servo.MinimumPWM);
         int multiplier = metaData.communicationTypeMetaData.sharedSerialAPIMetadata.compressedIntMax;
         string signal = Mathf.RoundToInt(home * multiplier).ToString();

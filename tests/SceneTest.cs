@@ -246,14 +246,14 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
-    /// In Configure mode the signal typed in the motor panel's Home handle, once a panel still
-    /// folding away from the last mode (the tabs' 0.25 s collapse) has come back.
+    /// In Configure mode the signal typed in the motor panel's handle (Min, Max or Home), once a
+    /// panel still folding away from the last mode (the tabs' 0.25 s collapse) has come back.
     /// </summary>
-    protected static void TypeHome(int signal)
+    protected static void TypeSignal(string handle, int signal)
     {
         ClickModeTab(ModeTabs.ModeType.Configure);
         EngineLoop.RunFrames(20);
-        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorParent/motorHomeGizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
+        Type(Menu<MotorConfigurationPanelSpawner, MotorConfigurationPanel>().transform.Find("motorParent/motor" + handle + "Gizmo/signalInput").GetComponent<StudioIntInputField>().inputField, signal.ToString());
     }
 
     /// <summary>
