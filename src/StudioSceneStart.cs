@@ -592,7 +592,7 @@ public class StudioSceneStart : SceneStart, IEventResponder
             RectTransform rows = (RectTransform)Child(scroll.content.gameObject, "keyframeSpawnParent").transform;
             rows.anchorMin = Vector2.zero;
             rows.anchorMax = Vector2.one;
-            rows.sizeDelta = Vector2.zero;
+            rows.sizeDelta = rows.anchoredPosition = Vector2.zero;
             if (graph)
             {
                 Fill(rows);

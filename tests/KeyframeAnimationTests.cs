@@ -123,6 +123,23 @@ public class KeyframeAnimationTests : JointRig
         Vector2 at0 = Drawn(keys, 0).middle, at60 = Drawn(keys, 2).middle;
         Drag(row, new Vector2(Mathf.Lerp(at0.x, at60.x, 0.25f), at0.y + 4), at60 + new Vector2(8, -4));
         Assert.Equal(new[] { track.GetKeyframeFromFrame(30), track.GetKeyframeFromFrame(60) }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection.OrderBy(k => ((BotKeyframe)k).Frame));
+
+        // Each track's keys are drawn on its cell's keyframe line.
+        AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
+        foreach (ConsolidatedTrackKeyframesView each in panel.GetComponentsInChildren<ConsolidatedTrackKeyframesView>())
+        {
+            AnimationTrackCell cell = panel.GetComponentsInChildren<AnimationTrackCell>().Single(c => c.animationTrack == ((BotKeyframe)each.keyframes[0]).animationTrack);
+            Assert.Equal(cell.keyframeCenter.position.y, Drawn(each.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>(), 0).middle.y, 1);
+        }
+
+        // Delete, with the servo selected, deletes the boxed keys and not the part.
+        Select(servo);
+        Input.PressKey(KeyCode.Delete);
+        EngineLoop.RunFrame();
+        Input.ReleaseKey(KeyCode.Delete);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { 0 }, track.GetAllKeyframes().Select(k => k.Frame));
+        Assert.False(JalveVio.Core.UI.BaseMenuSpawner.ModalOpen);
         Assert.Null(EngineLoop.LastException);
     }
 }

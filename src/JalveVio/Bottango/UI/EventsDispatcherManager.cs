@@ -82,6 +82,7 @@ namespace JalveVio.Bottango.UI
             if (activeDispatcher != null)
             {
                 activeDispatcher.SetThisDispatcherInactive();
+                activeDispatcher.enabled = false;
             }
 
             activeDispatcher = GetDispatcher(mode);
@@ -91,6 +92,7 @@ namespace JalveVio.Bottango.UI
 
             if (activeDispatcher != null)
             {
+                activeDispatcher.enabled = true;
                 activeDispatcher.SetThisDispatcherActive();
                 activeDispatcher.HandleEndOfEvent(modeEvent);
             }
