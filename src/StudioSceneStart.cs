@@ -159,13 +159,21 @@ public class StudioSceneStart : SceneStart, IEventResponder
             PoseMixerCell mixer = inspector.poseMixerPrefab.GetComponent<PoseMixerCell>();
             SetSerialized(mixer, "cellTemplate", Part(inspector.poseMixerPrefab, "cellTemplate", typeof(PoseMixerSubcell), mixer));
             // The name cell's lists hold what they name: the name field, the model colour dropdown
-            // and the manual colour controls (the colour row's swatch and picker). The dropdown
+            // and the manual colour controls (the colour row's swatch, picker and presets). The dropdown
             // lists the imported material, then the custom colour, as the cell reads its index.
             NameCell nameCell = inspector.nameCellPrefab.GetComponent<NameCell>();
             nameCell.modelColorDropdown.AddOptions(new List<string> { "Imported Material", "Custom Color" });
             nameCell.nameObjects.Add(nameCell.nameField.gameObject);
             nameCell.modelColorTypeObjects.Add(nameCell.modelColorDropdown.gameObject);
-            nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject });
+            nameCell.colorPickerObjects.AddRange(new[] { nameCell.colorImage.gameObject, nameCell.colorPicker.gameObject, nameCell.colorPresets.gameObject });
+            // The colour row holds the swatch, the arrow and the group the arrow folds: the picker
+            // and its presets.
+            nameCell.colorPicker.transform.SetParent(nameCell.pickerGroup.transform, false);
+            nameCell.colorPresets.transform.SetParent(nameCell.pickerGroup.transform, false);
+            foreach (Transform part in new[] { nameCell.colorImage.transform, nameCell.expandImage.transform, nameCell.pickerGroup.transform })
+            {
+                part.SetParent(nameCell.colorParent.transform, false);
+            }
             // Its colour presets keep the cell's picker's colour; a preset is a swatch image, whose
             // template sits first in their layout.
             Transform presets = nameCell.colorPresets.transform;

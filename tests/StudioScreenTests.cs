@@ -223,7 +223,7 @@ public class StudioScreenTests : JointRig
         colour.value = colour.options.FindIndex(o => o.text == "Custom Color");
         Assert.True(cell.colorPicker.gameObject.activeSelf);
         colour.value = colour.options.FindIndex(o => o.text == "Imported Material");
-        Assert.False(cell.colorPicker.gameObject.activeSelf);
+        Assert.False(cell.colorPicker.gameObject.activeSelf || cell.colorPresets.gameObject.activeSelf);
     }
 
     [Fact]
@@ -233,6 +233,10 @@ public class StudioScreenTests : JointRig
         Select(cube);
         EngineLoop.RunFrames(2);
         NameCell cell = Menu<InspectorPanelSpawner, InspectorPanel>().GetComponentInChildren<NameCell>();
+        // The colour row comes up folded; its arrow unfolds the picker with its presets.
+        Assert.False(cell.colorPicker.gameObject.activeInHierarchy || cell.colorPresets.gameObject.activeInHierarchy);
+        cell.HandleColorClick();
+        Assert.True(cell.colorPicker.gameObject.activeInHierarchy && cell.colorPresets.gameObject.activeInHierarchy);
         // The scene's listener, which the engine stand-in's copy of the cell doesn't carry: a pick
         // is the cell's handler.
         cell.colorPicker.onValueChanged.AddListener(cell.HandleColorChange);
@@ -248,6 +252,8 @@ public class StudioScreenTests : JointRig
         cell.colorPresets.ClearAll();
         EngineLoop.RunFrames(1);
         Assert.Empty(swatches.GetComponentsInChildren<UnityEngine.UI.Image>());
+        cell.HandleColorClick();
+        Assert.False(cell.colorPicker.gameObject.activeInHierarchy || cell.colorPresets.gameObject.activeInHierarchy);
         Assert.Null(EngineLoop.LastException);
     }
 
