@@ -39,8 +39,8 @@ public class APIRequestHandler_GetPlaybackState : APIRequestHandlerBase
                 effectorRecord.Add("name", part.Name);
                 effectorRecord.Add("live", (part as EffectorPart).live);
                 effectorRecord.Add("identifier", (part as EffectorPart).GetSerialIdentifier());
-                effectorRecord.Add("driverName", SerialCommsManager.Instance.GetControllerForHardwareEffector(part as IHardwareEffector).Name);
-                effectorRecord.Add("driverLive", SerialCommsManager.Instance.GetControllerForHardwareEffector(part as IHardwareEffector).IsLive);
+                effectorRecord.Add("driverName", SerialCommsManager.Instance.GetControllerForHardwareEffector(part as IHardwareEffector)?.Name);
+                effectorRecord.Add("driverLive", SerialCommsManager.Instance.GetControllerForHardwareEffector(part as IHardwareEffector)?.IsLive);
                 IAnimatableDriverTarget currentTarget = (part as EffectorPart).GetAnimatableDriver().GetCurrentTarget();
                 if (part is Motor)
                 {
