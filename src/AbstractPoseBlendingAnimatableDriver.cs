@@ -436,12 +436,13 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
                 else if (driverTargets.Keys.ToList()[0] is DimensionalMovementDriverTarget) //multi dimensional
                 {
                     float totalWeight = 0;
+                    // When all weights sum to 0, each target counts with weight 1, giving a plain mean.
+                    bool hasWeight = driverTargets.Values.Sum() > 0;
                     
                     var movementTotals = new List<float>();
-                    // The totals list is sized by the number of targets, not dimensions. The
-                    // indexing below assumes there are at least as many targets as dimensions in
-                    // each one.
-                    for (int i = 0; i < driverTargets.Keys.Count; ++i)
+                    // The totals list is sized by the largest number of dimensions among the targets.
+                    int dimensionCount = driverTargets.Keys.Max(t => (t as DimensionalMovementDriverTarget).targetMovements.Count);
+                    for (int i = 0; i < dimensionCount; ++i)
                     {
                         movementTotals.Add(0);
                     }
@@ -454,7 +455,7 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
 
                         for (int i = 0; i < castDriverTarget.targetMovements.Count; ++i)
                         {
-                            movementTotals[i] += (castDriverTarget.targetMovements[i].targetMovement * driverTargets[target]);
+                            movementTotals[i] += (castDriverTarget.targetMovements[i].targetMovement * (hasWeight ? driverTargets[target] : 1));
                         }
 
                     }
@@ -464,9 +465,8 @@ public abstract class AbstractPoseBlendingAnimatableDriver : IAnimatableDriver
                         var movementNormalized = new List<MovementDriverTarget>();
                         for (int i = 0; i < movementTotals.Count; ++i)
                         {
-                            // There is no zero-weight fallback here. A total weight of 0 yields
-                            // NaN or infinity.
-                            float linearAdd = movementTotals[i] / totalWeight;
+                            // With a total weight of 0 the plain mean over the targets is used.
+                            float linearAdd = movementTotals[i] / (hasWeight ? totalWeight : (float)driverTargets.Count);
                             movementNormalized.Add(new MovementDriverTarget(mappedAnimatable.GetAnimatableDriver(), linearAdd));
                         }
 
