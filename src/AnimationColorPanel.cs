@@ -55,6 +55,11 @@ public class AnimationColorPanel : BaseMenu
 
     public void OnColorChanged(Color color)
     {
+        if (ignoreColorEvent)
+        {
+            return;
+        }
+
         // A colour change without a preceding drag start still opens a collapse group, so every
         // edit lands inside one.
         if (!colorDragStarted)
@@ -296,6 +301,7 @@ public class AnimationColorPanel : BaseMenu
     /// </summary>
     public void OnColorDragEnded()
     {
+        colorDragStarted = false;
         doNotCreateModifiedCommandState = false;
         animatablesToIgnoreModifiedKeyframeCommandState = null;
         if (dimensionalKeyframeEditedCommandState != null)
