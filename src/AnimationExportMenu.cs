@@ -2,6 +2,7 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -58,6 +59,7 @@ public class AnimationExportMenu : BaseMenu
     /// </summary>
     public override void Configure()
     {
+        initialSet = false;
         if(ProjectDefaults.Instance.defaults.lastExportedConfig != null)
         {
             // Validate may clear lastExportedConfig, which is why it is checked again below.
@@ -74,8 +76,9 @@ public class AnimationExportMenu : BaseMenu
         exportConfig = new StudioExportConfig();
         exportConfig.AddClips(AnimationManager.Instance.animationClips);
         exportConfig.playOnStart = false;
-        // Assumes at least one animation clip exists; with none, index 0 throws.
-        exportConfig.startingClip = exportConfig.playbackClipSettings[0].clip;
+        // The starting clip is only set when at least one animation clip exists.
+        if (exportConfig.playbackClipSettings.Any())
+            exportConfig.startingClip = exportConfig.playbackClipSettings[0].clip;
         exportConfig.loopOnStart = false;
         SetStageSelectAnims();
     }
@@ -89,8 +92,8 @@ public class AnimationExportMenu : BaseMenu
         currentStage = Stage.selectAnims;
         stageSelectAnimations.gameObject.SetActive(true);
         UpdatePaginationIndication();
-        // initialSet is never reset here, so reopening the menu on the same instance takes the
-        // reverse-transition branch.
+        // Configure resets initialSet, so reopening the menu on the same instance takes the
+        // initial branch.
         if (initialSet)
         {
             animationsTransition.TransitionTo("reverse");
@@ -102,6 +105,7 @@ public class AnimationExportMenu : BaseMenu
             stageSelectEffectors.gameObject.SetActive(false);
             stageSettings.gameObject.SetActive(false);
             stageExport.gameObject.SetActive(false);
+            nextButton.gameObject.SetActive(true);
 
             initialSet = true;
         }
