@@ -210,11 +210,11 @@ public class AnimationKeyframeHandleSelector : MonoBehaviour, IEventResponder
         foreach (MovementKeyframe frame in selectedFrames)
         {
             // A forced reset flattens both tangents to zero height at a quarter of the gap to the
-            // next keyframe.
+            // neighbouring keyframe on each side.
             if (forceReset)
             {
                 frame.desiredOutXPercentForAutoBezier = 0.25f;
-                frame.InTangent = new CalveVan.Point(GetPostHandleResetConversionPoint(frame, false).X, 0);
+                frame.InTangent = new CalveVan.Point(GetPostHandleResetConversionPoint(frame, true).X, 0);
                 frame.desiredInXPercentForAutoBezier = 0.25f;
                 frame.OutTangent = new CalveVan.Point(GetPostHandleResetConversionPoint(frame, false).X, 0);
             }
@@ -235,7 +235,7 @@ public class AnimationKeyframeHandleSelector : MonoBehaviour, IEventResponder
                 if (frame.HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth)
                 {
                     frame.desiredOutXPercentForAutoBezier = 0.25f;
-                    frame.InTangent = GetPostHandleResetConversionPoint(frame, false);
+                    frame.InTangent = GetPostHandleResetConversionPoint(frame, true);
                     frame.desiredInXPercentForAutoBezier = 0.25f;
                     frame.OutTangent = GetPostHandleResetConversionPoint(frame, false);
                 }
