@@ -270,7 +270,7 @@ public class AnimationMarkersDragHandler : MonoBehaviour
 						obscuredClipMarkers.Add(restMarker);
 						AnimationManager.Instance.selectedAnimationClip.DeleteMarkers(new List<AnimationMarker>() { restMarker });
 					}
-					else if (!obscuredMarkers.ContainsKey(restMarker))
+					else if (restMarker.parentTrack != null && !obscuredMarkers.ContainsKey(restMarker))
 					{
 						obscuredMarkers.Add(restMarker, restMarker.parentTrack);
 						restMarker.parentTrack.DeleteMarkers(new List<AnimationMarker>() { restMarker });
