@@ -397,13 +397,13 @@ public class AnimationPlayer : IEventResponder
             bool jogInstantly = !interrupted;
             bool wiggleAdjustedTime = false;
             long seekOffestadjust = 0;
-            // For API seeks, a small forward distance within the wiggle tolerance is set
+            // For API seeks, a small distance either way within the wiggle tolerance is set
             // instantly. Otherwise the target is pushed ahead by the jog duration, so the motors
             // arrive as the clip time catches up. Example: playtime 5000 with a 500 ms jog targets
             // 5500.
             if (!jogInstantly && ui_time.isAPICalled && ui_time.setSeekJogDuration.HasValue && ui_time.setSeekJogWiggle.HasValue)
             {
-                if (ui_time.playtime - GetCurrentPlaytime() <= ui_time.setSeekJogWiggle.Value)
+                if (Math.Abs(ui_time.playtime - GetCurrentPlaytime()) <= ui_time.setSeekJogWiggle.Value)
                 {
                     jogInstantly = true;
                     wiggleAdjustedTime = true;
