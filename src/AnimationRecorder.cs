@@ -557,8 +557,12 @@ public class AnimationRecorder
                 {
                     foreach (var target in targets)
                     {
-                        // The indexer assumes the samples dictionary has a key for this
-                        // animatable. Keys are created from the recording maps in the constructor.
+                        // Keys are created from the recording maps in the constructor, and added
+                        // here for maps that become available later.
+                        if (!samples.ContainsKey(target.GetAnimatableDriver().GetAnimatable()))
+                        {
+                            samples.Add(target.GetAnimatableDriver().GetAnimatable(), new List<CurveGenerationSample>());
+                        }
                         samples[target.GetAnimatableDriver().GetAnimatable()].Add(new CurveGenerationSample(playtimeInMS, target));
                     }
                 }
