@@ -63,10 +63,10 @@ public class AnimationTrackCellBlend : AnimationTrackCell
 		}
 		else
 		{
-            // Both layout parents stay hidden in the two-dimensional case; only the X and Y fields
+            // Only the two-dimensional layout parent is shown in the two-dimensional case; only the X and Y fields
             // are configured here.
             parent1D.SetActive(false);
-            parent2D.SetActive(false);
+            parent2D.SetActive(true);
 
 			ConfigureInputField(movementInputFieldX, (animatable as IDimensionalAnimatable).GetAnimatableDimensionIndexes()[0]);
 			ConfigureInputField(movementInputFieldY2D, (animatable as IDimensionalAnimatable).GetAnimatableDimensionIndexes()[1]);
