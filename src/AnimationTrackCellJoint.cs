@@ -111,7 +111,7 @@ public class AnimationTrackCellJoint : AnimationTrackCell
             AnimationTrackMotorSubcell subcell = GameObject.Instantiate(motorSubcell.gameObject, subcellParent).GetComponent<AnimationTrackMotorSubcell>();
             subcell.Configure(joint.motorLink.motor);
             spawnedSubcells.Add(subcell);
-            siblingJointSubcell.gameObject.SetActive(false);
+            motorSubcell.gameObject.SetActive(false);
 
             foreach (ArticulationJoint sibling in joint.GetSiblings())
             {
