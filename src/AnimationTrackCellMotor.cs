@@ -128,10 +128,11 @@ public class AnimationTrackCellMotor : AnimationTrackCell
     protected override void DrawSubcells()
     {
         spawnedSubcells = new List<AnimationTrackBaseSubcell>();
-        // The template is switched on before cloning so the copy starts active. It is not switched
-        // off again here.
+        // The template is switched on before cloning so the copy starts active. It is switched
+        // off again after cloning.
         motorSubcell.gameObject.SetActive(true);
         var subCell = Instantiate(motorSubcell.gameObject, subcellParent).GetComponent<AnimationTrackMotorSubcell>();
+        motorSubcell.gameObject.SetActive(false);
         subCell.Configure(motor);
         spawnedSubcells.Add(subCell);
     }
