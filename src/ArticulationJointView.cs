@@ -438,19 +438,19 @@ public class ArticulationJointView : PartView
                     // Relative tweens of +0.5, -1, +0.5 move the joint out, across to the other
                     // side and back, so the net displacement is zero and the joint ends where it
                     // started.
-                    axisPreviewSequence.Append(transform.DOLocalMoveX(0.5f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveX(-1f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveX(0.5f, 0.25f)).SetRelative();
+                    axisPreviewSequence.Append(transform.DOLocalMoveX(0.5f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveX(-1f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveX(0.5f, 0.25f).SetRelative());
                     break;
                 case ArticulationJoint.AxisType.PosY:
-                    axisPreviewSequence.Append(transform.DOLocalMoveY(0.5f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveY(-1f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveY(0.5f, 0.25f)).SetRelative();
+                    axisPreviewSequence.Append(transform.DOLocalMoveY(0.5f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveY(-1f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveY(0.5f, 0.25f).SetRelative());
                     break;
                 case ArticulationJoint.AxisType.PosZ:
-                    axisPreviewSequence.Append(transform.DOLocalMoveZ(0.5f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveZ(-1f, 0.25f)).SetRelative();
-                    axisPreviewSequence.Append(transform.DOLocalMoveZ(0.5f, 0.25f)).SetRelative();
+                    axisPreviewSequence.Append(transform.DOLocalMoveZ(0.5f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveZ(-1f, 0.25f).SetRelative());
+                    axisPreviewSequence.Append(transform.DOLocalMoveZ(0.5f, 0.25f).SetRelative());
                     break;
                 case ArticulationJoint.AxisType.RotX:
                 case ArticulationJoint.AxisType.RotY:
