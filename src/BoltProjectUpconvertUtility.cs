@@ -129,7 +129,7 @@ public static class BoltProjectUpconvertUtility
             {
                 //for all parts, we update the base transform
                 depotPart.HomeLocalPosition = partLookup[depotPart.Name].HomeLocalPosition;
-                depotPart.HomeLocalPosition = partLookup[depotPart.Name].HomeLocalPosition;
+                depotPart.HomeLocalRotation = partLookup[depotPart.Name].HomeLocalRotation;
                 depotPart.Size = partLookup[depotPart.Name].Size;
             }
         }
