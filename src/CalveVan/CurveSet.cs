@@ -32,11 +32,11 @@ namespace CalveVan {
         }
 
         public void ClearAllCurves() {
-            shouldClear = true;
             // The queues are replaced, not drained, so curves added after this call are kept; only
             // those already queued are dropped.
             _incomingCurvesQueue = new ConcurrentQueue<ISerialCurve>();
             _transmittedCurvesQueue = new ConcurrentQueue<ISerialCurve>();
+            shouldClear = true;
         }
 
         long cachedTime;
@@ -51,6 +51,7 @@ namespace CalveVan {
             if (shouldClear) {
                 _curves = new List<ISerialCurve>();
                 _curvesOnDevice = new List<ISerialCurve>();
+                while (_transmittedCurvesQueue.TryDequeue(out _)) { }
                 shouldClear = false;
             }
 
