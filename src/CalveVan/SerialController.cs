@@ -495,9 +495,9 @@ namespace CalveVan {
                 }
             }
             ISerialHardwareConfiguration effectorToDeregister = null;
-            // A count mismatch is a cheap test that the sets differ. Sets of equal size holding
-            // different members are not reconciled here.
-            if (_hardwareEffectors.Count != _effectorsOnDevice.Count) {
+            // The scan runs whenever the two sets hold different members, even when their sizes
+            // match.
+            if (!_hardwareEffectors.SetEquals(_effectorsOnDevice)) {
                 foreach (ISerialHardwareConfiguration hardware in _effectorsOnDevice) {
                     if (!_hardwareEffectors.Contains(hardware)) {
                         effectorToDeregister = hardware;
@@ -522,7 +522,7 @@ namespace CalveVan {
                 }
             }
             ISerialHardwareConfiguration effectorToRegister = null;
-            if (_hardwareEffectors.Count != _effectorsOnDevice.Count) {
+            if (!_hardwareEffectors.SetEquals(_effectorsOnDevice)) {
                 foreach (ISerialHardwareConfiguration hardware in _hardwareEffectors) {
                     if (!_effectorsOnDevice.Contains(hardware)) {
                         effectorToRegister = hardware;
@@ -554,7 +554,7 @@ namespace CalveVan {
                 SerialController peerToDeregister = null;
                 // Peers are reconciled only on bridge-capable controllers, and only after the
                 // effectors have been reconciled.
-                if (_childControllersOnDevice.Count != _peerControllers.Count) {
+                if (!_childControllersOnDevice.SetEquals(_peerControllers)) {
                     foreach (SerialController controller in _childControllersOnDevice) {
                         if (!_peerControllers.Contains(controller)) {
                             peerToDeregister = controller;
@@ -586,7 +586,7 @@ namespace CalveVan {
                     }
                 }
                 SerialController peerToRegister = null;
-                if (_peerControllers.Count != _childControllersOnDevice.Count) {
+                if (!_childControllersOnDevice.SetEquals(_peerControllers)) {
                     foreach (SerialController controller in _peerControllers) {
                         if (!_childControllersOnDevice.Contains(controller)) {
                             peerToRegister = controller;
