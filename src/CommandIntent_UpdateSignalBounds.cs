@@ -60,6 +60,8 @@ public class CommandIntent_UpdateSignalBounds : AbstractBaseCommandIntent
                         break;
                     default:
                         setCmd = false;
+                        // No command is sent, so no response will arrive.
+                        rxComplete = true;
                         break;
                 }
 
