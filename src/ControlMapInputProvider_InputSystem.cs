@@ -93,10 +93,11 @@ public class ControlMapInputProvider_InputSystem : IControlMapInputProvider
 
             return inputAction.controls[0].displayName + " [" + bindingDescription + "]";
         }
-        else
+        else if (inputAction.bindings.Count > 0)
         {
             return InputControlPath.ToHumanReadableString(inputAction.bindings[0].effectivePath);
         }
+        return string.Empty;
     }
 
     //fill out the base data when a new instance is created
