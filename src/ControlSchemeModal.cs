@@ -413,14 +413,19 @@ public class ControlSchemeModal : BaseMenu {
         switch (value) {
             case 0:
                 GetControlScheme().captureBehavior = ControlScheme.CaptureBehavior.OnEnterRecord;
-                return;
+                break;
             case 1:
                 GetControlScheme().captureBehavior = ControlScheme.CaptureBehavior.OnFirstInput;
-                return;
+                break;
             case 2:
                 GetControlScheme().captureBehavior = ControlScheme.CaptureBehavior.Rehersal;
+                break;
+            default:
                 return;
         }
+
+        EventsManager.Instance.SendEvent(
+           new UIEvent_ActiveControlSchemeViewDetailsChanged());
     }
 
     public override void HandleEvent(BaseEvent baseEvent) {
