@@ -50,9 +50,9 @@ public class CreateCellInsertJoint : CreateCell
                 return;
             }
             Part partParent = PartDepot.Instance.GetPartParent(part);
-            // A null parent means top level. A top-level part next to a parented one is accepted
-            // when it comes first, and rejected when the parented one comes first.
-            if (sharedParent == null)
+            // A null parent means top level. A top-level part next to a parented one is rejected
+            // whichever comes first.
+            if (part == validParents[0])
             {
                 sharedParent = partParent;
             }
@@ -95,7 +95,7 @@ public class CreateCellInsertJoint : CreateCell
                 return;
             }
             Part partParent = PartDepot.Instance.GetPartParent(part);
-            if (sharedParent == null)
+            if (part == validParents[0])
             {
                 sharedParent = partParent;
             }
