@@ -24,7 +24,7 @@ public class CurvedEventSpeedConfigurationSubcell : BaseMenu
     public void Configure(Part part)
     {
         CurvedEventCaster eventCaster = part as CurvedEventCaster;
-        // An input of 0 becomes 1/0, which is infinity, when applied.
+        // An input of 0 would become 1/0, which is infinity, so it is not applied.
         float cachedSpeed = (1f / eventCaster.MaxNormalizedSpeed);
         maxSpeedInput.Configure(() =>
         {
@@ -50,7 +50,7 @@ public class CurvedEventSpeedConfigurationSubcell : BaseMenu
 
         maxSpeedInput.OnFocusEnd += () =>
         {
-            if (maxSpeedInput.inputField.wasCanceled)
+            if (maxSpeedInput.inputField.wasCanceled || cachedSpeed == 0f)
             {
                 // A cancelled edit resets the cached value to the current speed, so a later focus
                 // end does not apply the stale input.
