@@ -99,10 +99,9 @@ public class CustomModelManager : MonoBehaviour, IMediaProvider, IEventResponder
 			media.mediaPath = newPath;
 			media.initialized = false;
 			EventsManager.Instance.SendEvent(new UIEvent_MediaPathChanged(originalPath, newPath, this));
+			modelSpawner.DisposeModel(media);
 		}
 
-		// Dispose runs even when no media matched the original path.
-		modelSpawner.DisposeModel(media);
 		foreach (CustomModel model in PartDepot.Instance.GetParts<CustomModel>())
 		{
 			if(model.mediaPath == originalPath)
@@ -113,9 +112,12 @@ public class CustomModelManager : MonoBehaviour, IMediaProvider, IEventResponder
 		// of it is resynced.
 		LoadAllUnloadedModels(() =>
 		{
-			CustomModelHolder holder = modelSpawner.GetTopLevelHolder(media);
-			media.Init(holder.modelInternalPath, modelSpawner.GetScaleFactor(media));
-			SyncAllExistingModels(media);
+			if (media != null)
+			{
+				CustomModelHolder holder = modelSpawner.GetTopLevelHolder(media);
+				media.Init(holder.modelInternalPath, modelSpawner.GetScaleFactor(media));
+				SyncAllExistingModels(media);
+			}
 
 			onComplete?.Invoke();
 		});
