@@ -44,10 +44,10 @@ public class CustomModelView : StructureView
         partColliders = new List<Collider>();
         meshRenderers = new List<MeshRenderer>();
 
-        foreach (Transform child in modelParent.transform) {
+        for (int i = modelParent.transform.childCount - 1; i >= 0; i--) {
             // DestroyImmediate removes the children now, so the GetComponentsInChildren calls
             // below only find the new clone.
-            DestroyImmediate(child.gameObject);
+            DestroyImmediate(modelParent.transform.GetChild(i).gameObject);
         }
 
         CustomModelHolder modelHolder = CustomModelManager.Instance.GetModelCloneWithPathOrigin(customModel.mediaPath, customModel.ModelInternalPath);
