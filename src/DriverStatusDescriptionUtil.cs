@@ -33,7 +33,7 @@ public static class DriverStatusDescriptionUtil
                 // checked before NOVA, so a search list that contains both reads as Solar.
                 if (ProjectDefaults.Instance.BoltProject) {
                     string boardString = "Bottango Kit driver";
-                    if(usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.NamedBoard) {
+                    if(usbMetaData != null && usbMetaData.portStrategy == USBPortConnectionMetaData.PortStrategy.NamedBoard) {
                         if (usbMetaData.searchNamedBoards.Contains("SOLAR")) {
                             boardString = "Bottango Solar";
                         } else if (usbMetaData.searchNamedBoards.Contains("NOVA")) {
