@@ -39,14 +39,14 @@ public class DynamixelModelChangedCommandState : MotorCommandState
         }
 
         // The motor goes offline before the signals are set, with no event here.
+        bool wasLive = dynamixel.live;
         dynamixel.SetLive(false);
         // Max is set before home, so the home signal is applied against the new range.
         dynamixel.SetMaxSignal(newMaxGoalPos);
         dynamixel.SetHomeSignal(newHomeSignal);
 
-        // After the SetLive(false) above this block can only run if the motor became live again in
-        // between.
-        if (dynamixel.live)
+        // This block runs if the motor was live before the SetLive(false) above.
+        if (wasLive)
         {
             dynamixel.SetLive(false);
             EventsManager.Instance.SendEvent(new UIEvent_EffectorLiveChanged(dynamixel, false));
@@ -62,11 +62,12 @@ public class DynamixelModelChangedCommandState : MotorCommandState
             dynamixel.customControlTable = oldCustomControlTable.Clone();
         }
 
+        bool wasLive = dynamixel.live;
         dynamixel.SetLive(false);
         dynamixel.SetMaxSignal(oldMaxGoalPos);
         dynamixel.SetHomeSignal(oldHomeSignal);
 
-        if (dynamixel.live)
+        if (wasLive)
         {
             dynamixel.SetLive(false);
             EventsManager.Instance.SendEvent(new UIEvent_EffectorLiveChanged(dynamixel, false));
