@@ -37,8 +37,7 @@ public class EventPinCell : BaseMenu
 
         this.eventCaster = eventCaster;
 
-        // Shared by both branches. It stays null after a cancel, so a focus end without new input
-        // would clear the pin.
+        // Shared by both branches. It is reset to the current pin at each focus start.
         int? pinToEdit = null;
 
         if (eventCaster is TriggerEventCaster)
@@ -66,6 +65,7 @@ public class EventPinCell : BaseMenu
 
             pinInputHighLow.OnFocusStart += () =>
             {
+                pinToEdit = eventCaster.HardwarePin;
                 commandState = new CustomEventPinChangedCommandState(eventCaster, eventCaster.HardwarePin);
             };
 
@@ -116,6 +116,7 @@ public class EventPinCell : BaseMenu
 
             pinInput.OnFocusStart += () =>
             {
+                pinToEdit = eventCaster.HardwarePin;
                 commandState = new CustomEventPinChangedCommandState(eventCaster, eventCaster.HardwarePin);
             };
 
