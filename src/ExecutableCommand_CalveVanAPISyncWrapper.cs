@@ -182,7 +182,7 @@ public class ExecutableCommand_CalveVanAPISyncWrapper : ISyncronizableExecutable
 
                 // When the next entry does not fit, the current command is closed, and the type id
                 // is written again at the start of the new one so it can be read on its own.
-                if (newString.Length > maxLength)
+                if (newString.Length > maxLength && workingString != GetRawStringStart())
                 {
                     wrappedCommand.postSplitRaw = workingString;
                     retCommands.Add(wrappedCommand);
@@ -192,8 +192,8 @@ public class ExecutableCommand_CalveVanAPISyncWrapper : ISyncronizableExecutable
                     {
                         wrappedCommand.FlagAsRelayPeer(peerController, bridgeController);
                     }
-                    // A single entry longer than maxLength never fits even in a fresh command, so
-                    // the loop would keep closing empty commands without end.
+                    // A single entry longer than maxLength is kept alone in a fresh command, as it
+                    // cannot be split further.
                     workingString = GetRawStringStart(); 
                     includeCommandId = true;
                 }
@@ -207,6 +207,15 @@ public class ExecutableCommand_CalveVanAPISyncWrapper : ISyncronizableExecutable
         }
 
         // cleanup the final wrapped command
+        if (wrappedCommand == null)
+        {
+            wrappedCommand = new ExecutableCommand_CalveVanAPISyncWrapper(name, originatingIntent);
+            // check for and flag relay pass through
+            if (IsRelayPeer)
+            {
+                wrappedCommand.FlagAsRelayPeer(peerController, bridgeController);
+            }
+        }
         wrappedCommand.postSplitRaw = workingString;
         retCommands.Add(wrappedCommand);
         return retCommands;
