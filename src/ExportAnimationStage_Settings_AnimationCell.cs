@@ -324,9 +324,9 @@ public class ExportAnimationStage_Settings_AnimationCell : MonoBehaviour
                 analogParent.SetActive(false);
                 loopParent.SetActive(true);
                 namedButtonDropdown.gameObject.SetActive(true);
-                // This case does not set the loop toggle, so it shows whatever state it was left
-                // in.
+                // The loop toggle is synced to the setting, as in the other trigger types.
                 namedButtonDropdown.SetValueWithoutNotify(associatedSetting.namedBoardButtonIndex);
+                loopToggle.SetState(associatedSetting.loop, false);
                 break;
         }
     }
