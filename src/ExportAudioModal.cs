@@ -84,6 +84,7 @@ public class ExportAudioModal : BaseMenu, IAssetBundleCheckOut
         base.Configure();
 
         driverDropdown.ClearOptions();
+        serialControllers.Clear();
 
         List<string> options = new List<string>();
         // Only controllers whose API metadata reports the is2Audio keyframe type are listed;
@@ -149,8 +150,12 @@ public class ExportAudioModal : BaseMenu, IAssetBundleCheckOut
 
     private bool SelectedDriverHasAudio()
     {
-        // Throws when no controller qualified, since the dropdown is then empty and index 0 is out
+        // Reports no audio when no controller qualified, since the dropdown is then empty and index 0 is out
         // of range.
+        if (driverDropdown.value < 0 || driverDropdown.value >= serialControllers.Count)
+        {
+            return false;
+        }
         SerialController controller = serialControllers[driverDropdown.value];
         foreach (BotMediaEffector effector in MediaManager.Instance.mediaEffectors)
         {
@@ -350,7 +355,7 @@ public class ExportAudioModal : BaseMenu, IAssetBundleCheckOut
     {
         foreach(BotMediaEffector effector in exportEffectors)
         {
-            AudioClip clip = effector.GetAudioSource().clip;
+            AudioClip clip = effector.GetAudioSource() != null ? effector.GetAudioSource().clip : null;
             if (clip != null)
             {
                 float[] samples = new float[clip.samples * clip.channels];
