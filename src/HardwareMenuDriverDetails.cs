@@ -24,6 +24,7 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
     [SerializeField] Animation refreshAnimation;
 
     private bool shouldRefresh;
+    private bool sectionsPaused;
     private SerialController selectedController;
     private SerialControllerMetaData selectedMetaData;
 
@@ -80,6 +81,14 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
     private void OnEnable()
     {
         Configure(selectedController);
+        if (sectionsPaused)
+        {
+            foreach (IHardwareMenuDriverDetailsSection section in combinedSections)
+            {
+                section.Resume();
+            }
+            sectionsPaused = false;
+        }
         shouldRefresh = false;
     }
 
@@ -115,6 +124,7 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
                 }
 
                 shouldRefresh = true;
+                sectionsPaused = true;
                 refreshAnimation.Play();
             }
             else
@@ -162,6 +172,7 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
             {
                 section.Resume();
             }
+            sectionsPaused = false;
             shouldRefresh = false;
         }
     }
