@@ -73,8 +73,11 @@ public class HardwareMenuDriverDetails_Advanced_DriverDetails : MonoBehaviour, I
         else if (baseEvent is UIEvent_UndoStackChanged undoChangedDynamixel
                 && undoChangedDynamixel.commandState is ControllerDynamixeVerboseLogCommandState && undoChangedDynamixel.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
         {
-            // This cast assumes the current metadata is Dynamixel metadata.
-            dynamixelVerboseLogToggle.SetState((selectedMetaData.communicationTypeMetaData as SerialCommunicationType_Dynamixel_MetaData).verboseLog, true);
+            // Only applies when the current metadata is Dynamixel metadata.
+            if (selectedMetaData.communicationTypeMetaData is SerialCommunicationType_Dynamixel_MetaData dynamixelMetaData)
+            {
+                dynamixelVerboseLogToggle.SetState(dynamixelMetaData.verboseLog, true);
+            }
         }
         else if (baseEvent is UIEvent_ControllerModulesUpdated updatedEvent)
         {
