@@ -114,11 +114,11 @@ public class HardwareMenuDriverUpdateFirmwareButtonView : MonoBehaviour, IEventR
     /// <summary>
     /// used for initial creation of a project driver, and updating after a firmware upload
     /// </summary>
-    private void UpdateForDriverStatus()
+    private void UpdateForDriverStatus(bool uploadEnded = false)
     {
         // While any upload is running, the button stays non-interactive, whichever controller owns
-        // the upload.
-        if(HardwareArduinoLoader.Instance.uploadConfig != null)
+        // the upload. An upload that has just ended still holds the loader's config.
+        if(!uploadEnded && HardwareArduinoLoader.Instance.uploadConfig != null)
         {
             if (HardwareArduinoLoader.Instance.uploadConfig.controller == selectedController)
             {
@@ -319,7 +319,7 @@ public class HardwareMenuDriverUpdateFirmwareButtonView : MonoBehaviour, IEventR
                 // callback.
                 if (eFWUploadEnded.serialController != selectedController)
                 {
-                    EnableInteraction();
+                    UpdateForDriverStatus(true);
                 }
                 break;
             default: break;
