@@ -105,7 +105,7 @@ public class HardwareStatusMenu : MonoBehaviour, IEventResponder
             SerialController solarController = null;
             foreach (var controller in allControllers)
             {
-                if (SerialCommsManager.Instance.GetMetaDataForController(controller).communicationTypeMetaData.sharedSerialAPIMetadata.namedBoard == "SOLAR")
+                if (SerialCommsManager.Instance.GetMetaDataForController(controller).communicationTypeMetaData.sharedSerialAPIMetadata?.namedBoard == "SOLAR")
                 {
                     solarController = controller;
                     break;
