@@ -37,9 +37,11 @@ public class HideDuringModal : MonoBehaviour, IEventResponder
                 if (Mathf.Approximately(0f, canvasGroup.alpha))
                     break;
 
-                // The alpha at spawn time is restored on despawn, e.g. 0.6 fades to 0 and back to
-                // 0.6.
-                cachedFade = canvasGroup.alpha;
+                // The alpha at spawn time, or the target of a fade still running, is restored on
+                // despawn, e.g. 0.6 fades to 0 and back to 0.6.
+                if (!DOTween.IsTweening(canvasGroup))
+                    cachedFade = canvasGroup.alpha;
+                canvasGroup.DOKill();
                 canvasGroup.DOFade(0, fadeDuration);
 
                 shouldShow = true;

@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the static entry points (generic To tweens and sequences).
+// Stand-in for DOTween: the static entry points (generic To tweens, sequences, whether a target is tweening).
 using UnityEngine;
 
 namespace DG.Tweening
@@ -31,5 +31,7 @@ namespace DG.Tweening
         }
 
         public static Sequence Sequence() => new Sequence();
+
+        public static bool IsTweening(object targetOrId) => TweenManager.IsTweening(targetOrId);
     }
 }

@@ -1,10 +1,16 @@
-// Stand-in for DOTween: shortcut tweens on Transform, Material and Camera values.
+// Stand-in for DOTween: shortcut tweens on Transform, Material and Camera values, and killing a component's tweens.
 using UnityEngine;
 
 namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        /// <summary>Kills every tween whose target is this component.</summary>
+        public static void DOKill(this Component target, bool complete = false)
+        {
+            TweenManager.Kill(target, complete);
+        }
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
             return DOTween.To(() => target.position, x => target.position = x, endValue, duration).SetTarget(target);

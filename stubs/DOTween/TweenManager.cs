@@ -24,6 +24,19 @@ namespace DG.Tweening
             tweens.Remove(t);
         }
 
+        internal static bool IsTweening(object target)
+        {
+            return tweens.Exists(t => t.active && t.playing && t.target == target);
+        }
+
+        internal static void Kill(object target, bool complete)
+        {
+            foreach (Tween t in tweens.ToArray())
+            {
+                if (t.target == target) t.KillTween(complete);
+            }
+        }
+
         private static void OnFrame()
         {
             Advance(Time.deltaTime, Time.unscaledDeltaTime);
