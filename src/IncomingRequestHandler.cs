@@ -27,8 +27,8 @@ public class IncomingRequestHandler
         }
 
         string requestName = string.Empty;
-        // For a relayed request the name is read from tokens[2], but tokens passed to the play
-        // handler are still the full list.
+        // For a relayed request the name is read from tokens[2], and tokens passed to the play
+        // handler start from that name.
         if (tokens[0] == CalveVan.SerialControllerLoop.RELAY_PASSUP)
         {
             if (tokens.Length < 3)
@@ -37,6 +37,9 @@ public class IncomingRequestHandler
                 return;
             }
             requestName = tokens[2];
+            string[] relayedTokens = new string[tokens.Length - 2];
+            System.Array.Copy(tokens, 2, relayedTokens, 0, relayedTokens.Length);
+            tokens = relayedTokens;
         }
         else
         {
