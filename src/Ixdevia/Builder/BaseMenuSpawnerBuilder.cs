@@ -91,9 +91,10 @@ namespace Ixdevia.Builder
 
             // The clone reference is cleared right away, so IsShown is false while the hide
             // animation still plays.
-            clone.Hide(animated, OnHideComplete);
-            destroyingObject = clone.gameObject;
+            BaseMenuBuilder hiding = clone;
+            destroyingObject = hiding.gameObject;
             clone = null;
+            hiding.Hide(animated, OnHideComplete);
         }
         protected virtual void OnHideComplete()
         {
