@@ -38,6 +38,7 @@ namespace Ixdevia.Builder
                 Cancel();
             }
             started = true;
+            complete = false;
 
             List<ProceduralBuilderAnimSubAnim> incomplete = new List<ProceduralBuilderAnimSubAnim>();
             // Index i counts every sub-anim under the parent, of any type, so stagger gaps follow
@@ -54,16 +55,13 @@ namespace Ixdevia.Builder
                         incomplete.Add(subAim);
                         subAim.Play(i, subAims.Count, (completedSub) =>
                         {
-                            // A looping sub-anim reports each loop; Contains stops it being
-                            // removed twice.
-                            if (incomplete.Contains(completedSub))
-                            {
-                                incomplete.Remove(completedSub);
-                            }
+                            // A looping sub-anim reports each loop; only the report that
+                            // removes it counts.
+                            bool removed = incomplete.Remove(completedSub);
 
                             // Completion runs once the last sub-anim reports, before complete is
                             // set.
-                            if (incomplete.Count == 0)
+                            if (removed && incomplete.Count == 0)
                             {
                                 if (onComplete != null)
                                 {
