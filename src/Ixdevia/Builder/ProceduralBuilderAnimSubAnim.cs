@@ -38,6 +38,7 @@ namespace Ixdevia.Builder
             if (playing)
             {
                 Cancel();
+                transform.localScale = cachedScale;
             }
 
             // Cached before any offset, so Cancel returns to the resting pose.
