@@ -490,10 +490,22 @@ namespace JalveVio.Bottango.Articulation
                 track.RebuildKeyframeLookup(true);
             }
 
-            // Only the work area end is clamped here; the record area is not adjusted.
+            // The work area and the record area are clamped to the new duration.
             if (workAreaEnd > durationInFrames)
             {
                 workAreaEnd = durationInFrames;
+            }
+            if (workAreaStart >= workAreaEnd)
+            {
+                workAreaStart = Math.Max(0, workAreaEnd - 1);
+            }
+            if (recordAreaEnd > durationInFrames)
+            {
+                recordAreaEnd = durationInFrames;
+            }
+            if (recordAreaStart >= recordAreaEnd)
+            {
+                recordAreaStart = Math.Max(0, recordAreaEnd - 1);
             }
             SetCacheCurvesDirty();
             return removedKeyframes;
