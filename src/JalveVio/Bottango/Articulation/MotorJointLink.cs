@@ -146,7 +146,7 @@ namespace JalveVio.Bottango.Articulation
 
                     float offsetMinMove = 1f - normalizedMaxMotorMove;
 
-                    articulationJoint.ModifyOffset(motorScale * offsetMinMove, ArticulationJoint.OffsetType.Minimum);
+                    articulationJoint.ModifyOffset(-Mathf.Sign(articulationJoint.offsetMax) * motorScale * offsetMinMove, ArticulationJoint.OffsetType.Minimum);
                 }
                 //NO GRAVITY USABLE
                 else if (offsetMoveDirectionToMaxMove <= 0)
