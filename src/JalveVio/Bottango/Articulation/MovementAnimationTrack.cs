@@ -57,9 +57,10 @@ namespace JalveVio.Bottango.Articulation
                     // time, which is then treated as a normalized movement.
                     float xQueryTime = curveForKeyframes.Evaluate(playTimeInMS, CurveResolution.Medium);
 
-                    // Tangent overshoot can push the curve outside 0 to 1, so the sampled value is
-                    // clamped back into the normalized range.
-                    xQueryTime = Mathf.Clamp(xQueryTime, 0, 1);
+                    // Tangent overshoot can push the curve outside 0 to 1, so on a bound track the
+                    // sampled value is clamped back into the normalized range.
+                    if (!unbound)
+                        xQueryTime = Mathf.Clamp(xQueryTime, 0, 1);
 
                     return new MovementDriverTarget(animatableDriver, xQueryTime);
 
