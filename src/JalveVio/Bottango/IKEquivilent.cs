@@ -199,13 +199,17 @@ namespace JalveVio.Bottango
 
         /// <summary>
         /// Only the top-level parent is destroyed; when the chain root has no parents it stays null
-        /// and the sim root is left in place.
+        /// and the sim root is destroyed instead.
         /// </summary>
         public void Destroy()
         {
             if(topLevelParent != null)
             {
                 GameObject.Destroy(topLevelParent.gameObject);
+            }
+            else if (rootObject != null)
+            {
+                GameObject.Destroy(rootObject);
             }
         }
 
