@@ -195,8 +195,8 @@ namespace JalveVio.Bottango
 
             public static string PlaytimeToFrameString(float playtime)
             {
-                // Playtime is in seconds and rounds to the nearest frame.
-                return FramesToString(Mathf.RoundToInt(playtime * AnimationManager.Instance.selectedAnimationClip.FPS));
+                // Playtime is in milliseconds and rounds to the nearest frame.
+                return FramesToString(Mathf.RoundToInt(playtime / 1000f * AnimationManager.Instance.selectedAnimationClip.FPS));
             }
 
             public static int GetMinutesOnlyFromTotalFrames(int frames, int FPS)
