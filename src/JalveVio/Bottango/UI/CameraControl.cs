@@ -363,10 +363,11 @@ namespace JalveVio.Bottango.UI
 
         private Vector3 GetCommonCenter()
         {
-            if (StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection.Count == 1)
+            if (StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection.Count == 1 &&
+                StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection[0] is Part singlePart)
             {
                 // A single selection is focused on that part's own position.
-                return ((Part)StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection[0]).partView.transform.position;
+                return singlePart.partView.transform.position;
             }
             else if (StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection.Count > 1)
             {
