@@ -129,7 +129,8 @@ namespace JalveVio.Bottango.UI
             }
             else
             {
-                lockedImage.SetActive(false);
+                lockedImage.SetActive(target is IKChain && (target as IKChain).animLocked
+                    && EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate);
                 itemNameLabel.color = normalTextColor;
 
                 // The sub-joint colour has to be applied again here, because the line above reset
