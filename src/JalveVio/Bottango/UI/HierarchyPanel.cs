@@ -51,6 +51,7 @@ namespace JalveVio.Bottango.UI
             {
                 createButton.desiredInteractableState = false;
                 createButtonTransition.Hide(false);
+                treeView.SetCanDrag(false);
             }
             else
             {
@@ -313,7 +314,7 @@ namespace JalveVio.Bottango.UI
                     if (EventsDispatcherManager.Instance.GetCurrentMode() !=
                         EventsDispatcherManager.Mode.Configure) { break; }
 
-                    treeView.SetCanDrag(true);
+                    treeView.SetCanDrag(ProjectDefaults.Instance.StudioProject);
                     createButton.desiredInteractableState = true;
                     break;
                 case UIEvent_SetModeAnimate typedEvent:
