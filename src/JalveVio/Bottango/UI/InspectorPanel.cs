@@ -88,6 +88,7 @@ namespace JalveVio.Bottango.UI
                     // A new list replaces the old one because the old cells were destroyed just
                     // above.
                     spawnedCells = new List<BaseMenu>();
+                    onEnd = null;
                     SetupCells();
                 }
                 contentScroll.verticalNormalizedPosition = 1; //ensure we start at the top
@@ -157,8 +158,8 @@ namespace JalveVio.Bottango.UI
             {
                 cell.End();
             }
-            // onEnd collects one Clear per SetupCells run and is never reset, so older transform
-            // cells get Clear again on later hides.
+            // onEnd collects one Clear per SetupCells run and is reset when a refresh destroys the
+            // cells.
             onEnd?.Invoke();
         }
 
