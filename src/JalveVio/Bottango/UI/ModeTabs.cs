@@ -126,6 +126,7 @@ namespace JalveVio.Bottango.UI
 							// Placed after the configure tab so the learn button always sits last
 							// in the row.
 							learnButton.transform.SetAsLastSibling();
+							learnButton.gameObject.SetActive(true);
 							learnButtonBadge.SetActive(TutorialManager.Instance.ShouldBadgeTab());
 						}
 						else
