@@ -183,12 +183,14 @@ namespace JalveVio.Bottango.UI
                     // Setting the picker color fires HandleColorChange, so assignColor is cleared
                     // to keep undo replay from opening a new command.
                     assignColor = false;
-                    if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Apply)
+                    if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Apply
+                        && ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).newColor == target.Color)
                     {
                         colorPicker.CurrentColor = ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).newColor;
                         colorImage.color = colorPicker.CurrentColor;
                     }
-                    else if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert)
+                    else if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert
+                        && ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).oldColor == target.Color)
                     {
                         colorPicker.CurrentColor = ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).oldColor;
                         colorImage.color = colorPicker.CurrentColor;
