@@ -220,7 +220,7 @@ namespace JalveVio.Bottango.UI
                 stepPositions.Add(step, position);
                 // Step 0 is a half-width edge marker, so the next boundary is only half a step
                 // further on; the step before a remainder slot is the half-width final marker.
-                if (step == 1)
+                if (step == 0)
                 {
                     position += stepSize / 2d;
                 }
