@@ -42,8 +42,8 @@ namespace JalveVio.Bottango.UI
 
         /// <summary>
         /// Hides unused size fields, wires every field to the target part, then applies the part's
-        /// lock. Only ever hides fields, so a reused cell keeps whatever an earlier call turned
-        /// off.
+        /// lock. All size fields are shown first, so a reused cell does not keep what an earlier
+        /// call turned off.
         /// </summary>
         public void Configure(Part target)
         {
@@ -55,6 +55,14 @@ namespace JalveVio.Bottango.UI
             // Two fields hide Z, one hides Y and Z, zero hides the whole size row. Any other count
             // leaves all three visible.
             int numSizeFields = target.partView.GetNumberOfSizeFields();
+
+            sizeOverallParent.SetActive(true);
+            sizeXParent.SetActive(true);
+            sizeX.gameObject.SetActive(true);
+            sizeYParent.SetActive(true);
+            sizeY.gameObject.SetActive(true);
+            sizeZParent.SetActive(true);
+            sizeZ.gameObject.SetActive(true);
 
             if (numSizeFields == 2)
             {
@@ -235,9 +243,10 @@ namespace JalveVio.Bottango.UI
                     Quaternion prevRot = target.HomeLocalRotation;
 
                     // The whole rotation is rebuilt from this value plus the text in the other two
-                    // fields. Rebuilding from the stored quaternion's Euler angles could change
+                    // fields, using the home value for any axis that shows a live pose. Rebuilding
+                    // from the stored quaternion's Euler angles could change
                     // the other axes, since Euler angles are not unique.
-                    Quaternion euler = Quaternion.Euler(f, rotY.Parse().parsedVal, rotZ.Parse().parsedVal);
+                    Quaternion euler = Quaternion.Euler(f, RotationAxisForHome(rotY, 1), RotationAxisForHome(rotZ, 2));
 
                     target.SetHomeLocalRotation(euler, true);
 
@@ -277,7 +286,7 @@ namespace JalveVio.Bottango.UI
                 {
                     Quaternion prevRot = target.HomeLocalRotation;
 
-                    Quaternion euler = Quaternion.Euler(rotX.Parse().parsedVal, f, rotZ.Parse().parsedVal);
+                    Quaternion euler = Quaternion.Euler(RotationAxisForHome(rotX, 0), f, RotationAxisForHome(rotZ, 2));
 
                     target.SetHomeLocalRotation(euler, true);
 
@@ -315,7 +324,7 @@ namespace JalveVio.Bottango.UI
                 {
                     Quaternion prevRot = target.HomeLocalRotation;
 
-                    Quaternion euler = Quaternion.Euler(rotX.Parse().parsedVal, rotY.Parse().parsedVal, f);
+                    Quaternion euler = Quaternion.Euler(RotationAxisForHome(rotX, 0), RotationAxisForHome(rotY, 1), f);
 
                     target.SetHomeLocalRotation(euler, true);
 
@@ -444,6 +453,10 @@ namespace JalveVio.Bottango.UI
             {
                 LockInteractivity(true);
             }
+            else
+            {
+                LockInteractivity(false);
+            }
         }
 
         /// <summary>
@@ -510,11 +523,10 @@ namespace JalveVio.Bottango.UI
             }
             else if (baseEvent is UIEvent_PartLockChanged partChangedEvent)
             {
-                // A lock change on this part can only try to unlock. Locking is applied through
-                // Configure instead.
+                // A lock change on this part locks or unlocks the panel to match the part.
                 if (partChangedEvent.part == target)
                 {
-                    LockInteractivity(false);
+                    LockInteractivity(target.Locked);
                 }
             }
         }
@@ -544,6 +556,17 @@ namespace JalveVio.Bottango.UI
                 lockCanvasGroup.interactable = true;
                 interactivityLocked = false;
             }
+        }
+
+        private float RotationAxisForHome(StudioFloatInputField field, int axis)
+        {
+            // A field showing a live pose is replaced by the home value for that axis.
+            if (target is ArticulationJoint
+                && !target.partView.gameObject.transform.localRotation.eulerAngles[axis].Approximately(target.HomeLocalRotation.eulerAngles[axis]))
+            {
+                return target.HomeLocalRotation.eulerAngles[axis];
+            }
+            return field.Parse().parsedVal;
         }
     }
 }
