@@ -134,6 +134,7 @@ namespace JalveVio.Bottango.UI
                 // gizmo is picked for the current tool and multi-select begins.
                 if (numberOfSelectedItemsBeforeThisChange > 1 && activeMultiGizmo != null)
                 {
+                    activeMultiGizmo.SetEnabled(true);
                     UpdateGizmoTargets(activeMultiGizmo, newSelection);
                 }
                 else
@@ -146,16 +147,18 @@ namespace JalveVio.Bottango.UI
                         activeMultiGizmo.SetEnabled(true);
                         UpdateGizmoTargets(activeMultiGizmo, newSelection);
                     }
-                    EventsManager.Instance.SendEvent(new UIEvent_MultiSelectBegin());
+                    if (numberOfSelectedItemsBeforeThisChange <= 1)
+                        EventsManager.Instance.SendEvent(new UIEvent_MultiSelectBegin());
                 }
             }
             else
             {
                 // Dropping to zero or one item hides the multi gizmo and ends multi-select. It is
-                // a no-op when no gizmo was active.
-                if (activeMultiGizmo != null)
+                // a no-op when no gizmo was active and multi-select was not in progress.
+                if (activeMultiGizmo != null || numberOfSelectedItemsBeforeThisChange > 1)
                 {
-                    activeMultiGizmo.SetEnabled(false);
+                    if (activeMultiGizmo != null)
+                        activeMultiGizmo.SetEnabled(false);
                     activeMultiGizmo = null;
 
                     EventsManager.Instance.SendEvent(new UIEvent_MultiSelectEnd());
@@ -448,7 +451,7 @@ namespace JalveVio.Bottango.UI
             }
             else if (baseEvent is UIEvent_SpaceChanged)
             {
-                if (StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection.Count > 1)
+                if (gizmosToTransfomrGizmo.Count > 0)
                 {
                     // Space and pivot changes apply to every created gizmo, not just the active
                     // one, so switching tools later keeps the setting.
@@ -460,7 +463,7 @@ namespace JalveVio.Bottango.UI
             }
             else if (baseEvent is UIEvent_PivotChanged)
             {
-                if (StudioSelectionManager.Instance.PartSelectionSet.CurrentSelection.Count > 1)
+                if (gizmosToTransfomrGizmo.Count > 0)
                 {
                     foreach (RTG.Gizmo gizmo in gizmosToTransfomrGizmo.Keys)
                     {
