@@ -165,11 +165,14 @@ namespace JalveVio.Core.UI
 
             if (joint.motorLink != null)
             {
-                // If the conflict panel is already shown, this goes to the else branch and hides
-                // it, even when the conflict still exists.
-                if (joint.motorLink.HasHomeConflict() && !conflictPanel.Transition.IsShown())
+                // The conflict panel stays shown while the conflict exists, and is configured
+                // for the newly selected joint.
+                if (joint.motorLink.HasHomeConflict())
                 {
-                    conflictPanel.Transition.Show();
+                    if (!conflictPanel.Transition.IsShown())
+                    {
+                        conflictPanel.Transition.Show();
+                    }
                     conflictPanel.Configure();
                 }
                 else
