@@ -56,7 +56,7 @@ namespace JalveVio.Ixdevia.UI
         {
             get
             {
-                return sprite.texture == null ? s_WhiteTexture : sprite.texture;
+                return sprite == null || sprite.texture == null ? s_WhiteTexture : sprite.texture;
             }
         }
 
