@@ -60,7 +60,7 @@ namespace JalveVio.Ixdevia.UI
                 }
                 if (matchVerticalSize)
                 {
-                    (follower.content.transform as RectTransform).SetSize(new Vector2(followerContentSize.x, targetContentSize.y + (target.viewport.sizeDelta.y * -1)));
+                    (follower.content.transform as RectTransform).SetSize(new Vector2(follower.content.rect.size.x, targetContentSize.y + (target.viewport.sizeDelta.y * -1)));
                 }
 
                 // Only a change in the target content size triggers resizing. Changes to the
