@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
+using System.Globalization;
 
 namespace JalveVio.Ixdevia.UI
 {
@@ -32,12 +33,13 @@ namespace JalveVio.Ixdevia.UI
                 float input = 0;
 
                 string substring = string.Empty;
-                // Keeps only digits, dots and minus signs, so units or labels are dropped before
-                // parsing. Text with two dots or an inner minus fails to parse and is left
-                // unchanged.
+                // Keeps only digits, dots, the locale's decimal separator and minus signs, so units
+                // or labels are dropped before parsing. Text with two dots or an inner minus fails
+                // to parse and is left unchanged.
                 for (int i = 0; i < inputField.text.Length; i++)
                 {
-                    if (char.IsNumber(inputField.text[i]) || inputField.text[i] == '.' || inputField.text[i] == '-')
+                    if (char.IsNumber(inputField.text[i]) || inputField.text[i] == '.' || inputField.text[i] == '-'
+                        || inputField.text[i].ToString() == CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
                     {
                         substring += inputField.text[i].ToString();
                     }
