@@ -103,12 +103,12 @@ namespace JalveVio.Ixdevia.UI
 
                 if(currentSelectable != null)
                 {
-                    // Enter acts only when the current selection has an InputField. Otherwise the
-                    // key does nothing.
+                    // Enter acts only when the current selection has an InputField or TMP input field.
+                    // Otherwise the key does nothing.
                     if (_isEnterSelect)
                     {
                         InputField inputField = currentSelectable.GetComponent<InputField>();
-                        if (inputField != null)
+                        if (inputField != null || currentSelectable.GetComponent<TMPro.TMP_InputField>() != null)
                         {
                             // IndexOf gives -1 when the current item is not in the list, and
                             // moving forward from -1 picks the first item. Enter never wraps, so
@@ -147,7 +147,7 @@ namespace JalveVio.Ixdevia.UI
             if(_selectionToApply != null)
             {
                 InputField inputField = _selectionToApply.GetComponent<InputField>();
-                if(inputField != null)
+                if(inputField != null || _selectionToApply.GetComponent<TMPro.TMP_InputField>() != null)
                 {
                     _selectionToApply.Select();
                     return;
