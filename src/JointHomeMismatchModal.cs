@@ -111,6 +111,7 @@ public class JointHomeMismatchModal : BaseMenu
             // Dropdown entries and validResolutions are appended in the same order, so a dropdown
             // index maps straight to a resolution type.
             List<TMP_Dropdown.OptionData> options = new List<TMP_Dropdown.OptionData>();
+            validResolutions.Clear();
             if(ResolutionStrategyIsValid(ResolutionType.ChangeJointMin))
             {
                 options.Add(new TMP_Dropdown.OptionData("Change Joint Offset at Minimum <sprite name=\"knob\"> <b><u>0.0</U>:"));
