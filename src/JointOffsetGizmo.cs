@@ -68,7 +68,7 @@ public class JointOffsetGizmo : ObjectTransformGizmo
 
     public override void OnGizmoDragEnd(int handleId)
     {
-        base.OnGizmoDragBegin(handleId);
+        base.OnGizmoDragEnd(handleId);
         // Part sync is restored for every drag that found a chain. Without this the IK equivalent
         // would stay detached from the parts.
         if (draggedChain != null)
