@@ -333,9 +333,14 @@ public class LiveControlMapEditInstance
     /// </summary>
     void AbortBinding()
     {
+        if (editState == EditState.AutoBinding)
+        {
+            LiveInputUtilities.CancelActiveRebind();
+        }
         if (practiceRecorder != null)
         {
             practiceRecorder.EndNonRecordingRecordingSession();
+            practiceRecorder = null;
         }
         registerOnComplete = false;
         EventsManager.Instance.SendEvent(new UIEvent_ControlMapEditingEnded());
