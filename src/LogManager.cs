@@ -239,6 +239,11 @@ public class LogManager : MonoBehaviour, IEventResponder
         JalveVio.Core.Events.EventsManager.Instance.RegisterResponder(this, true);
     }
 
+    private void OnDestroy()
+    {
+        Oestroy();
+    }
+
     public void Oestroy()
     {
         if (JalveVio.Core.Events.EventsManager.Instance != null)
