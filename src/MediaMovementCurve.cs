@@ -36,8 +36,8 @@ public class MediaMovementCurve : IMovementCurve
     {
         List<IHardwareEffector> newHardwareEffectors = null;
 
-        // The effector list is copied so that clones do not share it. Start and duration are
-        // copied, but serialOffset and workAreaOffset are not.
+        // The effector list is copied so that clones do not share it. Start, duration and
+        // workAreaOffset are copied, but serialOffset is not.
         if(hardwareEffectors != null)
         {
             newHardwareEffectors = new List<IHardwareEffector>();
@@ -45,6 +45,7 @@ public class MediaMovementCurve : IMovementCurve
         }
 
         MediaMovementCurve newCurve = new MediaMovementCurve(mediaAnimationTrack, startTimeInMS, durationInMS, newHardwareEffectors);
+        newCurve.workAreaOffset = workAreaOffset;
         return newCurve;
     }
 
@@ -125,7 +126,10 @@ public class MediaMovementCurve : IMovementCurve
     public void Trim(long trimStartTime, long trimEndTime, bool offsetStartToZero)
     {
         // The trim start is stored so that evaluation still reads the media at the untrimmed time.
-        workAreaOffset = trimStartTime;
+        if (offsetStartToZero)
+        {
+            workAreaOffset = trimStartTime;
+        }
 
         long oldEndTime = startTimeInMS + durationInMS;
         long newMaxEndTime = trimEndTime - trimStartTime;
@@ -144,9 +148,10 @@ public class MediaMovementCurve : IMovementCurve
 
         // The end is clipped to the trim window. For example, a trim from 1000 to 3000 with
         // offsetStartToZero allows at most 2000 ms.
-        if (oldEndTime > trimEndTime)
+        long endLimit = offsetStartToZero ? newMaxEndTime : trimEndTime;
+        if (oldEndTime > endLimit)
         {
-            durationInMS = newMaxEndTime - startTimeInMS;
+            durationInMS = endLimit - startTimeInMS;
         }
 
         if(durationInMS > newMaxEndTime)
