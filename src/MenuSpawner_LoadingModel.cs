@@ -21,6 +21,10 @@ public class MenuSpawner_LoadingModel : BaseMenuSpawner
         {
             // Kept so Show can pass the load details to the menu once the delay runs out.
             cachedEvent = baseEvent as UIEvent_CustomModelLoadBegan;
+            if(call != null)
+            {
+                DelayedCallManager.Instance.CancelCall(call);
+            }
             call = DelayedCallManager.Instance.DelayedCall(0.25f, () => { Show(); });
         }
         else if (baseEvent is UIEvent_CustomModelLoadEnded)
