@@ -137,6 +137,7 @@ public class Menu_ControlInputSelectionModal_Microphones : MonoBehaviour
         {
             loop = DelayedCallManager.Instance.DelayedCall(3.0f, () =>
             {
+                loop = null;
                 // Stops the polling when the object is destroyed or hidden.
                 if(gameObject == null)
                 {
