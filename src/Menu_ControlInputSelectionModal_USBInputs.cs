@@ -62,7 +62,6 @@ public class Menu_ControlInputSelectionModal_USBInputs : MonoBehaviour
         foreach (var control in spawnedInputCells.Keys)
         {
             objsToKill.Add(spawnedInputCells[control].gameObject);
-            gameObject.SetActive(false);
         }
         // Cells are destroyed once the hide transition finishes, so they stay visible while it
         // runs.
@@ -72,6 +71,7 @@ public class Menu_ControlInputSelectionModal_USBInputs : MonoBehaviour
             {
                 GameObject.Destroy(obj);
             }
+            gameObject.SetActive(false);
         });
         // A new dictionary is made now, so a following BuildInputList starts empty even while the
         // old cells are still waiting to be destroyed.
@@ -122,7 +122,7 @@ public class Menu_ControlInputSelectionModal_USBInputs : MonoBehaviour
             forcedType = editInstance.rebindingControlMap.GetExclusiveControlTypesForRebindIfAny(editInstance.rebindingBindingIndex);
         }
         // allControls already contains child controls, and BuildControl also recurses into
-        // children. Leaves are deduplicated by key, but parent controls reached twice are not.
+        // children. Leaves and parent controls reached twice are deduplicated by key.
         foreach (var control in selectedDevice.allControls)
         {
             BuildControl(control, 0, forcedType);
@@ -139,7 +139,7 @@ public class Menu_ControlInputSelectionModal_USBInputs : MonoBehaviour
     {
         if (!ControlIsValid(control))
             return;
-        if (control.children.Count > 0)
+        if (control.children.Count > 0 && !spawnedInputCells.ContainsKey(control))
         {
             GameObject spawned = GameObject.Instantiate(inputCellParentTemplate, inputListParent);
             ControlMapUsbSelectionInputSubcell cell = spawned.GetComponent<ControlMapUsbSelectionInputSubcell>();
