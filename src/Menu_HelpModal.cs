@@ -147,6 +147,8 @@ public class Menu_HelpModal : BaseMenu
         // rebuilt.
         if (baseEvent is UIEvent_TutorialSequenceCompleted)
         {
+            completedTutorialKeys = PlayerPrefsHelper.GetTagsForKey("completedTutorials") ?? new List<string>();
+
             if (ProjectDefaults.Instance.BoltProject)
             {
                 BuildTutorialList(TutorialManager.Instance.BoltTutorialSequences);
