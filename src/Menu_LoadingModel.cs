@@ -22,6 +22,7 @@ public class Menu_LoadingModel : BaseMenu
 
     public void Configure(UIEvent_CustomModelLoadBegan spawningEvent)
     {
+        mediasToProgress.Clear();
         foreach(CustomModelMedia media in spawningEvent.mediasLoading)
         {
             // Add throws if the same media appears twice in the list.
