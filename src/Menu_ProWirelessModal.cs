@@ -33,11 +33,12 @@ public class Menu_ProWirelessModal : BaseMenu
 	int stage;
 
 	/// <summary>
-	/// Resets to stage 0 with only the first light on. The stage field is not reset here.
+	/// Resets to stage 0 with only the first light on. The stage field is reset here as well.
 	/// </summary>
 	public override void Configure()
 	{
 		base.Configure();
+		stage = 0;
 
 		stage0 = stage0GO.GetComponent<IProWirelessModalStage>();
 		stage0.Configure(OnStageReady);
