@@ -60,8 +60,8 @@ public class Menu_TutorialOverlay : BaseMenu
     }
 
     /// <summary>
-    /// Repeating the current step does nothing. Ids past the end are refused with a warning; there
-    /// is no lower bound check, so BackStep from step 0 passes -1.
+    /// Repeating the current step does nothing. Ids outside the step range are refused with a
+    /// warning, so BackStep from step 0 stays on step 0.
     /// </summary>
     public void SetStep (int id)
     {
@@ -70,7 +70,7 @@ public class Menu_TutorialOverlay : BaseMenu
             return;
         }
 
-        if (id >= sequence.steps.Count)
+        if (id < 0 || id >= sequence.steps.Count)
         {
             Debug.LogWarning("out of tutorial step range");
             return;
