@@ -131,12 +131,20 @@ public class ModelInternalPath
     }
 
     /// <summary>
-    /// The hash is based on the reference, so two equal paths usually hash differently. Because of
-    /// this, HashSet, Dictionary keys and Linq Distinct will not merge equal paths.
+    /// The hash is based on the point names, so equal paths hash the same and HashSet, Dictionary
+    /// keys and Linq Distinct will merge them.
     /// </summary>
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        unchecked
+        {
+            int hash = 17;
+            foreach (var pathPoint in pathPoints)
+            {
+                hash = hash * 31 + ((object)pathPoint == null || pathPoint.pointName == null ? 0 : pathPoint.pointName.GetHashCode());
+            }
+            return hash;
+        }
     }
 
     /// <summary>
