@@ -88,7 +88,7 @@ public class ModelSoloCollapseCreation : BaseMenu
                 else if(!((CustomModel)part).isCollapsePoint)
                 {
                     hasAllCollapsePoints = false;
-                    break;
+                    continue;
                 }
             }
 
