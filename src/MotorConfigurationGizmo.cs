@@ -46,15 +46,12 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
             if (gizmoState == MotorConfigurationPanel.GizmoState.Min)
             {
                 cachedSignal = motor.GetMinSignal();
-                // Example: a stepper with min -200 and max 800 shows its minimum as 200.
-                if (motor is Stepper stepperMotor && InvertStepperSignal(gizmoState))
-                    cachedSignal *= -1;
+                // Motor units, not the shown value: a stepper with min -200 and max 800 shows its
+                // minimum as 200 but caches -200.
             }
             else if (gizmoState == MotorConfigurationPanel.GizmoState.Max)
             {
                 cachedSignal = motor.GetMaxSignal();
-                if (motor is Stepper stepperMotor && InvertStepperSignal(gizmoState))
-                    cachedSignal *= -1;
             }
             else if (gizmoState == MotorConfigurationPanel.GizmoState.Home)
             {
@@ -101,8 +98,6 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
                         // Re-reads the value after setting it, since the motor may store something
                         // different from what was typed.
                         cachedSignal = motor.GetMinSignal();
-                        if (motor is Stepper stepperMotor && InvertStepperSignal(gizmoState))
-                            cachedSignal *= -1;
 
                         // Dynamixel motors are jogged to the new limit at once so the user can see
                         // the physical position.
@@ -118,8 +113,6 @@ public class MotorConfigurationGizmo : MonoBehaviour, IEventResponder
                     {
                         SetMotorOffset(cachedSignal);
                         cachedSignal = motor.GetMaxSignal();
-                        if (motor is Stepper stepperMotor && InvertStepperSignal(gizmoState))
-                            cachedSignal *= -1;
 
                         if (motor is Dynamixel)
                         {
