@@ -101,7 +101,10 @@ public class MotorStatusPanelSpawner : BaseMenuSpawner
             if(StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected() is Motor)
             {
                 Show();
-                (clone as MotorStatusPanel).SetHierarchyPanel(hierarchySpawner.GetClone().transform as RectTransform);
+                if (hierarchySpawner.GetClone() != null)
+                {
+                    (clone as MotorStatusPanel).SetHierarchyPanel(hierarchySpawner.GetClone().transform as RectTransform);
+                }
             }
             reshowOnEndOfHide = false;
         }
