@@ -510,6 +510,11 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 if (shouldAdd)
                 {
                     curvesToPlay.Add(danglingCurve);
+                    if (!driversToCurvesInOrder.ContainsKey(danglingCurve.GetAnimatableDriver()))
+                    {
+                        driversToCurvesInOrder.Add(danglingCurve.GetAnimatableDriver(), new List<IMovementCurve>());
+                    }
+                    driversToCurvesInOrder[danglingCurve.GetAnimatableDriver()].Add(danglingCurve);
                 }
             }
         }
@@ -544,9 +549,8 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 }
                 else
                 {
-                    // For drivers with no existing curves the unshifted original is stored,
-                    // without the time offset.
-                    curvesToAdd.Add(curveToAdd);
+                    // For drivers with no existing curves the shifted clone is stored directly.
+                    curvesToAdd.Add(cloneForCurveToAdd);
                     secondPassCurvesToAdd.Add(cloneForSecondPass);
                 }
             }
@@ -559,6 +563,7 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 }
 
                 driversToCurvesInOrder[curveToAdd.GetAnimatableDriver()].Add(curveToAdd);
+                curvesToPlay.Add(curveToAdd);
 
                 if (durationInMS < curveToAdd.GetStartTimeInMS() + curveToAdd.GetDurrationInMS())
                 {
