@@ -392,9 +392,15 @@ public static class MovementPostProcessorHelper
                     }
                 }
 
+                // The piece ends where its follower curve ends, so the pieces do not overlap.
+                if (undoFollowerCurveEnd < generatedEndTime)
+                {
+                    clonedGeneratedCurve.Trim(processCurveTime, undoFollowerCurveEnd, false);
+                }
+
                 toReturn.Add(new PostProcessedMovementCurve(sourceFollowerCurve, clonedGeneratedCurve));
-                processingCurveIsComplete = true;
                 processCurveTime = undoFollowerCurveEnd;
+                processingCurveIsComplete = processCurveTime >= generatedEndTime;
 
                 // if the generated curve continues past this follower curve, move to the next follower curve
                 if (processCurveTime < generatedEndTime)
