@@ -23,7 +23,7 @@ public class PartTransformGizmo : ObjectTransformGizmo
             return;
         }
 
-        if (part.Locked)
+        if (part != null && part.Locked)
         {
             part.partView.HandleLockedEditAttempted();
             return;
@@ -34,7 +34,7 @@ public class PartTransformGizmo : ObjectTransformGizmo
 
         // With child lock on, children keep their world pose while the parent moves. Their start
         // poses are recorded before the base move changes them.
-        List<Part> childrenParts = PartDepot.Instance.GetAllChildParts(part);
+        List<Part> childrenParts = part != null ? PartDepot.Instance.GetAllChildParts(part) : new List<Part>();
         if (ToolsManager.Instance.childLockActive)
         {
             foreach (Part childPart in childrenParts)
@@ -86,7 +86,7 @@ public class PartTransformGizmo : ObjectTransformGizmo
     {
         Part part = PartDepot.Instance.GetPart(gameObject);
 
-        if (part.Locked)
+        if (part != null && part.Locked)
         {
             part.partView.HandleLockedEditAttempted();
             return;
@@ -103,7 +103,7 @@ public class PartTransformGizmo : ObjectTransformGizmo
         List<Vector3> childStartPositions = new List<Vector3>();
         List<Quaternion> childStartRotations = new List<Quaternion>();
 
-        List<Part> childrenParts = PartDepot.Instance.GetAllChildParts(part);
+        List<Part> childrenParts = part != null ? PartDepot.Instance.GetAllChildParts(part) : new List<Part>();
         if (ToolsManager.Instance.childLockActive)
         {
             // Unlike MoveObject, rotation does not check whether a child is locked.
