@@ -50,8 +50,8 @@ public class PhysicsChainView {
 
         rootObject.SetActive(true);
 
-        // Throws if the root has no model parts, since no renderer list was stored for it.
-        rootView = new PhysicsChainRootView(chain.root, rootNodeBody, nodesToRenderersForView[chain.root]);
+        // A root with no model parts has no stored renderer list, so it is given an empty one.
+        rootView = new PhysicsChainRootView(chain.root, rootNodeBody, nodesToRenderersForView.TryGetValue(chain.root, out List<MeshRenderer> rootRenderers) ? rootRenderers : new List<MeshRenderer>());
 
         foreach (PhysicsChainNode childNode in chain.GetChildNodesOfNode(chain.root)) {
             InstantiateChainSimNode(rootObject, childNode, simMaterial, simGradient);
@@ -80,9 +80,9 @@ public class PhysicsChainView {
         nodeBodies[node] = body;
         InstatiateNodeModel(chainNodeObject, node, simMaterial, simGradient);
 
-        // Same as the root: a node with no model parts has no renderer entry, so this lookup
-        // throws for it.
-        nodeViews.Add(new PhysicsChainNodeView(node, body, simGradient, nodesToRenderersForView[node], node.parentChain.GetConfigurationForNode(node)));
+        // Same as the root: a node with no model parts has no renderer entry, so it is given an
+        // empty list.
+        nodeViews.Add(new PhysicsChainNodeView(node, body, simGradient, nodesToRenderersForView.TryGetValue(node, out List<MeshRenderer> nodeRenderers) ? nodeRenderers : new List<MeshRenderer>(), node.parentChain.GetConfigurationForNode(node)));
 
         // Depth-first recursion; each child is parented under this node's object.
         foreach (PhysicsChainNode childNode in node.parentChain.GetChildNodesOfNode(node)) {
