@@ -147,8 +147,12 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
                 List<PoseBlendWeightPoint> weightPointsDeleted = new List<PoseBlendWeightPoint>();
                 foreach (var selected in StudioSelectionManager.Instance.BlendTargetSelectionSet.CurrentSelection)
                 {
-                    weightPointsDeleted.Add(poseBlend.GetBlendWeightPointForPose(selected as TargetPose));
-                    targetPosesDeleted.Add(selected as TargetPose);
+                    var selectedWeightPoint = poseBlend.GetBlendWeightPointForPose(selected as TargetPose);
+                    if (selectedWeightPoint != null && poseBlend.weightPoints.Contains(selectedWeightPoint))
+                    {
+                        weightPointsDeleted.Add(selectedWeightPoint);
+                        targetPosesDeleted.Add(selected as TargetPose);
+                    }
                 }
 
                 if (targetPosesDeleted.Count > 0)
