@@ -11,11 +11,11 @@ public class PostProcessorAddedCommandState : MotorCommandState
 
     public override void Apply()
     {
-        // The replaced processor is detached through the new processor's parts, so both must share
-        // the same leader and follower.
+        // The replaced processor is detached through its own parts, since its leader may differ
+        // from the new processor's.
         if(replacedProcessor != null) {
-            (processor.Follower as EffectorPart).RemovePostProcessorAsFollower(replacedProcessor);
-            (processor.Leader as EffectorPart).RemovePostProcessorAsLeader(replacedProcessor);
+            (replacedProcessor.Follower as EffectorPart).RemovePostProcessorAsFollower(replacedProcessor);
+            (replacedProcessor.Leader as EffectorPart).RemovePostProcessorAsLeader(replacedProcessor);
         }
 
         (processor.Follower as EffectorPart).SetPostProcessorAsFollower(processor);
@@ -30,8 +30,8 @@ public class PostProcessorAddedCommandState : MotorCommandState
         // Revert removes the new processor first, then puts the replaced one back, reversing
         // Apply.
         if(replacedProcessor != null) {
-            (processor.Follower as EffectorPart).SetPostProcessorAsFollower(replacedProcessor);
-            (processor.Leader as EffectorPart).AddPostProcessorAsLeader(replacedProcessor);
+            (replacedProcessor.Follower as EffectorPart).SetPostProcessorAsFollower(replacedProcessor);
+            (replacedProcessor.Leader as EffectorPart).AddPostProcessorAsLeader(replacedProcessor);
         }
     }
 
