@@ -97,10 +97,12 @@ namespace RTG
         /// </summary>
         private void SolveIKAndJog()
         {          
-            if(iKEquivilent != null)
+            if(iKEquivilent == null)
             {
-                iKEquivilent.UpdateSolver();
+                return;
             }
+
+            iKEquivilent.UpdateSolver();
 
             List<IAnimatableDriverTarget> driverTargets = new List<IAnimatableDriverTarget>();          
             foreach (ArticulationJoint joint in chain.GetAllJointsFromRootToTip())
