@@ -154,7 +154,7 @@ public class SerialCallbacksHandler : ISerialControllerCallbacks
 					{
 						foreach (SerialController serialController in SerialCommsManager.Instance.GetAllControllers())
 						{
-							byte[] otherLastRecievedMAC = SerialCommsManager.Instance.GetMetaDataForController(serialController).communicationTypeMetaData.sharedSerialAPIMetadata.lastRecievedMACAddress;
+							byte[] otherLastRecievedMAC = SerialCommsManager.Instance.GetMetaDataForController(serialController).communicationTypeMetaData.sharedSerialAPIMetadata?.lastRecievedMACAddress;
 							// A bridge is matched only if its last received MAC equals the MAC the
 							// peer reported and it is itself a relay bridge; the first such
 							// controller wins.
