@@ -111,7 +111,7 @@ public class SerialControllerCommunicationSwitcherUtil
 
         // A peer switch that was started but not finished is cancelled by choosing USB again, and
         // the bridge indication is closed.
-        if (metadata.communicationTypeMetaData.sharedSerialAPIMetadata.peerWaitingOnBridgeToTransition)
+        if (metadata.communicationTypeMetaData.sharedSerialAPIMetadata != null && metadata.communicationTypeMetaData.sharedSerialAPIMetadata.peerWaitingOnBridgeToTransition)
         {
             metadata.communicationTypeMetaData.sharedSerialAPIMetadata.peerWaitingOnBridgeToTransition = false;
             EventsManager.Instance.SendEvent(new UIEvent_BridgeIndicationEnd());
@@ -121,7 +121,7 @@ public class SerialControllerCommunicationSwitcherUtil
         }
 
         // This path queues the relay reset but returns without calling onComplete.
-        if (metadata.communicationTypeMetaData.sharedSerialAPIMetadata.switchControllerToUSBSerialOnReboot)
+        if (metadata.communicationTypeMetaData.sharedSerialAPIMetadata != null && metadata.communicationTypeMetaData.sharedSerialAPIMetadata.switchControllerToUSBSerialOnReboot)
         {
             // switch back to USB mode
             var setRelaySelfCommandIntent = new CommandIntent_SetConfiguration(CommandIntent_SetConfiguration.ConfigurationType.Relay, controller);
