@@ -52,6 +52,7 @@ public class SerialUIDSearchHelper
     private List<FakeSearchController> handshakeSearchControllers = new List<FakeSearchController>();
     private List<string> invalidSearchPorts = new List<string>();
     private HashSet<string> ownedSearchPorts = new HashSet<string>();
+    private HashSet<FakeSearchController> abortedSearchControllers = new HashSet<FakeSearchController>();
 
     public void Update()
     {
@@ -99,7 +100,7 @@ public class SerialUIDSearchHelper
 
             // A probe that closed without a UID marks its port invalid. That port is then skipped
             // in later searches until it leaves the port list.
-            var badControllers = completedControllers.Where(c => c.uid == null).ToList();
+            var badControllers = completedControllers.Where(c => c.uid == null && !abortedSearchControllers.Contains(c)).ToList();
             foreach (FakeSearchController badController in badControllers)
             {
                 if (!invalidSearchPorts.Contains(badController.port))
@@ -109,6 +110,7 @@ public class SerialUIDSearchHelper
             }
 
             activeSearchControllers.RemoveAll(c => c.fullyClosed);
+            abortedSearchControllers.RemoveWhere(c => c.fullyClosed);
         }
 
         if (handshakeSearchControllers.Count > 0)
@@ -182,10 +184,11 @@ public class SerialUIDSearchHelper
         {
             foreach (FakeSearchController fakeSearchController in activeSearchControllers)
             {
-                fakeSearchController.Abort();
+                if (abortedSearchControllers.Add(fakeSearchController))
+                {
+                    fakeSearchController.Abort();
+                }
             }
-
-            activeSearchControllers = new List<FakeSearchController>();
         }
     }
 
