@@ -346,6 +346,8 @@ public class SimulationManager : MonoBehaviour, IEventResponder {
         // partial sim cleared here.
         if(Input.GetKeyDown(KeyCode.Escape) && simulationCoroutine != null) {
             StopCoroutine(simulationCoroutine);
+            simulationCoroutine = null;
+            Physics.autoSimulation = true;
 
             List<IMovementCurve> allCurves = AnimationManager.Instance.selectedAnimationClip.GetAllCurvesSync();
             List<IMovementCurve> targetCurves = new List<IMovementCurve>();
