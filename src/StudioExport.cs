@@ -524,7 +524,7 @@ public static class StudioExport {
                                         fullString += "\n";
 
 
-                                    result.AddResult(fullString, serialCurve.StartTime, false);
+                                    result.AddResult(fullString, currentPlaytime, false);
 
                                 }
                             }
