@@ -145,6 +145,10 @@ public class StudioUndo : MonoBehaviour, IEventResponder
         {
             // Inside a collapse, each command instance is added once and nothing is pushed or
             // announced until EndCommandCollapse wraps the group.
+            if (commandStackCollapsePoint != null && commandStackCollapsePoint.Contains(commandState))
+            {
+                return;
+            }
             if (commandStackCollapsePoint != null && !commandStackCollapsePoint.Contains(commandState))
             {
                 commandStackCollapsePoint.Add(commandState);
