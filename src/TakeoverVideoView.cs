@@ -88,6 +88,7 @@ public class TakeoverVideoView : MonoBehaviour, IEventResponder
         {
             shown = true;
             viewParent.SetActive(true);
+            canvasGroup.DOKill();
             canvasGroup.alpha = 0;
             canvasGroup.DOFade(1, .25f);
 
