@@ -324,7 +324,7 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 				List<int> keyframesForFrameWithVisual = GetKeyframesForFrameWithVisual(vector.x);
 				if (keyframesForFrameWithVisual.Count == 0)
 				{
-					num = GetFrameNumberForXPos(vector.x);
+					num = GetFrameNumberForXPos(vector.x + parentConsolidatedView.keyframeWidth / 2f) + 1;
 				}
 				else
 				{
