@@ -74,9 +74,9 @@ public class TrackLineImageBuilder : MaskableGraphic
     {
         get
         {
-            // Falls back to the built-in white texture when the sprite has no texture; a null
-            // sprite itself still throws here.
-            return sprite.texture == null ? s_WhiteTexture : sprite.texture;
+            // Falls back to the built-in white texture when there is no sprite or the sprite has
+            // no texture.
+            return sprite == null || sprite.texture == null ? s_WhiteTexture : sprite.texture;
         }
     }
 
@@ -158,11 +158,10 @@ public class TrackLineImageBuilder : MaskableGraphic
 
                 pointIndex++;
             }
-
-            // The buffers are never cleared between curves, so every pass adds all earlier curves'
-            // geometry again and duplicates it in the mesh.
-            vh.AddUIVertexStream(finalVertexBuffer, finalIndexBuffer);
         }
+
+        // All curves share the buffers, so the mesh is added once after every curve is built.
+        vh.AddUIVertexStream(finalVertexBuffer, finalIndexBuffer);
     }
 
     /// <summary>
