@@ -91,6 +91,7 @@ public class TutorialOverlay_VideoWindow : MonoBehaviour, IAssetBundleCheckOut
     public void OnSlideBegan()
     {
         sliding = true;
+        lastSuccessfulSeekFrame = null;
     }
 
     public void OnSlideEnded()
@@ -104,6 +105,11 @@ public class TutorialOverlay_VideoWindow : MonoBehaviour, IAssetBundleCheckOut
 
     public void Update()
     {
+        if (videoPlayer.clip == null)
+        {
+            return;
+        }
+
         if (sliding)
         {
             ScrubTo(slider.value);
@@ -176,7 +182,10 @@ public class TutorialOverlay_VideoWindow : MonoBehaviour, IAssetBundleCheckOut
         // SetStep makes a new one for each step.
         RenderTexture texture = videoPlayer.targetTexture;
         videoPlayer.targetTexture = null;
-        texture.Release();
+        if (texture != null)
+        {
+            texture.Release();
+        }
     }
 
     public void SetStep(int id)
@@ -191,6 +200,7 @@ public class TutorialOverlay_VideoWindow : MonoBehaviour, IAssetBundleCheckOut
         doneButton.SetActive(false);
 
         headerText.text = sequence.steps[id].Header;
+        lastSuccessfulSeekFrame = null;
 
         VideoClip clip = null;
         try
