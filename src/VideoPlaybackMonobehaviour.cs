@@ -30,7 +30,7 @@ public class VideoPlaybackMonobehaviour : MonoBehaviour, IAssetBundleCheckOut
     {
         videoPlayer = gameObject.AddComponent<VideoPlayer>();
         videoPlayer.playOnAwake = false;
-        videoPlayer.renderMode = VideoRenderMode.APIOnly;
+        videoPlayer.renderMode = VideoRenderMode.RenderTexture;
 
         audioSource = gameObject.AddComponent<AudioSource>();
         videoPlayer.audioOutputMode = VideoAudioOutputMode.AudioSource;
@@ -187,7 +187,7 @@ public class VideoPlaybackMonobehaviour : MonoBehaviour, IAssetBundleCheckOut
         // once the current seek finishes.
         if (seekInProgress)
         {
-            if (currentSeekFrame != targetFrame)
+            if (updatedSeekFrame != targetFrame)
             {
                 updatedSeekFrame = targetFrame;
             }
