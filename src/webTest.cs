@@ -140,6 +140,7 @@ public class webTest : MonoBehaviour
             default:
                 Debug.Log("unknown request " + context.Request.Url.AbsolutePath);
                 context.Response.StatusCode = 404;
+                context.Response.Close();
                 break;
         }
     }
@@ -258,6 +259,7 @@ public class webTest : MonoBehaviour
             Debug.Log("missing request JSON "+context.Request.Url.AbsolutePath);
             // 400 covers both a missing body and a body that won't parse.
             context.Response.StatusCode = 400;
+            context.Response.Close();
             return;
         }
 
