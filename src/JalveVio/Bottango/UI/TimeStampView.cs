@@ -226,7 +226,7 @@ namespace JalveVio.Bottango.UI
                 }
                 else if (remainderStep > 0f)
                 {
-                    if (step == stepCount - 1)
+                    if (step == stepCount - 2)
                     {
                         position += stepSize / 2d;
                     }
