@@ -98,7 +98,7 @@ namespace JalveVio.Bottango.UI
             if(target.Locked)
             {
                 // Locked parts hide their visibility controls; they are shown again once a
-                // lock-changed event arrives for this part.
+                // lock-changed event arrives for this part unlocked.
                 visibiltyToggle.gameObject.SetActive(false);
                 visibilityCross.gameObject.SetActive(false);
             }
@@ -243,11 +243,11 @@ namespace JalveVio.Bottango.UI
             {
                 if((baseEvent as UIEvent_PartLockChanged).part == target)
                 {
-                    visibiltyToggle.gameObject.SetActive(true);
-                    visibilityCross.gameObject.SetActive(true);
+                    visibiltyToggle.gameObject.SetActive(!target.Locked);
+                    visibilityCross.gameObject.SetActive(!target.Locked);
                     foreach (GameObject obj in nameObjects)
                     {
-                        obj.SetActive(true);
+                        obj.SetActive(!target.Locked);
                     }
                 }
             }
