@@ -62,7 +62,7 @@ public class ConsolidatedTrackKeyframesImageBuilder : MaskableGraphic
         {
             // Every quad is drawn with the unselected sprite's texture; the other sprites only
             // contribute UV rectangles within it.
-            return unselectedSprite.texture == null ? s_WhiteTexture : unselectedSprite.texture;
+            return unselectedSprite == null || unselectedSprite.texture == null ? s_WhiteTexture : unselectedSprite.texture;
         }
     }
 

@@ -55,7 +55,7 @@ public class OptimizedLineListRenderer : MaskableGraphic
         get
         {
             return
-                sprite.texture == null ? s_WhiteTexture : sprite.texture;
+                sprite == null || sprite.texture == null ? s_WhiteTexture : sprite.texture;
         }
     }
 
