@@ -52,7 +52,10 @@ public class JointHomeConflictPanelSpawner : BaseMenuSpawner
             if (!IsShown)
             {
                 Show(true);
-                (clone as JointHomeConflictPanel).SetHierarchyPanel((hierarchySpawner.GetClone().transform as RectTransform));
+                if (hierarchySpawner.GetClone() != null)
+                {
+                    (clone as JointHomeConflictPanel).SetHierarchyPanel((hierarchySpawner.GetClone().transform as RectTransform));
+                }
             }
             else
             {
@@ -87,7 +90,10 @@ public class JointHomeConflictPanelSpawner : BaseMenuSpawner
             if(StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected() is ArticulationJoint)
             {
                 Show(true);
-                (clone as JointHomeConflictPanel).SetHierarchyPanel((hierarchySpawner.GetClone().transform as RectTransform));
+                if (hierarchySpawner.GetClone() != null)
+                {
+                    (clone as JointHomeConflictPanel).SetHierarchyPanel((hierarchySpawner.GetClone().transform as RectTransform));
+                }
             }
             reshowOnEndOfHide = false;
         } 
