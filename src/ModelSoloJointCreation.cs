@@ -86,7 +86,7 @@ public class ModelSoloJointCreation : BaseMenu
                 else if (part is not ArticulationJoint)
                 {
                     hasAllJoints = false;
-                    break;
+                    continue;
                 }
             }
 
