@@ -14,8 +14,8 @@ public class ModelPathHierarchy
 
     public ModelPathHierarchy(ModelInternalPath rootPath, List<ModelInternalPath> otherPaths)
     {
-        // Distinct relies on Equals and GetHashCode; since the hash is reference-based, equal
-        // paths in separate objects can survive this step.
+        // Distinct relies on Equals and GetHashCode; both go by the point names, so equal paths
+        // in separate objects are merged in this step.
         otherPaths = otherPaths.Distinct().ToList();
 
         rootPoint = new ModelPathHierarchyPoint(rootPath);
