@@ -264,7 +264,7 @@ public class TutorialOverlay_VideoWindow : MonoBehaviour, IAssetBundleCheckOut
         // drag updates collapse into one chain.
         if (seekInProgress)
         {
-            if (currentSeekFrame != toFrame)
+            if (updatedSeekFrame != toFrame)
             {
                 updatedSeekFrame = toFrame;
             }
