@@ -77,6 +77,29 @@ public class ExportTests : SceneTest
     }
 
     [Fact]
+    public void AClipOnADriverSamplingInstantPositionsExportsThemInTimeOrder()
+    {
+        StartStudio();
+        // The driver's advanced settings switched to instant positions at a fixed rate; its warning closed.
+        ConfigureDrivers().GetComponentInChildren<HardwareMenuDriverDetails_Advanced_CurveHandling>().HandleCurveStrategyChanged((int)DriverCurveStrategy.JITInstant);
+        EngineLoop.RunFrames(2);
+        Menu<GenericModalSpawner, Menu_GenericModal>().OnButtonOne();
+        EngineLoop.RunFrames(2);
+        ServoClip();
+
+        ExportAnimationStage_Export stage = LastStage();
+        stage.SetFormatJSON(true);
+        JToken json = JArray.Parse(File.ReadAllText(Path.Combine(Export(stage, "json"), "AnimationCommands.json")))[0];
+        string[] commands = ((string)json["Animations"][0]["Animation Commands"]).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        Assert.All(commands, c => Assert.StartsWith("sCI,0,", c));
+        // Sampled every 33 ms, the servo's positions rise from 0.2 to 0.9 of 8192 in time order.
+        int[] positions = commands.Select(c => int.Parse(c.Substring("sCI,0,".Length))).ToArray();
+        Assert.Equal(positions.Order(), positions);
+        Assert.InRange(positions[0], 1638, 1700);
+        Assert.InRange(positions[^1], 7300, 7373);
+    }
+
+    [Fact]
     public void HardwareAudioExportsToTheCardWithTheHashOfItsWav()
     {
         StartStudio();
@@ -106,6 +129,19 @@ public class ExportTests : SceneTest
         Assert.Equal(hash, File.ReadAllText(card + "hash.txt"));
         Assert.StartsWith(hash, Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(card + ".wav"))).ToLowerInvariant());
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void TheAudioExportOpensOnANewProjectWithoutAnAudioDriver()
+    {
+        StartStudio();
+        // The default driver has no I2S audio module, so the modal lists no driver.
+        ClickModeTab(ModeTabs.ModeType.Media);
+        EngineLoop.RunFrames(2);
+        Menu<MediaMenuSpawner, MediaMenu>().ExportAudioToHardware();
+        EngineLoop.RunFrames(2);
+        Assert.True(Spawner<MenuSpawner_ExportAudioModal>().IsShown);
+        Assert.False(Spawner<ExceptionPanelSpawner>().IsShown);
     }
 
     [Fact]
