@@ -28,6 +28,24 @@ public class ModelBuildingTests : JointRig
     }
 
     [Fact]
+    public void PreviewingASlidingAxisLeavesTheJointWhereItWas()
+    {
+        StructureCube arm = Spawn(new StructureCube());
+        Select(arm);
+        ClickCreateCell<CreateCellInsertJoint>();
+        ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        Select(joint);
+        EngineLoop.RunFrames(2);
+
+        // The inspector's axis set to slide along X, then its preview, played out to its end.
+        ArticulationJointAxisCell axis = Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<ArticulationJointAxisCell>();
+        axis.SetAxis((int)ArticulationJoint.AxisType.PosX);
+        axis.HandlePreview();
+        EngineLoop.RunFrames(120);
+        Assert.Equal(Vector3.zero, joint.partView.transform.localPosition);
+    }
+
+    [Fact]
     public void ADeletedJointComesBackWithItsPartMotorAndSelection()
     {
         ArticulationJoint joint = AnimatedJoint(out Servo servo);
