@@ -66,6 +66,30 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
+    public void TheJointOffsetsPanelsHomeConflictFollowsTheSelectedJoint()
+    {
+        // Two joints whose servos' homes are typed at a quarter and at three quarters of their
+        // range, off the joints' homes in the middle.
+        ArticulationJoint first = AnimatedJoint(out Servo firstServo);
+        ClickModeTab(ModeTabs.ModeType.Configure);
+        EngineLoop.RunFrames(20);
+        ArticulationJoint second = AnimatedJoint(out Servo secondServo);
+        Select(firstServo);
+        TypeSignal("Home", 1250);
+        Select(secondServo);
+        TypeSignal("Home", 1750);
+        // Each joint selected shows the offsets panel's conflict choice with its motor's home.
+        foreach (var (joint, motorHome) in new[] { (first, " 0.25"), (second, " 0.75") })
+        {
+            Select(joint);
+            EngineLoop.RunFrames(20);
+            JointHomeConflictPanel conflict = Menu<JointOffsetsPanelSpawner, JointOffsetsPanel>().GetComponentInChildren<JointHomeConflictPanel>(true);
+            Assert.True(conflict.Transition.IsShown());
+            Assert.EndsWith(motorHome, conflict.GetComponentInChildren<TMP_Dropdown>(true).options[1].text);
+        }
+    }
+
+    [Fact]
     public void TheAnimateTabsTimelineDrawsAJoggedKey()
     {
         Servo servo = Spawn(new Servo());
@@ -173,6 +197,24 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
+    public void AClipShortenedInItsModalKeepsItsWorkAndRecordAreasInside()
+    {
+        // The 10 s clip's work area set to start at frame 200, then the clip cut to 4 s (120
+        // frames).
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        SetFrame(200);
+        Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<AnimationToolsPanel>().SetWorkAreaStart();
+        Opens<EditAnimationClipModalSpawner>(() => Assert.Single(Menu<AnimationsMenuSpawner, AnimationsMenu>().GetComponentsInChildren<AnimationsMenuCell>()).HandleSettings());
+        EditAnimationClipModal modal = Menu<EditAnimationClipModalSpawner, EditAnimationClipModal>();
+        Type(modal.transform.Find("inputS").GetComponent<StudioIntInputField>().inputField, "4");
+        modal.Submit();
+
+        BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
+        Assert.Equal(120, clip.durationInFrames);
+        Assert.Equal((119, 120, 120), (clip.workAreaStart, clip.workAreaEnd, clip.recordAreaEnd));
+    }
+
+    [Fact]
     public void TheSchemeModalAddsASchemeAndTheTrackModalSaysNoMediaIsLeft()
     {
         Opens<ControlSchemeSelectionPanelSpawner>(() => ClickModeTab(ModeTabs.ModeType.Animate));
@@ -224,6 +266,17 @@ public class StudioScreenTests : JointRig
         Assert.True(cell.colorPicker.gameObject.activeSelf);
         colour.value = colour.options.FindIndex(o => o.text == "Imported Material");
         Assert.False(cell.colorPicker.gameObject.activeSelf || cell.colorPresets.gameObject.activeSelf);
+
+        // Its lock cell's unlock, confirmed, then undone: it is locked again, and so are its name
+        // and transform fields.
+        InspectorPanel inspector = Menu<InspectorPanelSpawner, InspectorPanel>();
+        Opens<GenericModalSpawner>(() => inspector.GetComponentInChildren<ModelLockCell>().HandleUnlockClick());
+        Confirm();
+        Assert.True(cell.nameField.gameObject.activeSelf);
+        Undo();
+        EngineLoop.RunFrames(2);
+        Assert.False(cell.nameField.gameObject.activeSelf);
+        Assert.False(inspector.GetComponentInChildren<TransformCell>().lockCanvasGroup.interactable);
     }
 
     [Fact]
@@ -312,6 +365,10 @@ public class StudioScreenTests : JointRig
         TutorialOverlay_TextWindow window = Menu<MenuSpawner_TutorialOverlay, Menu_TutorialOverlay>().GetComponentInChildren<TutorialOverlay_TextWindow>();
         Assert.Equal("Add a part", Text(window, "headerText"));
         Assert.Equal("1 / 2", Text(window, "countText"));
+        // Back on the first step stays there.
+        window.BackStep();
+        Assert.Equal("1 / 2", Text(window, "countText"));
+        Assert.Null(EngineLoop.LastException);
         window.NextStep();
         Assert.Equal("2 / 2", Text(window, "countText"));
 
