@@ -123,6 +123,10 @@ public class KeyframeAnimationTests : JointRig
         Vector2 at0 = Drawn(keys, 0).middle, at60 = Drawn(keys, 2).middle;
         Drag(row, new Vector2(Mathf.Lerp(at0.x, at60.x, 0.25f), at0.y + 4), at60 + new Vector2(8, -4));
         Assert.Equal(new[] { track.GetKeyframeFromFrame(30), track.GetKeyframeFromFrame(60) }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection.OrderBy(k => ((BotKeyframe)k).Frame));
+        // A box starting just right of the key of frame 0 leaves that key out.
+        (Vector2 middle, float width) = Drawn(keys, 0);
+        Drag(row, new Vector2(middle.x + width / 2 + 0.15f, at0.y + 4), at60 + new Vector2(8, -4));
+        Assert.Equal(new[] { 30, 60 }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection.Select(k => ((BotKeyframe)k).Frame).Order());
 
         // Each track's keys are drawn on its cell's keyframe line.
         AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
