@@ -97,9 +97,14 @@ public class StudioStartScreensTests : JointRig
     [Fact]
     public void ABoardPickedInTheStatusMenuStartsOneUploadWhoseFailureTheButtonAndDriverShow()
     {
-        ClickModeTab(ModeTabs.ModeType.Driver);
+        // A second driver, on no port, has no board to upload to.
+        HardwareMenu menu = ConfigureDrivers();
+        menu.CreateController();
+        EngineLoop.RunFrames(40);
+        menu.SetStatus();
         EngineLoop.RunFrames(2);
-        HardwareMenuDriverUpdateFirmwareButtonView button = Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
+        HardwareMenuDriverUpdateFirmwareButtonView[] buttons = menu.GetComponentsInChildren<HardwareMenuDriverUpdateFirmwareButtonView>();
+        HardwareMenuDriverUpdateFirmwareButtonView button = buttons[0];
         button.HandleUpload();
         EngineLoop.RunFrames(2);
         // The data folder holds no driver sketch, so the upload fails.
@@ -113,6 +118,8 @@ public class StudioStartScreensTests : JointRig
         Assert.True(button.GetComponentInChildren<CanvasGroup>().interactable);
         Assert.Contains(LogManager.Instance.logMessages, m => m.logLevel == LogLevel.Error && m.ToExportString().Contains("BottangoArduinoDriverUno.ino.hex"));
         Assert.DoesNotContain(LogManager.Instance.logMessages, m => m.ToExportString().Contains("already in progress"));
+        // The second driver's button stays off once the first's upload has ended.
+        Assert.False(buttons[1].GetComponentInChildren<CanvasGroup>().interactable);
     }
 
     [Fact]
