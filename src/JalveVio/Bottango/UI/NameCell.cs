@@ -98,7 +98,7 @@ namespace JalveVio.Bottango.UI
             if(target.Locked)
             {
                 // Locked parts hide their visibility controls; they are shown again once a
-                // lock-changed event arrives for this part.
+                // lock-changed event arrives for this part unlocked.
                 visibiltyToggle.gameObject.SetActive(false);
                 visibilityCross.gameObject.SetActive(false);
             }
@@ -183,12 +183,14 @@ namespace JalveVio.Bottango.UI
                     // Setting the picker color fires HandleColorChange, so assignColor is cleared
                     // to keep undo replay from opening a new command.
                     assignColor = false;
-                    if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Apply)
+                    if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Apply
+                        && ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).newColor == target.Color)
                     {
                         colorPicker.CurrentColor = ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).newColor;
                         colorImage.color = colorPicker.CurrentColor;
                     }
-                    else if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert)
+                    else if ((baseEvent as UIEvent_UndoStackChanged).stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert
+                        && ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).oldColor == target.Color)
                     {
                         colorPicker.CurrentColor = ((baseEvent as UIEvent_UndoStackChanged).commandState as PartColorChangeCommandState).oldColor;
                         colorImage.color = colorPicker.CurrentColor;
@@ -241,11 +243,11 @@ namespace JalveVio.Bottango.UI
             {
                 if((baseEvent as UIEvent_PartLockChanged).part == target)
                 {
-                    visibiltyToggle.gameObject.SetActive(true);
-                    visibilityCross.gameObject.SetActive(true);
+                    visibiltyToggle.gameObject.SetActive(!target.Locked);
+                    visibilityCross.gameObject.SetActive(!target.Locked);
                     foreach (GameObject obj in nameObjects)
                     {
-                        obj.SetActive(true);
+                        obj.SetActive(!target.Locked);
                     }
                 }
             }
