@@ -54,16 +54,16 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 	/// </summary>
 	private int GetFrameNumberForXPos(float xPos)
 	{
-		int num = Mathf.FloorToInt(xPos / parentConsolidatedView.xSpacing);
-		if (num < 0)
+		int frame = Mathf.FloorToInt(xPos / parentConsolidatedView.xSpacing);
+		if (frame < 0)
 		{
-			num = 0;
+			frame = 0;
 		}
-		if (num >= parentConsolidatedView.keyframes.Length)
+		if (frame >= parentConsolidatedView.keyframes.Length)
 		{
-			num = parentConsolidatedView.keyframes.Length - 1;
+			frame = parentConsolidatedView.keyframes.Length - 1;
 		}
-		return num;
+		return frame;
 	}
 	/// <summary>
 	/// Returns every non-null frame whose drawn keyframe covers the point, nearest-right first;
@@ -71,36 +71,36 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 	/// </summary>
 	private List<int> GetKeyframesForFrameWithVisual(float xPointInContainer)
 	{
-		List<int> list = new List<int>();
+		List<int> hitFrames = new List<int>();
 		// Shifts by half a keyframe width because each visual is centred on its frame position, so
 		// a click just left of a frame still hits it.
 		xPointInContainer += parentConsolidatedView.keyframeWidth / 2f;
-		int num = GetFrameNumberForXPos(xPointInContainer);
-		if (xPointInContainer > (float)num * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth)
+		int frame = GetFrameNumberForXPos(xPointInContainer);
+		if (xPointInContainer > (float)frame * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth)
 		{
-			return list;
+			return hitFrames;
 		}
-		float num2 = (float)num * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth;
+		float frameRightEdge = (float)frame * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth;
 		// Walks left while a frame's right edge still reaches the point, since with keyframeWidth
 		// larger than xSpacing several visuals can overlap.
-		while (num2 >= xPointInContainer)
+		while (frameRightEdge >= xPointInContainer)
 		{
-			// num can go negative on the last pass and would index out of range without this
+			// frame can go negative on the last pass and would index out of range without this
 			// check.
-			if (num >= 0 && parentConsolidatedView.keyframes[num] != null)
+			if (frame >= 0 && parentConsolidatedView.keyframes[frame] != null)
 			{
-				list.Add(num);
+				hitFrames.Add(frame);
 			}
-			num--;
-			num2 = (float)num * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth;
+			frame--;
+			frameRightEdge = (float)frame * parentConsolidatedView.xSpacing + parentConsolidatedView.keyframeWidth;
 		}
-		return list;
+		return hitFrames;
 	}
 	private int? GetCurrentMouseOverKeyframeIndex()
 	{
-		Vector2 vector;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, Input.mousePosition, null, out vector);
-		List<int> keyframesForFrameWithVisual = GetKeyframesForFrameWithVisual(vector.x);
+		Vector2 localPoint;
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, Input.mousePosition, null, out localPoint);
+		List<int> keyframesForFrameWithVisual = GetKeyframesForFrameWithVisual(localPoint.x);
 		if (!evaluateYForClick)
 		{
 			if (keyframesForFrameWithVisual.Count == 0)
@@ -117,7 +117,7 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 		}
 		for (int i = 0; i < keyframesForFrameWithVisual.Count; i++)
 		{
-			if (YPosWithinKF(keyframesForFrameWithVisual[i], vector.y))
+			if (YPosWithinKF(keyframesForFrameWithVisual[i], localPoint.y))
 			{
 				return keyframesForFrameWithVisual[i];
 			}
@@ -138,8 +138,8 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 		}
 		// Movement is a 0..1 value mapped into yMinMax; with yMinMax (0, 100) and Movement 0.25
 		// the centre is 25.
-		float num = Mathf.Lerp(yMinMax.x, yMinMax.y, movementKeyframe.Movement);
-		return yPos >= num - parentConsolidatedView.keyframeWidth / 2f && yPos <= num + parentConsolidatedView.keyframeWidth / 2f;
+		float keyframeCentreY = Mathf.Lerp(yMinMax.x, yMinMax.y, movementKeyframe.Movement);
+		return yPos >= keyframeCentreY - parentConsolidatedView.keyframeWidth / 2f && yPos <= keyframeCentreY + parentConsolidatedView.keyframeWidth / 2f;
 	}
 	public void HandleEdgeClick(BaseEventData eventData)
 	{
@@ -202,11 +202,10 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 			validDragBegan = true;
 			draggedFrame = frame.Frame;
 			parentConsolidatedView.dataProvider.HandleTrackClickPointerDown(frame);
-			Vector2 zero = Vector2.zero;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out zero);
-			float num = parentConsolidatedView.xSpacing * (float)frame.Frame;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out Vector2 pointerPos);
+			float frameX = parentConsolidatedView.xSpacing * (float)frame.Frame;
 			// With xSpacing 10, frame 4 and pointer at x 43 the offset is 3.
-			directSelectedDragXOffset = zero.x - num;
+			directSelectedDragXOffset = pointerPos.x - frameX;
 		}
 	}
 	public void OnPointerUp(PointerEventData eventData)
@@ -231,15 +230,14 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 			{
 				return;
 			}
-			Vector2 zero = Vector2.zero;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out zero);
-			zero.x -= directSelectedDragXOffset;
-			float num = 0f;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out Vector2 dragPos);
+			dragPos.x -= directSelectedDragXOffset;
+			float startMovement = 0f;
 			if (evaluateYForClick && parentConsolidatedView.keyframes[draggedFrame] is MovementKeyframe)
 			{
-				num = (parentConsolidatedView.keyframes[draggedFrame] as MovementKeyframe).Movement;
+				startMovement = (parentConsolidatedView.keyframes[draggedFrame] as MovementKeyframe).Movement;
 			}
-			KeyframeDragHandler.Instance.HandleDragStart(zero, false, draggedFrame, num);
+			KeyframeDragHandler.Instance.HandleDragStart(dragPos, false, draggedFrame, startMovement);
 		}
 		else if (nextPassDownInteractionHandler != null)
 		{
@@ -254,10 +252,9 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 			{
 				return;
 			}
-			Vector2 zero = Vector2.zero;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out zero);
-			zero.x -= directSelectedDragXOffset;
-			KeyframeDragHandler.Instance.HandleDrag(zero);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(dragContainer, eventData.position, null, out Vector2 dragPos);
+			dragPos.x -= directSelectedDragXOffset;
+			KeyframeDragHandler.Instance.HandleDrag(dragPos);
 		}
 		else if (nextPassDownInteractionHandler != null)
 		{
@@ -291,59 +288,58 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 	/// </summary>
 	public HashSet<ISelectable> GetSelectables(Vector2 startPos, Vector2 endPos)
 	{
-		HashSet<ISelectable> hashSet = new HashSet<ISelectable>();
+		HashSet<ISelectable> selectables = new HashSet<ISelectable>();
 		if (interactionlocked)
 		{
-			return hashSet;
+			return selectables;
 		}
 		Vector2 anchoredPosition = boundsPositionReference.anchoredPosition;
 		// Orders both axes so the box works whichever corner the drag started from.
-		Vector2 vector = ((startPos.x < endPos.x) ? new Vector2(startPos.x, endPos.x) : new Vector2(endPos.x, startPos.x));
-		Vector2 zero = Vector2.zero;
-		Vector2 vector2 = ((startPos.y < endPos.y) ? new Vector2(startPos.y, endPos.y) : new Vector2(endPos.y, startPos.y));
-		Vector2 vector3 = vector2;
-		vector3 = vector2;
+		Vector2 boxX = ((startPos.x < endPos.x) ? new Vector2(startPos.x, endPos.x) : new Vector2(endPos.x, startPos.x));
+		Vector2 hitY = Vector2.zero;
+		Vector2 boxY = ((startPos.y < endPos.y) ? new Vector2(startPos.y, endPos.y) : new Vector2(endPos.y, startPos.y));
+		Vector2 boxYInRowSpace = boxY;
 		if (!evaluateYForClick)
 		{
 			// Without Y evaluation the track is a single row of height keyframeWidth around the
 			// reference's y; the box must overlap that row.
-			zero = new Vector2(anchoredPosition.y - parentConsolidatedView.keyframeWidth / 2f, anchoredPosition.y + parentConsolidatedView.keyframeWidth / 2f);
+			hitY = new Vector2(anchoredPosition.y - parentConsolidatedView.keyframeWidth / 2f, anchoredPosition.y + parentConsolidatedView.keyframeWidth / 2f);
 		}
 		else
 		{
 			// Shifts box Y by the reference height to bring it into the same space as yMinMax.
-			vector3 = new Vector2(boundsPositionReference.rect.height + vector3.x, boundsPositionReference.rect.height + vector3.y);
+			boxYInRowSpace = new Vector2(boundsPositionReference.rect.height + boxYInRowSpace.x, boundsPositionReference.rect.height + boxYInRowSpace.y);
 		}
-		if (evaluateYForClick || (vector3.x < zero.y && vector3.y > zero.x) || (vector3.y > zero.x && vector3.x < zero.y))
+		if (evaluateYForClick || (boxYInRowSpace.x < hitY.y && boxYInRowSpace.y > hitY.x) || (boxYInRowSpace.y > hitY.x && boxYInRowSpace.x < hitY.y))
 		{
-			int num = 0;
+			int firstFrame = 0;
 			// A box starting left of zero begins at frame 0 rather than hit-testing a negative
 			// position.
-			if (vector.x > 0f)
+			if (boxX.x > 0f)
 			{
-				List<int> keyframesForFrameWithVisual = GetKeyframesForFrameWithVisual(vector.x);
-				if (keyframesForFrameWithVisual.Count == 0)
+				List<int> firstEdgeFrames = GetKeyframesForFrameWithVisual(boxX.x);
+				if (firstEdgeFrames.Count == 0)
 				{
-					num = GetFrameNumberForXPos(vector.x + parentConsolidatedView.keyframeWidth / 2f) + 1;
+					firstFrame = GetFrameNumberForXPos(boxX.x + parentConsolidatedView.keyframeWidth / 2f) + 1;
 				}
 				else
 				{
-					num = keyframesForFrameWithVisual[0];
+					firstFrame = firstEdgeFrames[0];
 				}
 			}
-			List<int> keyframesForFrameWithVisual2 = GetKeyframesForFrameWithVisual(vector.y);
-			int num2 = 0;
+			List<int> lastEdgeFrames = GetKeyframesForFrameWithVisual(boxX.y);
+			int lastFrame = 0;
 			// When the box edge is not on a visual, fall back to the frame under that x so the
 			// range still covers everything in between.
-			if (keyframesForFrameWithVisual2.Count == 0)
+			if (lastEdgeFrames.Count == 0)
 			{
-				num2 = GetFrameNumberForXPos(vector.y);
+				lastFrame = GetFrameNumberForXPos(boxX.y);
 			}
 			else
 			{
-				num2 = keyframesForFrameWithVisual2[0];
+				lastFrame = lastEdgeFrames[0];
 			}
-			for (int i = num; i <= num2; i++)
+			for (int i = firstFrame; i <= lastFrame; i++)
 			{
 				if (parentConsolidatedView.keyframes[i] != null)
 				{
@@ -353,23 +349,23 @@ public class TrackKeyframesClickHandler : UIBehaviour, UnityEngine.EventSystems.
 						{
 							if (item is MovementKeyframe)
 							{
-								float num3 = Mathf.Lerp(yMinMax.x, yMinMax.y, (item as MovementKeyframe).Movement);
-								zero = new Vector2(num3 - parentConsolidatedView.keyframeWidth / 2f, num3 + parentConsolidatedView.keyframeWidth / 2f);
-								if ((vector3.x < zero.y && vector3.y > zero.x) || (vector3.y > zero.x && vector3.x < zero.y))
+								float keyframeCentreY = Mathf.Lerp(yMinMax.x, yMinMax.y, (item as MovementKeyframe).Movement);
+								hitY = new Vector2(keyframeCentreY - parentConsolidatedView.keyframeWidth / 2f, keyframeCentreY + parentConsolidatedView.keyframeWidth / 2f);
+								if ((boxYInRowSpace.x < hitY.y && boxYInRowSpace.y > hitY.x) || (boxYInRowSpace.y > hitY.x && boxYInRowSpace.x < hitY.y))
 								{
-									hashSet.Add(item);
+									selectables.Add(item);
 								}
 							}
 						}
 						else
 						{
-							hashSet.Add(item);
+							selectables.Add(item);
 						}
 					}
 				}
 			}
 		}
-		return hashSet;
+		return selectables;
 	}
 	/// <summary>
 	/// Lets another handler pass events down into this one; unhandled types continue down the
