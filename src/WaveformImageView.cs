@@ -76,49 +76,49 @@ public class WaveformImageView : MonoBehaviour
 		{
 			return;
 		}
-		float[] array = new float[totalSamples];
-		float[] array2 = new float[totalSamples];
+		float[] leftSamples = new float[totalSamples];
+		float[] rightSamples = new float[totalSamples];
 		if (forceBuildAll)
 		{
-			associatedAudioEffector.MinimizeChannels(array, array2, totalSamples, 0, totalSamples);
+			associatedAudioEffector.MinimizeChannels(leftSamples, rightSamples, totalSamples, 0, totalSamples);
 		}
 		else
 		{
-			long num = AnimationTimeUtils.FrameToMS(associatedKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
-			long num2 = num + associatedKeyframe.length;
+			long keyframeStartMs = AnimationTimeUtils.FrameToMS(associatedKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
+			long keyframeEndMs = keyframeStartMs + associatedKeyframe.length;
 			// Nothing of the keyframe is on screen, so no samples are gathered or drawn.
-			if (lastOnScreenPosition.end < num || (long)lastOnScreenPosition.start > num2)
+			if (lastOnScreenPosition.end < keyframeStartMs || (long)lastOnScreenPosition.start > keyframeEndMs)
 			{
 				return;
 			}
 			int offsetSampleCount = 0;
-			if (num < (long)lastOnScreenPosition.start)
+			if (keyframeStartMs < (long)lastOnScreenPosition.start)
 			{
 				// Skips the samples before the visible start; a clip from 1000 to 3000 ms viewed
 				// from 2000 ms starts halfway through the cached samples.
-				float num3 = Mathf.InverseLerp(num, num2, lastOnScreenPosition.start);
-				offsetSampleCount = Mathf.FloorToInt((float)associatedAudioEffector.cachedWaveformChannelSampleCount * num3);
+				float visibleStartShare = Mathf.InverseLerp(keyframeStartMs, keyframeEndMs, lastOnScreenPosition.start);
+				offsetSampleCount = Mathf.FloorToInt((float)associatedAudioEffector.cachedWaveformChannelSampleCount * visibleStartShare);
 			}
-			long num4 = num2;
+			long visibleEndMs = keyframeEndMs;
 			BotKeyframe keyframeAfterKeyframe = associatedKeyframe.animationTrack.GetKeyframeAfterKeyframe(associatedKeyframe);
 			// Audio is cut off where the next keyframe begins.
-			if (keyframeAfterKeyframe != null && AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS) < num4)
+			if (keyframeAfterKeyframe != null && AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS) < visibleEndMs)
 			{
-				num4 = AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
+				visibleEndMs = AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
 			}
 			// Past the clip end the waveform stops at the clip duration only when the view also
 			// reaches it; otherwise at the view end.
-			if (num4 > associatedKeyframe.animationTrack.parentClip.DurationInMS && lastOnScreenPosition.end >= associatedKeyframe.animationTrack.parentClip.DurationInMS)
+			if (visibleEndMs > associatedKeyframe.animationTrack.parentClip.DurationInMS && lastOnScreenPosition.end >= associatedKeyframe.animationTrack.parentClip.DurationInMS)
 			{
-				num4 = associatedKeyframe.animationTrack.parentClip.DurationInMS;
+				visibleEndMs = associatedKeyframe.animationTrack.parentClip.DurationInMS;
 			}
-			else if (num4 > lastOnScreenPosition.end)
+			else if (visibleEndMs > lastOnScreenPosition.end)
 			{
-				num4 = lastOnScreenPosition.end;
+				visibleEndMs = lastOnScreenPosition.end;
 			}
-			float num5 = Mathf.InverseLerp(num, num2, num4);
-			int maxOffset = Mathf.FloorToInt((float)associatedAudioEffector.cachedWaveformChannelSampleCount * num5);
-			associatedAudioEffector.MinimizeChannels(array, array2, totalSamples, offsetSampleCount, maxOffset);
+			float visibleEndShare = Mathf.InverseLerp(keyframeStartMs, keyframeEndMs, visibleEndMs);
+			int maxOffset = Mathf.FloorToInt((float)associatedAudioEffector.cachedWaveformChannelSampleCount * visibleEndShare);
+			associatedAudioEffector.MinimizeChannels(leftSamples, rightSamples, totalSamples, offsetSampleCount, maxOffset);
 		}
 		if (texture == null || texture.width != totalSamples)
 		{
@@ -138,40 +138,40 @@ public class WaveformImageView : MonoBehaviour
 		}
 		Color white = Color.white;
 		Color transparent = new Color(1f, 1f, 1f, 0f);
-		Color[] array3 = new Color[totalSamples * pixelSize.y];
+		Color[] pixels = new Color[totalSamples * pixelSize.y];
 		// Rows are filled from the top: the upper half mirrors one channel downward from the
 		// centre, and after reaching the middle the lower half uses the first channel growing back
 		// out.
-		int num6 = Mathf.RoundToInt((float)pixelSize.y / 2f);
-		int num7 = 0;
-		bool flag = true;
-		float[] array4 = (associatedAudioEffector.cachedWaveformIsStereo ? array2 : array);
+		int rowFromCentre = Mathf.RoundToInt((float)pixelSize.y / 2f);
+		int column = 0;
+		bool inUpperHalf = true;
+		float[] channelSamples = (associatedAudioEffector.cachedWaveformIsStereo ? rightSamples : leftSamples);
 		for (int i = 0; i < totalSamples * pixelSize.y; i++)
 		{
 			// A pixel is lit when the amplitude reaches that row's distance from centre as a
 			// fraction of half height.
-			Color color = (((float)num6 / ((float)pixelSize.y / 2f) <= array4[num7]) ? white : transparent);
-			array3[i] = color;
-			num7++;
-			if (num7 >= totalSamples)
+			Color color = (((float)rowFromCentre / ((float)pixelSize.y / 2f) <= channelSamples[column]) ? white : transparent);
+			pixels[i] = color;
+			column++;
+			if (column >= totalSamples)
 			{
-				num7 = 0;
-				if (flag)
+				column = 0;
+				if (inUpperHalf)
 				{
-					num6--;
+					rowFromCentre--;
 				}
 				else
 				{
-					num6++;
+					rowFromCentre++;
 				}
-				if (num6 == 0)
+				if (rowFromCentre == 0)
 				{
-					array4 = array;
-					flag = false;
+					channelSamples = leftSamples;
+					inUpperHalf = false;
 				}
 			}
 		}
-		texture.SetPixels(array3);
+		texture.SetPixels(pixels);
 		texture.Apply();
 	}
 	/// <summary>
@@ -189,24 +189,24 @@ public class WaveformImageView : MonoBehaviour
 			return;
 		}
 		(long, long) exactOnScreenTimeRange = timeStampView.GetExactOnScreenTimeRange();
-		long num = AnimationTimeUtils.FrameToMS(associatedKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
-		long num2 = num + associatedKeyframe.length;
-		if (num2 > associatedKeyframe.animationTrack.parentClip.DurationInMS)
+		long keyframeStartMs = AnimationTimeUtils.FrameToMS(associatedKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
+		long keyframeEndMs = keyframeStartMs + associatedKeyframe.length;
+		if (keyframeEndMs > associatedKeyframe.animationTrack.parentClip.DurationInMS)
 		{
-			num2 = associatedKeyframe.animationTrack.parentClip.DurationInMS;
+			keyframeEndMs = associatedKeyframe.animationTrack.parentClip.DurationInMS;
 		}
 		BotKeyframe keyframeAfterKeyframe = associatedKeyframe.animationTrack.GetKeyframeAfterKeyframe(associatedKeyframe);
-		bool flag = false;
+		bool nextKeyframeChanged = false;
 		if (keyframeAfterKeyframe != null)
 		{
 			if (keyframeAfterKeyframe.Frame != nextFrame)
 			{
-				flag = true;
+				nextKeyframeChanged = true;
 				nextFrame = keyframeAfterKeyframe.Frame;
 			}
-			if (AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS) < num2)
+			if (AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS) < keyframeEndMs)
 			{
-				num2 = AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
+				keyframeEndMs = AnimationTimeUtils.FrameToMS(keyframeAfterKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
 			}
 		}
 		else
@@ -214,11 +214,11 @@ public class WaveformImageView : MonoBehaviour
 			// The following keyframe disappeared, which changes the cut-off and forces a rebuild.
 			if (nextFrame > -1)
 			{
-				flag = true;
+				nextKeyframeChanged = true;
 			}
 			nextFrame = -1;
 		}
-		if (num >= exactOnScreenTimeRange.Item2 || num2 <= exactOnScreenTimeRange.Item1)
+		if (keyframeStartMs >= exactOnScreenTimeRange.Item2 || keyframeEndMs <= exactOnScreenTimeRange.Item1)
 		{
 			targetImage.color = offColor;
 			return;
@@ -227,54 +227,54 @@ public class WaveformImageView : MonoBehaviour
 		(transform as RectTransform).offsetMin = Vector2.zero;
 		(transform as RectTransform).offsetMax = Vector2.zero;
 		Vector2 size = viewPortRect.rect.size;
-		float num3 = 0f;
-		if (num >= exactOnScreenTimeRange.Item1 && num2 <= exactOnScreenTimeRange.Item2)
+		float viewportShare = 0f;
+		if (keyframeStartMs >= exactOnScreenTimeRange.Item1 && keyframeEndMs <= exactOnScreenTimeRange.Item2)
 		{
 			(transform as RectTransform).anchoredPosition = Vector2.zero;
-			num3 = (transform as RectTransform).rect.size.x / size.x;
+			viewportShare = (transform as RectTransform).rect.size.x / size.x;
 		}
-		else if (num < exactOnScreenTimeRange.Item1 && num2 <= exactOnScreenTimeRange.Item2)
+		else if (keyframeStartMs < exactOnScreenTimeRange.Item1 && keyframeEndMs <= exactOnScreenTimeRange.Item2)
 		{
 			(transform as RectTransform).GetPosition(CoordinateSystem.ScreenSpacePixels, false);
-			Vector2 position = viewPortRect.GetPosition(CoordinateSystem.ScreenSpacePixels, false);
-			(transform as RectTransform).SetPositionX(position.x, CoordinateSystem.ScreenSpacePixels, false);
+			Vector2 viewportPos = viewPortRect.GetPosition(CoordinateSystem.ScreenSpacePixels, false);
+			(transform as RectTransform).SetPositionX(viewportPos.x, CoordinateSystem.ScreenSpacePixels, false);
 			(transform as RectTransform).anchoredPosition = new Vector2((transform as RectTransform).anchoredPosition.x, 0f);
-			float num4 = exactOnScreenTimeRange.Item2 - exactOnScreenTimeRange.Item1;
+			float visibleSpanMs = exactOnScreenTimeRange.Item2 - exactOnScreenTimeRange.Item1;
 			// Fraction of the viewport the clip occupies when its start is off screen left; a view
 			// of 0-1000 ms with clip end at 400 gives 0.4.
-			float num5 = (float)(num2 - exactOnScreenTimeRange.Item1) / num4;
-			float num6 = size.x * num5;
-			(transform as RectTransform).SetWidth(num6, CoordinateSystem.ScreenSpacePixels, false);
-			num3 = num6 / size.x;
+			float visibleShare = (float)(keyframeEndMs - exactOnScreenTimeRange.Item1) / visibleSpanMs;
+			float width = size.x * visibleShare;
+			(transform as RectTransform).SetWidth(width, CoordinateSystem.ScreenSpacePixels, false);
+			viewportShare = width / size.x;
 		}
-		else if (num >= exactOnScreenTimeRange.Item1 && num2 > exactOnScreenTimeRange.Item2)
+		else if (keyframeStartMs >= exactOnScreenTimeRange.Item1 && keyframeEndMs > exactOnScreenTimeRange.Item2)
 		{
 			(transform as RectTransform).anchoredPosition = Vector2.zero;
-			float num7 = exactOnScreenTimeRange.Item2 - exactOnScreenTimeRange.Item1;
-			float num8 = num - exactOnScreenTimeRange.Item1;
+			float visibleSpanMs = exactOnScreenTimeRange.Item2 - exactOnScreenTimeRange.Item1;
+			float startOffsetMs = keyframeStartMs - exactOnScreenTimeRange.Item1;
 			// Clip runs off the right edge: visible share is what remains after its start; start
 			// at 250 of a 1000 ms view gives 0.75.
-			float num9 = 1f - num8 / num7;
-			float num10 = size.x * num9;
-			(transform as RectTransform).SetWidth(num10, CoordinateSystem.ScreenSpacePixels, false);
-			num3 = num10 / size.x;
+			float visibleShare = 1f - startOffsetMs / visibleSpanMs;
+			float width = size.x * visibleShare;
+			(transform as RectTransform).SetWidth(width, CoordinateSystem.ScreenSpacePixels, false);
+			viewportShare = width / size.x;
 		}
 		else
 		{
-			Vector2 position2 = viewPortRect.GetPosition(CoordinateSystem.ScreenSpacePixels, false);
-			(transform as RectTransform).SetPositionX(position2.x, CoordinateSystem.ScreenSpacePixels, false);
+			Vector2 viewportPos = viewPortRect.GetPosition(CoordinateSystem.ScreenSpacePixels, false);
+			(transform as RectTransform).SetPositionX(viewportPos.x, CoordinateSystem.ScreenSpacePixels, false);
 			(transform as RectTransform).SetWidth(size.x, CoordinateSystem.ScreenSpacePixels, false);
-			num3 = 1f;
+			viewportShare = 1f;
 		}
-		num3 = Mathf.Clamp01(num3);
-		if ((!Mathf.Approximately(lastPrecentOfViewport, num3) || exactOnScreenTimeRange.Item1 != lastOnScreenPosition.start || exactOnScreenTimeRange.Item2 != lastOnScreenPosition.end || associatedKeyframe.Frame != lastFrame) || flag)
+		viewportShare = Mathf.Clamp01(viewportShare);
+		if ((!Mathf.Approximately(lastPrecentOfViewport, viewportShare) || exactOnScreenTimeRange.Item1 != lastOnScreenPosition.start || exactOnScreenTimeRange.Item2 != lastOnScreenPosition.end || associatedKeyframe.Frame != lastFrame) || nextKeyframeChanged)
 		{
 			lastOnScreenPosition = exactOnScreenTimeRange;
 			lastFrame = associatedKeyframe.Frame;
-			lastPrecentOfViewport = num3;
+			lastPrecentOfViewport = viewportShare;
 			// Texture width scales with on-screen share so pixel density stays constant; 0.5 of
 			// 2048 gives 1024.
-			MinimizeAndBuildTexture(Mathf.RoundToInt((float)pixelSize.x * num3));
+			MinimizeAndBuildTexture(Mathf.RoundToInt((float)pixelSize.x * viewportShare));
 		}
 	}
 }
