@@ -87,12 +87,12 @@ public class WaveformImageView : MonoBehaviour
 			long keyframeStartMs = AnimationTimeUtils.FrameToMS(associatedKeyframe.Frame, associatedKeyframe.animationTrack.parentClip.FPS);
 			long keyframeEndMs = keyframeStartMs + associatedKeyframe.length;
 			// Nothing of the keyframe is on screen, so no samples are gathered or drawn.
-			if (lastOnScreenPosition.end < keyframeStartMs || (long)lastOnScreenPosition.start > keyframeEndMs)
+			if (lastOnScreenPosition.end < keyframeStartMs || lastOnScreenPosition.start > keyframeEndMs)
 			{
 				return;
 			}
 			int offsetSampleCount = 0;
-			if (keyframeStartMs < (long)lastOnScreenPosition.start)
+			if (keyframeStartMs < lastOnScreenPosition.start)
 			{
 				// Skips the samples before the visible start; a clip from 1000 to 3000 ms viewed
 				// from 2000 ms starts halfway through the cached samples.
@@ -150,8 +150,7 @@ public class WaveformImageView : MonoBehaviour
 		{
 			// A pixel is lit when the amplitude reaches that row's distance from centre as a
 			// fraction of half height.
-			Color color = (((float)rowFromCentre / ((float)pixelSize.y / 2f) <= channelSamples[column]) ? white : transparent);
-			pixels[i] = color;
+			pixels[i] = (((float)rowFromCentre / ((float)pixelSize.y / 2f) <= channelSamples[column]) ? white : transparent);
 			column++;
 			if (column >= totalSamples)
 			{
@@ -235,7 +234,6 @@ public class WaveformImageView : MonoBehaviour
 		}
 		else if (keyframeStartMs < exactOnScreenTimeRange.Item1 && keyframeEndMs <= exactOnScreenTimeRange.Item2)
 		{
-			(transform as RectTransform).GetPosition(CoordinateSystem.ScreenSpacePixels, false);
 			Vector2 viewportPos = viewPortRect.GetPosition(CoordinateSystem.ScreenSpacePixels, false);
 			(transform as RectTransform).SetPositionX(viewportPos.x, CoordinateSystem.ScreenSpacePixels, false);
 			(transform as RectTransform).anchoredPosition = new Vector2((transform as RectTransform).anchoredPosition.x, 0f);
