@@ -37,19 +37,19 @@ public class AnimatePanelResizeDragHandler : MonoBehaviour, UnityEngine.EventSys
 	{
 		// Pointer y is in screen pixels; dividing by the scale factor converts to canvas units,
 		// centred on the handle.
-		float num = (eventData.position.y - rt.rect.size.y / 2f) / canvasScaler.scaleFactor;
-		if (num < minSize)
+		float newHeight = (eventData.position.y - rt.rect.size.y / 2f) / canvasScaler.scaleFactor;
+		if (newHeight < minSize)
 		{
-			num = minSize;
+			newHeight = minSize;
 		}
-		float y = cvsRT.rect.size.y;
+		float canvasHeight = cvsRT.rect.size.y;
 		// Keeps at least minDistanceFromTop between the panel and the canvas top; minSize wins if
 		// the two conflict only when this is smaller.
-		if (num > y - minDistanceFromTop)
+		if (newHeight > canvasHeight - minDistanceFromTop)
 		{
-			num = y - minDistanceFromTop;
+			newHeight = canvasHeight - minDistanceFromTop;
 		}
-		EventsManager.Instance.SendEvent(new UIEvent_TabContentSizeChange(num));
+		EventsManager.Instance.SendEvent(new UIEvent_TabContentSizeChange(newHeight));
 	}
 	public void OnEndDrag(PointerEventData eventData)
 	{
