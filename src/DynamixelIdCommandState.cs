@@ -15,7 +15,7 @@ public class DynamixelIdCommandState : MotorCommandState
 
     public override void Apply()
     {
-        (dynamixel.serializedMotorHardwareConfiguration as SerializedDynamixelHardwareConfiguration).ID = (byte)newId;
+        (dynamixel.serializedMotorHardwareConfiguration as SerializedDynamixelHardwareConfiguration).ID = newId;
 
         // A live motor is taken offline so it is not left addressed by a changed id; offline
         // motors get no event.
@@ -28,7 +28,7 @@ public class DynamixelIdCommandState : MotorCommandState
 
     public override void Revert()
     {
-        (dynamixel.serializedMotorHardwareConfiguration as SerializedDynamixelHardwareConfiguration).ID = (byte)oldId;
+        (dynamixel.serializedMotorHardwareConfiguration as SerializedDynamixelHardwareConfiguration).ID = oldId;
 
         if (dynamixel.live)
         {

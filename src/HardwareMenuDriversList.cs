@@ -96,7 +96,7 @@ public class HardwareMenuDriversList : MonoBehaviour, IEventResponder
         {
             if (!controllersToCells.ContainsKey(controller))
             {
-                HardwareMenuDriverCell newController = Instantiate(controllerCellTemplate, controllerCellTemplate.transform.parent, true) as HardwareMenuDriverCell;
+                HardwareMenuDriverCell newController = Instantiate(controllerCellTemplate, controllerCellTemplate.transform.parent, true);
                 newController.Configure(controller);
                 controllersToCells.Add(controller, newController);
                 // On the first build initialBuild is still false, so only the default controller

@@ -118,7 +118,7 @@ public class HardwareMenuPortsList : MonoBehaviour, IEventResponder
         {
             if (!stringsToPortCells.ContainsKey(portName))
             {
-                HardwareMenuPortCell newController = Instantiate(portCellTemplate, portCellTemplate.transform.parent, true) as HardwareMenuPortCell;
+                HardwareMenuPortCell newController = Instantiate(portCellTemplate, portCellTemplate.transform.parent, true);
                 // The index follows the port order returned by the utility; it assumes the
                 // template's siblings are only these cells.
                 newController.gameObject.transform.SetSiblingIndex(availablePorts.IndexOf(portName));
@@ -170,7 +170,7 @@ public class HardwareMenuPortsList : MonoBehaviour, IEventResponder
         {
             if (!controllersToBridgeCell.ContainsKey(bridge))
             {
-                GameObject newBridgeObj = Instantiate(bridgeCellTemplate.gameObject, bridgeCellTemplate.transform.parent, true) as GameObject;
+                GameObject newBridgeObj = Instantiate(bridgeCellTemplate.gameObject, bridgeCellTemplate.transform.parent, true);
                 newBridgeObj.transform.SetSiblingIndex(relayBridges.IndexOf(bridge));
                 HardwareMenuBridgeCell newBridge = newBridgeObj.GetComponent<HardwareMenuBridgeCell>();
                 newBridge.Configure(bridge);

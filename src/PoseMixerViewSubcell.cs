@@ -100,7 +100,7 @@ public class PoseMixerViewSubcell : MonoBehaviour, ISelectableView, IEventRespon
         // kept.
         driverTargetToMove.targetMovements[index] = new MovementDriverTarget(poseMixer.GetAnimatableDriver(), val);
 
-        List<IAnimatableDriverTarget> targetsToSend = new List<IAnimatableDriverTarget>() { (IAnimatableDriverTarget)driverTargetToMove };
+        List<IAnimatableDriverTarget> targetsToSend = new List<IAnimatableDriverTarget>() { driverTargetToMove };
 
         if (EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate)
         {

@@ -119,7 +119,7 @@ public class TargetPoseAnimatableSubcell : TonicTreeViewItemView, IEventResponde
                 // in the list.
                 EventsManager.Instance.SendEvent(new UIEvent_PoseEligableJogBegan(targets));
 
-                lastInputedTextFloat = (float)System.Math.Round((movementTarget as MovementDriverTarget).targetMovement, 2);
+                lastInputedTextFloat = (float)System.Math.Round(movementTarget.targetMovement, 2);
             },
             () => { return null; },
             (ICommandState command, float movement) => {  },

@@ -177,7 +177,7 @@ namespace CalveVan {
                 long deltaTimeToCurveStart = curve.StartTime - timeInMS;
                 // if the next curve should be in progress and we have room, send it.
                 if (deltaTimeToCurveStart <= curveLead) {
-                    ICommandIntent commandIntent = (curve as ISerialCurve).GetSetCurveCommandIntent(HardwareConfiguration);
+                    ICommandIntent commandIntent = curve.GetSetCurveCommandIntent(HardwareConfiguration);
                     // Marked transmitted even when no intent is produced, so a curve that yields
                     // null is not retried.
                     _curveSet.MarkTransmitted(curve);

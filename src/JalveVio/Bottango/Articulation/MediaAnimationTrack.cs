@@ -48,7 +48,7 @@ namespace JalveVio.Bottango.Articulation
                     // case from playing the clip early.
                     if (playTime >= (position.botKeyframe1.Frame.FrameToMS(parentClip.FPS)))
                     {
-                        long timeToPass = playTime - ((position.botKeyframe1 as BotKeyframe).Frame.FrameToMS(parentClip.FPS));
+                        long timeToPass = playTime - (position.botKeyframe1.Frame.FrameToMS(parentClip.FPS));
                         // Once playback passes the clip length, an empty target is returned, so
                         // the media stops even if no later keyframe exists.
                         if (timeToPass <= target.lengthInMS)
@@ -107,13 +107,13 @@ namespace JalveVio.Bottango.Articulation
             {
                 BotKeyframe nextKeyframe = GetKeyframeAfterKeyframe(keyframe);
 
-                long start = (keyframe as BotKeyframe).Frame.FrameToMS(parentClip.FPS);
+                long start = keyframe.Frame.FrameToMS(parentClip.FPS);
                 long length = (animatable as BotMediaEffector).lengthInMS;
 
                 //shorten lengths if they overlap
                 if (nextKeyframe != null)
                 {
-                    long nextStart = (nextKeyframe as BotKeyframe).Frame.FrameToMS(parentClip.FPS);
+                    long nextStart = nextKeyframe.Frame.FrameToMS(parentClip.FPS);
                     // Drawn curve lengths are cut where the next clip starts. For example, a 5000
                     // ms clip starting at 1000 with the next one at 3000 is drawn as 2000 ms.
                     if (nextStart < start + length)

@@ -133,7 +133,7 @@ namespace JalveVio.Bottango.UI
             int holderValue = 0;
             pinPin.Configure(() =>
             {
-                return ((Servo)servo).Pins[0];
+                return servo.Pins[0];
             },
             i => { holderValue = i; if (holderValue > 255) holderValue = 255; },
             () => { return null; },
@@ -192,7 +192,7 @@ namespace JalveVio.Bottango.UI
             int holderValue = 0;
             i2cPin.Configure(() =>
             {
-                return ((Servo)servo).Pins[0];
+                return servo.Pins[0];
             },
             i => { holderValue = i; if (holderValue > 255) holderValue = 255; },
             () => { return null; },
