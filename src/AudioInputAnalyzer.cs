@@ -107,7 +107,7 @@ public class AudioInputAnalyzer
 
     public  float finalData;
     private InputSmoother finalSmoother;
-    public float[] bandData = new float[8];
+    public float[] bandData = new float[AudioChannelAnalysis.bandCount];
 
     public AudioInputAnalyzer()
     {
