@@ -86,15 +86,15 @@ public class APIRequestHandler_GetPlaybackState : APIRequestHandlerBase
                     {
                         effectorRecord.Add("playingMedia", true);
                         MediaDriverTarget mediaTarget = currentTarget as MediaDriverTarget;
-                        // A non-positive time from start reports movement 0, which also keeps the
-                        // division below from dividing by zero.
+                        // A non-positive time from start reports movement 0; a positive one lies
+                        // within the media's length, so the division below never divides by zero.
                         if (mediaTarget.timeFromStart <= 0)
                         {
                             effectorRecord.Add("movement", 0f);
                         }
                         else
                         {
-                            effectorRecord.Add("movement", (double)mediaEffector.lengthInMS / (double)mediaTarget.timeFromStart);
+                            effectorRecord.Add("movement", (double)mediaTarget.timeFromStart / (double)mediaEffector.lengthInMS);
                         }
                         effectorRecord.Add("signal", mediaTarget.timeFromStart);
                     }

@@ -88,6 +88,42 @@ public class APITests : SceneTest
     }
 
     [Fact]
+    public void PlaybackStateGivesAHardwareClipsProgressAsAFraction()
+    {
+        StartStudio();
+        // Two seconds of silence at 8 kHz added through the media menu, played on the default
+        // driver, made a track of the clip through the track modal and keyed at frame 0, then played.
+        string wav = System.IO.Path.Combine(dataFolder, "quiet.wav");
+        WriteWav(wav, 8000, new System.Collections.Generic.List<short>(new short[16000]));
+        ClickModeTab(ModeTabs.ModeType.Media);
+        EngineLoop.RunFrames(2);
+        Crosstales.FB.FileBrowser.NextAnswer = wav;
+        Menu<MediaMenuSpawner, MediaMenu>().AddMedia();
+        Assert.True(EngineLoop.RunUntil(() => MediaManager.Instance.mediaEffectors.Count == 1, 100));
+        BotMediaEffector media = MediaManager.Instance.mediaEffectors[0];
+        media.EnablePlayOnHardware();
+        ProjectDefaults.Instance.defaults.apiPort = FreePort();
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        EngineLoop.RunFrames(2);
+        Menu<HardwareMenuSpawner, HardwareMenu>().GetComponentInChildren<APIAcessMenu>().SetServerLive(true);
+        ClickModeTab(ModeTabs.ModeType.Animate);
+        EngineLoop.RunFrames(2);
+        AnimationPanel panel = Menu<AnimationPanelSpawner, AnimationPanel>();
+        panel.GetComponentInChildren<AnimationTracksView>().CreateNewTrackClicked();
+        EngineLoop.RunFrames(2);
+        Menu<MenuSpawner_MediaSelectModal, Menu_MediaSelectModal>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        panel.GetComponentInChildren<AnimationTrackCellMedia>().HandleAddKeyframeClicked();
+        panel.GetComponentInChildren<AnimationToolsPanel>().HandlePlayClicked();
+        Assert.True(RunPacedUntil(() => ((MediaDriverTarget)media.GetAnimatableDriver().GetCurrentTarget()).timeFromStart > 100, 15, 200));
+
+        // The clip's time from its start, and that time as a fraction of its length.
+        JToken clip = Send("GET", "/PlaybackState/").body["effectors"][0];
+        Assert.InRange((long)clip["signal"], 101, 1900);
+        Assert.Equal((long)clip["signal"] / 2000.0, (double)clip["movement"], 6);
+    }
+
+    [Fact]
     public void ARestValueIsHeldAcrossDriverStatusEvents()
     {
         StartStudio();
