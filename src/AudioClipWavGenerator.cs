@@ -34,7 +34,7 @@ public static class AudioClipWavGenerator
         {
             Directory.CreateDirectory(directory);
         }
-        File.WriteAllBytes(path, WavExportUtility.ConvertAudioDataToWavBytes(clip, samples));
+        File.WriteAllBytes(path, WavExportUtility.ConvertAudioDataToWavBytes(clip.channels, clip.frequency, samples));
         return true;
     }
 }

@@ -31,7 +31,7 @@ public static class AudioHashUtility
             return string.Empty;
         }
 
-        byte[] digest = SHA256.HashData(WavExportUtility.ConvertAudioDataToWavBytes(clip, samples));
+        byte[] digest = SHA256.HashData(WavExportUtility.ConvertAudioDataToWavBytes(clip.channels, clip.frequency, samples));
         StringBuilder hash = new StringBuilder(HASH_LENGTH);
         for (int i = 0; hash.Length < HASH_LENGTH; i++)
         {

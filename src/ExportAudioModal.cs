@@ -316,7 +316,7 @@ public class ExportAudioModal : BaseMenu, IAssetBundleCheckOut
                     }
                     else
                     {
-                        byte[] wavData = WavExportUtility.ConvertAudioDataToWavBytes(effector.GetAudioSource().clip, samples);
+                        byte[] wavData = WavExportUtility.ConvertAudioDataToWavBytes(effector.GetAudioSource().clip.channels, effector.GetAudioSource().clip.frequency, samples);
 
                         IProgress<double> progressReporter = new ProgressReporter();
                         CommandIntent_TransferAudioBinary intent = new CommandIntent_TransferAudioBinary(wavData, effector.GetSerialIdentifier(), progressReporter);
@@ -372,7 +372,7 @@ public class ExportAudioModal : BaseMenu, IAssetBundleCheckOut
                         Directory.CreateDirectory(audioDir);
                     }
 
-                    byte[] wavData = WavExportUtility.ConvertAudioDataToWavBytes(clip, samples);
+                    byte[] wavData = WavExportUtility.ConvertAudioDataToWavBytes(clip.channels, clip.frequency, samples);
 
                     string audioPath = Path.Combine(openedFilePath, "audio");
                     if (!Directory.Exists(audioPath))

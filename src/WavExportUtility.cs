@@ -25,10 +25,13 @@ public static class WavExportUtility
             throw new System.Exception("Failed to get clip data.");
         }
 
+        int channels = clip.channels;
+        int frequency = clip.frequency;
+
         // Offload the conversion to a background thread
         byte[] result = await Task.Run(() =>
         {
-            return ConvertAudioDataToWavBytes(clip, clipData);
+            return ConvertAudioDataToWavBytes(channels, frequency, clipData);
         });
 
         return result;
@@ -46,10 +49,8 @@ public static class WavExportUtility
     }
 
     // Synchronous byte array version for backward compatibility
-    public static byte[] ConvertAudioDataToWavBytes(AudioClip clip, float[] data)
+    public static byte[] ConvertAudioDataToWavBytes(int channels, int frequency, float[] data)
     {
-        int channels = clip.channels;
-        int frequency = clip.frequency;
         int bitsPerSample = 16; // Standard wav bit depth
 
         // Calculate byte rate and block align
