@@ -100,6 +100,18 @@ public class ExportTests : SceneTest
     }
 
     [Fact]
+    public void ACustomMotorOnADriverSendingSignalsExportsItsCurveInItsSignalRange()
+    {
+        StartStudio();
+        ConfigureDrivers().GetComponentInChildren<HardwareMenuDriverDetails_Advanced_CurveHandling>().HandleDriverSignalPrecisionChanged((int)DriverSignalPrecision.Signal);
+        EngineLoop.RunFrames(2);
+        MotorClip(new CustomMotor());
+        // 0.2 to 0.9 of the custom motor's 0 to 1000 signal.
+        string code = File.ReadAllText(Path.Combine(Export(LastStage(), "code"), "GeneratedCodeAnimations.cpp"));
+        Assert.Contains("ANIM_0_DATA0[] PROGMEM = \"sC,myMotor,0,1000,200,250,0,900,-250,0\\n", code);
+    }
+
+    [Fact]
     public void HardwareAudioExportsToTheCardWithTheHashOfItsWav()
     {
         StartStudio();

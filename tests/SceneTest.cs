@@ -75,15 +75,23 @@ public abstract class SceneTest : IDisposable
     /// </summary>
     protected static Servo ServoClip()
     {
-        Servo servo = Spawn(new Servo());
+        return MotorClip(new Servo());
+    }
+
+    /// <summary>
+    /// The same two keyframes on the motor given.
+    /// </summary>
+    protected static T MotorClip<T>(T motor) where T : Motor
+    {
+        Spawn(motor);
         ClickModeTab(ModeTabs.ModeType.Animate);
         foreach (var (frame, movement) in new[] { (0, 0.2f), (30, 0.9f) })
         {
             EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(frame, false));
-            EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), movement) }));
+            EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), movement) }));
             EngineLoop.RunFrames(2);
         }
-        return servo;
+        return motor;
     }
 
     /// <summary>

@@ -100,11 +100,11 @@ namespace CalveVan
                                 max = c.MaxClockSteps;
                                 foundMinMax = true;
                                 break;
-                            // Custom motors pair minSignal with MaxSpeed as the range ends, so the
-                            // signal sent for them is interpolated between those two values.
-                            case SerializedCustomMotorHardwareConfiguration c:
-                                min = c.minSignal;
-                                max = c.MaxSpeed;
+                            // Custom motors use their own minimum and maximum signal as the range
+                            // ends.
+                            case CustomMotorHardwareConfiguration c:
+                                min = c.MinSignal;
+                                max = c.MaxSignal;
                                 foundMinMax = true;
                                 break;
                         }
