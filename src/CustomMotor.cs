@@ -17,9 +17,6 @@ public class CustomMotor : Motor
         get { return (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).minSignal; }
         set
         {
-            // Minimum and maximum must differ, so a zero-width range is widened by one; this alone
-            // does not keep the minimum below the maximum.
-            if (value == MaximumSignal) value = MaximumSignal - 1;
             // The value is clamped symmetrically to plus or minus the range returned by
             // GetMaxMotorSignalRange.
             if (Mathf.Abs(value) > GetMaxMotorSignalRange())
@@ -27,6 +24,9 @@ public class CustomMotor : Motor
                 if (value >= 0) value = GetMaxMotorSignalRange();
                 else value = GetMaxMotorSignalRange() * -1;
             }
+            // Minimum and maximum must differ, so a zero-width range is widened by one, inward at the
+            // range's limit; this alone does not keep the minimum below the maximum.
+            if (value == MaximumSignal) value = MaximumSignal > GetMaxMotorSignalRange() * -1 ? MaximumSignal - 1 : MaximumSignal + 1;
 
             bool different = (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).minSignal != value;
             (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).minSignal = value;
@@ -46,14 +46,14 @@ public class CustomMotor : Motor
         get { return (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).maxSignal; }
         set
         {
-            // Mirrors the MinimumSignal setter: equal bounds are pushed apart by one and the value
-            // is clamped to the allowed range.
-            if (value == MinimumSignal) value = MinimumSignal + 1;
+            // Mirrors the MinimumSignal setter: the value is clamped to the allowed range and equal
+            // bounds are pushed apart by one, inward at the range's limit.
             if (Mathf.Abs(value) > GetMaxMotorSignalRange())
             {
                 if (value >= 0) value = GetMaxMotorSignalRange();
                 else value = GetMaxMotorSignalRange() * -1;
             }
+            if (value == MinimumSignal) value = MinimumSignal < GetMaxMotorSignalRange() ? MinimumSignal + 1 : MinimumSignal - 1;
 
             bool different = (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).maxSignal != value;
             (serializedMotorHardwareConfiguration as SerializedCustomMotorHardwareConfiguration).maxSignal = value;

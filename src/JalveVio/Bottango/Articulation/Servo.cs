@@ -24,12 +24,6 @@ namespace JalveVio.Bottango.Articulation
                 {
                     value = 0;
                 }
-                // Min may never equal max, so a zero-width range is avoided; an equal value is
-                // moved down by one.
-                if (value == MaximumPWM)
-                {
-                    value = MaximumPWM - 1;
-                }
 
 
                 if (Mathf.Abs(value) > GetMaxMotorSignalRange())
@@ -42,6 +36,12 @@ namespace JalveVio.Bottango.Articulation
                     {
                         value = GetMaxMotorSignalRange() * -1;
                     }
+                }
+                // Min may never equal max, so a zero-width range is avoided; an equal value is
+                // moved down by one.
+                if (value == MaximumPWM)
+                {
+                    value = MaximumPWM - 1;
                 }
 
                 bool change = (serializedMotorHardwareConfiguration as SerializedServoHardwareConfiguration).MinPwm != value;
@@ -64,11 +64,6 @@ namespace JalveVio.Bottango.Articulation
                 {
                     value = 0;
                 }
-                // An equal value is moved up by one so min and max stay distinct.
-                if (value == MinimumPWM)
-                {
-                    value = MinimumPWM + 1;
-                }
 
                 if (Mathf.Abs(value) > GetMaxMotorSignalRange())
                 {
@@ -80,6 +75,12 @@ namespace JalveVio.Bottango.Articulation
                     {
                         value = GetMaxMotorSignalRange() * -1;
                     }
+                }
+                // An equal value is moved up by one so min and max stay distinct, or down at the
+                // range's limit.
+                if (value == MinimumPWM)
+                {
+                    value = MinimumPWM < GetMaxMotorSignalRange() ? MinimumPWM + 1 : MinimumPWM - 1;
                 }
                 bool change = (serializedMotorHardwareConfiguration as SerializedServoHardwareConfiguration).MaxPwm != value;
                 (serializedMotorHardwareConfiguration as SerializedServoHardwareConfiguration).MaxPwm = value;
