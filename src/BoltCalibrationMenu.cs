@@ -79,8 +79,8 @@ public class BoltCalibrationMenu : BaseMenu, IAssetBundleCheckOut
 		wiggleStep.Configure(motor, this, calibrationMotor);
 		mainCalibrationStep.Configure(motor, this, calibrationMotor);
 
-		wiggleStep.SetActive(true);
 		mainCalibrationStep.SetActive(false);
+		wiggleStep.SetActive(true);
 
 		nextButton.gameObject.SetActive(true);
 		cancelButton.gameObject.SetActive(true);
@@ -143,8 +143,8 @@ public class BoltCalibrationMenu : BaseMenu, IAssetBundleCheckOut
 	{
 		if(step == 1)
 		{
-			wiggleStep.SetActive(true);
 			mainCalibrationStep.SetActive(false);
+			wiggleStep.SetActive(true);
 
 			cancelButton.gameObject.SetActive(true);
 			backButton.gameObject.SetActive(false);
