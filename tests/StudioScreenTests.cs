@@ -365,6 +365,19 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
+    public void OpeningAProjectEmptiesTheDriverSearchQueue()
+    {
+        // The driver set to search by unique ID, which it has none of yet, is queued for the searcher.
+        CalveVan.SerialController driver = SerialCommsManager.Instance.GetDefaultController();
+        ConfigureDrivers().GetComponentInChildren<HardwareMenuDriverDetails_Port>().HandleToggleGroupChanged(2);
+        Assert.True(EngineLoop.RunUntil(() => SerialCommsManager.Instance.controllersWaitingForSearcher.Contains(driver), 120));
+        string file = Path.Combine(dataFolder, "Saved.btngo");
+        Save(file);
+        Opens<ModeTabsSpawner>(() => Open(file));
+        Assert.DoesNotContain(driver, SerialCommsManager.Instance.controllersWaitingForSearcher);
+    }
+
+    [Fact]
     public void AHintsCancelEndsIt()
     {
         Spawn(new Servo());

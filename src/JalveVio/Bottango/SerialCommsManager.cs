@@ -109,8 +109,8 @@ namespace JalveVio.Bottango
             {
                 uIDSearchHelper.Dispose();
                 uIDSearchHelper = null;
-                controllersWaitingForSearcher = new List<SerialController>();
             }
+            controllersWaitingForSearcher = new List<SerialController>();
         }
 
         private void OnDestroy()
