@@ -608,9 +608,8 @@ public class HardwareMenuDriverDetails_Port : MonoBehaviour, IHardwareMenuDriver
 		public void HandleSecondaryPortEnableToggle(bool on) {
 			if (selectedMetaData.communicationTypeMetaData is SerialCommunicationType_RelayPeer_MetaData) {
 				(selectedMetaData.communicationTypeMetaData as SerialCommunicationType_RelayPeer_MetaData).secondaryPortEnabled = on;
-				// Not forced, so if the status is unchanged the visible rows may not update until
-				// the next forced draw.
-				Draw(true, false);
+				// Forced, as the toggle leaves the status unchanged.
+				Draw(true, true);
 				if (!on) {
 					// Disabling the backup port also stops the controller.
 					SerialCommsManager.Instance.StopController(selectedController);

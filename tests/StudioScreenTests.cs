@@ -186,6 +186,22 @@ public class StudioScreenTests : JointRig
     }
 
     [Fact]
+    public void APeersBackupPortToggleShowsItsUSBRows()
+    {
+        // The default driver made the peer of a new one, as the wireless set-up does.
+        CalveVan.SerialController peer = SerialCommsManager.Instance.GetDefaultController();
+        HardwareMenu hardware = ConfigureDrivers();
+        hardware.CreateController();
+        new SerialControllerCommunicationSwitcherUtil(null).FinalizeSetPeer(peer, SerialCommsManager.Instance.GetAllControllers()[1]);
+        EventsManager.Instance.SendEvent(new UIEvent_ControllerSelected(peer));
+        EngineLoop.RunFrames(60);
+        HardwareMenuDriverDetails_Port port = hardware.GetComponentInChildren<HardwareMenuDriverDetails_Port>();
+        Assert.False(Active(port, "usbStrategyParent"));
+        port.HandleSecondaryPortEnableToggle(true);
+        Assert.True(Active(port, "usbStrategyParent"));
+    }
+
+    [Fact]
     public void TheWirelessSetUpStartsAtItsFirstStage()
     {
         // Only the wireless kit's project shows the hardware tab's wireless button.
