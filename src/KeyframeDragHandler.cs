@@ -525,13 +525,13 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             {
                 // Rebalancing happens after all moves and restores, so the auto handles see the
                 // final neighbours. A keyframe gets an edit state the first time it is changed,
-                // which lets undo revert the handles it shifted.
-                kf.ReballanceAutoBezier(false);
+                // before its handles shift, which lets undo revert them.
                 if (!movementKeyframesWithCommandStates.Contains(kf))
                 {
                     finalEditedMovementKeyframeCommands.Add(new MovementKeyframeEditedCommandState(kf));
                     movementKeyframesWithCommandStates.Add(kf);
                 }
+                kf.ReballanceAutoBezier(false);
             }
 
             foreach (KeyValuePair<BotAnimationTrack, HashSet<BotKeyframe>> keyPair in tracksToDraggedFrames)

@@ -107,6 +107,28 @@ public class KeyframeAnimationTests : JointRig
     }
 
     [Fact]
+    public void UndoingAKeyDraggedInTimeBringsBackItsNeighboursAutoHandle()
+    {
+        Servo servo = ServoClip();
+        BotAnimationTrack track = AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(servo);
+        MovementKeyframe first = (MovementKeyframe)track.GetKeyframeFromFrame(0);
+        var handle = first.OutTangent;
+
+        // The key of frame 30 dragged on the dope sheet to frame 45 stretches the auto handle of
+        // the key of frame 0; undo puts both back.
+        ConsolidatedTrackKeyframesView row = Menu<AnimationPanelSpawner, AnimationPanel>().GetComponentInChildren<ConsolidatedTrackKeyframesView>();
+        ConsolidatedTrackKeyframesImageBuilder keys = row.GetComponentInChildren<ConsolidatedTrackKeyframesImageBuilder>();
+        Vector2 at0 = Drawn(keys, 0).middle, at30 = Drawn(keys, 1).middle;
+        Drag(row, at30, new Vector2(Mathf.LerpUnclamped(at0.x, at30.x, 1.5f), at30.y));
+        Assert.NotNull(track.GetKeyframeFromFrame(45));
+        Assert.NotEqual(handle, first.OutTangent);
+        Undo();
+        Assert.NotNull(track.GetKeyframeFromFrame(30));
+        Assert.Equal(handle, first.OutTangent);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
     public void ABoxOverTwoOfATracksThreeKeysOnTheDopeSheetSelectsThoseTwo()
     {
         // Two servos keyed at frames 0 and 30, then both at 60.
