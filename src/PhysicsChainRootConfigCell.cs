@@ -343,6 +343,7 @@ public class PhysicsChainRootConfigCell : BaseMenu
             if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainConfigurationTypeChanged>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Added)
             {
                 UpdateView();
+                configTypeDropdown.SetValueWithoutNotify(root.parentChain.configType == PhysicsChain.ConfigType.Simple ? 0 : 1);
                 return;
             }
         }

@@ -126,7 +126,15 @@ public class PlaybackTests : JointRig
         Select();
         Select(stand);
         EngineLoop.RunFrames(2);
-        Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>().AddJoints();
+        PhysicsChainRootConfigCell chain = Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<PhysicsChainRootConfigCell>();
+        // The advanced type picked in its dropdown, then undone: the dropdown shows simple again.
+        TMPro.TMP_Dropdown type = chain.transform.Find("configTypeDropdown").GetComponent<TMPro.TMP_Dropdown>();
+        type.value = 1;
+        chain.SetConfigType(type.value);
+        Undo();
+        Assert.Equal(PhysicsChain.ConfigType.Simple, stand.associatedChainRoot.parentChain.configType);
+        Assert.Equal(0, type.value);
+        chain.AddJoints();
         Select(joint);
         ClickModeTab(ModeTabs.ModeType.Animate);
         Jog(joint, 0f);
