@@ -33,7 +33,7 @@ public class ReferenceMediaDisplayTypeCell : BaseMenu
     private void UpdateDropdown()
     {
         displayTypeDropdown.ClearOptions();
-        displayTypeDropdown.AddOptions(new List<string>() { "3D in Project", "Flat in Project", "Play in Background",  "Takeover Background" });
+        displayTypeDropdown.AddOptions(new List<string>() { "3D in Project", "Flat in Project" });
     }
 
     public void HandleDropdown(int value)

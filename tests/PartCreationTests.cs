@@ -33,6 +33,20 @@ public class PartCreationTests : JointRig
     }
 
     [Fact]
+    public void EachDisplayTypeTheReferenceMediaCellOffersIsOneItHas()
+    {
+        ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.ReferenceMedia);
+        ReferenceMedia media = Assert.Single(PartDepot.Instance.GetParts<ReferenceMedia>());
+        ReferenceMediaDisplayTypeCell cell = Spawner<InspectorPanelSpawner>().GetClone().GetComponentInChildren<ReferenceMediaDisplayTypeCell>();
+        for (int option = 0; option < cell.displayTypeDropdown.options.Count; option++)
+        {
+            cell.HandleDropdown(option);
+            Assert.True(System.Enum.IsDefined(media.displayType), cell.displayTypeDropdown.options[option].text);
+        }
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
     public void UndoingAFirstSetPoseEmptiesThePose()
     {
         ClickCreateCell<CreateCellPart>(c => c.partKind == CreateCellPart.PartKind.CurvedEvent);
