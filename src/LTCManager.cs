@@ -338,6 +338,7 @@ public class LTCManager : MonoBehaviour, IEventResponder
 
             case UIEvent_SetModeAnimate animateEvent:
                 outOfAnimateWarningShown = false;
+                waitingForPreplayJog = false;
                 break;
 
             case UIEvent_AnimationBeganPlaying animationBeganPlaying:
@@ -366,12 +367,13 @@ public class LTCManager : MonoBehaviour, IEventResponder
             case UIEvent_SetModeConfigure configureEvent:
             case UIEvent_SetModeHardware hardwareEvent:
             case UIEvent_SetModeMedia mediaEvent:
-                // Leaving Animate mode drops every pre-play, drift and cancel state.
+                // Leaving Animate mode drops every pre-play, drift and cancel state. A jog still
+                // running stays awaited until Animate mode is entered again, so the playback it
+                // starts outside Animate mode is paused.
                 prePlayIndex = 0;
                 lastPrePlayTime = 0;
                 inPlayDriftIndex = 0;
                 timeOfLastFrame = 0;
-                waitingForPreplayJog = false;
                 playBegan = false;
                 externalCancel = false;
                 break;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Sockets;
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -26,10 +28,9 @@ public class AudioInputTests : SceneTest
         StartStudio();
     }
 
-    [Fact]
-    public void LtcOnTheAudioInputStartsPlaybackAtItsTimecode()
+    // 30 fps LTC from 00:00:03:00: per bit a transition, and one more in the middle of a 1.
+    private static List<short> Ltc()
     {
-        // 30 fps LTC from 00:00:03:00: per bit a transition, and one more in the middle of a 1.
         List<short> ltc = new List<short>();
         short level = 12000;
         for (int frame = 0; frame < 45; frame++)
@@ -46,7 +47,13 @@ public class AudioInputTests : SceneTest
                 }
             }
         }
-        StartStudioWithDevice("ltc.wav", ltc);
+        return ltc;
+    }
+
+    [Fact]
+    public void LtcOnTheAudioInputStartsPlaybackAtItsTimecode()
+    {
+        StartStudioWithDevice("ltc.wav", Ltc());
 
         // The driver tab, the hardware menu's external-time switch, then the animate tab.
         ClickModeTab(ModeTabs.ModeType.Driver);
@@ -59,6 +66,34 @@ public class AudioInputTests : SceneTest
         Assert.True(RunPacedUntil(() => player.Playing, 15, 300), "no playback");
         Assert.InRange(player.GetCurrentPlaytime(), 3000, 3300);
         Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void LeavingAnimateWhileTheLtcStartJogRunsKeepsTheClipFromPlaying()
+    {
+        StartStudioWithDevice("ltc.wav", Ltc());
+        ServoClip();
+        EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0, false));
+        // A device on the networked driver that never answers its handshake: seeks jog the motors.
+        int port = FreePort();
+        NetworkDriver(port);
+        SwitchMotorLive();
+        CalveVan.SerialController driver = SerialCommsManager.Instance.GetDefaultController();
+        Assert.True(RunPacedUntil(() => driver._loop.HasOpenBridge, 5, 1000));
+        using TcpClient device = new TcpClient("127.0.0.1", port);
+        Assert.True(RunPacedUntil(() => SerialCommsManager.Instance.GetMetaDataForController(driver).Status == SerialControllerStatus.HandshakeTimedOut, 5, 1000));
+        Spawner<HardwareMenuSpawner>().GetClone().GetComponentInChildren<LTCEnableMenu>().SetExternalTimeEnabled(true);
+        ClickModeTab(ModeTabs.ModeType.Animate);
+
+        // The timecode seeks 2 s ahead of itself and jogs there for 2 s; the driver tab is
+        // clicked while it jogs.
+        AnimationPlayer player = AnimationManager.Instance.animationPlayer;
+        Assert.True(RunPacedUntil(() => player.GetCurrentPlaytime() >= 5000, 15, 300), "no jog");
+        Assert.False(player.Playing);
+        ClickModeTab(ModeTabs.ModeType.Driver);
+        Assert.False(RunPacedUntil(() => player.Playing, 15, 250), "played outside Animate");
+        Assert.Null(EngineLoop.LastException);
+        StopDrivers();
     }
 
     [Fact]
