@@ -11,8 +11,8 @@ namespace Ixdevia.Builder
         public bool getAllChildren;
 
         /// <summary>
-        /// With getAllChildren, descendants are appended to the stored list itself.
-        /// GetComponentsInChildren includes each listed component too, so entries repeat.
+        /// With getAllChildren, the listed components and their descendants are returned, each
+        /// once; the stored list is left as it is.
         /// </summary>
         public List<SelectableComponent> GetComponents()
         {
@@ -23,7 +23,7 @@ namespace Ixdevia.Builder
                 {
                     children.AddRange(component.gameObject.GetComponentsInChildren<SelectableComponent>().ToList());
                 }
-                components.AddRange(children);
+                return components.Union(children).ToList();
             }
             return components;
         }
