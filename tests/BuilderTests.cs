@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Ixdevia.Builder;
@@ -73,6 +74,35 @@ public class BuilderTests : SceneTest
         Assert.True(step.transform.Find("Screw 3").localPosition == rest + Vector3.right);
         EngineLoop.RunFrames(40);
         Assert.True(second.localPosition == rest);
+        Assert.Null(EngineLoop.LastException);
+    }
+
+    [Fact]
+    public void ABeatSelectingAPartWithItsChildrenSelectsItOnceOnEachVisit()
+    {
+        InstructionStep_ProceduralSubbeats step = (InstructionStep_ProceduralSubbeats)StartStepKindsStep(3).GetCurrentStep();
+        MenuSpawner_ProceduralSubbeats beats = UnityEngine.Object.FindObjectOfType<MenuSpawner_ProceduralSubbeats>();
+        Assert.True(EngineLoop.RunUntil(() => beats.IsShown, 60));
+        SelectableComponent servo = step.transform.Find("Servo").gameObject.AddComponent<SelectableComponent>();
+        servo.ComponentDetails = ScriptableObject.CreateInstance<SelectableComponentDetails>();
+        InstructionStepSubBeat first = step.subBeatContainers[0];
+        first.hasSelection = true;
+        first.getAllChildren = true;
+        first.components = new List<SelectableComponent> { servo };
+        List<SelectableComponent> selected = null;
+        System.Action<Event_SelectableComponentGroupSelectionArguments> record = args => selected = args.components;
+        Event_SelectableComponentGroupSelection.onEventFired += record;
+        ProceduralSubbeatCell[] cells = beats.GetClone().GetComponentsInChildren<ProceduralSubbeatCell>();
+        for (int visit = 0; visit < 2; visit++)
+        {
+            cells[1].HandleClick();
+            EngineLoop.RunFrame();
+            cells[0].HandleClick();
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { servo }, selected);
+        }
+        Event_SelectableComponentGroupSelection.onEventFired -= record;
+        Assert.Single(first.components);
         Assert.Null(EngineLoop.LastException);
     }
 

@@ -76,8 +76,9 @@ namespace Ixdevia.Builder
         public bool pause = true;
 
         /// <summary>
-        /// Descendants are appended to the stored list, the same as in
-        /// InstructionStepSelectComponentContainer.
+        /// With getAllChildren, the listed components and their descendants are returned, each
+        /// once, the same as in InstructionStepSelectComponentContainer; the stored list is left
+        /// as it is.
         /// </summary>
         public List<SelectableComponent> GetComponents()
         {
@@ -88,7 +89,7 @@ namespace Ixdevia.Builder
                 {
                     children.AddRange(component.gameObject.GetComponentsInChildren<SelectableComponent>().ToList());
                 }
-                components.AddRange(children);
+                return components.Union(children).ToList();
             }
             return components;
         }
