@@ -208,7 +208,7 @@ public class PoseMixer : Part, IAnimatable, IDimensionalAnimatable
                 {
 
 
-                    var removedInternalTracks = new Dictionary<MovementAnimationTrack, int>();
+                    var removedInternalTracks = csToModify.removedInternalTracks;
 
 
                     foreach (var animationClip in AnimationManager.Instance.animationClips)
@@ -222,15 +222,14 @@ public class PoseMixer : Part, IAnimatable, IDimensionalAnimatable
                         }
 
                     }
-                    // This is assigned inside the loop, so with several poses deleted the command
-                    // state holds only the last pose's tracks; the same applies to the submap
-                    // records below.
+                    // The records go into the command state's own dictionaries, so with several
+                    // poses deleted it holds every pose's tracks and, below, submaps.
                     csToModify.removedInternalTracks = removedInternalTracks;
 
 
 
-                    var removedSubmapsToIndex = new Dictionary<ControlMap_Movement, int>();
-                    var removedSubmapsToParentDimensional = new Dictionary<ControlMap_Movement, ControlMap_DimensionalMovement>();
+                    var removedSubmapsToIndex = csToModify.removedSubmapsToIndex;
+                    var removedSubmapsToParentDimensional = csToModify.removedSubmapsToParentDimensional;
 
 
                     foreach (var scheme in ControlSchemeManager.Instance.controlSchemes)
