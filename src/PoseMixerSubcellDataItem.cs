@@ -35,7 +35,7 @@ public class PoseMixerSubcellDataItem : ITreeViewItemData
 	{
 		return new Dictionary<ISelectable, SelectionSet>()
 		{
-			{targetPose, StudioSelectionManager.Instance.PartSelectionSet}
+			{targetPose, StudioSelectionManager.Instance.BlendTargetSelectionSet}
 		};
 	}
 
