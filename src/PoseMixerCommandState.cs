@@ -150,24 +150,24 @@ public class PoseMixerPosesChangedCommandState : PoseMixerCommandState
         }
         poseMixer.DeletePoses(posesToDelete, false, null);
 
-        foreach (var track in removedInternalTracks.Keys)
-        {
-            track.parentDimensionalTrack.InsertDimensionTrack(track, removedInternalTracks[track]);
-        }
-
         foreach (var track in addedInternalTracks.Keys)
         {
             track.parentDimensionalTrack.DeleteDimensionTrack(addedInternalTracks[track]);
         }
 
-        foreach (var map in addedSubmapsToParentDimensional.Keys)
+        foreach (var track in removedInternalTracks.Keys)
         {
-            addedSubmapsToParentDimensional[map].RemoveDimension(addedSubmapsToIndex[map]);
+            track.parentDimensionalTrack.InsertDimensionTrack(track, removedInternalTracks[track]);
         }
 
         foreach (var map in removedSubmapsToParentDimensional.Keys)
         {
             removedSubmapsToParentDimensional[map].RestoreDimension(map, removedSubmapsToIndex[map]);
+        }
+
+        foreach (var map in addedSubmapsToParentDimensional.Keys)
+        {
+            addedSubmapsToParentDimensional[map].RemoveDimension(addedSubmapsToIndex[map]);
         }
 
         StudioSelectionManager.Instance.BlendTargetSelectionSet.DeregisterSelectables(selectablesToDelete);
