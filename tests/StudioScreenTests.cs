@@ -92,22 +92,17 @@ public class StudioScreenTests : JointRig
     [Fact]
     public void ABoundTypedPastTheSignalLimitStaysInsideItAndOffTheOtherBoundAtIt()
     {
-        CustomMotor motor = Spawn(new CustomMotor());
-        TypeSignal("Max", short.MaxValue);
-        TypeSignal("Min", 40000);
-        Assert.Equal((short.MaxValue - 1, (int)short.MaxValue), (motor.MinimumSignal, motor.MaximumSignal));
-        TypeSignal("Max", 0);
-        TypeSignal("Min", short.MaxValue);
-        TypeSignal("Max", 40000);
-        Assert.Equal(((int)short.MaxValue, short.MaxValue - 1), (motor.MinimumSignal, motor.MaximumSignal));
-        Servo servo = Spawn(new Servo());
-        TypeSignal("Max", short.MaxValue);
-        TypeSignal("Min", 40000);
-        Assert.Equal((short.MaxValue - 1, (int)short.MaxValue), (servo.MinimumPWM, servo.MaximumPWM));
-        TypeSignal("Max", 0);
-        TypeSignal("Min", short.MaxValue);
-        TypeSignal("Max", 40000);
-        Assert.Equal(((int)short.MaxValue, short.MaxValue - 1), (servo.MinimumPWM, servo.MaximumPWM));
+        foreach (Motor motor in new Motor[] { new CustomMotor(), new Servo() })
+        {
+            Spawn(motor);
+            TypeSignal("Max", short.MaxValue);
+            TypeSignal("Min", 40000);
+            Assert.Equal((short.MaxValue - 1, (int)short.MaxValue), (motor.GetMinSignal(), motor.GetMaxSignal()));
+            TypeSignal("Max", 0);
+            TypeSignal("Min", short.MaxValue);
+            TypeSignal("Max", 40000);
+            Assert.Equal(((int)short.MaxValue, short.MaxValue - 1), (motor.GetMinSignal(), motor.GetMaxSignal()));
+        }
     }
 
     [Fact]
